@@ -1,0 +1,9 @@
+using UnityEngine;
+using RotaryHeart.Lib.SerializableDictionary;
+
+
+/// <summary>
+/// A concrete non-generic subclass lets Unity serialize and show this map.
+/// </summary>
+[System.Serializable]
+public class StringGameObjectDictionary : SerializableDictionaryBase<string, GameObject> { }
