@@ -121,12 +121,12 @@ public class HardItemNetGunController : HardItemController
     {
         var specialBlockController = Singleton<SpecialBlockController>.Instance;
 
-        specialBlockController.AddTile(_selectedSlot, attacked: true);
+        specialBlockController.AddTile(_selectedSlot, byHardItem: true);
         specialBlockController.AddEventListener(SpecialBlockController.SPECIAL_BLOCK_EFFECT_COMPLETE, UseSuccess);
 
         foreach (TileSlot tileSlot in _targetSlots)
         {
-            specialBlockController.AddTile(_selectedSlot, attacked: true, useAttackEffect: true);
+            specialBlockController.AddTile(tileSlot, byHardItem: true, isSync: true);
         }
     }
 
@@ -219,7 +219,7 @@ public class HardItemPunchController : HardItemController
                     UseSuccess();
                     specialBlockController.RemoveEventListener(SpecialBlockController.SPECIAL_BLOCK_EFFECT_COMPLETE, callBack);
                 });
-                specialBlockController.AddTile(_selectedSlot, attacked: true, useAttackEffect: true);
+                specialBlockController.AddTile(_selectedSlot, byHardItem: true, isSync: true);
             }
             else
             {

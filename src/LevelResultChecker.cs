@@ -44,7 +44,7 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
             Singleton<GameManager>.Instance.levelFinish();
         });
 
-        LevelResultData resultData = Singleton<IngameDataStorage>.Instance.GetResultData(bSuccess: false);
+        LevelResultData resultData = Singleton<IngameDataStorage>.Instance.GetResultData(isSuccess: false);
         Singleton<NetworkManager>.Instance.GameResult(resultData);
     }
 
@@ -187,7 +187,7 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
     private void SendLevelSuccess()
     {
         Singleton<LifeManager>.Instance.AddLife1();
-        LevelResultData resultData = Singleton<IngameDataStorage>.Instance.GetResultData(bSuccess: true);
+        LevelResultData resultData = Singleton<IngameDataStorage>.Instance.GetResultData(isSuccess: true);
         Singleton<NetworkManager>.Instance.GameResult(resultData);
     }
 
@@ -239,7 +239,7 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
     private void NextLogic()
     {
         // Runs on the next frame so the new turn starts after the current logic call has returned.
-        Singleton<GameManager>.Instance.executeLogic(LOGIC_SEQUENCE.TURNCOMPLETE, new ObserverData(), nextFrame: true);
+        Singleton<GameManager>.Instance.executeLogic(LOGIC_SEQUENCE.TURNCOMPLETE, new ObserverData(), needDelay: true);
     }
 
     #region Interface

@@ -73,14 +73,14 @@ public class LobbyItemRecommedPopup : PopupSingleton<LobbyItemRecommedPopup>
             }
             if (Singleton<NetworkManager>.Instance.userInfo.myItemList[i].iid == (int)Goods.Type.UFO && Singleton<NetworkManager>.Instance.userInfo.myItemList[i].item_cnt > 0)
             {
-                if (!Singleton<LifeManager>.Instance.isUFOBuff)
+                if (Singleton<LifeManager>.Instance.isUFOBuff == 0)
                 {
                     itemRand.Add(1);
                 }
             }
             if (Singleton<NetworkManager>.Instance.userInfo.myItemList[i].iid == (int)Goods.Type.TURTLE && Singleton<NetworkManager>.Instance.userInfo.myItemList[i].item_cnt > 0)
             {
-                if (!Singleton<LifeManager>.Instance.isTurtleBuff)
+                if (Singleton<LifeManager>.Instance.isTurtleBuff == 0)
                 {
                     itemRand.Add(2);
                 }

@@ -4,9 +4,8 @@ using System.Collections.Generic;
 using UniRx;
 using UnityEngine;
 
-public class NetworkManager : Singleton<NetworkManager>
+public partial class NetworkManager : Singleton<NetworkManager>
 {
-    public bool downloadGameInitCompleted = false;
     public UserInfo_Jons userInfo { get; set; }
     public List<UserInfo_Jons> friendsList { get { return userInfo.friends; } }
 
@@ -16,27 +15,11 @@ public class NetworkManager : Singleton<NetworkManager>
 
     public int tboxID { get; set; }
 
-    public int retry = 2;
-    public double connectionTimeout = 2;
-    public double timeout = 2;
 
     
 
-    private string serverURL = null;
 
-    public int pay_count;
-    public int pay_price;
-    public int days_purchase_after;
-    public int days_last_login;
-    public int days_last_install;
-    public string date_install;
-    public string is_new_player;
 
-    public string game_fail_count;
-    public string game_success_count;
-    public string game_again_count;
-    public string game_again_success_count;
-    public string game_again_fail_count;
 
     private void CallfortBoxGameStartByBestHTTP(string message) //tBox 게임 시작 호출
     {
@@ -189,7 +172,6 @@ public class NetworkManager : Singleton<NetworkManager>
             ShowLoadingAnimation(false);
         });
     }
-    public TreasureResult_Json treasureResult;
 
 
     public void GameResult(LevelResultData levelResultData)
@@ -427,7 +409,6 @@ public class NetworkManager : Singleton<NetworkManager>
         }
     }
 
-    public bool isSuceesTreasureResult = false;
 
     /// <summary>
     /// Treasure-box result. level is the treasure level; tboxID must already be set for the current
@@ -702,10 +683,7 @@ public class NetworkManager : Singleton<NetworkManager>
         });
     }
 
-    public bool isCheckTreasureNetwork = false;
 
-    private Action tBoxgameStartCallback;
-    private GameStartTbox_Json _gameTboxInfo;
 
     void StartCallback()
     {
@@ -1073,7 +1051,6 @@ public class NetworkManager : Singleton<NetworkManager>
         return userInfo;
     }
 
-    public List<UserInfo> leagueMemberList;
 
     /// <summary>
     /// Linear search of the friends list that returns the first match, or null when none matches.
@@ -1090,7 +1067,7 @@ public class NetworkManager : Singleton<NetworkManager>
         return null;
     }
 
-    void RequestSend(Dictionary<string, string> data, OnRequestFinishedDelegate finishedDelegate)
+    void RequestSend(Dictionary<string, string> data, OnRequestFinishedDelegate finishedDelegate = null)
     {
         HTTPRequest httpRequest = new HTTPRequest(new Uri(serverURL), HTTPMethods.Post, finishedDelegate);
         foreach (KeyValuePair<string, string> keyValue in data)

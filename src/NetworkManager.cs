@@ -242,6 +242,8 @@ public partial class NetworkManager : Singleton<NetworkManager>
         {
             serverURL = "https://live.server.example/homestory/api.php";
         }
+        // GAME_SERVER_URL points the game at another server, such as the stand-in on this machine.
+        serverURL = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? serverURL;
 
         initFirebaseAction = new Action(implInitFirebaseAndorid);
     }
@@ -646,7 +648,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         {
             Singleton<Login>.Instance.StartWithPreviousGameInitData();
         }
-        else if (GameGlobalData.CURRENT_SCENE == GameGlobalData.GAME_PLAY)
+        else if (GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE)
         {
             SceneManager.LoadScene("Lobby");
         }

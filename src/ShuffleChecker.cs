@@ -108,7 +108,7 @@ public class ShuffleChecker : EventDispatcher, IController, IFlowController
             DispatchEvent(COMPLETE);
             return;
         }
-        Singleton<GameManager>.Instance.executeLogic(LOGIC_SEQUENCE.LEVEL_RESULT_CHECK, new ObserverData(), nextFrame: true);
+        Singleton<GameManager>.Instance.executeLogic(LOGIC_SEQUENCE.LEVEL_RESULT_CHECK, new ObserverData(), needDelay: true);
     }
 
     private bool ShuffleCheck()

@@ -249,7 +249,7 @@ public class SpecialBlockController : Singleton<SpecialBlockController>
 
         TurnRockets();
         
-        GameManager.Instance.executeLogic(LOGIC_SEQUENCE.DROP);
+        GameManager.Instance.executeLogic(LOGIC_SEQUENCE.DROP, new ObserverData());
     }
 
     private void TurnRockets()

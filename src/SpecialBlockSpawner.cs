@@ -140,7 +140,7 @@ public class SpecialBlockSpawner : MonoBehaviour, IController, IFlowController
         {
             var block = _matchingBlocks[i];
 
-            block.ChangeLayer("Effect2");
+            block.ChangeLayer("Effect2", 0);
             block.MergeToSpecialBlock(_selectedTile, ()=> {});
         }
 

@@ -1,0 +1,89 @@
+using System;
+using System.Globalization;
+using GameServerStandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The start: starts the server stand-in (unless GAME_SERVER_URL names one), loads scene 0, then runs
+/// frames in virtual time and reads typed commands from standard input, one a line.
+/// </summary>
+public static class Program
+{
+    const float SETTLE = 1f; // virtual seconds run after each command
+
+    public static int Main()
+    {
+        GameServer server = null;
+        if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
+        {
+            server = GameServer.Start(Application.persistentDataPath);
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+        }
+        Scenes.Register();
+        SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[scene] " + scene.name + " loaded");
+        SceneManager.LoadSceneNow(Scenes.START);
+        EngineLoop.Run(SETTLE);
+
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                continue;
+            }
+            if (words[0] == "quit")
+            {
+                break;
+            }
+            if (!Commands.Run(words))
+            {
+                Console.WriteLine("unknown command: " + line.Trim());
+                continue;
+            }
+            EngineLoop.Run(SETTLE);
+            if (EngineLoop.IsQuitting)
+            {
+                break;
+            }
+        }
+        EngineLoop.Quit();
+        server?.Stop();
+        return 0;
+    }
+}
+
+/// <summary>The typed commands; each acts as a player would, through Input or a Button.</summary>
+public static class Commands
+{
+    public static bool Run(string[] words)
+    {
+        switch (words[0])
+        {
+            case "wait":
+                EngineLoop.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+                return true;
+            case "key":
+                Input.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
+                return true;
+            case "click":
+                return Click(words[1]);
+        }
+        return false;
+    }
+
+    public static bool Click(string name)
+    {
+        foreach (UnityEngine.UI.Button button in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(false))
+        {
+            if (button.name == name && button.gameObject.activeInHierarchy)
+            {
+                button.Press();
+                return true;
+            }
+        }
+        Console.WriteLine("no active button " + name);
+        return true;
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The scenes the game loads, built from the game's own classes with the references the inspector would
+/// set. Engine scenes are not written; each builder stands in for one.
+/// </summary>
+public static class Scenes
+{
+    public const string START = "GameStart";
+
+    public static void Register()
+    {
+        SceneManager.RegisterScene(0, START, BuildStart);
+        SceneManager.RegisterScene(1, "Login", BuildLogin);
+    }
+
+    static void BuildStart()
+    {
+        new GameObject("GameStart").AddComponent<GameStart>();
+    }
+
+    static void BuildLogin()
+    {
+    }
+}

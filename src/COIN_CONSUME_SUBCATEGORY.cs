@@ -1,0 +1,16 @@
+/// <summary>
+/// 코인 소비 앱 이벤트의 세부 분류.
+/// </summary>
+public enum COIN_CONSUME_SUBCATEGORY
+{
+	MOVE_PLUS,
+	PUNCH_GUN,
+	SAND_SHOVEL,
+	CROSS_DART,
+	NET_GUN,
+	SPECIAL_UFO,
+	SPECIAL_TURTLE,
+	SPECIAL_MOVE_PLUS_3,
+	SCISSORS,
+	LEVEL_AD_BOOSTER,
+}

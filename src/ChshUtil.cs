@@ -1,0 +1,4 @@
+public static class ChshUtil
+{
+	public static readonly StringUtil StringUtil = new StringUtil();
+}

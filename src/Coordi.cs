@@ -1,0 +1,8 @@
+/// <summary>
+/// Board coordinate of a slot.
+/// </summary>
+public class Coordi
+{
+	public int col;
+	public int row;
+}

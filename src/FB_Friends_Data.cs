@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class FB_Friends_Data
+{
+	public string id;
+	public string name;
+}

@@ -1,0 +1,8 @@
+public enum INPUT_STATE
+{
+	NONE,
+	LOCK,
+	DEFAULT,
+	ITEM,
+	FINALE,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Called by GameManager every frame.
+/// </summary>
+public interface IUpdateController
+{
+	void OnUpdate();
+}

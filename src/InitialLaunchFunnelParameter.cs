@@ -1,0 +1,8 @@
+public enum InitialLaunchFunnelParameter
+{
+	Null,
+	Guest,
+	Facebook,
+	Level,
+	StepValue,
+}

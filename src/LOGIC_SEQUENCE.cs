@@ -1,0 +1,14 @@
+/// <summary>
+/// Steps of one turn, each run by the IFlowController registered for it. MATCHING is 0 because
+/// MatchingController never sets its key and registers under the default value.
+/// </summary>
+public enum LOGIC_SEQUENCE
+{
+	MATCHING = 0,
+	SPECIAL_BLOCK_MAKE,
+	DROP,
+	SHUFFLE,
+	LEVEL_RESULT_CHECK,
+	TURNCOMPLETE,
+	SPECIAL_BLOCK,
+}

@@ -1,0 +1,166 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Lives and timed buffs. A missing life comes back every LIFE_CHARGE_TIME seconds of game time;
+/// unlimited lives and the UFO/turtle/one-move/medal buffs run from their tick for their time
+/// (seconds). The buff flags are ints: 1 on, 0 off.
+/// </summary>
+public class LifeManager : Singleton<LifeManager>
+{
+	public const int MAX_LIFE = 5;
+	public const int LIFE_CHARGE_TIME = 1200;
+	// 코인 광고 보상 후 다음 광고까지 기다리는 시간
+	private const int COIN_AD_WAIT_TIME = 1200;
+	private const string PP_LIFE = "LIFE_COUNT";
+	private const string PP_LIFE_REST = "LIFE_REST_TIME";
+
+	public int life = MAX_LIFE;
+	/// <summary>다음 생명이 찰 때까지 남은 초 (가득 차 있으면 0)</summary>
+	public int restTime = 0;
+
+	public int isFreeLife = 0;
+	public int freeFeedTime = 0;
+	public int lastLifeTick = 0;
+
+	public int isTurtleBuff = 0;
+	public int TurtleBuffTime = 0;
+	private int turtleTick = 0;
+
+	public int isUFOBuff = 0;
+	public int UFOBuffTime = 0;
+	private int ufoTick = 0;
+
+	public int isOneMoveBuff = 0;
+	public int OneMoveBuffTime = 0;
+	private int oneMoveTick = 0;
+
+	public int isMedalBuff = 0;
+	public int medalBuffTime = 0;
+	private int medalTick = 0;
+
+	public bool isCoinADWaiting = false;
+	public int AdCoinLifeTick = 0;
+
+	private bool started = false;
+	private float secondTimer = 0f;
+
+	private static int Now { get { return (int)Time.realtimeSinceStartup; } }
+
+	public void StartLifeManager()
+	{
+		life = Mathf.Clamp(PlayerPrefs.GetInt(PP_LIFE, MAX_LIFE), 0, MAX_LIFE);
+		restTime = life < MAX_LIFE ? Mathf.Clamp(PlayerPrefs.GetInt(PP_LIFE_REST, LIFE_CHARGE_TIME), 1, LIFE_CHARGE_TIME) : 0;
+		secondTimer = 0f;
+		started = true;
+	}
+
+	void Update()
+	{
+		if (!started)
+			return;
+
+		secondTimer += Time.deltaTime;
+		while (secondTimer >= 1f)
+		{
+			secondTimer -= 1f;
+			ChargeTick();
+		}
+
+		if (isFreeLife == 1 && Now >= lastLifeTick + freeFeedTime) { isFreeLife = 0; freeFeedTime = 0; }
+		if (isTurtleBuff == 1 && Now >= turtleTick + TurtleBuffTime) { isTurtleBuff = 0; TurtleBuffTime = 0; }
+		if (isUFOBuff == 1 && Now >= ufoTick + UFOBuffTime) { isUFOBuff = 0; UFOBuffTime = 0; }
+		if (isOneMoveBuff == 1 && Now >= oneMoveTick + OneMoveBuffTime) { isOneMoveBuff = 0; OneMoveBuffTime = 0; }
+		if (isMedalBuff == 1 && Now >= medalTick + medalBuffTime) { isMedalBuff = 0; medalBuffTime = 0; }
+
+		if (isCoinADWaiting && GameUtils.ConvertToTimestamp(DateTime.UtcNow) - AdCoinLifeTick >= COIN_AD_WAIT_TIME)
+			isCoinADWaiting = false;
+	}
+
+	private void ChargeTick()
+	{
+		if (life >= MAX_LIFE)
+		{
+			restTime = 0;
+			return;
+		}
+		restTime--;
+		if (restTime <= 0)
+		{
+			life++;
+			restTime = life < MAX_LIFE ? LIFE_CHARGE_TIME : 0;
+			Save();
+		}
+	}
+
+	private void Save()
+	{
+		PlayerPrefs.SetInt(PP_LIFE, life);
+		PlayerPrefs.SetInt(PP_LIFE_REST, restTime);
+	}
+
+	/// <summary>무제한 생명 중에는 줄지 않는다</summary>
+	public void RemoveOneLife()
+	{
+		if (isFreeLife == 1 || life <= 0)
+			return;
+		if (life >= MAX_LIFE)
+			restTime = LIFE_CHARGE_TIME;
+		life--;
+		Save();
+	}
+
+	public void AddLife1()
+	{
+		if (life >= MAX_LIFE)
+			return;
+		life++;
+		if (life >= MAX_LIFE)
+			restTime = 0;
+		Save();
+	}
+
+	public int GetCurrentHeartCount()
+	{
+		return life;
+	}
+
+	public void InitLifeTick() { lastLifeTick = Now; freeFeedTime = 0; }
+	public void InitTurtleTick() { turtleTick = Now; TurtleBuffTime = 0; }
+	public void InitUFOTick() { ufoTick = Now; UFOBuffTime = 0; }
+	public void InitOneMoveTick() { oneMoveTick = Now; OneMoveBuffTime = 0; }
+	public void InitMedalTick() { medalTick = Now; medalBuffTime = 0; }
+
+	/// <summary>무제한 생명이면 남은 무제한 시간, 아니면 다음 생명까지 남은 시간</summary>
+	public string RefreshLifeTime()
+	{
+		if (isFreeLife == 1)
+			return FormatTime(lastLifeTick + freeFeedTime - Now);
+		return FormatTime(restTime);
+	}
+
+	public string RefreshTurtleTime()
+	{
+		return FormatTime(turtleTick + TurtleBuffTime - Now);
+	}
+
+	public string RefreshUFOTime()
+	{
+		return FormatTime(ufoTick + UFOBuffTime - Now);
+	}
+
+	private static string FormatTime(int seconds)
+	{
+		TimeSpan span = TimeSpan.FromSeconds(Mathf.Max(0, seconds));
+		if (span.TotalHours >= 1)
+			return string.Format("{0}:{1:D2}:{2:D2}", (int)span.TotalHours, span.Minutes, span.Seconds);
+		return string.Format("{0:D2}:{1:D2}", span.Minutes, span.Seconds);
+	}
+
+	public override void OnApplicationQuit()
+	{
+		if (started)
+			Save();
+		base.OnApplicationQuit();
+	}
+}

@@ -1,0 +1,4 @@
+public static class RalvizoUtil
+{
+	public static readonly StringUtil StringUtil = new StringUtil();
+}

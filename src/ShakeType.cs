@@ -1,0 +1,14 @@
+public enum ShakeType
+{
+	ROCKET,
+	ROCKET_LR,
+	ROCKET_TOP,
+	TNT,
+	UFO,
+	ROCKET_X_ROCKET,
+	TNT_X_TNT,
+	TNT_X_ROCKET,
+	UFO_X_UFO,
+	UFO_X_TNT,
+	UFO_X_ROCKET,
+}

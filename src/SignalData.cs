@@ -1,0 +1,6 @@
+/// <summary>
+/// Payload sent with a signal.
+/// </summary>
+public class SignalData<T>
+{
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+
+/// <summary>
+/// One object of type T per scene, found on first use (also an inactive one) or made on a new GameObject.
+/// After the application quits no new one is made and Instance gives null.
+/// </summary>
+public class Singleton<T> : EventDispatcher where T : MonoBehaviour
+{
+    private static T _instance;
+    private static bool applicationIsQuitting = false;
+
+    public static T Instance
+    {
+        get
+        {
+            if (applicationIsQuitting)
+            {
+                return null;
+            }
+            if (_instance == null)
+            {
+                _instance = FindObjectOfType<T>(true);
+                if (_instance == null)
+                {
+                    GameObject singleton = new GameObject(typeof(T).ToString());
+                    _instance = singleton.AddComponent<T>();
+                }
+            }
+            return _instance;
+        }
+    }
+
+    public virtual void OnApplicationQuit()
+    {
+        applicationIsQuitting = true;
+    }
+}

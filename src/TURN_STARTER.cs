@@ -1,0 +1,6 @@
+public enum TURN_STARTER
+{
+	GENERAL,
+	SPECIAL,
+	ITEM,
+}
