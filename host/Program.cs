@@ -70,7 +70,7 @@ public static class Commands
             case "click":
                 return Click(words[1]);
         }
-        return false;
+        return BoardCommands.Run(words) || UiCommands.Run(words);
     }
 
     public static bool Click(string name)

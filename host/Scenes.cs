@@ -12,15 +12,14 @@ public static class Scenes
     public static void Register()
     {
         SceneManager.RegisterScene(0, START, BuildStart);
-        SceneManager.RegisterScene(1, "Login", BuildLogin);
+        SceneManager.RegisterScene(1, "Login", LoginScene.Build);
+        SceneManager.RegisterScene(2, "Lobby", LobbyScene.Build);
+        SceneManager.RegisterScene(3, "Ingame", IngameScene.Build);
+        SceneManager.RegisterScene(4, "Loading", LoadingScene.Build);
     }
 
     static void BuildStart()
     {
         new GameObject("GameStart").AddComponent<GameStart>();
-    }
-
-    static void BuildLogin()
-    {
     }
 }

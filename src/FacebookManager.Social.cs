@@ -60,7 +60,7 @@ public partial class FacebookManager
 	{
 		// Only the first session after install reports the launch funnel.
 		isFirstAppEvent = PlayerPrefs.GetInt(PP_FIRST_APP_EVENT, 0) == 0;
-		isLaunchFunnel = isFirstAppEvent; Debug.Log("DBG fb awake " + isFirstAppEvent);
+		isLaunchFunnel = isFirstAppEvent;
 		PlayerPrefs.SetInt(PP_FIRST_APP_EVENT, 1);
 		FB.Init();
 	}

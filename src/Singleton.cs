@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// One object of type T per scene, found on first use (also an inactive one) or made on a new GameObject.
+/// One object of type T, found on first use in the scene (also an inactive one) or made on a new GameObject
+/// that outlives scene loads.
 /// After the application quits no new one is made and Instance gives null.
 /// </summary>
 public class Singleton<T> : EventDispatcher where T : MonoBehaviour
@@ -24,6 +25,7 @@ public class Singleton<T> : EventDispatcher where T : MonoBehaviour
                 {
                     GameObject singleton = new GameObject(typeof(T).ToString());
                     _instance = singleton.AddComponent<T>();
+                    DontDestroyOnLoad(singleton);
                 }
             }
             return _instance;

@@ -16,6 +16,7 @@ public sealed class Play : IDisposable
     public Play(bool withServer = true)
     {
         EngineLoop.Reset();
+        ServiceStandIns.ResetForTest();
         DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
         Server = withServer ? GameServer.Start(DataPath) : null;

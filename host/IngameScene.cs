@@ -1,0 +1,7 @@
+/// <summary>The "Ingame" scene.</summary>
+public static class IngameScene
+{
+    public static void Build()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>The "Loading" scene.</summary>
+public static class LoadingScene
+{
+    public static void Build()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>The "Lobby" scene.</summary>
+public static class LobbyScene
+{
+    public static void Build()
+    {
+    }
+}

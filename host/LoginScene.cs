@@ -1,0 +1,7 @@
+/// <summary>The "Login" scene.</summary>
+public static class LoginScene
+{
+    public static void Build()
+    {
+    }
+}
