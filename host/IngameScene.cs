@@ -3,5 +3,6 @@ public static class IngameScene
 {
     public static void Build()
     {
+        IngamePopups.Build();
     }
 }

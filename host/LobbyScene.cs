@@ -3,5 +3,7 @@ public static class LobbyScene
 {
     public static void Build()
     {
+        LobbyShops.Build();
+        LobbySocial.Build();
     }
 }
