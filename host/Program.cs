@@ -69,6 +69,10 @@ public static class Commands
                 return true;
             case "click":
                 return Click(words[1]);
+            case "network":
+                // The phone's connection: `network off` takes it away, `network on` gives it back.
+                Application.internetReachability = words[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+                return true;
         }
         return BoardCommands.Run(words) || UiCommands.Run(words);
     }

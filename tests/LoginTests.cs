@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -90,7 +91,7 @@ public class LoginTests : IDisposable
             play.Run(2f);
             Assert.Equal("Ingame", Scene);
             Assert.True(Singleton<FacebookManager>.Instance.isFBLogin);
-            Assert.False(string.IsNullOrEmpty(play.Server.State.fb_uid));
+            Assert.Equal(AccessToken.CurrentAccessToken.UserId, play.Server.State.fb_uid);
         }
     }
 
