@@ -1,7 +1,183 @@
-/// <summary>Part of the "Lobby" scene: its Shops popups' objects.</summary>
+using PathologicalGames;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+/// <summary>Part of the "Lobby" scene: its Shops popups' objects (item shop, booster offer, coin shop, ads, gacha).</summary>
 public static class LobbyShops
 {
     public static void Build()
     {
+        Transform root = Shared("Popups");
+        Pools();
+
+        var shop = Popup(Wire.Make<LobbyItemShopPopup>("LobbyItemShopPopup", root), shop0 => shop0.Switch);
+        shop.ItemImage = new Sprite[0];
+        shop.fromPositions = Children<Transform>(shop.transform, "fromPosition", 3);
+        Btn(shop.Switch, "ItemShopBuy1", () => shop.BuyItem(1));
+        Btn(shop.Switch, "ItemShopBuy2", () => shop.BuyItem(2));
+        Btn(shop.Switch, "ItemShopBuy3", () => shop.BuyItem(3));
+        Btn(shop.Switch, "ItemShopClose", shop.Close);
+
+        var rec = Popup(Wire.Make<LobbyItemRecommedPopup>("LobbyItemRecommedPopup", root), r => r.Switch);
+        rec.itemImage = new[] { Sprite.Blank("item_move3"), Sprite.Blank("item_ufo"), Sprite.Blank("item_turtle") };
+        rec.fromPositions = Children<Transform>(rec.transform, "fromPosition", 1);
+        Btn(rec.UseButtonObj, "RecommendUse", rec.ItemUseButton);
+        Btn(rec.BuyButtonObj, "RecommendBuy", rec.ItemBuyButton);
+        Btn(rec.Switch, "RecommendClose", rec.Close);
+
+        var coinShop = Popup(Wire.Make<PackageCoinShop>("PackageCoinShop", root), c => c.Switch);
+        coinShop.Content.AddComponent<RectTransform>();
+        coinShop.PrefabItemsPackageItem = Row<PackageItem>("PackageItem");
+        coinShop.PrefabItemsCoinItem = Row<CoinItem>("CoinItem");
+        coinShop.PrefabItemsMoreButton = EngineLoop.Prefab(() =>
+        {
+            var more = new GameObject("MoreButton");
+            more.AddComponent<RectTransform>();
+            more.AddComponent<Button>();
+            return more;
+        });
+        Btn(coinShop.Switch, "CoinShopClose", coinShop.Close);
+
+        var starter = Popup(Wire.Make<StarterPackPopup>("StarterPackPopup", root), s => s.Switch);
+        Btn(starter.Switch, "StarterPackBuy", starter.OnClickBuy);
+        Btn(starter.Switch, "StarterPackClose", starter.Close);
+
+        var iapFail = Popup(Wire.Make<IAPFailPopup>("IAPFailPopup", root), p => p.Switch);
+        Btn(iapFail.Switch, "IAPFailClose", iapFail.OnClose);
+
+        var coinAd = Popup(Wire.Make<CoinShopADPopup>("CoinShopADPopup", root), p => p.Switch);
+        Btn(coinAd.Switch, "CoinShopADShow", coinAd.OnShowAdButtonClick);
+        Btn(coinAd.Switch, "CoinShopADClose", coinAd.Close);
+
+        var adReward = Popup(Wire.Make<AdRewardPopup>("AdRewardPopup", root), p => p.Switch);
+        Btn(adReward.ReShowObj, "AdRewardShowAgain", adReward.ShowAdRe);
+        Btn(adReward.Switch, "AdRewardClose", adReward.Close);
+
+        var adExhausted = Popup(Wire.Make<AdExhaustedPopup>("AdExhaustedPopup", root), p => p.Switch);
+        Btn(adExhausted.Switch, "AdExhaustedClose", adExhausted.Close);
+
+        var gacha = Popup(Wire.Make<GachaPopup>("GachaPopup", root), g => g.Switch);
+        gacha.RewradObject.SetActive(false);
+        gacha.InfoObject.SetActive(false);
+        gacha.freeItemImage = Children<Image>(gacha.Main.transform, "freeItemImage", 8);
+        gacha.coinItemImage = Children<Image>(gacha.Main.transform, "coinItemImage", 8);
+        gacha.GoldOpenAniBallUpImage = Children<Image>(gacha.RewradObject.transform, "GoldOpenAniBallUpImage", 3);
+        gacha.GoldOpenAniBallDownImage = Children<Image>(gacha.RewradObject.transform, "GoldOpenAniBallDownImage", 3);
+        gacha.GoldIdleBallUpImage = Children<Image>(gacha.RewradObject.transform, "GoldIdleBallUpImage", 3);
+        gacha.GoldIdleBallDownImage = Children<Image>(gacha.RewradObject.transform, "GoldIdleBallDownImage", 3);
+        gacha.GoldIdleBallObject = Children<GameObject>(gacha.RewradObject.transform, "GoldIdleBallObject", 3);
+        gacha.CostumeButtonFX = Children<GameObject>(gacha.Main.transform, "CostumeButtonFX", 2);
+        Btn(gacha.MainFreeButtonObject, "GachaFree", gacha.OnClickFreeButton);
+        Btn(gacha.MainCoinButtonObject, "GachaCoin", gacha.OnClickCoinButton);
+        Btn(gacha.Main, "GachaClose", gacha.OnClickClosetButton);
+        Btn(gacha.Main, "GachaInfo", gacha.OnClickInfoButton);
+        Btn(gacha.Main, "GachaFreeInfo", gacha.OnClickFreeGachaInfo);
+        Btn(gacha.Main, "GachaCoinInfo", gacha.OnClickCoinGachaInfo);
+        Btn(gacha.InfoObject, "GachaInfoClose", gacha.CloseInfo);
+        for (int i = 0; i < 3; i++)
+        {
+            int idx = i;
+            Btn(gacha.RewradObject, "GachaCapsule" + idx, () => gacha.ClickCapculeBall(idx));
+        }
+        Btn(gacha.RewardResultObject, "GachaRewardClose", gacha.CloseRewardObject);
+        Btn(gacha.goBtnPlay, "GachaPlay", gacha.PlayGame);
+        Btn(gacha.FreeResultButtonObject, "GachaMoreFree", () => gacha.GachaMoreBuntton(0));
+        Btn(gacha.NormalResultButtonObject, "GachaMoreCoin", () => gacha.GachaMoreBuntton(1));
+
+        var gachaInfo = Wire.Make<GachaInfoPopup>("GachaInfoPopup", root);
+        Hide(gachaInfo, "Switch");
+        Hide(gachaInfo, "blocker");
+        SetField(gachaInfo, "tween", gachaInfo.gameObject.AddComponent<PopupTween>());
+        Btn(gachaInfo.transform.Find("Switch").gameObject, "GachaInfoPopupClose", gachaInfo.OnCloseClick);
+    }
+
+    /// <summary>The scene's object named name (made by another part of the scene, or here).</summary>
+    static Transform Shared(string name)
+    {
+        GameObject go = GameObject.Find(name);
+        return go != null ? go.transform : new GameObject(name).transform;
+    }
+
+    /// <summary>The spawn pools these popups use, made (or given the missing prefabs) when the scene has none.</summary>
+    static void Pools()
+    {
+        Pool("NetWorkPool");
+        SpawnPool goods = Pool(GameConstant.POOL_GOODS);
+        foreach (string fx in new[] { "FX_CoinPackage1", "FX_CoinPackage2", "FX_CoinPackage3", "FX_CoinPackage4", "FX_CoinPackage5" })
+            Prefab(goods, fx, null);
+        foreach (string g in new[] { GameConstant.PREFAB_GOODS, GameConstant.GOODS_PREFAB_COIN, GameConstant.GOODS_PREFAB_HEART, GameConstant.GOODS_PREFAB_MEDAL })
+            Prefab(goods, g, typeof(Goods));
+        Prefab(goods, GameConstant.GOODS_PREFAB_ACQUIRE, null);
+        Prefab(goods, GameConstant.GOODS_PREFAB_ACQUIRE_S, null);
+        SpawnPool stage = Pool("PoolManager_Stage");
+        Prefab(stage, "FX_GachaBallCardIdle", null);
+        Prefab(stage, "FX_GachaBallOpen", null);
+    }
+
+    static SpawnPool Pool(string name)
+    {
+        return PoolManager.Pools.TryGetValue(name, out SpawnPool pool) ? pool : PoolManager.Pools.Create(name);
+    }
+
+    static void Prefab(SpawnPool pool, string name, System.Type component)
+    {
+        if (pool.prefabs.ContainsKey(name))
+            return;
+        GameObject prefab = EngineLoop.Prefab(() =>
+        {
+            var go = new GameObject(name);
+            if (component != null)
+                Wire.Fill((Component)go.AddComponent(component));
+            if (name == GameConstant.GOODS_PREFAB_HEART)
+                go.AddComponent<Canvas>();
+            return go;
+        });
+        pool.CreatePrefabPool(new PrefabPool(prefab.transform));
+    }
+
+    /// <summary>A popup as the scene holds it: active, its Switch hidden, with its PopupTween.</summary>
+    static T Popup<T>(T popup, System.Func<T, GameObject> switchOf) where T : Component
+    {
+        popup.gameObject.AddComponent<PopupTween>();
+        switchOf(popup).SetActive(false);
+        return popup;
+    }
+
+    static void Hide(Component c, string child)
+    {
+        c.transform.Find(child).gameObject.SetActive(false);
+    }
+
+    static void SetField(object target, string field, object value)
+    {
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    static T[] Children<T>(Transform parent, string name, int count) where T : class
+    {
+        T[] list = new T[count];
+        for (int i = 0; i < count; i++)
+            list[i] = (T)Wire.Child(parent, name + i, typeof(T));
+        return list;
+    }
+
+    static Button Btn(GameObject parent, string name, UnityAction onClick)
+    {
+        return Wire.OnClick((GameObject)Wire.Child(parent.transform, name, typeof(GameObject)), onClick);
+    }
+
+    /// <summary>A shop row prefab with its component and texts.</summary>
+    static GameObject Row<T>(string name) where T : Component
+    {
+        return EngineLoop.Prefab(() =>
+        {
+            var go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            go.SetActive(false);
+            Wire.Fill(go.AddComponent<T>());
+            go.SetActive(true);
+            return go;
+        });
     }
 }

@@ -726,6 +726,17 @@ public partial class NetworkManager : Singleton<NetworkManager>
                     PopupSingleton<LobbyItemShopPopup>.Instance.Close();
                 }
             }
+            if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE && POPUP_DEFINE.GetNowPopupState() == (int)POPUP_DEFINE.ORDER.COIN_RECOMMEND)
+            {
+                if (resultCode == 1)
+                {
+                    PopupSingleton<LobbyItemRecommedPopup>.Instance.OnItemBuySuccessed();
+                }
+                else
+                {
+                    PopupSingleton<LobbyItemRecommedPopup>.Instance.Close1();
+                }
+            }
             // Cleared after handling, so a later reply can tell that no purchase is outstanding.
             itemBuyHash = string.Empty;
         }, delegate (int errorCode)

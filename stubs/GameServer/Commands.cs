@@ -50,7 +50,8 @@ namespace GameServerStandIn
                 case "buy_labor_package":
                 case "set_ev_optimove_bonus": return BuyPackage(p, cmd != "buy_package");
                 case "get_gacha_info": return GachaInfo(Ok(null));
-                case "get_spec_gacha": return Ok(catalog["gacha"].Select(g => new JObject { ["mid"] = g["mid"].ToString(), ["reward_id"] = g["reward_id"].ToString(), ["reward_num"] = g["reward_num"].ToString() }));
+                case "get_spec_gacha": // the prizes of machine 1 (free) and 2 (coin), all shown (tag 1)
+                    return Ok(new[] { 1, 2 }.SelectMany(m => catalog["gacha"].Select(g => new JObject { ["machine_type"] = m, ["tag"] = 1, ["reward_1"] = g["reward_id"], ["reward_1_num"] = g["reward_num"] })));
                 case "set_gacha": return SetGacha(p);
                 case "set_tutorial": s.tutorial_flags[I(p, "type")] = I(p, "flag"); return Ok();
                 case "set_coppa": s.coppa_year = I(p, "year"); s.coppa_month = I(p, "month"); return Ok();
@@ -363,7 +364,7 @@ namespace GameServerStandIn
             if (c == null) return Fail("unknown cid " + I(p, "cid"));
             State.coin += (int)c["coin"];
             State.pay_count++;
-            State.pay_price += (int)Math.Ceiling(double.Parse((string)c["price"], CultureInfo.InvariantCulture));
+            State.pay_price += ((int)c["price"] + 99) / 100; // prices are in hundredths
             return Ok(new { coin = State.coin.ToString(), add_coin = (int)c["coin"] });
         }
 
@@ -377,7 +378,7 @@ namespace GameServerStandIn
             Grant(1, (int)pk["coin"]);
             foreach (var kv in (JObject)pk["items"]) Grant(int.Parse(kv.Key), (int)kv.Value);
             Grant(10, (int)pk["free_life_time"]);
-            if (!free) { State.pay_count++; State.pay_price += (int)Math.Ceiling(double.Parse((string)pk["price"], CultureInfo.InvariantCulture)); }
+            if (!free) { State.pay_count++; State.pay_price += ((int)pk["price"] + 99) / 100; }
             return Ok(new { pid, coin = State.coin.ToString() });
         }
 
@@ -405,7 +406,7 @@ namespace GameServerStandIn
         JObject SetGacha(JObject p)
         {
             var s = State;
-            bool free = I(p, "flag") == 1;
+            bool free = I(p, "flag") == 0; // GachaType: 0 free (one capsule), 1 coin (three)
             lastGacha = new JArray();
             if (free && s.gacha_free_at > Now) return GachaInfo(Fail("free draw not ready"));
             if (!free)
@@ -417,13 +418,15 @@ namespace GameServerStandIn
             }
             else s.gacha_free_at = Now + I(Options, "gacha_free_sec");
             var table = catalog["gacha"].ToList();
-            int roll = (int)((uint)++s.gacha_seq * 2654435761u % (uint)table.Sum(g => (int)g["rate"])); // repeatable draws
-            var pick = table.First(g => (roll -= (int)g["rate"]) < 0);
-            Grant((int)pick["reward_id"], (int)pick["reward_num"]);
-            var reward = new JObject { ["mid"] = pick["mid"], ["reward_id"] = pick["reward_id"], ["reward_num"] = pick["reward_num"] };
-            lastGacha.Add(reward);
+            for (int n = free ? 1 : 3; n > 0; n--)
+            {
+                int roll = (int)((uint)++s.gacha_seq * 2654435761u % (uint)table.Sum(g => (int)g["rate"])); // repeatable draws
+                var pick = table.First(g => (roll -= (int)g["rate"]) < 0);
+                Grant((int)pick["reward_id"], (int)pick["reward_num"]);
+                lastGacha.Add(new JObject { ["mid"] = pick["mid"], ["reward_id"] = pick["reward_id"], ["reward_num"] = pick["reward_num"] });
+            }
             var o = GachaInfo(Ok(null));
-            o["reward"] = new JArray(reward);
+            o["reward"] = lastGacha;
             return o;
         }
 
