@@ -8,8 +8,11 @@ public static class LobbyShops
 {
     public static void Build()
     {
-        Transform root = Shared("Popups");
+        Transform root = Shared("Canvas");
         Pools();
+        Images();
+        // The store lists its products before a shop opens (in the game InAppManager starts with the first scene).
+        _ = Singleton<InAppManager>.Instance;
 
         var shop = Popup(Wire.Make<LobbyItemShopPopup>("LobbyItemShopPopup", root), shop0 => shop0.Switch);
         shop.ItemImage = new Sprite[0];
@@ -113,6 +116,26 @@ public static class LobbyShops
         SpawnPool stage = Pool("PoolManager_Stage");
         Prefab(stage, "FX_GachaBallCardIdle", null);
         Prefab(stage, "FX_GachaBallOpen", null);
+    }
+
+    /// <summary>The sprite lists of ImageManager these popups read (the manager is found, or made here), blank placeholders.</summary>
+    static void Images()
+    {
+        ImageManager images = Object.FindObjectOfType<ImageManager>(true) ?? Singleton<ImageManager>.Instance;
+        images.earnItemImage = Blanks(images.earnItemImage, "earnItem", 16);
+        images.TreasureRewardIconImage = Blanks(images.TreasureRewardIconImage, "TreasureRewardIcon", 16);
+        images.GachaBallUpImage = Blanks(images.GachaBallUpImage, "GachaBallUp", 3);
+        images.GachaBallDownImage = Blanks(images.GachaBallDownImage, "GachaBallDown", 3);
+    }
+
+    static Sprite[] Blanks(Sprite[] set, string name, int count)
+    {
+        if (set != null && set.Length >= count)
+            return set;
+        Sprite[] list = new Sprite[count];
+        for (int i = 0; i < count; i++)
+            list[i] = Sprite.Blank(name + i);
+        return list;
     }
 
     static SpawnPool Pool(string name)

@@ -55,8 +55,13 @@ public class CoinShopADPopup : PopupBase<CoinShopADPopup>
 		Singleton<LifeManager>.Instance.AdCoinLifeTick = GameUtils.ConvertToTimestamp(DateTime.UtcNow);
 		PopupSingleton<AdRewardPopup>.Instance.reward = AdRewardPopup.RewardType.COIN;
 		PopupSingleton<AdRewardPopup>.Instance.coinADLocation = AdRewardPopup.ADLocation.Popup;
-		Singleton<NetworkManager>.Instance.WatchingAdForCOIN(null, () => POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP));
-		POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
+		// As AdRewardPopup's own re-watch: the server's balance already holds the reward, which the reward
+		// popup adds again as its coins land, so it is taken off until then.
+		Singleton<NetworkManager>.Instance.WatchingAdForCOIN(() =>
+		{
+			Singleton<NetworkManager>.Instance.userInfo.coin -= GameGlobalData.ad_coin_reward;
+			POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
+		}, () => POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP));
 		Close();
 	}
 }

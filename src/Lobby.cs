@@ -48,6 +48,12 @@ public class Lobby : Singleton<Lobby>
 		POPUP_DEFINE.POPUP_STATE = 0;
 	}
 
+	private void Start()
+	{
+		// The gacha state (free draw timer, prizes) the gacha popup shows.
+		Singleton<NetworkManager>.Instance.GetGatchStatus();
+	}
+
 	private void Update()
 	{
 		RefreshTopUI();

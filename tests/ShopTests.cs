@@ -12,6 +12,7 @@ public class ShopTests
     {
         var play = new Play();
         play.Run(2f);
+        Singleton<AdManager>.Instance.InitAdMobMediation(); // as the title screen does
         bool authed = false, loaded = false;
         new ServerProxy().SendCheckAuth(ok => authed = ok);
         Until(play, () => authed);
@@ -76,6 +77,148 @@ public class ShopTests
             Assert.Equal(230, User.coin);
             Assert.Equal(before + 5, Count(6));
             Assert.Equal(230, play.Server.State.coin);
+        }
+    }
+
+    [Fact]
+    public void ItemShopShortOfCoinsGoesToTheCoinShopAfterTheStarterPack()
+    {
+        using (var play = InLobby(6, 20))
+        {
+            PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = (int)Goods.Type.MOVE_3;
+            POPUP_DEFINE.Add((int)POPUP_DEFINE.ORDER.ITEM_SHOP);
+            play.Run(1f);
+            Click("ItemShopBuy1");
+            play.Run(1.5f);
+            Assert.True(Shown(PopupSingleton<StarterPackPopup>.Instance));
+            Click("StarterPackClose");
+            play.Run(1.5f);
+            Assert.True(Shown(PopupSingleton<PackageCoinShop>.Instance));
+            Assert.Equal(20, User.coin);
+        }
+    }
+
+    [Fact]
+    public void RecommendedBoosterIsBoughtAndMarkedForUse()
+    {
+        using (var play = InLobby(6, 500))
+        {
+            User.myItemList.RemoveAll(x => x.iid == 6 || x.iid == 7 || x.iid == 8);
+            GameGlobalData.is_use_move_item = GameGlobalData.is_use_ufo_item = GameGlobalData.is_use_turtle_item = false;
+            POPUP_DEFINE.Add((int)POPUP_DEFINE.ORDER.COIN_RECOMMEND);
+            play.Run(1.5f);
+            var rec = PopupSingleton<LobbyItemRecommedPopup>.Instance;
+            Assert.True(Shown(rec));
+            int price = int.Parse(rec.coinText.text);
+            Click("RecommendBuy");
+            Until(play, () => !Shown(rec));
+            Assert.Equal(500 - price, User.coin);
+            Assert.True(GameGlobalData.is_use_move_item || GameGlobalData.is_use_ufo_item || GameGlobalData.is_use_turtle_item);
+        }
+    }
+
+    static T[] Rows<T>() where T : Component => PopupSingleton<PackageCoinShop>.Instance.Content.GetComponentsInChildren<T>();
+
+    [Fact]
+    public void CoinPurchaseIsRefusedUnpaidAndPaysOnlyWhenTheStorePays()
+    {
+        using (var play = InLobby(6, 100))
+        {
+            POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP);
+            play.Run(1f);
+            CoinItem first = Rows<CoinItem>()[0];
+            Assert.Equal("60", first.txtCoin.text);
+            Assert.Equal("$0.99", first.txtPrice.text);
+            first.btnBuy.Press();
+            play.Run(1f);
+            Assert.True(Shown(PopupSingleton<IAPFailPopup>.Instance));
+            Assert.Equal(100, User.coin);
+            Assert.Equal(100, play.Server.State.coin);
+            Click("IAPFailClose");
+            play.Run(1f);
+
+            UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchaseForTest();
+            first.btnBuy.Press();
+            Until(play, () => User.coin == 160);
+            Assert.Equal(1, User.pay_count);
+        }
+    }
+
+    [Fact]
+    public void MoreButtonShowsEveryPackageAndAPackagePurchaseGivesItsItems()
+    {
+        using (var play = InLobby(6, 100))
+        {
+            POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP);
+            play.Run(1f);
+            Assert.Equal(2, Rows<PackageItem>().Length);
+            Array.Find(Rows<Button>(), b => b.name.StartsWith("MoreButton")).Press();
+            play.Run(0.5f);
+            PackageItem[] packages = Rows<PackageItem>();
+            Assert.Equal(5, packages.Length);
+            Assert.Equal(6, Rows<CoinItem>().Length);
+            int punch = Count(2);
+            UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchaseForTest();
+            packages[4].btnBuy.Press(); // pid 12
+            Until(play, () => User.coin == 400);
+            Assert.Equal(punch + 1, Count(2));
+        }
+    }
+
+    [Fact]
+    public void FreePackageNeedsNoPayment()
+    {
+        using (var play = InLobby(6, 100))
+        {
+            bool done = false;
+            Singleton<NetworkManager>.Instance.SendBuyFreePacakge(20, () => done = true, () => { });
+            Until(play, () => done);
+            Assert.Equal(200, User.coin);
+            Assert.Equal(0, User.pay_count);
+        }
+    }
+
+    [Fact]
+    public void CoinAdCreditsCoinsAndUsesOneOfTheDaysAds()
+    {
+        using (var play = InLobby(6, 100))
+        {
+            int left = Singleton<NetworkManager>.Instance.ad_coin_available_cnt;
+            POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_AD_POPUP);
+            play.Run(1f);
+            Click("CoinShopADShow");
+            Until(play, () => Shown(PopupSingleton<AdRewardPopup>.Instance));
+            play.Run(4f);
+            Assert.Equal(100 + GameGlobalData.ad_coin_reward, User.coin);
+            Assert.Equal(left - 1, Singleton<NetworkManager>.Instance.ad_coin_available_cnt);
+            Assert.Equal(100 + GameGlobalData.ad_coin_reward, play.Server.State.coin);
+        }
+    }
+
+    [Fact]
+    public void FreeAndCoinGachaDrawsGiveTheirRewards()
+    {
+        using (var play = InLobby(6, 500))
+        {
+            Until(play, () => Singleton<NetworkManager>.Instance.gachaRewardItemList != null);
+            POPUP_DEFINE.Add(71);
+            play.Run(1f);
+            var gacha = PopupSingleton<GachaPopup>.Instance;
+            Assert.True(Shown(gacha));
+            Click("GachaFree");
+            Until(play, () => gacha.RewradObject.activeSelf);
+            Assert.Single(Singleton<NetworkManager>.Instance.myGachaRewardList);
+            Assert.True(Singleton<NetworkManager>.Instance.freeGachaRemaintime > 0);
+            play.Run(3f);
+            Click("GachaCapsule0");
+            play.Run(3f);
+            Click("GachaRewardClose");
+            play.Run(1f);
+
+            int coins = User.coin;
+            Click("GachaCoin");
+            Until(play, () => User.coin < coins);
+            Assert.Equal(3, Singleton<NetworkManager>.Instance.myGachaRewardList.Count);
         }
     }
 }
