@@ -71,8 +71,12 @@ public static class LobbyShops
         gacha.GoldIdleBallDownImage = Children<Image>(gacha.RewradObject.transform, "GoldIdleBallDownImage", 3);
         gacha.GoldIdleBallObject = Children<GameObject>(gacha.RewradObject.transform, "GoldIdleBallObject", 3);
         gacha.CostumeButtonFX = Children<GameObject>(gacha.Main.transform, "CostumeButtonFX", 2);
-        Btn(gacha.MainFreeButtonObject, "GachaFree", gacha.OnClickFreeButton);
+        foreach (GameObject main in new[] { gacha.MainCoinButtonObject, gacha.MainSaleButtonObject, gacha.MainFreeButtonObject })
+            main.AddComponent<Animator>();
+        Btn(gacha.FreeButtonObject, "GachaFree", gacha.OnClickFreeButton);
         Btn(gacha.MainCoinButtonObject, "GachaCoin", gacha.OnClickCoinButton);
+        Btn(gacha.MainSaleButtonObject, "GachaSale", gacha.OnClickCoinButton);
+        Btn(gacha.MainFreeButtonObject, "GachaCoinFree", gacha.OnClickCoinButton);
         Btn(gacha.Main, "GachaClose", gacha.OnClickClosetButton);
         Btn(gacha.Main, "GachaInfo", gacha.OnClickInfoButton);
         Btn(gacha.Main, "GachaFreeInfo", gacha.OnClickFreeGachaInfo);
@@ -81,8 +85,9 @@ public static class LobbyShops
         for (int i = 0; i < 3; i++)
         {
             int idx = i;
-            Btn(gacha.RewradObject, "GachaCapsule" + idx, () => gacha.ClickCapculeBall(idx));
+            Btn(gacha.ThreeRewardObject, "GachaCapsule" + idx, () => gacha.ClickCapculeBall(idx));
         }
+        Btn(gacha.OneRewardObject, "GachaCapsule", () => gacha.ClickCapculeBall(3));
         Btn(gacha.RewardResultObject, "GachaRewardClose", gacha.CloseRewardObject);
         Btn(gacha.goBtnPlay, "GachaPlay", gacha.PlayGame);
         Btn(gacha.FreeResultButtonObject, "GachaMoreFree", () => gacha.GachaMoreBuntton(0));
@@ -114,8 +119,8 @@ public static class LobbyShops
         Prefab(goods, GameConstant.GOODS_PREFAB_ACQUIRE, null);
         Prefab(goods, GameConstant.GOODS_PREFAB_ACQUIRE_S, null);
         SpawnPool stage = Pool("PoolManager_Stage");
-        Prefab(stage, "FX_GachaBallCardIdle", null);
-        Prefab(stage, "FX_GachaBallOpen", null);
+        Prefab(stage, "FX_GachaBallCardIdle", typeof(GachaBallCard));
+        Prefab(stage, "FX_GachaBallOpen", typeof(GachaBallItem));
     }
 
     /// <summary>The sprite lists of ImageManager these popups read (the manager is found, or made here), blank placeholders.</summary>
@@ -150,8 +155,14 @@ public static class LobbyShops
         GameObject prefab = EngineLoop.Prefab(() =>
         {
             var go = new GameObject(name);
+            go.AddComponent<RectTransform>();
             if (component != null)
                 Wire.Fill((Component)go.AddComponent(component));
+            if (go.GetComponent<GachaBallItem>() is GachaBallItem ball)
+            {
+                ball.ballSprites = Blanks(null, "GachaBall", 3);
+                ball.rewardSprites = Blanks(null, "GachaReward", 23);
+            }
             if (name == GameConstant.GOODS_PREFAB_HEART)
                 go.AddComponent<Canvas>();
             return go;

@@ -65,6 +65,9 @@ public class LifeManager : Singleton<LifeManager>
 		{
 			secondTimer -= 1f;
 			ChargeTick();
+			// The free gacha draw's cooldown runs down with the clock as well.
+			if (Singleton<NetworkManager>.Instance.freeGachaRemaintime > 0)
+				Singleton<NetworkManager>.Instance.freeGachaRemaintime--;
 		}
 
 		if (isFreeLife == 1 && Now >= lastLifeTick + freeFeedTime) { isFreeLife = 0; freeFeedTime = 0; }

@@ -5,8 +5,17 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The lobby's selling screens: item shop, booster offer, coin shop, reward ads and gacha.</summary>
-public class ShopTests
+public class ShopTests : IDisposable
 {
+    /// <summary>The next test starts before any scene, as the game does.</summary>
+    public void Dispose()
+    {
+        GameGlobalData.CURRENT_SCENE = 0;
+        POPUP_DEFINE.POPUP_STATE = 0;
+        while (!POPUP_DEFINE.IsEmpty())
+            POPUP_DEFINE.GetNextPopup();
+    }
+
     /// <summary>A guest of this level and coins, signed in with the server stand-in and in the lobby.</summary>
     static Play InLobby(int level = 6, int coin = 500)
     {
@@ -204,14 +213,19 @@ public class ShopTests
             POPUP_DEFINE.Add(71);
             play.Run(1f);
             var gacha = PopupSingleton<GachaPopup>.Instance;
-            Assert.True(Shown(gacha));
+            Assert.True(gacha.InfoObject.activeSelf); // a first visit starts with the tutorial
+            Click("GachaInfoClose");
             Click("GachaFree");
             Until(play, () => gacha.RewradObject.activeSelf);
-            Assert.Single(Singleton<NetworkManager>.Instance.myGachaRewardList);
-            Assert.True(Singleton<NetworkManager>.Instance.freeGachaRemaintime > 0);
-            play.Run(3f);
-            Click("GachaCapsule0");
-            play.Run(3f);
+            var won = Singleton<NetworkManager>.Instance.myGachaRewardList;
+            Assert.Single(won);
+            int remain = Singleton<NetworkManager>.Instance.freeGachaRemaintime;
+            Assert.True(remain > 0);
+            play.Run(4f);
+            Click("GachaCapsule");
+            play.Run(1f);
+            Assert.True(gacha.RewardResultObject.activeSelf);
+            Assert.True(Singleton<NetworkManager>.Instance.freeGachaRemaintime < remain); // the free timer runs down
             Click("GachaRewardClose");
             play.Run(1f);
 
@@ -219,6 +233,14 @@ public class ShopTests
             Click("GachaCoin");
             Until(play, () => User.coin < coins);
             Assert.Equal(3, Singleton<NetworkManager>.Instance.myGachaRewardList.Count);
+            play.Run(4f);
+            for (int i = 0; i < 3; i++)
+                Click("GachaCapsule" + i);
+            play.Run(1f);
+            Assert.True(gacha.RewardResultObject.activeSelf);
+            Assert.Equal(play.Server.State.coin, User.coin);
+            foreach (var item in User.myItemList)
+                Assert.Equal(play.Server.State.items[item.iid], item.item_cnt);
         }
     }
 }
