@@ -201,6 +201,25 @@ public class ShopTests : IDisposable
             Assert.Equal(100 + GameGlobalData.ad_coin_reward, User.coin);
             Assert.Equal(left - 1, Singleton<NetworkManager>.Instance.ad_coin_available_cnt);
             Assert.Equal(100 + GameGlobalData.ad_coin_reward, play.Server.State.coin);
+            Assert.True(play.Server.State.ad_log >= 2); // action_ad: impression and start
+        }
+    }
+
+    [Fact]
+    public void NoAdToShowOpensAdExhausted()
+    {
+        using (var play = InLobby(6, 100))
+        {
+            GoogleMobileAds.Api.RewardBasedVideoAd.NoFillForTest();
+            Singleton<AdManager>.Instance.RequestRewardBasedVideo();
+            play.Run(0.5f);
+            POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_AD_POPUP);
+            play.Run(1f);
+            Click("CoinShopADShow");
+            play.Run(1.5f);
+            Assert.True(Shown(PopupSingleton<AdExhaustedPopup>.Instance));
+            Assert.False(Shown(PopupSingleton<AdRewardPopup>.Instance));
+            Assert.Equal(100, User.coin);
         }
     }
 

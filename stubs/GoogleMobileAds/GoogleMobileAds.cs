@@ -1,4 +1,4 @@
-// Stand-in for Google Mobile Ads (AdMob, GoogleMobileAds.Api): an ad loads at once, shows nothing and reports it was watched to the end; events run on the main loop.
+// Stand-in for Google Mobile Ads (AdMob, GoogleMobileAds.Api): an ad loads at once, shows nothing and reports it was watched to the end (a test's own RewardBasedVideoAd.NoFillForTest() makes the next load find none); events run on the main loop.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -51,7 +51,11 @@ namespace GoogleMobileAds.Api
         string unit;
 
         public static RewardBasedVideoAd Instance => instance ?? (instance = new RewardBasedVideoAd());
-        internal static void ResetState() { instance = null; }
+        internal static void ResetState() { instance = null; noFillForTest = false; }
+        static bool noFillForTest;
+
+        /// <summary>TEST ONLY: the next load finds no ad (OnAdFailedToLoad). No game or host code calls this.</summary>
+        public static void NoFillForTest() { noFillForTest = true; }
 
         public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdStarted, OnAdClosed, OnAdLeavingApplication, OnAdCompleted;
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
@@ -60,6 +64,12 @@ namespace GoogleMobileAds.Api
         public void LoadAd(AdRequest request, string adUnitId)
         {
             unit = adUnitId;
+            if (noFillForTest)
+            {
+                noFillForTest = false;
+                EngineLoop.Post(() => OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill" }));
+                return;
+            }
             EngineLoop.Post(() => { loaded = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); });
         }
 
