@@ -90,8 +90,8 @@ public static class LobbyShops
         Btn(gacha.OneRewardObject, "GachaCapsule", () => gacha.ClickCapculeBall(3));
         Btn(gacha.RewardResultObject, "GachaRewardClose", gacha.CloseRewardObject);
         Btn(gacha.goBtnPlay, "GachaPlay", gacha.PlayGame);
-        Btn(gacha.FreeResultButtonObject, "GachaMoreFree", () => gacha.GachaMoreBuntton(0));
-        Btn(gacha.NormalResultButtonObject, "GachaMoreCoin", () => gacha.GachaMoreBuntton(1));
+        Btn(gacha.NormalResultButtonObject, "GachaMoreCoin", () => gacha.GachaMoreBuntton(0));
+        Btn(gacha.FreeResultButtonObject, "GachaMoreFree", () => gacha.GachaMoreBuntton(1));
 
         var gachaInfo = Wire.Make<GachaInfoPopup>("GachaInfoPopup", root);
         Hide(gachaInfo, "Switch");

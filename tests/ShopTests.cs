@@ -17,7 +17,7 @@ public class ShopTests : IDisposable
     }
 
     /// <summary>A guest of this level and coins, signed in with the server stand-in and in the lobby.</summary>
-    static Play InLobby(int level = 6, int coin = 500)
+    static Play InLobby(int level = 6, int coin = 500, Action<GameServerStandIn.PlayerState> player = null)
     {
         var play = new Play();
         play.Run(2f);
@@ -27,6 +27,7 @@ public class ShopTests : IDisposable
         Until(play, () => authed);
         play.Server.State.game_level = level;
         play.Server.State.coin = coin;
+        player?.Invoke(play.Server.State);
         Singleton<NetworkManager>.Instance.SendGameInit(string.Empty, false, 0, ok => loaded = ok);
         Until(play, () => loaded);
         Singleton<GameDataManager>.Instance.CompareAndUpdateCachedLevelDataFile(GameDataManager.GameData.newLevelsInfo);
@@ -260,6 +261,26 @@ public class ShopTests : IDisposable
             Assert.Equal(play.Server.State.coin, User.coin);
             foreach (var item in User.myItemList)
                 Assert.Equal(play.Server.State.items[item.iid], item.item_cnt);
+        }
+    }
+
+    [Fact]
+    public void EveryFifthCoinDrawIsFree()
+    {
+        using (var play = InLobby(6, 500, p => { p.gacha_paid = 5; p.gacha_seq = 9; p.gacha_free_at = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600; }))
+        {
+            Until(play, () => Singleton<NetworkManager>.Instance.gachaRewardItemList != null);
+            POPUP_DEFINE.Add(71);
+            play.Run(1f);
+            var gacha = PopupSingleton<GachaPopup>.Instance;
+            Assert.False(gacha.FreeButtonObject.activeSelf); // the free draw waits for its timer
+            Assert.False(gacha.MainCoinButtonObject.activeSelf);
+            Click("GachaCoinFree");
+            Until(play, () => gacha.RewradObject.activeSelf);
+            Assert.Equal(3, Singleton<NetworkManager>.Instance.myGachaRewardList.Count);
+            Assert.Equal(6, play.Server.State.gacha_paid);
+            Assert.Equal(play.Server.State.coin, User.coin);
+            Assert.True(User.coin >= 500);
         }
     }
 }

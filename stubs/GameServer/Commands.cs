@@ -411,7 +411,9 @@ namespace GameServerStandIn
             if (free && s.gacha_free_at > Now) return GachaInfo(Fail("free draw not ready"));
             if (!free)
             {
-                int price = I(Options, s.gacha_paid == 0 ? "from_free_to_coin_price" : "coin_gacha_price");
+                // the first coin draw is on sale; every coin_gacha_free_available-th one after it is free
+                int every = Math.Max(1, I(Options, "coin_gacha_free_available", 5));
+                int price = s.gacha_paid > 0 && s.gacha_paid % every == 0 ? 0 : I(Options, s.gacha_paid == 0 ? "from_free_to_coin_price" : "coin_gacha_price");
                 if (s.coin < price) return GachaInfo(Fail("not enough coins"));
                 s.coin -= price;
                 s.gacha_paid++;
