@@ -17,17 +17,17 @@ public static class LobbyShops
         var shop = Popup(Wire.Make<LobbyItemShopPopup>("LobbyItemShopPopup", root), shop0 => shop0.Switch);
         shop.ItemImage = new Sprite[0];
         shop.fromPositions = Children<Transform>(shop.transform, "fromPosition", 3);
-        Btn(shop.Switch, "ItemShopBuy1", () => shop.BuyItem(1));
-        Btn(shop.Switch, "ItemShopBuy2", () => shop.BuyItem(2));
-        Btn(shop.Switch, "ItemShopBuy3", () => shop.BuyItem(3));
-        Btn(shop.Switch, "ItemShopClose", shop.Close);
+        Btn(shop.Switch, "BuyItem1", () => shop.BuyItem(1));
+        Btn(shop.Switch, "BuyItem2", () => shop.BuyItem(2));
+        Btn(shop.Switch, "BuyItem3", () => shop.BuyItem(3));
+        Btn(shop.Switch, "Close", shop.Close);
 
         var rec = Popup(Wire.Make<LobbyItemRecommedPopup>("LobbyItemRecommedPopup", root), r => r.Switch);
         rec.itemImage = new[] { Sprite.Blank("item_move3"), Sprite.Blank("item_ufo"), Sprite.Blank("item_turtle") };
         rec.fromPositions = Children<Transform>(rec.transform, "fromPosition", 1);
-        Btn(rec.UseButtonObj, "RecommendUse", rec.ItemUseButton);
-        Btn(rec.BuyButtonObj, "RecommendBuy", rec.ItemBuyButton);
-        Btn(rec.Switch, "RecommendClose", rec.Close);
+        Btn(rec.UseButtonObj, "ItemUseButton", rec.ItemUseButton);
+        Btn(rec.BuyButtonObj, "ItemBuyButton", rec.ItemBuyButton);
+        Btn(rec.Switch, "Close", rec.Close);
 
         var coinShop = Popup(Wire.Make<PackageCoinShop>("PackageCoinShop", root), c => c.Switch);
         coinShop.Content.AddComponent<RectTransform>();
@@ -40,25 +40,25 @@ public static class LobbyShops
             more.AddComponent<Button>();
             return more;
         });
-        Btn(coinShop.Switch, "CoinShopClose", coinShop.Close);
+        Btn(coinShop.Switch, "Close", coinShop.Close);
 
         var starter = Popup(Wire.Make<StarterPackPopup>("StarterPackPopup", root), s => s.Switch);
-        Btn(starter.Switch, "StarterPackBuy", starter.OnClickBuy);
-        Btn(starter.Switch, "StarterPackClose", starter.Close);
+        Btn(starter.Switch, "OnClickBuy", starter.OnClickBuy);
+        Btn(starter.Switch, "Close", starter.Close);
 
         var iapFail = Popup(Wire.Make<IAPFailPopup>("IAPFailPopup", root), p => p.Switch);
-        Btn(iapFail.Switch, "IAPFailClose", iapFail.OnClose);
+        Btn(iapFail.Switch, "OnClose", iapFail.OnClose);
 
         var coinAd = Popup(Wire.Make<CoinShopADPopup>("CoinShopADPopup", root), p => p.Switch);
-        Btn(coinAd.Switch, "CoinShopADShow", coinAd.OnShowAdButtonClick);
-        Btn(coinAd.Switch, "CoinShopADClose", coinAd.Close);
+        Btn(coinAd.Switch, "OnShowAdButtonClick", coinAd.OnShowAdButtonClick);
+        Btn(coinAd.Switch, "Close", coinAd.Close);
 
         var adReward = Popup(Wire.Make<AdRewardPopup>("AdRewardPopup", root), p => p.Switch);
-        Btn(adReward.ReShowObj, "AdRewardShowAgain", adReward.ShowAdRe);
-        Btn(adReward.Switch, "AdRewardClose", adReward.Close);
+        Btn(adReward.ReShowObj, "ShowAdRe", adReward.ShowAdRe);
+        Btn(adReward.Switch, "Close", adReward.Close);
 
         var adExhausted = Popup(Wire.Make<AdExhaustedPopup>("AdExhaustedPopup", root), p => p.Switch);
-        Btn(adExhausted.Switch, "AdExhaustedClose", adExhausted.Close);
+        Btn(adExhausted.Switch, "Close", adExhausted.Close);
 
         var gacha = Popup(Wire.Make<GachaPopup>("GachaPopup", root), g => g.Switch);
         gacha.RewradObject.SetActive(false);
@@ -73,31 +73,31 @@ public static class LobbyShops
         gacha.CostumeButtonFX = Children<GameObject>(gacha.Main.transform, "CostumeButtonFX", 2);
         foreach (GameObject main in new[] { gacha.MainCoinButtonObject, gacha.MainSaleButtonObject, gacha.MainFreeButtonObject })
             main.AddComponent<Animator>();
-        Btn(gacha.FreeButtonObject, "GachaFree", gacha.OnClickFreeButton);
-        Btn(gacha.MainCoinButtonObject, "GachaCoin", gacha.OnClickCoinButton);
-        Btn(gacha.MainSaleButtonObject, "GachaSale", gacha.OnClickCoinButton);
-        Btn(gacha.MainFreeButtonObject, "GachaCoinFree", gacha.OnClickCoinButton);
-        Btn(gacha.Main, "GachaClose", gacha.OnClickClosetButton);
-        Btn(gacha.Main, "GachaInfo", gacha.OnClickInfoButton);
-        Btn(gacha.Main, "GachaFreeInfo", gacha.OnClickFreeGachaInfo);
-        Btn(gacha.Main, "GachaCoinInfo", gacha.OnClickCoinGachaInfo);
-        Btn(gacha.InfoObject, "GachaInfoClose", gacha.CloseInfo);
+        Btn(gacha.FreeButtonObject, "OnClickFreeButton", gacha.OnClickFreeButton);
+        Btn(gacha.MainCoinButtonObject, "OnClickCoinButton", gacha.OnClickCoinButton);
+        Btn(gacha.MainSaleButtonObject, "OnClickCoinButton", gacha.OnClickCoinButton);
+        Btn(gacha.MainFreeButtonObject, "OnClickCoinButton", gacha.OnClickCoinButton);
+        Btn(gacha.Main, "OnClickClosetButton", gacha.OnClickClosetButton);
+        Btn(gacha.Main, "OnClickInfoButton", gacha.OnClickInfoButton);
+        Btn(gacha.Main, "OnClickFreeGachaInfo", gacha.OnClickFreeGachaInfo);
+        Btn(gacha.Main, "OnClickCoinGachaInfo", gacha.OnClickCoinGachaInfo);
+        Btn(gacha.InfoObject, "CloseInfo", gacha.CloseInfo);
         for (int i = 0; i < 3; i++)
         {
             int idx = i;
-            Btn(gacha.ThreeRewardObject, "GachaCapsule" + idx, () => gacha.ClickCapculeBall(idx));
+            Btn(gacha.ThreeRewardObject, "ClickCapculeBall" + idx, () => gacha.ClickCapculeBall(idx));
         }
-        Btn(gacha.OneRewardObject, "GachaCapsule", () => gacha.ClickCapculeBall(3));
-        Btn(gacha.RewardResultObject, "GachaRewardClose", gacha.CloseRewardObject);
-        Btn(gacha.goBtnPlay, "GachaPlay", gacha.PlayGame);
-        Btn(gacha.NormalResultButtonObject, "GachaMoreCoin", () => gacha.GachaMoreBuntton(0));
-        Btn(gacha.FreeResultButtonObject, "GachaMoreFree", () => gacha.GachaMoreBuntton(1));
+        Btn(gacha.OneRewardObject, "ClickCapculeBall3", () => gacha.ClickCapculeBall(3));
+        Btn(gacha.RewardResultObject, "CloseRewardObject", gacha.CloseRewardObject);
+        Btn(gacha.goBtnPlay, "PlayGame", gacha.PlayGame);
+        Btn(gacha.NormalResultButtonObject, "GachaMoreBuntton0", () => gacha.GachaMoreBuntton(0));
+        Btn(gacha.FreeResultButtonObject, "GachaMoreBuntton1", () => gacha.GachaMoreBuntton(1));
 
         var gachaInfo = Wire.Make<GachaInfoPopup>("GachaInfoPopup", root);
-        Hide(gachaInfo, "Switch");
+        Under(gachaInfo.transform, gachaInfo.transform.Find("Switch").gameObject, "blocker");
         Hide(gachaInfo, "blocker");
         SetField(gachaInfo, "tween", gachaInfo.gameObject.AddComponent<PopupTween>());
-        Btn(gachaInfo.transform.Find("Switch").gameObject, "GachaInfoPopupClose", gachaInfo.OnCloseClick);
+        Btn(gachaInfo.transform.Find("Switch").gameObject, "OnCloseClick", gachaInfo.OnCloseClick);
     }
 
     /// <summary>The scene's object named name (made by another part of the scene, or here).</summary>
@@ -170,12 +170,23 @@ public static class LobbyShops
         pool.CreatePrefabPool(new PrefabPool(prefab.transform));
     }
 
-    /// <summary>A popup as the scene holds it: active, its Switch hidden, with its PopupTween.</summary>
+    /// <summary>A popup as the scene holds it: active, its contents under its Switch, which is hidden, with its PopupTween.</summary>
     static T Popup<T>(T popup, System.Func<T, GameObject> switchOf) where T : Component
     {
         popup.gameObject.AddComponent<PopupTween>();
-        switchOf(popup).SetActive(false);
+        Under(popup.transform, switchOf(popup), "blocker");
         return popup;
+    }
+
+    static void Under(Transform popup, GameObject switchObject, string keep)
+    {
+        var children = new System.Collections.Generic.List<Transform>();
+        foreach (Transform child in popup)
+            children.Add(child);
+        foreach (Transform child in children)
+            if (child.gameObject != switchObject && child.name != keep)
+                child.SetParent(switchObject.transform, false);
+        switchObject.SetActive(false);
     }
 
     static void Hide(Component c, string child)

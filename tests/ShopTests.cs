@@ -82,7 +82,7 @@ public class ShopTests : IDisposable
             Assert.True(Shown(shop));
             Assert.Equal("270", shop.Item2CoinText.text);
             int before = Count(6);
-            Click("ItemShopBuy2");
+            Click("BuyItem2");
             Until(play, () => !Shown(shop));
             Assert.Equal(230, User.coin);
             Assert.Equal(before + 5, Count(6));
@@ -98,10 +98,10 @@ public class ShopTests : IDisposable
             PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = (int)Goods.Type.MOVE_3;
             POPUP_DEFINE.Add((int)POPUP_DEFINE.ORDER.ITEM_SHOP);
             play.Run(1f);
-            Click("ItemShopBuy1");
+            Click("BuyItem1");
             play.Run(1.5f);
             Assert.True(Shown(PopupSingleton<StarterPackPopup>.Instance));
-            Click("StarterPackClose");
+            Click("Close");
             play.Run(1.5f);
             Assert.True(Shown(PopupSingleton<PackageCoinShop>.Instance));
             Assert.Equal(20, User.coin);
@@ -120,7 +120,7 @@ public class ShopTests : IDisposable
             var rec = PopupSingleton<LobbyItemRecommedPopup>.Instance;
             Assert.True(Shown(rec));
             int price = int.Parse(rec.coinText.text);
-            Click("RecommendBuy");
+            Click("ItemBuyButton");
             Until(play, () => !Shown(rec));
             Assert.Equal(500 - price, User.coin);
             Assert.True(GameGlobalData.is_use_move_item || GameGlobalData.is_use_ufo_item || GameGlobalData.is_use_turtle_item);
@@ -144,7 +144,7 @@ public class ShopTests : IDisposable
             Assert.True(Shown(PopupSingleton<IAPFailPopup>.Instance));
             Assert.Equal(100, User.coin);
             Assert.Equal(100, play.Server.State.coin);
-            Click("IAPFailClose");
+            Click("OnClose");
             play.Run(1f);
 
             UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchaseForTest();
@@ -196,7 +196,7 @@ public class ShopTests : IDisposable
             int left = Singleton<NetworkManager>.Instance.ad_coin_available_cnt;
             POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_AD_POPUP);
             play.Run(1f);
-            Click("CoinShopADShow");
+            Click("OnShowAdButtonClick");
             Until(play, () => Shown(PopupSingleton<AdRewardPopup>.Instance));
             play.Run(4f);
             Assert.Equal(100 + GameGlobalData.ad_coin_reward, User.coin);
@@ -216,7 +216,7 @@ public class ShopTests : IDisposable
             play.Run(0.5f);
             POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_AD_POPUP);
             play.Run(1f);
-            Click("CoinShopADShow");
+            Click("OnShowAdButtonClick");
             play.Run(1.5f);
             Assert.True(Shown(PopupSingleton<AdExhaustedPopup>.Instance));
             Assert.False(Shown(PopupSingleton<AdRewardPopup>.Instance));
@@ -234,28 +234,33 @@ public class ShopTests : IDisposable
             play.Run(1f);
             var gacha = PopupSingleton<GachaPopup>.Instance;
             Assert.True(gacha.InfoObject.activeSelf); // a first visit starts with the tutorial
-            Click("GachaInfoClose");
-            Click("GachaFree");
+            Click("CloseInfo");
+            Click("OnClickCoinGachaInfo");
+            Assert.True(Shown(PopupSingleton<GachaInfoPopup>.Instance));
+            Click("OnCloseClick");
+            play.Run(0.5f);
+            Assert.False(Shown(PopupSingleton<GachaInfoPopup>.Instance));
+            Click("OnClickFreeButton");
             Until(play, () => gacha.RewradObject.activeSelf);
             var won = Singleton<NetworkManager>.Instance.myGachaRewardList;
             Assert.Single(won);
             int remain = Singleton<NetworkManager>.Instance.freeGachaRemaintime;
             Assert.True(remain > 0);
             play.Run(4f);
-            Click("GachaCapsule");
+            Click("ClickCapculeBall3");
             play.Run(1f);
             Assert.True(gacha.RewardResultObject.activeSelf);
             Assert.True(Singleton<NetworkManager>.Instance.freeGachaRemaintime < remain); // the free timer runs down
-            Click("GachaRewardClose");
+            Click("CloseRewardObject");
             play.Run(1f);
 
             int coins = User.coin;
-            Click("GachaCoin");
+            Click("OnClickCoinButton");
             Until(play, () => User.coin < coins);
             Assert.Equal(3, Singleton<NetworkManager>.Instance.myGachaRewardList.Count);
             play.Run(4f);
             for (int i = 0; i < 3; i++)
-                Click("GachaCapsule" + i);
+                Click("ClickCapculeBall" + i);
             play.Run(1f);
             Assert.True(gacha.RewardResultObject.activeSelf);
             Assert.Equal(play.Server.State.coin, User.coin);
@@ -275,7 +280,7 @@ public class ShopTests : IDisposable
             var gacha = PopupSingleton<GachaPopup>.Instance;
             Assert.False(gacha.FreeButtonObject.activeSelf); // the free draw waits for its timer
             Assert.False(gacha.MainCoinButtonObject.activeSelf);
-            Click("GachaCoinFree");
+            Click("OnClickCoinButton");
             Until(play, () => gacha.RewradObject.activeSelf);
             Assert.Equal(3, Singleton<NetworkManager>.Instance.myGachaRewardList.Count);
             Assert.Equal(6, play.Server.State.gacha_paid);
