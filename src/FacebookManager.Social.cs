@@ -39,6 +39,8 @@ public partial class FacebookManager
 	private static readonly string[] FRIENDS_PERMISSIONS = { "public_profile", "user_friends" };
 
 	public bool isFBLogin = false;
+	// Set by a login from a lobby popup; the reloaded lobby then shows FBLoginSuccessPopup.
+	public bool lobbyLoginPending = false;
 	public string fbAccessToken = string.Empty;
 	//첫 실행 세션에서만 퍼널 이벤트를 보냄
 	public bool isFirstAppEvent = false;
@@ -90,6 +92,7 @@ public partial class FacebookManager
 				Singleton<NetworkManager>.Instance.ShowLoadingAnimation(false);
 				return;
 			}
+			lobbyLoginPending = true;
 			Singleton<NetworkManager>.Instance.SendCheckAuthWithFB(fbAccessToken, false, true);
 			if (callback != null) callback();
 		});

@@ -46,6 +46,13 @@ public class Lobby : Singleton<Lobby>
 	{
 		GameGlobalData.CURRENT_SCENE = GameGlobalData.LOBBY_SCENE;
 		POPUP_DEFINE.POPUP_STATE = 0;
+		// A Facebook login from the lobby reloads it; the success popup then waits in the queue.
+		if (Singleton<FacebookManager>.Instance.lobbyLoginPending)
+		{
+			Singleton<FacebookManager>.Instance.lobbyLoginPending = false;
+			if (Singleton<FacebookManager>.Instance.isFBLogin)
+				POPUP_DEFINE.Add(PopupList.PopupIndex.FBLOGINSUC);
+		}
 	}
 
 	private void Update()

@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using PathologicalGames;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class SocialTests
+{
+    static bool hooked;
+
+    /// <summary>Starts the game and enters the lobby as a guest, as Login does after its account check.</summary>
+    static Play ToLobby()
+    {
+        if (!hooked)
+        {
+            hooked = true;
+            SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Lobby") LobbyParts(); };
+        }
+        Console.SetOut(new System.IO.StreamWriter("/tmp/social-run/test.log") { AutoFlush = true });
+        var play = new Play();
+        play.Run(2f);
+        bool? ok = null;
+        Singleton<NetworkManager>.Instance.proxy.SetGameInitDataAfterSendAuth(r => ok = r);
+        for (int i = 0; i < 50 && ok == null; i++) play.Run(0.2f);
+        Assert.True(ok);
+        SceneManager.LoadScene("Lobby");
+        play.Run(2f);
+        Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+        return play;
+    }
+
+    /// <summary>The lobby's own objects these jobs use, made here until the lobby's builder makes them.</summary>
+    static void LobbyParts()
+    {
+        if (UnityEngine.Object.FindObjectOfType<Lobby>(true) == null)
+        {
+            Lobby lobby = Wire.Make<Lobby>("Lobby");
+            lobby.PopupBlocker.SetActive(false);
+            lobby.LoadingBlocker.SetActive(false);
+            lobby.LoadingTextAni.SetActive(false);
+        }
+        if (!PoolManager.Pools.ContainsKey("NetWorkPool")) PoolManager.Pools.Create("NetWorkPool");
+        Transform parent = new GameObject("LobbyPopups").transform;
+        if (UnityEngine.Object.FindObjectOfType<OptionPopup>(true) == null)
+            LobbySocial.Popup<OptionPopup>("OptionPopup", parent, p => p.GetType().GetField("shareButtonScript", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(p, LobbySocial.ShareButton(p)));
+        if (UnityEngine.Object.FindObjectOfType<FBLoginSuccessPopup>(true) == null)
+            LobbySocial.Popup<FBLoginSuccessPopup>("FBLoginSuccessPopup", parent);
+    }
+
+    [Fact]
+    public void FacebookLoginFromOptions()
+    {
+        using (var play = ToLobby())
+        {
+            PopupSingleton<OptionPopup>.Instance.ShowPopup();
+            play.Run(1f);
+            PopupSingleton<OptionPopup>.Instance.FacebookButton();
+            play.Run(5f);
+            Assert.True(Singleton<FacebookManager>.Instance.isFBLogin);
+            Assert.True(PopupSingleton<FBLoginSuccessPopup>.Instance.Switch.activeSelf);
+            Assert.StartsWith("fb", Singleton<NetworkManager>.Instance.userInfo.fb_uid);
+            PopupSingleton<FBLoginSuccessPopup>.Instance.Close();
+            play.Run(1f);
+            PopupSingleton<OptionPopup>.Instance.ShowPopup();
+            play.Run(1f);
+            PopupSingleton<OptionPopup>.Instance.FacebookButton();
+            play.Run(3f);
+            Assert.False(Singleton<FacebookManager>.Instance.isFBLogin);
+            Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+        }
+    }
+}
