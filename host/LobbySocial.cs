@@ -10,6 +10,95 @@ public static class LobbySocial
     public static void Build()
     {
         Transform root = new GameObject("SocialPopups").transform;
+
+        // Friends: ask for lives, moves, the inbox.
+        GameObject inviteRow = EngineLoop.Prefab(() => Row<InviteListItem>("InviteListItem").gameObject);
+        Popup<AskLifePopup>("AskLifePopup", root, p =>
+        {
+            p.PrefabItemsInviteFriends = inviteRow;
+            p.dynamicScrollRect = Scroll(p.Main.transform);
+            p.contents = p.dynamicScrollRect.content;
+            p.ItemHeightSize = 100f;
+            Wire.OnClick(p.buttonInvite.gameObject, p.OnPressButtonInvite);
+            Wire.OnClick(p.goPermisson, p.OnClickPermissionOK);
+            Button(p, "Close", p.Close);
+        });
+        Popup<SendMovePopup>("SendMovePopup", root, p => Button(p, "Close", p.Close));
+        Popup<AskMovePopup>("AskMovePopup", root, p => Button(p, "Close", p.Close));
+        GameObject messageRow = EngineLoop.Prefab(() => Row<MessageItem>("MessageItem").gameObject);
+        Popup<MessagePopup>("MessagePopup", root, p =>
+        {
+            p.PrefabItemsMessages = messageRow;
+            p.dynamicScrollRect = Scroll(p.Main.transform);
+            p.ItemHeightSize = 100f;
+            Set(p, "shareButtonScript", ShareButton(p));
+            Wire.OnClick(p.GuestLoginObject, p.FBLoginButton);
+            Wire.OnClick(p.goPermission, p.OnPermissionOkClick);
+            Button(p, "Close", p.Close);
+        });
+
+        // Quests.
+        Popup<QuestPopup>("QuestPopup", root, p =>
+        {
+            p.txtQuests = new UnityEngine.UI.Text[3];
+            for (int i = 0; i < p.txtQuests.Length; i++)
+            {
+                int index = i;
+                p.txtQuests[i] = (UnityEngine.UI.Text)Wire.Child(p.Switch.transform, "Quest" + i, typeof(UnityEngine.UI.Text));
+                Wire.OnClick(p.txtQuests[i].gameObject, () => p.OnClickClaim(index));
+            }
+            Button(p, "Close", p.Close);
+        });
+        Popup<QeustMoreRewardPopup>("QeustMoreRewardPopup", root, p =>
+        {
+            Button(p, "ShowAdButton", p.ShowAdButton);
+            Button(p, "Close", p.Close);
+        });
+
+        // Treasure mode.
+        Popup<TreasureOpenPopup>("TreasureOpenPopup", root, p => Button(p, "OKButton", p.OKButton));
+        Popup<TreasureEndPopup>("TreasureEndPopup", root);
+        Popup<TreasureRewardInfoPopup>("TreasureRewardInfoPopup", root, p => Button(p, "StartClose", p.StartClose));
+
+        // Share.
+        Popup<ShareIntroPopup>("ShareIntroPopup", root, p =>
+        {
+            Set(p, "shareButtonScript", ShareButton(p));
+            Button(p, "LoginButton", p.LoginButton);
+            Button(p, "Close", p.Close);
+        });
+        Popup<ShareRewardPopup>("ShareRewardPopup", root, p =>
+        {
+            Button(p, "OnClickClaimButton", p.OnClickClaimButton);
+            Button(p, "Close", p.Close);
+        });
+        Popup<SuccessSharePopup>("SuccessSharePopup", root, p =>
+        {
+            Set(p, "ui", Wire.Make<UIShareSuccessPopup>("ui", p.transform));
+            Set(p, "tween", p.GetComponent<PopupTween>());
+        });
+
+        // Events.
+        Popup<AwsChallengeRewardPopup>("AwsChallengeRewardPopup", root, p => Button(p, "OnClickClaim", p.OnClickClaim));
+        Popup<OptimoveTargetingPopup>("OptimoveTargetingPopup", root, p => Button(p, "OnClickClaim", p.OnClickClaim));
+    }
+
+    /// <summary>A list row asset (an inbox message or a friend to ask) with its widgets.</summary>
+    static T Row<T>(string name) where T : Component
+    {
+        return Wire.Make<T>(name);
+    }
+
+    /// <summary>The recycling scroll list of a popup, with its content.</summary>
+    static Dorteria.UnityEngine.UI.Ext.DynamicScrollRectVertical Scroll(Transform parent)
+    {
+        return Wire.Make<Dorteria.UnityEngine.UI.Ext.DynamicScrollRectVertical>("dynamicScrollRect", parent);
+    }
+
+    /// <summary>Sets a private serialized reference, as the inspector does.</summary>
+    public static void Set(Component c, string field, object value)
+    {
+        c.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, value);
     }
 
     /// <summary>

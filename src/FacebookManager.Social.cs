@@ -185,6 +185,8 @@ public partial class FacebookManager
 		{
 			bool success = string.IsNullOrEmpty(result.Error) && !result.Cancelled;
 			SendAppEvent("FB_APP_REQUEST_M", to.Length, new Dictionary<string, object> { { "TYPE", sendType == null ? "NULL" : sendType.ToString() }, { "RESULT", success ? "SUCCESS" : "FAIL" } });
+			if (success && GameConstant.FB_SENDTYPE_REQUEST_LIFE.Equals(sendType))
+				Singleton<NetworkManager>.Instance.SendAskFriends("ask_life", to);
 			if (callback != null) callback(success);
 		});
 	}

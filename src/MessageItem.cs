@@ -25,6 +25,7 @@ public class MessageItem : MonoBehaviour
 	public void OnClickAccept()
 	{
 		AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
+		Singleton<NetworkManager>.Instance.ClaimMessage(message.mid);
 		Singleton<LifeManager>.Instance.AddLife1();
 		if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
 			PopupSingleton<MessagePopup>.Instance.Callback(this);

@@ -156,7 +156,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 				AddDeviceAndVersionAndCAUID(ref dummy4);
 			}
 
-			root4.AddField("params", dummy3);
+			root4.AddField("params", dummy4);
 		}
 
 		// The batch order sets the ids the reply handler expects: 0 claim, 1 user_info, 2

@@ -257,6 +257,27 @@ public partial class NetworkManager : Singleton<NetworkManager>
         }, "8888_GET_MESSAGE");
     }
 
+    /// <summary>Tells the server whom the player asked through Facebook (ask_life); the friends' answers come to the inbox.</summary>
+    public void SendAskFriends(string cmd, string[] fbUids)
+    {
+        JSONObject param = new JSONObject();
+        param.AddField("fb_uids", string.Join(",", fbUids));
+        new ServerProxy().SendMessage(serverURL, Command(cmd, 0, param).ToString(), retry, connectionTimeout, timeout, (response, c, n) => { }, null, "8888_ASK_FRIENDS");
+    }
+
+    /// <summary>Takes a friend's gift out of the inbox on the server (claim_message) and keeps the user info it answers.</summary>
+    public void ClaimMessage(int mid)
+    {
+        JSONObject param = new JSONObject();
+        param.AddField("mid", mid);
+        new ServerProxy().SendMessage(serverURL, Command("claim_message", 0, param).ToString(), retry, connectionTimeout, timeout, (response, c, n) =>
+        {
+            JSONObject json = new JSONObject(response.DataAsText);
+            JSONObject entry = json.IsArray && json.list.Count > 0 ? json.list[0] : null;
+            if (IsSuccess(entry) && entry["result"] != null) SetUserInfo(entry["result"]);
+        }, null, "8888_CLAIM_MESSAGE");
+    }
+
     /// <summary>Claims a notice's rewards; true when the server accepted it.</summary>
     public IObservable<bool> ReqNotice(int nid)
     {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Facebook.Unity;
 using PathologicalGames;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -43,7 +44,7 @@ public class SocialTests
         if (!PoolManager.Pools.ContainsKey("NetWorkPool")) PoolManager.Pools.Create("NetWorkPool");
         Transform parent = new GameObject("LobbyPopups").transform;
         if (UnityEngine.Object.FindObjectOfType<OptionPopup>(true) == null)
-            LobbySocial.Popup<OptionPopup>("OptionPopup", parent, p => p.GetType().GetField("shareButtonScript", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(p, LobbySocial.ShareButton(p)));
+            LobbySocial.Popup<OptionPopup>("OptionPopup", parent, p => LobbySocial.Set(p, "shareButtonScript", LobbySocial.ShareButton(p)));
         if (UnityEngine.Object.FindObjectOfType<FBLoginSuccessPopup>(true) == null)
             LobbySocial.Popup<FBLoginSuccessPopup>("FBLoginSuccessPopup", parent);
     }
@@ -59,7 +60,7 @@ public class SocialTests
             play.Run(5f);
             Assert.True(Singleton<FacebookManager>.Instance.isFBLogin);
             Assert.True(PopupSingleton<FBLoginSuccessPopup>.Instance.Switch.activeSelf);
-            Assert.StartsWith("fb", Singleton<NetworkManager>.Instance.userInfo.fb_uid);
+            Assert.Equal(AccessToken.CurrentAccessToken.UserId, Singleton<NetworkManager>.Instance.userInfo.fb_uid);
             PopupSingleton<FBLoginSuccessPopup>.Instance.Close();
             play.Run(1f);
             PopupSingleton<OptionPopup>.Instance.ShowPopup();
@@ -68,6 +69,37 @@ public class SocialTests
             play.Run(3f);
             Assert.False(Singleton<FacebookManager>.Instance.isFBLogin);
             Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+        }
+    }
+
+    [Fact]
+    public void FriendsGiveTheLifeAskedInTheInbox()
+    {
+        using (var play = ToLobby())
+        {
+            POPUP_DEFINE.Add((int)POPUP.MESSAGE_SHOP);
+            play.Run(1f);
+            Commands.Click("GuestLoginObject");
+            play.Run(3f);
+            Assert.True(Singleton<FacebookManager>.Instance.isFBLogin);
+            PopupSingleton<FBLoginSuccessPopup>.Instance.Close();
+            play.Run(1f);
+            POPUP_DEFINE.Add(POPUP_DEFINE.ASK_LIFE_POPUP);
+            play.Run(1f);
+            Commands.Click("goPermisson");
+            play.Run(1f);
+            Assert.Equal(3, PopupSingleton<AskLifePopup>.Instance.listObj.Count);
+            Commands.Click("buttonInvite");
+            play.Run(2f);
+            Assert.False(PopupSingleton<AskLifePopup>.Instance.Switch.activeSelf);
+            Singleton<LifeManager>.Instance.life = 1;
+            POPUP_DEFINE.Add((int)POPUP.MESSAGE_SHOP);
+            play.Run(2f);
+            Assert.Equal(3, PopupSingleton<MessagePopup>.Instance.listObj.Count);
+            Commands.Click("btnAccept");
+            play.Run(2f);
+            Assert.Equal(2, PopupSingleton<MessagePopup>.Instance.listObj.Count);
+            Assert.Equal(2, Singleton<LifeManager>.Instance.life);
         }
     }
 }

@@ -120,7 +120,9 @@ namespace GameServerStandIn
         JObject Auth(JObject p)
         {
             string ca = S(p, "ca_uid"), fb = S(p, "fb_uid") ?? S(p, "fbuid") ?? S(p, "fb_id"), token = S(p, "access_token");
-            if (string.IsNullOrEmpty(fb) && !string.IsNullOrEmpty(token)) fb = "fb" + (uint)token.Aggregate(17, (h, c) => h * 31 + c);
+            // The Facebook stand-in's token names its user ("local-user-token-<id>"); other tokens get a made-up id.
+            if (string.IsNullOrEmpty(fb) && !string.IsNullOrEmpty(token))
+                fb = token.StartsWith("local-user-token-") ? token.Substring(17) : "fb" + (uint)token.Aggregate(17, (h, c) => h * 31 + c);
             bool valid = Valid(ca);
             bool isNew = false;
             if (State != null && !string.IsNullOrEmpty(fb) && State.fb_uid == fb) { }
