@@ -21,6 +21,7 @@ public class SocialTests
         Console.SetOut(new System.IO.StreamWriter("/tmp/social-run/test.log") { AutoFlush = true });
         var play = new Play();
         play.Run(2f);
+        Singleton<AdManager>.Instance.InitAdMobMediation(); // as the title screen does
         bool? ok = null;
         Singleton<NetworkManager>.Instance.proxy.SetGameInitDataAfterSendAuth(r => ok = r);
         for (int i = 0; i < 50 && ok == null; i++) play.Run(0.2f);
@@ -100,6 +101,30 @@ public class SocialTests
             play.Run(2f);
             Assert.Equal(2, PopupSingleton<MessagePopup>.Instance.listObj.Count);
             Assert.Equal(2, Singleton<LifeManager>.Instance.life);
+        }
+    }
+
+    [Fact]
+    public void QuestClaimedDoubledWithAnAd()
+    {
+        using (var play = ToLobby())
+        {
+            var nm = Singleton<NetworkManager>.Instance;
+            nm.TestQuestNetwork();
+            play.Run(1f);
+            string qid = nm.questInfoList[0].qid;
+            int coin = nm.userInfo.coin, reward = nm.questInfoList[0].q_reward_1_num;
+            nm.ad_honor_double_available_cnt = 1;
+            POPUP_DEFINE.Add(QuestPopup.QUEST_POPUP);
+            play.Run(1f);
+            Assert.Equal(nm.questInfoList[0].q_goal_num + "/" + nm.questInfoList[0].q_goal_num + "  +" + reward, PopupSingleton<QuestPopup>.Instance.txtQuests[0].text);
+            Commands.Click("Quest0");
+            play.Run(1f);
+            Commands.Click("ShowAdButton");
+            play.Run(3f);
+            Assert.Equal(coin + 2 * reward, nm.userInfo.coin);
+            Assert.DoesNotContain(nm.questInfoList, q => q.qid == qid);
+            Assert.Contains(PopupSingleton<QuestPopup>.Instance.txtQuests, t => t.text.StartsWith("0/"));
         }
     }
 }
