@@ -58,7 +58,22 @@ public static class LobbySocial
         // Treasure mode.
         Popup<TreasureOpenPopup>("TreasureOpenPopup", root, p => Button(p, "OKButton", p.OKButton));
         Popup<TreasureEndPopup>("TreasureEndPopup", root);
-        Popup<TreasureRewardInfoPopup>("TreasureRewardInfoPopup", root, p => Button(p, "StartClose", p.StartClose));
+        Popup<TreasureRewardInfoPopup>("TreasureRewardInfoPopup", root, p =>
+        {
+            // Five reward slots, each with its icon and amount.
+            p.Objx = new GameObject[5];
+            p.ObjImg = new UnityEngine.UI.Image[5];
+            p.ObjText = new UnityEngine.UI.Text[5];
+            for (int i = 0; i < 5; i++)
+            {
+                p.Objx[i] = ((RectTransform)Wire.Child(p.Main.transform, "Reward" + i, typeof(RectTransform))).gameObject;
+                p.ObjImg[i] = (UnityEngine.UI.Image)Wire.Child(p.Objx[i].transform, "Icon", typeof(UnityEngine.UI.Image));
+                p.ObjText[i] = (UnityEngine.UI.Text)Wire.Child(p.Objx[i].transform, "Count", typeof(UnityEngine.UI.Text));
+            }
+            p.ItemImages = new[] { Resources.Load<Sprite>("Images/Treasure/box_5"), Resources.Load<Sprite>("Images/Treasure/box_10") };
+            Button(p, "StartClose", p.StartClose);
+            Button(p, "Close", p.Close);
+        });
 
         // Share.
         Popup<ShareIntroPopup>("ShareIntroPopup", root, p =>

@@ -53,6 +53,8 @@ public class Lobby : Singleton<Lobby>
 			if (Singleton<FacebookManager>.Instance.isFBLogin)
 				POPUP_DEFINE.Add(PopupList.PopupIndex.FBLOGINSUC);
 		}
+		// The treasure box button shows once the server's treasure levels arrive (CheckTbox).
+		Singleton<NetworkManager>.Instance.SendCheckTreasure();
 	}
 
 	private void Update()

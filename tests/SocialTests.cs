@@ -41,11 +41,22 @@ public class SocialTests
             lobby.PopupBlocker.SetActive(false);
             lobby.LoadingBlocker.SetActive(false);
             lobby.LoadingTextAni.SetActive(false);
+            lobby.TreasureBoxButton.SetActive(false);
+            Wire.OnClick(lobby.TreasureBoxButton, lobby.CilckTreasureBoxButton);
         }
         if (!PoolManager.Pools.ContainsKey("NetWorkPool")) PoolManager.Pools.Create("NetWorkPool");
         Transform parent = new GameObject("LobbyPopups").transform;
         if (UnityEngine.Object.FindObjectOfType<OptionPopup>(true) == null)
             LobbySocial.Popup<OptionPopup>("OptionPopup", parent, p => LobbySocial.Set(p, "shareButtonScript", LobbySocial.ShareButton(p)));
+        if (UnityEngine.Object.FindObjectOfType<LoadingPopup>(true) == null)
+            LobbySocial.Popup<LoadingPopup>("LoadingPopup", parent, p =>
+            {
+                p.roading = Enumerable.Range(0, 8).Select(i => new GameObject("roading" + i)).ToArray();
+                p.hardLevelLoadings = Enumerable.Range(0, 3).Select(i => new GameObject("hard" + i)).ToArray();
+            });
+        ImageManager images = Singleton<ImageManager>.Instance;
+        if (images.TreasureRewardIconImage == null || images.TreasureRewardIconImage.Length < 16)
+            images.TreasureRewardIconImage = Enumerable.Range(0, 16).Select(i => Resources.Load<Sprite>("TreasureReward" + i)).ToArray();
         if (UnityEngine.Object.FindObjectOfType<FBLoginSuccessPopup>(true) == null)
             LobbySocial.Popup<FBLoginSuccessPopup>("FBLoginSuccessPopup", parent);
     }
@@ -125,6 +136,30 @@ public class SocialTests
             Assert.Equal(coin + 2 * reward, nm.userInfo.coin);
             Assert.DoesNotContain(nm.questInfoList, q => q.qid == qid);
             Assert.Contains(PopupSingleton<QuestPopup>.Instance.txtQuests, t => t.text.StartsWith("0/"));
+        }
+    }
+
+    [Fact]
+    public void TreasureLevelStartedAndItsResultGiven()
+    {
+        using (var play = ToLobby())
+        {
+            var nm = Singleton<NetworkManager>.Instance;
+            Assert.True(Singleton<Lobby>.Instance.TreasureBoxButton.activeSelf);
+            Commands.Click("TreasureBoxButton");
+            play.Run(1f);
+            Assert.True(PopupSingleton<TreasureRewardInfoPopup>.Instance.Switch.activeSelf);
+            Commands.Click("StartClose");
+            play.Run(3f);
+            Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
+            Assert.Equal(1, GameGlobalData.NowPlayTreasureLevel);
+            Assert.False(string.IsNullOrEmpty(nm.tBoxlevelInfoList[0].block_data));
+            // The level is won: the result goes to the server as the end of a treasure level sends it.
+            nm.GameResulttBox(true, 1000, 1, 5, 0, 0, 0, 0, 0, 0, 0);
+            play.Run(1f);
+            nm.SendCheckTreasure();
+            play.Run(1f);
+            Assert.Equal(2, nm.userInfo.game_level_tbox);
         }
     }
 }
