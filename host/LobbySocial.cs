@@ -148,7 +148,9 @@ public static class LobbySocial
     {
         GameObject go = (GameObject)Wire.Child(Switch(popup), "ShareButton", typeof(GameObject));
         go.AddComponent<UnityEngine.UI.Button>();
-        return go.AddComponent<UIShareButton>();
+        UIShareButton share = go.AddComponent<UIShareButton>();
+        share.shareTexture = Resources.Load<Texture2D>("Images/HWShare/ShareImage1");
+        return share;
     }
 
     static Transform Switch(Component popup)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Facebook.Unity;
 using PathologicalGames;
@@ -9,6 +10,7 @@ using Xunit;
 public class SocialTests
 {
     static bool hooked;
+    static StringWriter log; // what the game and the stand-ins print (analytics, share, notifications)
 
     /// <summary>Starts the game and enters the lobby as a guest, as Login does after its account check.</summary>
     static Play ToLobby()
@@ -18,7 +20,8 @@ public class SocialTests
             hooked = true;
             SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Lobby") LobbyParts(); };
         }
-        Console.SetOut(new System.IO.StreamWriter("/tmp/social-run/test.log") { AutoFlush = true });
+        log = new StringWriter();
+        Console.SetOut(log);
         var play = new Play();
         play.Run(2f);
         Singleton<AdManager>.Instance.InitAdMobMediation(); // as the title screen does
@@ -160,6 +163,29 @@ public class SocialTests
             nm.SendCheckTreasure();
             play.Run(1f);
             Assert.Equal(2, nm.userInfo.game_level_tbox);
+        }
+    }
+
+    [Fact]
+    public void ShareRewarded()
+    {
+        using (var play = ToLobby())
+        {
+            var nm = Singleton<NetworkManager>.Instance;
+            POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_TYPE.SHARE_INTRO_POPUP);
+            play.Run(1f);
+            Commands.Click("ShareButton");
+            play.Run(1f);
+            Assert.Contains("[share] ", log.ToString());
+            Assert.False(PopupSingleton<ShareIntroPopup>.Instance.Switch.activeSelf);
+            int coin = nm.userInfo.coin;
+            POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_TYPE.SHARE_REWARD_POPUP);
+            play.Run(1f);
+            Commands.Click("OnClickClaimButton");
+            play.Run(4f);
+            Assert.Equal(1, nm.receiveHWShareReward);
+            Assert.Equal(coin + GameGlobalData.share_function_coin_reward, nm.userInfo.coin);
+            Assert.False(PopupSingleton<ShareRewardPopup>.Instance.Switch.activeSelf);
         }
     }
 }
