@@ -10,6 +10,8 @@ public static class LobbySocial
     public static void Build()
     {
         Transform root = new GameObject("SocialPopups").transform;
+        // The local notifications: scheduled when the player leaves the app, cancelled on return.
+        Singleton<LocalPushManager>.Instance.enabled = true;
 
         // Friends: ask for lives, moves, the inbox.
         GameObject inviteRow = EngineLoop.Prefab(() => Row<InviteListItem>("InviteListItem").gameObject);

@@ -188,4 +188,22 @@ public class SocialTests
             Assert.False(PopupSingleton<ShareRewardPopup>.Instance.Switch.activeSelf);
         }
     }
+
+    [Fact]
+    public void NotificationsScheduledOnLeavingAndCancelledOnReturn()
+    {
+        using (var play = ToLobby())
+        {
+            GameGlobalData.localpush_life = 1;
+            GameGlobalData.localpush_exit = 1;
+            Singleton<LifeManager>.Instance.life = 2;
+            EngineLoop.SetPaused(true);
+            var ids = UTNotifications.Manager.Instance.ScheduledNotifications.Select(n => n.id).ToList();
+            Assert.Contains(1, ids); // lives full
+            Assert.Contains(2, ids); // 24 hours after leaving
+            EngineLoop.SetPaused(false);
+            play.Run(1f);
+            Assert.Empty(UTNotifications.Manager.Instance.ScheduledNotifications);
+        }
+    }
 }
