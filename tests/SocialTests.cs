@@ -206,4 +206,44 @@ public class SocialTests
             Assert.Empty(UTNotifications.Manager.Instance.ScheduledNotifications);
         }
     }
+
+    [Fact]
+    public void ConsentAndEventsReachTheServer()
+    {
+        using (var play = ToLobby())
+        {
+            var nm = Singleton<NetworkManager>.Instance;
+            bool coppa = false;
+            nm.SendSetCoppa(2001, 7, ok => coppa = ok);
+            nm.SendSetTutorialFlag(GameConstant.FlagType.JOYCE_DAYLY_MISSION_TUTORIAL, 1);
+            PlayerPrefs.DeleteKey(CoppaGDPRChecker.SavePPKey);
+            POPUP_DEFINE.Add((int)POPUP.MESSAGE_SHOP);
+            play.Run(1f);
+            Commands.Click("btnReadMore");
+            play.Run(1f);
+            Assert.True(coppa);
+            Assert.Equal(2001, play.Server.State.coppa_year);
+            Assert.Equal(1, play.Server.State.tutorial_flags[(int)GameConstant.FlagType.JOYCE_DAYLY_MISSION_TUTORIAL]);
+            Assert.Equal((int)Dorteria.GDPR.GDPR_STATUS.ACCEPTED, play.Server.State.gdpr_status);
+            Assert.True(Singleton<Lobby>.Instance.IsAcceptedGDPR());
+        }
+    }
+
+    [Fact]
+    public void GdprUploadRetriedAMinuteAfterAFailure()
+    {
+        using (var play = ToLobby())
+        {
+            var url = typeof(NetworkManager).GetField("serverURL", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var nm = Singleton<NetworkManager>.Instance;
+            string served = (string)url.GetValue(nm);
+            url.SetValue(nm, "http://127.0.0.1:9/"); // the server cannot be reached
+            nm.UploadGDPRStatus(Dorteria.GDPR.GDPR_STATUS.ACCEPTED);
+            play.Run(2f);
+            url.SetValue(nm, served);
+            Assert.NotEqual((int)Dorteria.GDPR.GDPR_STATUS.ACCEPTED, play.Server.State.gdpr_status);
+            play.Run(60f);
+            Assert.Equal((int)Dorteria.GDPR.GDPR_STATUS.ACCEPTED, play.Server.State.gdpr_status);
+        }
+    }
 }
