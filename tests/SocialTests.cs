@@ -246,4 +246,23 @@ public class SocialTests
             Assert.Equal((int)Dorteria.GDPR.GDPR_STATUS.ACCEPTED, play.Server.State.gdpr_status);
         }
     }
+
+    [Fact]
+    public void AnalyticsEventsLoggedAndJandiNeverCalled()
+    {
+        using (var play = ToLobby())
+        {
+            string ca = Singleton<LocalDataManager>.Instance.GetCAUID();
+            Singleton<FacebookManager>.Instance.SendAppEventCoinEarned(100, "Quest");
+            Singleton<AppEventManager>.Instance.LogAdTrackerEvent("ca_ad_rv_initiated", null, true, true);
+            PerformanceChecker.SendAppEvent("03. Lobby Loaded");
+            Singleton<NetworkManager>.Instance.SendAppEventToJandi("AppLink", "token-1");
+            play.Run(1f);
+            string text = log.ToString();
+            Assert.Matches("\\[analytics\\] COIN_EARNED_M .*\"PLAYER_UID\":\"" + ca + "\"", text);
+            Assert.Contains("[appsflyer] ", text);
+            Assert.Contains("[analytics] PERFORMANCE_CHECK_M {\"STEP\":\"03. Lobby Loaded\"", text);
+            Assert.Contains("[jandi] {\"body\":\"AppLink\"", text);
+        }
+    }
 }

@@ -85,6 +85,13 @@ namespace BestHTTP
                     response = new HTTPResponse(status, status == 200 ? "OK" : "Bad Request", body, h);
                     State = HTTPRequestStates.Finished;
                 }
+                else if (string.Equals(Uri.Host, "wh.jandi.com", StringComparison.OrdinalIgnoreCase))
+                {
+                    // The team chat's webhook is never called: the message is logged and answered here.
+                    ServiceLog.Write("jandi", RawData == null ? "" : System.Text.Encoding.UTF8.GetString(RawData));
+                    response = new HTTPResponse(200, "OK", new byte[0], new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase));
+                    State = HTTPRequestStates.Finished;
+                }
                 else
                 using (var linked = CancellationTokenSource.CreateLinkedTokenSource(timeout.Token, abort.Token))
                 using (var message = BuildMessage())
