@@ -265,4 +265,50 @@ public class SocialTests
             Assert.Contains("[jandi] {\"body\":\"AppLink\"", text);
         }
     }
+
+    [Fact]
+    public void WorldRankingsAndTheLeague()
+    {
+        using (var play = ToLobby())
+        {
+            var nm = Singleton<NetworkManager>.Instance;
+            var ranks = new System.Collections.Generic.List<string>();
+            int myRank = 0;
+            nm.GetWorldRankByLevel((top, champ, my) => { ranks.Add(top); myRank = my; }, () => ranks.Add("failed"));
+            nm.GetWorldRankByGoldTrophy((top, champ, my) => ranks.Add(top), () => ranks.Add("failed"));
+            nm.GetWorldRankByCrystalTrophy((top, champ, my) => ranks.Add(top), () => ranks.Add("failed"));
+            play.Run(1f);
+            Assert.Equal(3, ranks.Count);
+            Assert.All(ranks, r => Assert.Contains("Alex Kim", r));
+            Assert.Equal(4, myRank); // below the three friends at level 1
+            nm.includeLeague = true;
+            nm.userInfo.game_level = 20;
+            nm.CheckLeagueJoinableLogin();
+            Assert.True(nm.showLeagueIcon);
+            Assert.True(nm.leagueEndTime > GameUtils.ConvertToTimestamp(DateTime.UtcNow));
+        }
+    }
+
+    [Fact]
+    public void FriendPictureFetchedOnceThenReadFromTheDataFolder()
+    {
+        using (var play = ToLobby())
+        {
+            Singleton<FacebookManager>.Instance.CallFBLogin();
+            play.Run(3f);
+            string uid = "100000000000011", file = Path.Combine(Application.persistentDataPath, uid);
+            FriendsPicture picture = Wire.Make<FriendsPicture>("FriendsPicture");
+            picture.leagueObj = Enumerable.Range(0, 4).Select(i => new GameObject("league" + i)).ToArray();
+            picture.uidString = uid;
+            picture.SetUserImage();
+            play.Run(1f);
+            Assert.True(new FileInfo(file).Length > 100);
+            Assert.NotNull(picture.userPic.texture);
+            Singleton<NetworkManager>.Instance.userPictureDictionary.Clear();
+            Texture2D loaded = null;
+            Singleton<NetworkManager>.Instance.GetImage(uid, tex => loaded = tex);
+            play.Run(1f);
+            Assert.Equal(50, loaded.width);
+        }
+    }
 }
