@@ -7,19 +7,26 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class SocialTests
+public class SocialTests : IDisposable
 {
-    static bool hooked;
     static StringWriter log; // what the game and the stand-ins print (analytics, share, notifications)
+    static readonly TextWriter stdout = Console.Out;
+    static readonly Action<Scene, LoadSceneMode> parts = (scene, mode) => { if (scene.name == "Lobby") LobbyParts(); };
+
+    /// <summary>Leaves the statics as a fresh start has them, for the tests that follow.</summary>
+    public void Dispose()
+    {
+        SceneManager.sceneLoaded -= parts;
+        Console.SetOut(stdout);
+        GameGlobalData.CURRENT_SCENE = 0;
+        POPUP_DEFINE.Clear();
+        POPUP_DEFINE.POPUP_STATE = 0;
+    }
 
     /// <summary>Starts the game and enters the lobby as a guest, as Login does after its account check.</summary>
     static Play ToLobby()
     {
-        if (!hooked)
-        {
-            hooked = true;
-            SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Lobby") LobbyParts(); };
-        }
+        SceneManager.sceneLoaded += parts;
         log = new StringWriter();
         Console.SetOut(log);
         var play = new Play();
