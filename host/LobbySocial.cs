@@ -97,7 +97,6 @@ public static class LobbySocial
 
         // Events.
         Popup<AwsChallengeRewardPopup>("AwsChallengeRewardPopup", root, p => Button(p, "OnClickClaim", p.OnClickClaim));
-        Popup<OptimoveTargetingPopup>("OptimoveTargetingPopup", root, p => Button(p, "OnClickClaim", p.OnClickClaim));
     }
 
     /// <summary>A list row asset (an inbox message or a friend to ask) with its widgets.</summary>

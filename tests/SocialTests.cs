@@ -211,6 +211,9 @@ public class SocialTests : IDisposable
             EngineLoop.SetPaused(false);
             play.Run(1f);
             Assert.Empty(UTNotifications.Manager.Instance.ScheduledNotifications);
+            Singleton<NetworkManager>.Instance.GetIOSPush();
+            play.Run(1f);
+            Assert.Contains("[server] get_push_setting", log.ToString());
         }
     }
 
@@ -233,6 +236,7 @@ public class SocialTests : IDisposable
             Assert.Equal(1, play.Server.State.tutorial_flags[(int)GameConstant.FlagType.JOYCE_DAYLY_MISSION_TUTORIAL]);
             Assert.Equal((int)Dorteria.GDPR.GDPR_STATUS.ACCEPTED, play.Server.State.gdpr_status);
             Assert.True(Singleton<Lobby>.Instance.IsAcceptedGDPR());
+            Assert.Equal("US", Singleton<LocalDataManager>.Instance.GetCountryCode()); // asked on start
         }
     }
 

@@ -93,7 +93,11 @@ namespace GameServerStandIn
                 {
                     string body;
                     using (var r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
-                    answer = HandleText(Commands(body, ctx.Request.ContentType, ctx.Request.QueryString["commands"]));
+                    string commands = Commands(body, ctx.Request.ContentType, ctx.Request.QueryString["commands"]);
+                    // A plain GET is the game's country lookup (NetworkManager.URL_IP_API), answered as ip-api does.
+                    answer = commands.Trim().Length == 0 && ctx.Request.HttpMethod == "GET"
+                        ? new JObject { ["status"] = "success", ["countryCode"] = "US" }.ToString(Formatting.None)
+                        : HandleText(commands);
                 }
                 catch (Exception e)
                 {
