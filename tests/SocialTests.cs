@@ -322,4 +322,35 @@ public class SocialTests : IDisposable
             Assert.Equal(50, loaded.width);
         }
     }
+
+    [Fact]
+    public void QuestsOnlyFinishedClaimedCancelledAndExtraAfterThree()
+    {
+        using (var play = ToLobby())
+        {
+            var nm = Singleton<NetworkManager>.Instance;
+            nm.ad_honor_double_available_cnt = 0;
+            nm.TestQuestNetwork();
+            POPUP_DEFINE.Add(QuestPopup.QUEST_POPUP);
+            play.Run(1f);
+            for (int i = 0; i < 3; i++)
+            {
+                Commands.Click("Quest" + i);
+                play.Run(1f);
+            }
+            Assert.Equal(3, nm.questExtraInfo.extraGoalProcess);
+            Commands.Click("Quest0"); // a new quest, not finished: nothing is sent
+            play.Run(1f);
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(log.ToString(), "\\[server\\] quest_claim").Count);
+            int coin = nm.userInfo.coin;
+            nm.ExtraClaimQuestForNetwork(null);
+            play.Run(1f);
+            Assert.Equal(coin + 100, nm.userInfo.coin);
+            Assert.Equal(0, nm.questExtraInfo.extraGoalProcess);
+            string qid = nm.questInfoList[0].qid;
+            nm.CancelQuestForNetwork(qid, PopupSingleton<QuestPopup>.Instance.InitPopup);
+            play.Run(1f);
+            Assert.NotEqual(qid, nm.questInfoList[0].qid);
+        }
+    }
 }
