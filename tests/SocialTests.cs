@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Facebook.Unity;
+using UniRx;
 using PathologicalGames;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -351,6 +352,24 @@ public class SocialTests : IDisposable
             nm.CancelQuestForNetwork(qid, PopupSingleton<QuestPopup>.Instance.InitPopup);
             play.Run(1f);
             Assert.NotEqual(qid, nm.questInfoList[0].qid);
+        }
+    }
+
+    [Fact]
+    public void AmazonRewardRefusedHidesThatReward()
+    {
+        using (var play = ToLobby())
+        {
+            var nm = Singleton<NetworkManager>.Instance;
+            bool? info = null, reward = null;
+            nm.ReqAmazonChallengeInfo().Subscribe(ok => info = ok);
+            GameGlobalData.awsChallengeReamin.level30_remain.Value = 5;
+            nm.ReqAmazonRewardInfo(AWSChallenge.MOMENT_TYPE.level30).Subscribe(ok => reward = ok);
+            play.Run(1f);
+            Assert.True(info);
+            Assert.False(reward);
+            Assert.Equal(0, GameGlobalData.awsChallengeReamin.level30_remain.Value);
+            Assert.Null(PopupSingleton<AwsChallengeRewardPopup>.Instance.Info);
         }
     }
 }
