@@ -46,6 +46,15 @@ public class Lobby : Singleton<Lobby>
 	{
 		GameGlobalData.CURRENT_SCENE = GameGlobalData.LOBBY_SCENE;
 		POPUP_DEFINE.POPUP_STATE = 0;
+		// A Facebook login from the lobby reloads it; the success popup then waits in the queue.
+		if (Singleton<FacebookManager>.Instance.lobbyLoginPending)
+		{
+			Singleton<FacebookManager>.Instance.lobbyLoginPending = false;
+			if (Singleton<FacebookManager>.Instance.isFBLogin)
+				POPUP_DEFINE.Add(PopupList.PopupIndex.FBLOGINSUC);
+		}
+		// The treasure box button shows once the server's treasure levels arrive (CheckTbox).
+		Singleton<NetworkManager>.Instance.SendCheckTreasure();
 	}
 
 	private void Start()
