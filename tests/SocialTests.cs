@@ -250,6 +250,7 @@ public class SocialTests : IDisposable
             var nm = Singleton<NetworkManager>.Instance;
             string served = (string)url.GetValue(nm);
             url.SetValue(nm, "http://127.0.0.1:9/"); // the server cannot be reached
+            play.Server.State.gdpr_status = 0;
             nm.UploadGDPRStatus(Dorteria.GDPR.GDPR_STATUS.ACCEPTED);
             play.Run(2f);
             url.SetValue(nm, served);
