@@ -1,9 +1,243 @@
-/// <summary>The "Lobby" scene.</summary>
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Dorteria.UnityEngine.UI.Ext;
+using PathologicalGames;
+using ToyParty.UI;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+/// <summary>The "Lobby" scene: the world map (stage pool, StageManager, MiniMap), the top bar and the lobby's popups.</summary>
 public static class LobbyScene
 {
+    public static Transform Canvas;
+
     public static void Build()
     {
+        Canvas = new GameObject("Canvas").AddComponent<Canvas>().transform;
+        if (!PoolManager.Pools.ContainsKey("NetWorkPool"))
+        {
+            PoolManager.Pools.Create("NetWorkPool");
+        }
+        StagePools();
+        Lobby lobby = Wire.Make<Lobby>("Lobby", Canvas);
+        lobby.PopupBlocker.SetActive(false);
+        lobby.LoadingBlocker.SetActive(false);
+        lobby.LoadingTextAni.SetActive(false);
+        lobby.CheatGameObj.SetActive(false);
+        lobby.TreasureMapObject.SetActive(false);
+        lobby.TreasureBoxButton.SetActive(false);
+        lobby.GachaTutorialObject.SetActive(false);
+
+        MiniMap miniMap = Wire.Make<MiniMap>("MiniMap", Canvas, false);
+        miniMap.dynamicScrollRect = Scroll<DynamicScrollRectVertical>("MiniMapScroll", miniMap.transform);
+        miniMap.@switch.SetActive(false);
+        miniMap.blocker.SetActive(false);
+        miniMap.gameObject.SetActive(true);
+        Wire.OnClick(Button("ShowMap", Canvas), () => miniMap.ShowMap());
+        Wire.OnClick(Button("OnCloseButtonClick", miniMap.@switch.transform), miniMap.OnCloseButtonClick);
+        Wire.OnClick(miniMap.goHomeButton, miniMap.OnHomeButtonClick);
+        Wire.OnClick(miniMap.blocker, miniMap.OnBlockerClick);
+
+        StageManager stageManager = Wire.Make<StageManager>("StageManager", Canvas, false);
+        stageManager.stageScroll = Scroll<DynamicScrollRect>("StageScroll", stageManager.transform);
+        stageManager.stageRectOcclusion = stageManager.stageScroll.gameObject.AddComponent<StageRectOcclusion>();
+        for (int i = 0; i < 10; i++)
+        {
+            stageManager.levelballSpriteList.Add(Resources.Load<Sprite>("LevelBall/levelball_" + i));
+        }
+        stageManager.gameObject.SetActive(true);
+
+        LevelInfo();
+        Popup<LoadingPopup>("LoadingPopup");
+        OptionPopup option = Wire.Make<OptionPopup>("OptionPopup", Canvas, false);
+        typeof(OptionPopup).GetField("shareButtonScript", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(option, Wire.Make<UIShareButton>("shareButton", option.transform));
+        option.TestButton.SetActive(false);
+        Finish(option, "Close", "SoundOffButton", "SoundOnButton", "EffectOffButton", "EffectOnButton",
+            "HintOffButton", "HintOnButton", "FacebookButton", "HelpMessageButton", "FAQMessageButton", "CreditButton", "OnLanguageButtonClick", "ClickTestTouch");
+        Wire.OnClick(Button("OptionButton", Canvas), () => POPUP_DEFINE.Add(11));
+        Popup<QuitPopup>("QuitPopup", "Close", "OKBUTTON");
+        Popup<LifeFullPopup>("LifeFullPopup", "Close");
+        Popup<FreeLifePopup>("FreeLifePopup", "Close");
+        Popup<NoticePopup>("NoticePopup", "Close");
+        Popup<ReviewPopup>("ReviewPopup", "OnRateItClick", "OnCloseClick");
+        Popup<ReviewSorryPopup>("ReviewSorryPopup", "OnLaterClick", "OnSureClick", "OnCloseClick");
+        Popup<MothersDayWelcomePopup>("MothersDayWelcomePopup", "Close");
+        Popup<TrophyContestPopup>("TrophyContestPopup");
+        Popup<FBLoginSuccessPopup>("FBLoginSuccessPopup", "Close");
+
         LobbyShops.Build();
         LobbySocial.Build();
+    }
+
+    /// <summary>
+    /// A popup prefab: T with its fields filled, its content under Switch (hidden), a PopupTween and one
+    /// Button per named method (the inspector's onClick), named after the method.
+    /// </summary>
+    public static T Popup<T>(string name, params string[] buttons) where T : Component
+    {
+        return Finish(Wire.Make<T>(name, Canvas, false), buttons);
+    }
+
+    static T Finish<T>(T popup, params string[] buttons) where T : Component
+    {
+        if (popup.GetComponent<PopupTween>() == null)
+        {
+            popup.gameObject.AddComponent<PopupTween>();
+        }
+        Widgets(popup);
+        FieldInfo field = typeof(T).GetField("Switch") ?? typeof(T).GetField("@switch");
+        GameObject sw = field != null ? field.GetValue(popup) as GameObject : null;
+        if (sw != null)
+        {
+            List<Transform> children = new List<Transform>();
+            for (int i = 0; i < popup.transform.childCount; i++)
+            {
+                children.Add(popup.transform.GetChild(i));
+            }
+            foreach (Transform child in children)
+            {
+                if (child != sw.transform)
+                {
+                    child.SetParent(sw.transform, false);
+                }
+            }
+            sw.SetActive(false);
+        }
+        Transform parent = sw != null ? sw.transform : popup.transform;
+        foreach (string method in buttons)
+        {
+            MethodInfo m = typeof(T).GetMethod(method, Type.EmptyTypes);
+            Wire.OnClick(Button(method, parent), () => m.Invoke(popup, null));
+        }
+        popup.gameObject.SetActive(true);
+        return popup;
+    }
+
+    /// <summary>The popup's own PopupTween and its UI widget parts (UINoticePopup, ...) where unset.</summary>
+    static void Widgets(Component c)
+    {
+        for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)
+                    || (f.GetValue(c) as UnityEngine.Object) != null)
+                {
+                    continue;
+                }
+                if (f.FieldType == typeof(PopupTween))
+                {
+                    f.SetValue(c, c.GetComponent<PopupTween>());
+                }
+                else if (f.FieldType.Name.StartsWith("UI") && !f.FieldType.IsAbstract)
+                {
+                    f.SetValue(c, typeof(Wire).GetMethod("Make").MakeGenericMethod(f.FieldType).Invoke(null, new object[] { f.Name, c.transform, true }));
+                }
+            }
+        }
+    }
+
+    public static GameObject Button(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<Button>();
+        return go;
+    }
+
+    static T Scroll<T>(string name, Transform parent) where T : ScrollRect
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<RectTransform>();
+        T scroll = go.AddComponent<T>();
+        scroll.content = (RectTransform)Wire.Child(go.transform, "Content", typeof(RectTransform));
+        return scroll;
+    }
+
+    static void LevelInfo()
+    {
+        LevelInfoPopup popup = Wire.Make<LevelInfoPopup>("LevelInfoPopup", Canvas, false);
+        UILevelInfo ui = Wire.Make<UILevelInfo>("uiLevelInfo", popup.transform, false);
+        for (int i = 0; i < 4; i++)
+        {
+            ui.listGoals.Add(Wire.Make<UILevelInfoGoal>("goal" + i, ui.transform));
+        }
+        ui.uiBoosterMove3 = Booster(ui.transform, "Move3");
+        ui.uiBoosterUFO = Booster(ui.transform, "UFO");
+        ui.uiBoosterTurtle = Booster(ui.transform, "Turtle");
+        ui.uiAD = Wire.Make<UILevelInfoAD>("uiAD", ui.transform);
+        ui.uiAD.gameObject.SetActive(false);
+        ui.goTutorial.SetActive(false);
+        ui.gameObject.SetActive(true);
+        popup.uiLevelInfo = ui;
+        popup.friendRankView = Wire.Make<ScrollFriendRankView>("friendRankView", popup.transform, false);
+        Finish(popup);
+    }
+
+    static UILevelInfoBooster Booster(Transform parent, string name)
+    {
+        GameObject go = new GameObject("uiBooster" + name);
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        Button button = Button("ItemButton" + name, go.transform).GetComponent<Button>();
+        UILevelInfoBooster booster = go.AddComponent<UILevelInfoBooster>();
+        booster.ItemButton = button;
+        Wire.Fill(booster);
+        go.SetActive(true);
+        return booster;
+    }
+
+    /// <summary>The map's pools: stage pages, level balls, pictures, mini-map slots and effects.</summary>
+    static void StagePools()
+    {
+        SpawnPool stage = PoolManager.Pools.Create("PoolManager_Stage");
+        stage.CreatePrefabPool(new PrefabPool(StagePrefab()));
+        stage.CreatePrefabPool(new PrefabPool(Prefab<LevelBall>("Levelball", go => go.AddComponent<Animator>())));
+        stage.CreatePrefabPool(new PrefabPool(Prefab<UserPicture>("FX_PictureB")));
+        stage.CreatePrefabPool(new PrefabPool(Prefab<FriendsPicture>("FriendPicture")));
+        stage.CreatePrefabPool(new PrefabPool(Prefab<MiniMapSlot>("MiniMapSlot")));
+        foreach (string fx in new[] { "FX_LevelBallIdle", "FX_ComingSoon", "Text_Comingsoon", "FX_LevelBallOpen",
+            "FX_LevelBallClearBR", "FX_LevelBallClearSV", "FX_LevelBallClearGD", "FX_LevelBallClearCS" })
+        {
+            stage.CreatePrefabPool(new PrefabPool(Prefab<RectTransform>(fx, go => go.AddComponent<Animator>())));
+        }
+        PoolManager.Pools.Create("PoolManager_LandMark");
+    }
+
+    static Transform Prefab<T>(string name, Action<GameObject> more = null) where T : Component
+    {
+        return EngineLoop.Prefab(() =>
+        {
+            GameObject go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            more?.Invoke(go);
+            T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+            Wire.Fill(component);
+            return go;
+        }).transform;
+    }
+
+    static Transform StagePrefab()
+    {
+        return EngineLoop.Prefab(() =>
+        {
+            GameObject go = new GameObject("Stage");
+            go.AddComponent<RectTransform>();
+            go.AddComponent<LayoutElement>().minHeight = 2048;
+            Stage stage = go.AddComponent<Stage>();
+            List<RectTransform> positions = new List<RectTransform>();
+            for (int i = 0; i < 15; i++)
+            {
+                positions.Add((RectTransform)Wire.Child(go.transform, "LevelBallPosition" + i, typeof(RectTransform)));
+            }
+            typeof(Stage).GetField("listLevelBallPosition", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(stage, positions);
+            Wire.Fill(stage);
+            stage.TutorialArrowObject.SetActive(false);
+            return go;
+        }).transform;
     }
 }
