@@ -50,7 +50,10 @@ public static class LobbyScene
         stageManager.gameObject.SetActive(true);
 
         LevelInfo();
-        Popup<LoadingPopup>("LoadingPopup");
+        LoadingPopup loading = Wire.Make<LoadingPopup>("LoadingPopup", Canvas, false);
+        loading.roading = Children(loading.transform, "roading", 8);
+        loading.hardLevelLoadings = Children(loading.transform, "hardLevelLoading", 3);
+        Finish(loading);
         OptionPopup option = Wire.Make<OptionPopup>("OptionPopup", Canvas, false);
         typeof(OptionPopup).GetField("shareButtonScript", BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(option, Wire.Make<UIShareButton>("shareButton", option.transform));
@@ -140,6 +143,18 @@ public static class LobbyScene
         }
     }
 
+    /// <summary>count hidden children name0..: the inspector's object arrays (loading tips ...).</summary>
+    public static GameObject[] Children(Transform parent, string name, int count)
+    {
+        GameObject[] children = new GameObject[count];
+        for (int i = 0; i < count; i++)
+        {
+            children[i] = (GameObject)Wire.Child(parent, name + i, typeof(GameObject));
+            children[i].SetActive(false);
+        }
+        return children;
+    }
+
     public static GameObject Button(string name, Transform parent)
     {
         GameObject go = new GameObject(name);
@@ -164,7 +179,9 @@ public static class LobbyScene
         UILevelInfo ui = Wire.Make<UILevelInfo>("uiLevelInfo", popup.transform, false);
         for (int i = 0; i < 4; i++)
         {
-            ui.listGoals.Add(Wire.Make<UILevelInfoGoal>("goal" + i, ui.transform));
+            UILevelInfoGoal goal = Wire.Make<UILevelInfoGoal>("goal" + i, ui.transform);
+            goal.blockAtlas = new UnityEngine.U2D.SpriteAtlas("BlockAtlas");
+            ui.listGoals.Add(goal);
         }
         ui.uiBoosterMove3 = Booster(ui.transform, "Move3");
         ui.uiBoosterUFO = Booster(ui.transform, "UFO");
@@ -196,7 +213,14 @@ public static class LobbyScene
     {
         SpawnPool stage = PoolManager.Pools.Create("PoolManager_Stage");
         stage.CreatePrefabPool(new PrefabPool(StagePrefab()));
-        stage.CreatePrefabPool(new PrefabPool(Prefab<LevelBall>("Levelball", go => go.AddComponent<Animator>())));
+        stage.CreatePrefabPool(new PrefabPool(Prefab<LevelBall>("Levelball", go =>
+        {
+            LevelBall ball = go.AddComponent<LevelBall>();
+            ball.rectTransform = go.GetComponent<RectTransform>();
+            ball.btnLevelBall = go.AddComponent<Button>();
+            ball.outline = ((RectTransform)Wire.Child(go.transform, "outline", typeof(RectTransform))).gameObject.AddComponent<BetterOutline>();
+            ball.txt = (Text)Wire.Child(ball.outline.transform, "txt", typeof(Text));
+        })));
         stage.CreatePrefabPool(new PrefabPool(Prefab<UserPicture>("FX_PictureB")));
         stage.CreatePrefabPool(new PrefabPool(Prefab<FriendsPicture>("FriendPicture")));
         stage.CreatePrefabPool(new PrefabPool(Prefab<MiniMapSlot>("MiniMapSlot")));
