@@ -1,7 +1,8 @@
-/// <summary>The "Loading" scene.</summary>
+/// <summary>The "Loading" scene: LoadingSceneManager, which goes on to the lobby or the level.</summary>
 public static class LoadingScene
 {
     public static void Build()
     {
+        Wire.Make<LoadingSceneManager>("LoadingSceneManager");
     }
 }

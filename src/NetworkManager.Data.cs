@@ -262,7 +262,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
     {
         JSONObject param = new JSONObject();
         param.AddField("nid", nid);
-        return RequestSuccess(Command("set_notice", 0, param));
+        return RequestSuccess(Command("set_notice", 0, param), true);
     }
 
     /// <summary>Claims the welcome-back reward (the popup adds the coins itself).</summary>
@@ -271,13 +271,15 @@ public partial class NetworkManager : Singleton<NetworkManager>
         return RequestSuccess(Command("set_welcomeback_reward", 0));
     }
 
-    IObservable<bool> RequestSuccess(JSONObject command)
+    // withUserInfo: the reply's result is the player's user_info after the rewards (set_notice).
+    IObservable<bool> RequestSuccess(JSONObject command, bool withUserInfo = false)
     {
         return Observable.Create<bool>(observer =>
         {
             Request(command).Subscribe(json =>
             {
                 bool success = json != null && json.IsArray && json.list.Count > 0 && IsSuccess(json.list[0]);
+                if (success && withUserInfo && json.list[0]["result"] != null) SetUserInfo(json.list[0]["result"]);
                 ShowLoadingAnimation(false);
                 observer.OnNext(success);
                 observer.OnCompleted();

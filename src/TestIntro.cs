@@ -31,7 +31,8 @@ public class TestIntro : MonoBehaviour {
 	}
 
 	public void LoadGameData(int level) {
-		string url = "http://game-api.example/homestory/api.php";
+		// GAME_SERVER_URL points the test at another server, as NetworkManager does.
+		string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://game-api.example/homestory/api.php";
 		var req = new HTTPRequest(new Uri(url), HTTPMethods.Post, OnLoadComplete);
 
 		var root_obj = new JSONObject();

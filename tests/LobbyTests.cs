@@ -78,6 +78,108 @@ public class LobbyTests
         }
     }
 
+    [Fact]
+    public void NoLifeOpensFreeLifePopup()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            for (int i = 0; i < LifeManager.MAX_LIFE; i++) Singleton<LifeManager>.Instance.RemoveOneLife();
+            UiCommands.Run(new[] { "ball", "2" });
+            play.Run(1f);
+            Click("btnPlay");
+            play.Run(3f);
+            Assert.True(Open<FreeLifePopup>());
+            Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+        }
+    }
+
+    [Fact]
+    public void LivesComeBackOverTimeAndShowInTopBar()
+    {
+        using (var play = EnterLobby(5))
+        {
+            var lives = Singleton<LifeManager>.Instance;
+            lives.RemoveOneLife();
+            lives.RemoveOneLife();
+            play.Run(1f);
+            Assert.Equal("3", Singleton<Lobby>.Instance.txtLife.text);
+            play.Run(LifeManager.LIFE_CHARGE_TIME);
+            Assert.Equal(4, lives.life);
+            play.Run(LifeManager.LIFE_CHARGE_TIME);
+            Assert.Equal(5, lives.life);
+            Assert.Equal("5", Singleton<Lobby>.Instance.txtLife.text);
+            Assert.Equal(NetworkManager.Instance.userInfo.coin.ToString(), Singleton<Lobby>.Instance.txtCoin.text);
+        }
+    }
+
+    [Fact]
+    public void OptionTogglesAreKeptAndBackKeyClosesThenAsksToQuit()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            Assert.True(Click("OptionButton"));
+            play.Run(1f);
+            Assert.True(Open<OptionPopup>());
+            Assert.True(Click("SoundOnButton"));
+            Assert.True(Click("HintOnButton"));
+            play.Run(0.5f);
+            // Stored inverted (1 = off), as Login reads them at the next start.
+            Assert.Equal(1, Singleton<LocalDataManager>.Instance.GetBgmData());
+            Assert.Equal(1, Singleton<LocalDataManager>.Instance.GetHintData());
+            Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
+            Assert.False(Open<OptionPopup>());
+            Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
+            Assert.True(Open<QuitPopup>());
+        }
+    }
+
+    [Fact]
+    public void EntryQueueShowsNoticeAndOkClaimsItsReward()
+    {
+        using (var play = EnterLobby(5))
+        {
+            // The notice queued at entry is on screen through the dispatcher; OK claims it (set_notice).
+            Assert.True(Open<NoticePopup>());
+            int coins = NetworkManager.Instance.userInfo.coin;
+            Assert.True(Click("BtnOK"));
+            play.Run(2f);
+            Assert.False(Open<NoticePopup>());
+            Assert.Empty(GameGlobalData.noticeInfo.listNoticeInfos);
+            Assert.Equal(coins + 100, NetworkManager.Instance.userInfo.coin);
+        }
+    }
+
+    [Fact]
+    public void LoadingSceneGoesToLobbyAndTestIntroLoadsLevelFromServer()
+    {
+        using (var play = EnterLobby(5))
+        {
+            SceneManager.LoadScene("Login");
+            play.Run(0.5f);
+            CustomSceneManager.ChangeScene("Lobby", "Loading");
+            play.Run(0.5f);
+            Assert.Equal("Loading", SceneManager.GetActiveScene().name);
+            play.Run(1.5f);
+            Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+
+            var input = Wire.Make<InputField>("input");
+            var intro = new GameObject("TestIntro");
+            intro.SetActive(false);
+            var ti = intro.AddComponent<TestIntro>();
+            typeof(TestIntro).GetField("_inputLevel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ti, input);
+            intro.SetActive(true);
+            play.Run(0.1f);
+            input.onEndEdit.Invoke("4");
+            play.Run(2f);
+            Assert.Equal(4, Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData.gid);
+            Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
+        }
+    }
+
     /// <summary>Claims the notice queued at entry and closes other popups with the back key.</summary>
     static void CloseAll(Play play)
     {
