@@ -16,6 +16,7 @@ public static class LobbyScene
     public static void Build()
     {
         Canvas = new GameObject("Canvas").AddComponent<Canvas>().transform;
+        // NetworkManager's loading pool, when scene 0 made none.
         if (!PoolManager.Pools.ContainsKey("NetWorkPool"))
         {
             PoolManager.Pools.Create("NetWorkPool");

@@ -363,7 +363,7 @@ namespace GameServerStandIn
             if (c == null) return Fail("unknown cid " + I(p, "cid"));
             State.coin += (int)c["coin"];
             State.pay_count++;
-            State.pay_price += ((int)c["price"] + 99) / 100;
+            State.pay_price += ((int)c["price"] + 99) / 100; // price in hundredths
             return Ok(new { coin = State.coin.ToString(), add_coin = (int)c["coin"] });
         }
 
