@@ -33,6 +33,11 @@ public static class LobbyScene
 
         MiniMap miniMap = Wire.Make<MiniMap>("MiniMap", Canvas, false);
         miniMap.dynamicScrollRect = Scroll<DynamicScrollRectVertical>("MiniMapScroll", miniMap.transform);
+        miniMap.curveShow = new AnimationCurve(new Keyframe(0f, 400f), new Keyframe(0.3f, 0f));
+        miniMap.curveHide = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 400f));
+        miniMap.height = 200f;
+        miniMap.scrollToTime = 0.5f;
+        miniMap.scrollToSpeed = 2000f;
         miniMap.@switch.SetActive(false);
         miniMap.blocker.SetActive(false);
         miniMap.gameObject.SetActive(true);
@@ -92,7 +97,8 @@ public static class LobbyScene
             popup.gameObject.AddComponent<PopupTween>();
         }
         Widgets(popup);
-        FieldInfo field = typeof(T).GetField("Switch") ?? typeof(T).GetField("@switch");
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        FieldInfo field = typeof(T).GetField("Switch", all) ?? typeof(T).GetField("switch", all);
         GameObject sw = field != null ? field.GetValue(popup) as GameObject : null;
         if (sw != null)
         {

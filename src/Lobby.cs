@@ -48,6 +48,15 @@ public class Lobby : Singleton<Lobby>
 		POPUP_DEFINE.POPUP_STATE = 0;
 	}
 
+	/// <summary>The mini map fills its stage slots once the map (StageManager.Start) is laid out.</summary>
+	private IEnumerator Start()
+	{
+		yield return null;
+		MiniMap miniMap = FindObjectOfType<MiniMap>(true);
+		if (miniMap != null && Singleton<NetworkManager>.Instance.userInfo != null)
+			miniMap.Initialize();
+	}
+
 	private void Update()
 	{
 		RefreshTopUI();

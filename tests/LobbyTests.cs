@@ -42,8 +42,23 @@ public class LobbyTests
         using (var play = EnterLobby(5))
         {
             Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
-            var stages = UnityEngine.Object.FindObjectsOfType<Stage>(false);
-            Assert.NotEmpty(stages);
+            var stage = UnityEngine.Object.FindObjectsOfType<Stage>(false).First(x => x.currentStageNumber == 1);
+            Assert.Equal(15, stage.listLevelBalls.Count);
+            // Levels up to the player's are open, later ones and those past the last level are locked.
+            Assert.True(stage.listLevelBalls[4].btnLevelBall.interactable);
+            Assert.False(stage.listLevelBalls[5].btnLevelBall.interactable);
+            Assert.False(stage.listLevelBalls[12].btnLevelBall.interactable);
+            Assert.Equal("13", stage.listLevelBalls[12].txt.text);
+
+            Assert.True(Click("ShowMap"));
+            play.Run(1f);
+            var map = Singleton<MiniMap>.Instance;
+            Assert.True(map.@switch.activeSelf);
+            var slot = UnityEngine.Object.FindObjectsOfType<MiniMapSlot>(false).Single();
+            Assert.Equal("1", slot.txtStage.text);
+            slot.OnMoveToClick();
+            play.Run(2f);
+            Assert.False(map.@switch.activeSelf);
         }
     }
 
