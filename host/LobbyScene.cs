@@ -30,6 +30,7 @@ public static class LobbyScene
         lobby.TreasureMapObject.SetActive(false);
         lobby.TreasureBoxButton.SetActive(false);
         lobby.GachaTutorialObject.SetActive(false);
+        lobby.leagueButton.gameObject.AddComponent<Animator>();
 
         MiniMap miniMap = Wire.Make<MiniMap>("MiniMap", Canvas, false);
         miniMap.dynamicScrollRect = Scroll<DynamicScrollRectVertical>("MiniMapScroll", miniMap.transform);
@@ -234,7 +235,7 @@ public static class LobbyScene
         foreach (string fx in new[] { "FX_LevelBallIdle", "FX_ComingSoon", "Text_Comingsoon", "FX_LevelBallOpen",
             "FX_LevelBallClearBR", "FX_LevelBallClearSV", "FX_LevelBallClearGD", "FX_LevelBallClearCS" })
         {
-            stage.CreatePrefabPool(new PrefabPool(Prefab<RectTransform>(fx, go => go.AddComponent<Animator>())));
+            stage.CreatePrefabPool(new PrefabPool(Prefab<RectTransform>(fx, go => { go.AddComponent<Animator>(); go.AddComponent<Canvas>(); })));
         }
         PoolManager.Pools.Create("PoolManager_LandMark");
     }

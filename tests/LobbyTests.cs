@@ -9,8 +9,10 @@ using Xunit;
 public class LobbyTests
 {
     /// <summary>A returning player at level (server state) logs in as Login does and enters the lobby.</summary>
-    static Play EnterLobby(int level = 5)
+    static Play EnterLobby(int level = 5, bool cleared = false)
     {
+        GameGlobalData.isClearLevel = cleared;
+        GameGlobalData.NowPlayLevel = cleared ? level : 0;
         typeof(GameDataManager).GetField("dataInitialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
         typeof(Lobby).GetField("entryPopupsQueued", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
         var play = new Play();
@@ -90,6 +92,19 @@ public class LobbyTests
             Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
             Assert.Equal(3, GameGlobalData.NowPlayLevel);
             Assert.Equal(1, play.Server.State.levels[3].play);
+        }
+    }
+
+    [Fact]
+    public void ClearedLevelMovesToNextLevelAndOpensItsInfo()
+    {
+        using (var play = EnterLobby(4, cleared: true))
+        {
+            play.Run(5f);
+            Assert.Equal(5, NetworkManager.Instance.userInfo.game_level);
+            Assert.False(GameGlobalData.isClearLevel);
+            Assert.True(Open<LevelInfoPopup>());
+            Assert.Equal(5, GameGlobalData.NowPlayLevel);
         }
     }
 
