@@ -112,6 +112,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         if (result["tbox_id"] != null) tboxID = ToInt(result["tbox_id"]);
         if (result["tbox_level_list"] != null) tBoxlevelInfoList = GameDataManager.ParseList<tBoxGameInfo_Json>(result["tbox_level_list"]);
         if (result["tbox_reward_list"] != null) tBoxRewardList = GameDataManager.ParseList<TreasureRewardsInfo>(result["tbox_reward_list"]);
+        if (result["hard_level_list"] != null) Singleton<HardLevelManager>.Instance.Initialize(GameDataManager.ParseList<HardLevelInfo>(result["hard_level_list"]));
 
         JSONObject flags = result["tutorial_flags"];
         if (flags != null && flags.IsArray)

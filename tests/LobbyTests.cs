@@ -83,6 +83,8 @@ public class LobbyTests
             Assert.Equal(3, GameGlobalData.NowPlayLevel);
             Assert.Equal("4", ui.listGoals[0].txtCount.text);   // goal_data "opl_4/opc_3"
             Assert.Equal("3", ui.listGoals[1].txtCount.text);
+            Assert.True(ui.NormalLevelPivot.activeSelf);
+            Assert.False(ui.btnChallenge.gameObject.activeSelf);
             Assert.True(Click("ItemButtonMove3"));
             play.Run(0.5f);
             Assert.True(GameGlobalData.UseStartItemRocket);
@@ -105,6 +107,27 @@ public class LobbyTests
             Assert.False(GameGlobalData.isClearLevel);
             Assert.True(Open<LevelInfoPopup>());
             Assert.Equal(5, GameGlobalData.NowPlayLevel);
+        }
+    }
+
+    [Fact]
+    public void LevelInfoMarksHardLevelsAndOffersChallengeAtThreeStars()
+    {
+        using (var play = EnterLobby(9))
+        {
+            CloseAll(play);
+            var ui = PopupSingleton<LevelInfoPopup>.Instance.uiLevelInfo;
+            UiCommands.Run(new[] { "ball", "7" });   // hard_level_list: gid 7
+            play.Run(1f);
+            Assert.True(ui.HardLevelPivot.activeSelf);
+            Click("btnClose");
+            play.Run(1f);
+            Assert.False(Open<LevelInfoPopup>());
+            GameDataManager.GameData.gameLevelRankingList.Add(new GameRank_Json { gid = 3, star_point = 3 });
+            UiCommands.Run(new[] { "ball", "3" });
+            play.Run(1f);
+            Assert.False(ui.HardLevelPivot.activeSelf);
+            Assert.True(ui.btnChallenge.gameObject.activeSelf);
         }
     }
 
