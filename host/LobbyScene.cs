@@ -75,7 +75,7 @@ public static class LobbyScene
         Popup<ReviewPopup>("ReviewPopup", "OnRateItClick", "OnCloseClick");
         Popup<ReviewSorryPopup>("ReviewSorryPopup", "OnLaterClick", "OnSureClick", "OnCloseClick");
         Popup<MothersDayWelcomePopup>("MothersDayWelcomePopup", "Close");
-        Popup<TrophyContestPopup>("TrophyContestPopup");
+        Popup<TrophyContestPopup>("TrophyContestPopup", "OnClose");
         Popup<FBLoginSuccessPopup>("FBLoginSuccessPopup", "Close");
 
         LobbyShops.Build();

@@ -28,6 +28,10 @@ public class PopupManager : Singleton<PopupManager>
             case POPUP_DEFINE.AD_REWARD_POPUP: PopupSingleton<AdRewardPopup>.Instance.Close(); break;
             case POPUP_DEFINE.AD_EXHAUSTED_POPUP: PopupSingleton<AdExhaustedPopup>.Instance.Close(); break;
             case POPUP_DEFINE.QUIT_POPUP: PopupSingleton<QuitPopup>.Instance.Close(); break;
+            case POPUP_DEFINE.POPUP_PLAY_REVIEW: PopupSingleton<ReviewPopup>.Instance.OnCloseClick(); break;
+            case POPUP_DEFINE.POPUP_SORRY: PopupSingleton<ReviewSorryPopup>.Instance.OnCloseClick(); break;
+            case (int)POPUP_NUMBER.CONTEST: PopupSingleton<TrophyContestPopup>.Instance.OnClose(); break;
+            case 47: Singleton<MiniMap>.Instance.OnCloseButtonClick(); break;
         }
     }
 }

@@ -207,6 +207,32 @@ public class LobbyTests
     }
 
     [Fact]
+    public void QueuedReviewLeadsToSorryThenContestAndFacebookPopups()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            // The queue gives the popup added last first.
+            POPUP_DEFINE.Add((int)POPUP_NUMBER.CONTEST);
+            POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_PLAY_REVIEW);
+            play.Run(1f);
+            Assert.True(Open<ReviewPopup>());
+            Assert.True(Click("OnCloseClick"));   // "not now" queues the sorry popup
+            play.Run(1f);
+            Assert.True(Open<ReviewSorryPopup>());
+            Assert.True(Click("OnLaterClick"));
+            play.Run(1f);
+            Assert.True(Open<TrophyContestPopup>());
+            Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
+            Assert.False(Open<TrophyContestPopup>());
+            POPUP_DEFINE.Add(PopupList.PopupIndex.FBLOGINSUC);
+            play.Run(1f);
+            Assert.True(Open<FBLoginSuccessPopup>());
+        }
+    }
+
+    [Fact]
     public void LoadingSceneGoesToLobbyAndTestIntroLoadsLevelFromServer()
     {
         using (var play = EnterLobby(5))
