@@ -68,6 +68,7 @@ public static class LobbyScene
         Finish(option, "Close", "SoundOffButton", "SoundOnButton", "EffectOffButton", "EffectOnButton",
             "HintOffButton", "HintOnButton", "FacebookButton", "HelpMessageButton", "FAQMessageButton", "CreditButton", "OnLanguageButtonClick", "ClickTestTouch");
         Wire.OnClick(Button("OptionButton", Canvas), () => POPUP_DEFINE.Add(11));
+        Wire.OnClick(Button("LifeButton", Canvas), lobby.OnClickLifeButton);
         Popup<QuitPopup>("QuitPopup", "Close", "OKBUTTON");
         Popup<LifeFullPopup>("LifeFullPopup", "Close");
         Popup<FreeLifePopup>("FreeLifePopup", "Close");

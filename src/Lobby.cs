@@ -176,6 +176,13 @@ public class Lobby : Singleton<Lobby>
 			POPUP_DEFINE.Add(68);
 	}
 
+	/// <summary>The top bar's heart: full lives (or unlimited) show the life-full popup, else the life shop.</summary>
+	public void OnClickLifeButton()
+	{
+		LifeManager lives = Singleton<LifeManager>.Instance;
+		POPUP_DEFINE.Add(lives.life >= LifeManager.MAX_LIFE || lives.isFreeLife == 1 ? (int)POPUP.LIFE_FULL : (int)POPUP.LIFE_SHOP);
+	}
+
 	/// <summary>Top bar above (1, 6) or below (0) the popups.</summary>
 	public void SetTopUIDepth(int depth)
 	{

@@ -143,7 +143,14 @@ public class LobbyTests
             Click("btnPlay");
             play.Run(3f);
             Assert.True(Open<FreeLifePopup>());
-            Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+            Assert.Equal(1, Singleton<LifeManager>.Instance.isFreeLife);   // an hour of unlimited lives, the first time
+            Assert.True(Click("Close"));
+            play.Run(2f);
+            Assert.True(Open<LevelInfoPopup>());   // queued under the free life popup
+            Click("btnPlay");
+            play.Run(3f);
+            Assert.Equal(0, Singleton<LifeManager>.Instance.life);
+            Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
         }
     }
 
@@ -163,6 +170,18 @@ public class LobbyTests
             Assert.Equal(5, lives.life);
             Assert.Equal("5", Singleton<Lobby>.Instance.txtLife.text);
             Assert.Equal(NetworkManager.Instance.userInfo.coin.ToString(), Singleton<Lobby>.Instance.txtCoin.text);
+            CloseAll(play);
+            Assert.True(Click("LifeButton"));
+            play.Run(1f);
+            Assert.True(Open<LifeFullPopup>());
+            // Unlimited lives: no life is taken until the time is over.
+            lives.InitLifeTick();
+            lives.isFreeLife = 1;
+            lives.freeFeedTime = 600;
+            lives.RemoveOneLife();
+            Assert.Equal(5, lives.life);
+            play.Run(601f);
+            Assert.Equal(0, lives.isFreeLife);
         }
     }
 
