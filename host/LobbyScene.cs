@@ -66,7 +66,8 @@ public static class LobbyScene
             .SetValue(option, Wire.Make<UIShareButton>("shareButton", option.transform));
         option.TestButton.SetActive(false);
         Finish(option, "Close", "SoundOffButton", "SoundOnButton", "EffectOffButton", "EffectOnButton",
-            "HintOffButton", "HintOnButton", "FacebookButton", "HelpMessageButton", "FAQMessageButton", "CreditButton", "OnLanguageButtonClick", "ClickTestTouch");
+            "HintOffButton", "HintOnButton", "FacebookButton", "HelpMessageButton", "FAQMessageButton", "CreditButton", "OnLanguageButtonClick");
+        Wire.OnClick(option.TestButton, option.ClickTestTouch);
         Wire.OnClick(Button("OptionButton", Canvas), () => POPUP_DEFINE.Add(11));
         Wire.OnClick(Button("LifeButton", Canvas), lobby.OnClickLifeButton);
         Popup<QuitPopup>("QuitPopup", "Close", "OKBUTTON");

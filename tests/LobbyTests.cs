@@ -200,9 +200,20 @@ public class LobbyTests
             // Stored inverted (1 = off), as Login reads them at the next start.
             Assert.Equal(1, Singleton<LocalDataManager>.Instance.GetBgmData());
             Assert.Equal(1, Singleton<LocalDataManager>.Instance.GetHintData());
+            Assert.False(PopupSingleton<OptionPopup>.Instance.TestButton.activeInHierarchy);
             Input.SetKeyDown(KeyCode.Escape);
             play.Run(1f);
             Assert.False(Open<OptionPopup>());
+            // A listed test account gets the hidden test button; five touches turn the cheats on.
+            NetworkManager.Instance.userInfo.ca_uid = "1000003";
+            Click("OptionButton");
+            play.Run(1f);
+            for (int i = 0; i < 5; i++) Assert.True(Click("TestButton"));
+            Assert.True(Singleton<Lobby>.Instance.CheatGameObj.activeSelf);
+            Assert.True(GameGlobalData.isRealServerCheat);
+            GameGlobalData.isRealServerCheat = false;
+            Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
             Input.SetKeyDown(KeyCode.Escape);
             play.Run(1f);
             Assert.True(Open<QuitPopup>());
