@@ -231,8 +231,15 @@ public static class LobbyScene
             ball.outline = ((RectTransform)Wire.Child(go.transform, "outline", typeof(RectTransform))).gameObject.AddComponent<BetterOutline>();
             ball.txt = (Text)Wire.Child(ball.outline.transform, "txt", typeof(Text));
         })));
-        stage.CreatePrefabPool(new PrefabPool(Prefab<UserPicture>("FX_PictureB")));
-        stage.CreatePrefabPool(new PrefabPool(Prefab<FriendsPicture>("FriendPicture")));
+        stage.CreatePrefabPool(new PrefabPool(Prefab<UserPicture>("FX_PictureB", go =>
+        {
+            UserPicture picture = go.AddComponent<UserPicture>();
+            picture.leagueObj = Children(go.transform, "league", 4);
+            picture.aryHatImages = Children(go.transform, "hat", 3);
+            picture.aryHatFXs = Children(go.transform, "hatFX", 3);
+        })));
+        stage.CreatePrefabPool(new PrefabPool(Prefab<FriendsPicture>("FriendPicture", go =>
+            go.AddComponent<FriendsPicture>().leagueObj = Children(go.transform, "league", 4))));
         stage.CreatePrefabPool(new PrefabPool(Prefab<MiniMapSlot>("MiniMapSlot")));
         foreach (string fx in new[] { "FX_LevelBallIdle", "FX_ComingSoon", "Text_Comingsoon", "FX_LevelBallOpen",
             "FX_LevelBallClearBR", "FX_LevelBallClearSV", "FX_LevelBallClearGD", "FX_LevelBallClearCS" })
