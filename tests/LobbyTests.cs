@@ -6,8 +6,17 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class LobbyTests
+public class LobbyTests : IDisposable
 {
+    /// <summary>The statics a later start reads go back to a fresh start's.</summary>
+    public void Dispose()
+    {
+        GameGlobalData.CURRENT_SCENE = 0;
+        GameGlobalData.isClearLevel = false;
+        POPUP_DEFINE.Clear();
+        POPUP_DEFINE.POPUP_STATE = 0;
+    }
+
     /// <summary>A returning player at level (server state) logs in as Login does and enters the lobby.</summary>
     static Play EnterLobby(int level = 5, bool cleared = false)
     {
