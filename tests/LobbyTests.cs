@@ -95,6 +95,9 @@ public class LobbyTests : IDisposable
             Assert.True(ui.NormalLevelPivot.activeSelf);
             Assert.False(ui.btnChallenge.gameObject.activeSelf);
             Assert.True(Click("ItemButtonMove3"));
+            Assert.True(Click("ItemButtonMove3"));   // deselect, then select again
+            Assert.False(GameGlobalData.UseStartItemRocket);
+            Assert.True(Click("ItemButtonMove3"));
             play.Run(0.5f);
             Assert.True(GameGlobalData.UseStartItemRocket);
             Assert.True(Click("btnPlay"));
@@ -137,6 +140,24 @@ public class LobbyTests : IDisposable
             play.Run(1f);
             Assert.False(ui.HardLevelPivot.activeSelf);
             Assert.True(ui.btnChallenge.gameObject.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void BoosterNotOwnedLeadsToLobbyItemShop()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            NetworkManager.Instance.userInfo.myItemList.Find(x => x.iid == 8).item_cnt = 0;
+            UiCommands.Run(new[] { "ball", "4" });
+            play.Run(1f);
+            Assert.True(Click("ItemButtonMove3"));
+            play.Run(1f);
+            Assert.False(GameGlobalData.UseStartItemRocket);
+            Assert.False(Open<LevelInfoPopup>());
+            Assert.Equal(8, PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem);
+            Assert.True(POPUP_DEFINE.IsContain(POPUP_DEFINE.LEVEL_INFO_POPUP));   // level info comes back after the shop
         }
     }
 
