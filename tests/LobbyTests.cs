@@ -18,7 +18,7 @@ public class LobbyTests : IDisposable
     }
 
     /// <summary>A returning player at level (server state) logs in as Login does and enters the lobby.</summary>
-    static Play EnterLobby(int level = 5, bool cleared = false)
+    static Play EnterLobby(int level = 5, bool cleared = false, long welcomeBackAt = 0)
     {
         GameGlobalData.isClearLevel = cleared;
         GameGlobalData.NowPlayLevel = cleared ? level : 0;
@@ -29,6 +29,7 @@ public class LobbyTests : IDisposable
         Singleton<NetworkManager>.Instance.proxy.SendCheckAuth(ok =>
         {
             play.Server.State.game_level = level;
+            play.Server.State.welcomeback_at = welcomeBackAt;
             NetworkManager.Instance.SendGameInit(string.Empty, false, 0, null);
         });
         for (int i = 0; i < 100 && !GameDataManager.IsDataInitialized(); i++) play.Run(0.1f);
@@ -251,18 +252,24 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
-    public void EntryQueueShowsNoticeAndOkClaimsItsReward()
+    public void EntryQueueShowsNoticeThenWelcomeBackWithTheirRewards()
     {
-        using (var play = EnterLobby(5))
+        using (var play = EnterLobby(5, welcomeBackAt: 1))
         {
-            // The notice queued at entry is on screen through the dispatcher; OK claims it (set_notice).
+            // Both were queued at entry; the dispatcher shows one after the other.
             Assert.True(Open<NoticePopup>());
             int coins = NetworkManager.Instance.userInfo.coin;
-            Assert.True(Click("BtnOK"));
+            Assert.True(Click("BtnOK"));   // set_notice: 100 coins
             play.Run(2f);
             Assert.False(Open<NoticePopup>());
             Assert.Empty(GameGlobalData.noticeInfo.listNoticeInfos);
             Assert.Equal(coins + 100, NetworkManager.Instance.userInfo.coin);
+            Assert.True(Open<MothersDayWelcomePopup>());
+            Assert.True(Click("BtnClaim"));   // set_welcomeback_reward: 200 coins
+            play.Run(3f);
+            Assert.False(Open<MothersDayWelcomePopup>());
+            Assert.Equal(coins + 300, NetworkManager.Instance.userInfo.coin);
+            Assert.Equal(0, play.Server.State.welcomeback_at);
         }
     }
 
