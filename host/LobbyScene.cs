@@ -82,6 +82,12 @@ public static class LobbyScene
 
         LobbyShops.Build();
         LobbySocial.Build();
+        // The life shop (no life left, the top bar's heart), unless the shop or social part made it.
+        if (UnityEngine.Object.FindObjectOfType<LifeShopPopup>(true) == null)
+        {
+            Popup<LifeShopPopup>("LifeShopPopup", "Close", "OnClickBuyLife_0", "OnClickBuyLife_1", "OnClickAdForLife_1",
+                "OnClickAdForLife_2", "MessageButton", "AskLifeButton");
+        }
     }
 
     /// <summary>

@@ -186,6 +186,23 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
+    public void NoLifeAfterTheFreeOneOpensLifeShop()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            NetworkManager.Instance.SetEarnFreeLifeForFirstZeroLife();
+            for (int i = 0; i < LifeManager.MAX_LIFE; i++) Singleton<LifeManager>.Instance.RemoveOneLife();
+            UiCommands.Run(new[] { "ball", "2" });
+            play.Run(1f);
+            Click("btnPlay");
+            play.Run(3f);
+            Assert.True(Open<LifeShopPopup>());
+            Assert.Equal(0, Singleton<LifeManager>.Instance.isFreeLife);
+        }
+    }
+
+    [Fact]
     public void LivesComeBackOverTimeAndShowInTopBar()
     {
         using (var play = EnterLobby(5))
