@@ -57,10 +57,15 @@ public class Lobby : Singleton<Lobby>
 		Singleton<NetworkManager>.Instance.SendCheckTreasure();
 	}
 
-	private void Start()
+	/// <summary>Asks for the gacha state the gacha popup shows; the mini map fills its stage slots once the
+	/// map (StageManager.Start) is laid out.</summary>
+	private IEnumerator Start()
 	{
-		// The gacha state (free draw timer, prizes) the gacha popup shows.
 		Singleton<NetworkManager>.Instance.GetGatchStatus();
+		yield return null;
+		MiniMap miniMap = FindObjectOfType<MiniMap>(true);
+		if (miniMap != null && Singleton<NetworkManager>.Instance.userInfo != null)
+			miniMap.Initialize();
 	}
 
 	private void Update()
@@ -180,6 +185,13 @@ public class Lobby : Singleton<Lobby>
 			POPUP_DEFINE.Add(65);
 		if (GameGlobalData.noticeInfo.listNoticeInfos.Count > 0)
 			POPUP_DEFINE.Add(68);
+	}
+
+	/// <summary>The top bar's heart: full lives (or unlimited) show the life-full popup, else the life shop.</summary>
+	public void OnClickLifeButton()
+	{
+		LifeManager lives = Singleton<LifeManager>.Instance;
+		POPUP_DEFINE.Add(lives.life >= LifeManager.MAX_LIFE || lives.isFreeLife == 1 ? (int)POPUP.LIFE_FULL : (int)POPUP.LIFE_SHOP);
 	}
 
 	/// <summary>Top bar above (1, 6) or below (0) the popups.</summary>

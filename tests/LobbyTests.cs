@@ -1,0 +1,355 @@
+using System;
+using System.Linq;
+using GameServerStandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class LobbyTests : IDisposable
+{
+    /// <summary>The statics a later start reads go back to a fresh start's.</summary>
+    public void Dispose()
+    {
+        GameGlobalData.CURRENT_SCENE = 0;
+        GameGlobalData.isClearLevel = false;
+        POPUP_DEFINE.Clear();
+        POPUP_DEFINE.POPUP_STATE = 0;
+    }
+
+    /// <summary>A returning player at level (server state) logs in as Login does and enters the lobby.</summary>
+    static Play EnterLobby(int level = 5, bool cleared = false, long welcomeBackAt = 0)
+    {
+        GameGlobalData.isClearLevel = cleared;
+        GameGlobalData.NowPlayLevel = cleared ? level : 0;
+        typeof(GameDataManager).GetField("dataInitialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+        typeof(Lobby).GetField("entryPopupsQueued", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+        var play = new Play();
+        play.Run(1f);
+        Singleton<NetworkManager>.Instance.proxy.SendCheckAuth(ok =>
+        {
+            play.Server.State.game_level = level;
+            play.Server.State.welcomeback_at = welcomeBackAt;
+            NetworkManager.Instance.SendGameInit(string.Empty, false, 0, null);
+        });
+        for (int i = 0; i < 100 && !GameDataManager.IsDataInitialized(); i++) play.Run(0.1f);
+        Singleton<GameDataManager>.Instance.CompareAndUpdateCachedLevelDataFile(GameDataManager.GameData.newLevelsInfo);
+        Singleton<LifeManager>.Instance.StartLifeManager();
+        SceneManager.LoadScene("Lobby");
+        play.Run(2f);
+        return play;
+    }
+
+    static bool Click(string name)
+    {
+        var b = UnityEngine.Object.FindObjectsOfType<Button>(false).FirstOrDefault(x => x.name == name && x.gameObject.activeInHierarchy);
+        if (b == null) return false;
+        b.Press();
+        return true;
+    }
+
+    [Fact]
+    public void MapShowsStagesFromPlayersLevel()
+    {
+        using (var play = EnterLobby(5))
+        {
+            Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+            var stage = UnityEngine.Object.FindObjectsOfType<Stage>(false).First(x => x.currentStageNumber == 1);
+            Assert.Equal(15, stage.listLevelBalls.Count);
+            // Levels up to the player's are open, later ones and those past the last level are locked.
+            Assert.True(stage.listLevelBalls[4].btnLevelBall.interactable);
+            Assert.False(stage.listLevelBalls[5].btnLevelBall.interactable);
+            Assert.False(stage.listLevelBalls[12].btnLevelBall.interactable);
+            Assert.Equal("13", stage.listLevelBalls[12].txt.text);
+
+            Assert.True(Click("ShowMap"));
+            play.Run(1f);
+            var map = Singleton<MiniMap>.Instance;
+            Assert.True(map.@switch.activeSelf);
+            var slot = UnityEngine.Object.FindObjectsOfType<MiniMapSlot>(false).Single();
+            Assert.Equal("1", slot.txtStage.text);
+            slot.OnMoveToClick();
+            play.Run(2f);
+            Assert.False(map.@switch.activeSelf);
+        }
+    }
+
+    static bool Open<T>() where T : MonoBehaviour
+    {
+        var f = typeof(T).GetField("Switch", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+        return ((GameObject)f.GetValue(PopupSingleton<T>.Instance)).activeSelf;
+    }
+
+    [Fact]
+    public void LevelBallOpensLevelInfoAndPlayStartsTheLevel()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            Assert.True(UiCommands.Run(new[] { "ball", "3" }));
+            play.Run(1f);
+            Assert.True(Open<LevelInfoPopup>());
+            var ui = PopupSingleton<LevelInfoPopup>.Instance.uiLevelInfo;
+            Assert.Equal(3, GameGlobalData.NowPlayLevel);
+            Assert.Equal("4", ui.listGoals[0].txtCount.text);   // goal_data "opl_4/opc_3"
+            Assert.Equal("3", ui.listGoals[1].txtCount.text);
+            Assert.True(ui.NormalLevelPivot.activeSelf);
+            Assert.False(ui.btnChallenge.gameObject.activeSelf);
+            Assert.True(Click("ItemButtonMove3"));
+            Assert.True(Click("ItemButtonMove3"));   // deselect, then select again
+            Assert.False(GameGlobalData.UseStartItemRocket);
+            Assert.True(Click("ItemButtonMove3"));
+            play.Run(0.5f);
+            Assert.True(GameGlobalData.UseStartItemRocket);
+            Assert.True(Click("btnPlay"));
+            play.Run(3f);
+            Assert.Equal(4, Singleton<LifeManager>.Instance.life);
+            Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
+            Assert.Equal(3, GameGlobalData.NowPlayLevel);
+            Assert.Equal(1, play.Server.State.levels[3].play);
+        }
+    }
+
+    [Fact]
+    public void ClearedLevelMovesToNextLevelAndOpensItsInfo()
+    {
+        using (var play = EnterLobby(4, cleared: true))
+        {
+            play.Run(5f);
+            Assert.Equal(5, NetworkManager.Instance.userInfo.game_level);
+            Assert.False(GameGlobalData.isClearLevel);
+            Assert.True(Open<LevelInfoPopup>());
+            Assert.Equal(5, GameGlobalData.NowPlayLevel);
+        }
+    }
+
+    [Fact]
+    public void LevelInfoMarksHardLevelsAndOffersChallengeAtThreeStars()
+    {
+        using (var play = EnterLobby(9))
+        {
+            CloseAll(play);
+            var ui = PopupSingleton<LevelInfoPopup>.Instance.uiLevelInfo;
+            UiCommands.Run(new[] { "ball", "7" });   // hard_level_list: gid 7
+            play.Run(1f);
+            Assert.True(ui.HardLevelPivot.activeSelf);
+            Click("btnClose");
+            play.Run(1f);
+            Assert.False(Open<LevelInfoPopup>());
+            GameDataManager.GameData.gameLevelRankingList.Add(new GameRank_Json { gid = 3, star_point = 3 });
+            UiCommands.Run(new[] { "ball", "3" });
+            play.Run(1f);
+            Assert.False(ui.HardLevelPivot.activeSelf);
+            Assert.True(ui.btnChallenge.gameObject.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void BoosterNotOwnedLeadsToLobbyItemShop()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            NetworkManager.Instance.userInfo.myItemList.Find(x => x.iid == 8).item_cnt = 0;
+            UiCommands.Run(new[] { "ball", "4" });
+            play.Run(1f);
+            Assert.True(Click("ItemButtonMove3"));
+            play.Run(1f);
+            Assert.False(GameGlobalData.UseStartItemRocket);
+            Assert.False(Open<LevelInfoPopup>());
+            Assert.Equal(8, PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem);
+            Assert.True(POPUP_DEFINE.IsContain(POPUP_DEFINE.LEVEL_INFO_POPUP));   // level info comes back after the shop
+        }
+    }
+
+    [Fact]
+    public void NoLifeOpensFreeLifePopup()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            for (int i = 0; i < LifeManager.MAX_LIFE; i++) Singleton<LifeManager>.Instance.RemoveOneLife();
+            UiCommands.Run(new[] { "ball", "2" });
+            play.Run(1f);
+            Click("btnPlay");
+            play.Run(3f);
+            Assert.True(Open<FreeLifePopup>());
+            Assert.Equal(1, Singleton<LifeManager>.Instance.isFreeLife);   // an hour of unlimited lives, the first time
+            Assert.True(Click("Close"));
+            play.Run(2f);
+            Assert.True(Open<LevelInfoPopup>());   // queued under the free life popup
+            Click("btnPlay");
+            play.Run(3f);
+            Assert.Equal(0, Singleton<LifeManager>.Instance.life);
+            Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
+        }
+    }
+
+    [Fact]
+    public void NoLifeAfterTheFreeOneOpensLifeShop()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            NetworkManager.Instance.SetEarnFreeLifeForFirstZeroLife();
+            for (int i = 0; i < LifeManager.MAX_LIFE; i++) Singleton<LifeManager>.Instance.RemoveOneLife();
+            UiCommands.Run(new[] { "ball", "2" });
+            play.Run(1f);
+            Click("btnPlay");
+            play.Run(3f);
+            Assert.True(Open<LifeShopPopup>());
+            Assert.Equal(0, Singleton<LifeManager>.Instance.isFreeLife);
+        }
+    }
+
+    [Fact]
+    public void LivesComeBackOverTimeAndShowInTopBar()
+    {
+        using (var play = EnterLobby(5))
+        {
+            var lives = Singleton<LifeManager>.Instance;
+            lives.RemoveOneLife();
+            lives.RemoveOneLife();
+            play.Run(1f);
+            Assert.Equal("3", Singleton<Lobby>.Instance.txtLife.text);
+            play.Run(LifeManager.LIFE_CHARGE_TIME);
+            Assert.Equal(4, lives.life);
+            play.Run(LifeManager.LIFE_CHARGE_TIME);
+            Assert.Equal(5, lives.life);
+            Assert.Equal("5", Singleton<Lobby>.Instance.txtLife.text);
+            Assert.Equal(NetworkManager.Instance.userInfo.coin.ToString(), Singleton<Lobby>.Instance.txtCoin.text);
+            CloseAll(play);
+            Assert.True(Click("LifeButton"));
+            play.Run(1f);
+            Assert.True(Open<LifeFullPopup>());
+            // Unlimited lives: no life is taken until the time is over.
+            lives.InitLifeTick();
+            lives.isFreeLife = 1;
+            lives.freeFeedTime = 600;
+            lives.RemoveOneLife();
+            Assert.Equal(5, lives.life);
+            play.Run(601f);
+            Assert.Equal(0, lives.isFreeLife);
+        }
+    }
+
+    [Fact]
+    public void OptionTogglesAreKeptAndBackKeyClosesThenAsksToQuit()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            Assert.True(Click("OptionButton"));
+            play.Run(1f);
+            Assert.True(Open<OptionPopup>());
+            Assert.True(Click("SoundOnButton"));
+            Assert.True(Click("HintOnButton"));
+            play.Run(0.5f);
+            // Stored inverted (1 = off), as Login reads them at the next start.
+            Assert.Equal(1, Singleton<LocalDataManager>.Instance.GetBgmData());
+            Assert.Equal(1, Singleton<LocalDataManager>.Instance.GetHintData());
+            Assert.False(PopupSingleton<OptionPopup>.Instance.TestButton.activeInHierarchy);
+            Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
+            Assert.False(Open<OptionPopup>());
+            // A listed test account gets the hidden test button; five touches turn the cheats on.
+            NetworkManager.Instance.userInfo.ca_uid = "1000003";
+            Click("OptionButton");
+            play.Run(1f);
+            for (int i = 0; i < 5; i++) Assert.True(Click("TestButton"));
+            Assert.True(Singleton<Lobby>.Instance.CheatGameObj.activeSelf);
+            Assert.True(GameGlobalData.isRealServerCheat);
+            GameGlobalData.isRealServerCheat = false;
+            Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
+            Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
+            Assert.True(Open<QuitPopup>());
+        }
+    }
+
+    [Fact]
+    public void EntryQueueShowsNoticeThenWelcomeBackWithTheirRewards()
+    {
+        using (var play = EnterLobby(5, welcomeBackAt: 1))
+        {
+            // Both were queued at entry; the dispatcher shows one after the other.
+            Assert.True(Open<NoticePopup>());
+            int coins = NetworkManager.Instance.userInfo.coin;
+            Assert.True(Click("BtnOK"));   // set_notice: 100 coins
+            play.Run(2f);
+            Assert.False(Open<NoticePopup>());
+            Assert.Empty(GameGlobalData.noticeInfo.listNoticeInfos);
+            Assert.Equal(coins + 100, NetworkManager.Instance.userInfo.coin);
+            Assert.True(Open<MothersDayWelcomePopup>());
+            Assert.True(Click("BtnClaim"));   // set_welcomeback_reward: 200 coins
+            play.Run(3f);
+            Assert.False(Open<MothersDayWelcomePopup>());
+            Assert.Equal(coins + 300, NetworkManager.Instance.userInfo.coin);
+            Assert.Equal(0, play.Server.State.welcomeback_at);
+        }
+    }
+
+    [Fact]
+    public void QueuedReviewLeadsToSorryThenContestAndFacebookPopups()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            // The queue gives the popup added last first.
+            POPUP_DEFINE.Add((int)POPUP_NUMBER.CONTEST);
+            POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_PLAY_REVIEW);
+            play.Run(1f);
+            Assert.True(Open<ReviewPopup>());
+            Assert.True(Click("OnCloseClick"));   // "not now" queues the sorry popup
+            play.Run(1f);
+            Assert.True(Open<ReviewSorryPopup>());
+            Assert.True(Click("OnLaterClick"));
+            play.Run(1f);
+            Assert.True(Open<TrophyContestPopup>());
+            Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
+            Assert.False(Open<TrophyContestPopup>());
+            POPUP_DEFINE.Add(PopupList.PopupIndex.FBLOGINSUC);
+            play.Run(1f);
+            Assert.True(Open<FBLoginSuccessPopup>());
+        }
+    }
+
+    [Fact]
+    public void LoadingSceneGoesToLobbyAndTestIntroLoadsLevelFromServer()
+    {
+        using (var play = EnterLobby(5))
+        {
+            SceneManager.LoadScene("Login");
+            play.Run(0.5f);
+            CustomSceneManager.ChangeScene("Lobby", "Loading");
+            play.Run(0.5f);
+            Assert.Equal("Loading", SceneManager.GetActiveScene().name);
+            play.Run(1.5f);
+            Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+
+            var input = Wire.Make<InputField>("input");
+            var intro = new GameObject("TestIntro");
+            intro.SetActive(false);
+            var ti = intro.AddComponent<TestIntro>();
+            typeof(TestIntro).GetField("_inputLevel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ti, input);
+            intro.SetActive(true);
+            play.Run(0.1f);
+            input.onEndEdit.Invoke("4");
+            play.Run(2f);
+            Assert.Equal(4, Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData.gid);
+            Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
+        }
+    }
+
+    /// <summary>Claims the notice queued at entry and closes other popups with the back key.</summary>
+    static void CloseAll(Play play)
+    {
+        for (int i = 0; i < 5 && POPUP_DEFINE.IsDisplayed(); i++)
+        {
+            if (!Click("BtnOK")) Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
+        }
+    }
+}
