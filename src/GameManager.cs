@@ -305,6 +305,10 @@ public class GameManager : Singleton<GameManager> {
     public void levelFinish()
     {
         AudioManager.StopAll();
+        foreach (var item in this.allControllersByType)
+        {
+            item.Value.LevelFinish();
+        }
         BlockFactory.Instance.LevelFinish();
         EffectFactory.Instance.LevelFinish();
 

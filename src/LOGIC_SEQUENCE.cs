@@ -1,6 +1,5 @@
 /// <summary>
-/// Steps of one turn, each run by the IFlowController registered for it. MATCHING is 0 because
-/// MatchingController never sets its key and registers under the default value.
+/// Steps of one turn, each run by the IFlowController registered for it.
 /// </summary>
 public enum LOGIC_SEQUENCE
 {

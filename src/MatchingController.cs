@@ -12,7 +12,7 @@ public class MatchingController : MonoBehaviour, IController, IFlowController
 {
     private MapDataManager _mapDataManager;
     private TileSlot _selectSlot;
-    private LOGIC_SEQUENCE _logicSequence;
+    private LOGIC_SEQUENCE _logicSequence = LOGIC_SEQUENCE.MATCHING;
     public LOGIC_SEQUENCE logicSequence
     {
         get { return _logicSequence; }

@@ -21,11 +21,55 @@ public class BoardTests
         net.tutorialList = GameDataManager.ParseList<TutorialInfo_Json>(new JSONObject(result["tutorial_list"].ToString()));
         net.userInfo = new UserInfo_Jons { game_level = playerLevel > 0 ? playerLevel : gid + 1, myItemList = net.itemList.Select(i => new MyItem_Json { iid = i.iid, item_cnt = 3 }).ToList() };
         GameGlobalData.NowPlayLevel = gid;
+        // An earlier test's goal display left listening (its scene went without a level finish).
+        ((System.Collections.IDictionary)typeof(SignalManager<object>).GetField("_listeners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         HomeStoryGlobalDataStorage.Instance.levelStartItems.Clear();
         UnityEngine.Random.InitState(gid);
         SceneManager.LoadSceneNow("Ingame");
         play.Run(8);
         return play;
+    }
+
+    /// <summary>The same-code group around (col, row), as MatchingController fills it.</summary>
+    static List<TileSlot> Group(TileSlot start)
+    {
+        List<TileSlot> group = new List<TileSlot> { start };
+        for (int i = 0; i < group.Count; i++)
+        {
+            foreach (TileSlot n in Map.GetAroundSixSlots(group[i].col, group[i].row))
+            {
+                if (!group.Contains(n) && n.getBlock() is GeneralBlock && n.code == start.code)
+                {
+                    group.Add(n);
+                }
+            }
+        }
+        return group;
+    }
+
+    /// <summary>Taps a group of 2-4 general blocks whose code passes want; false when there is none.</summary>
+    static bool TapPair(Play play, Func<string, bool> want)
+    {
+        TileSlot slot = Map.GetAllSlots().FirstOrDefault(s => s.getBlock() is GeneralBlock && want(s.code) && Group(s).Count is >= 2 and <= 4);
+        if (slot == null)
+        {
+            return false;
+        }
+        BoardCommands.Tap(slot.col, slot.row);
+        play.Run(3);
+        return true;
+    }
+
+    /// <summary>Runs frame by frame and gives every block code seen on the board meanwhile.</summary>
+    static HashSet<string> Seen(Play play, float seconds)
+    {
+        HashSet<string> seen = new HashSet<string>();
+        for (float t = 0; t < seconds; t += 1 / 60f)
+        {
+            play.Run(1 / 60f);
+            seen.UnionWith(Map.GetAllSlots().Select(s => s.getBlock()?.code ?? ""));
+        }
+        return seen;
     }
 
     static MapDataManager Map => Singleton<MapDataManager>.Instance;
@@ -42,5 +86,100 @@ public class BoardTests
         Assert.Equal(10, Data.collectGoals["b1"]);
         Console.WriteLine(BoardCommands.Board());
         Assert.Equal(INPUT_STATE.DEFAULT, GameManager.Instance.getController<InputController>().CurrentState);
+    }
+
+    [Fact]
+    public void TapPair_PopsUsesAMoveScoresAndRefills()
+    {
+        using Play play = Level(1);
+        Assert.True(BoardCommands.Tap(0, 8));
+        play.Run(4);
+        Console.WriteLine(BoardCommands.Board());
+        Assert.Equal(29, Data.moveCount.Value);
+        Assert.Equal(8, Data.collectGoals["b1"]);
+        Assert.Equal(2 * GameDefine.MATCHING_SCORE, Singleton<ScoreManager>.Instance.totalScore.Value);
+        Assert.All(Map.GetAllSlots(), s => Assert.NotNull(s.getBlock()));
+        Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
+    }
+
+    [Fact]
+    public void LoneTap_ShakesAndUsesNoMove()
+    {
+        using Play play = Level(1);
+        TileSlot lone = Map.GetAllSlots().First(s => Group(s).Count == 1);
+        Block block = lone.getBlock();
+        BoardCommands.Tap(lone.col, lone.row);
+        play.Run(1);
+        Assert.Equal(30, Data.moveCount.Value);
+        Assert.Same(block, lone.getBlock());
+    }
+
+    [Fact]
+    public void BigGroups_MakeRocketTntUfoOnTheTappedCell()
+    {
+        using Play play = Level(8);
+        BoardCommands.Tap(1, 2);
+        play.Run(3);
+        BoardCommands.Tap(6, 2);
+        play.Run(3);
+        BoardCommands.Tap(11, 4);
+        play.Run(3);
+        Console.WriteLine(BoardCommands.Board());
+        // Each piece sits in the tapped cell's column, fallen as the group's other cells emptied.
+        Assert.Contains(Map.GetAllSlots(), s => s.col == 1 && s.getBlock() is BlockRocket);
+        Assert.Contains(Map.GetAllSlots(), s => s.col == 6 && s.getBlock() is BlockTNT);
+        Assert.Contains(Map.GetAllSlots(), s => s.col == 11 && s.getBlock()?.code == "u5");
+        Assert.Equal(17, Data.moveCount.Value);
+    }
+
+    [Fact]
+    public void TapSpecial_FiresItAndTheBoardRefills()
+    {
+        using Play play = Level(8);
+        int cleared = 0;
+        BoardCommands.Tap(0, 10);
+        play.Run(4);
+        Console.WriteLine(BoardCommands.Board());
+        Assert.IsNotType<BlockRocket>(Map.getTileSlot(0, 10).getBlock());
+        Assert.Equal(19, Data.moveCount.Value);
+        Assert.True(Singleton<ScoreManager>.Instance.totalScore.Value > cleared);
+        Assert.All(Map.GetAllSlots(), s => Assert.NotNull(s.getBlock()));
+        Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
+    }
+
+    [Fact]
+    public void TouchingRockets_CombineIntoRocketX2()
+    {
+        using Play play = Level(8);
+        BoardCommands.Tap(12, 10);
+        Assert.Contains(GameDefine.ROCKETX2, Seen(play, 4));
+        Assert.DoesNotContain(Map.GetAllSlots(), s => s.getBlock() is BlockMix);
+        Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
+    }
+
+    [Fact]
+    public void Level1_WonByTappingPairs_FinaleThenClear()
+    {
+        using Play play = Level(1);
+        for (int i = 0; i < 30 && Data.collectGoals.Values.Any(v => v > 0); i++)
+        {
+            Assert.True(TapPair(play, code => Data.collectGoals.TryGetValue(code, out int left) && left > 0) || TapPair(play, code => true));
+        }
+        play.Run(10);
+        Console.WriteLine(BoardCommands.Board());
+        Assert.True(LevelResultChecker.level_finish);
+        Assert.Equal(0, Data.moveCount.Value);
+    }
+
+    [Fact]
+    public void MovesRunOut_LevelIsLost()
+    {
+        using Play play = Level(1);
+        Data.moveCount.Value = 1;
+        Assert.True(TapPair(play, code => true));
+        play.Run(5);
+        Console.WriteLine(BoardCommands.Board());
+        Assert.Equal(0, Data.moveCount.Value);
+        Assert.False(LevelResultChecker.level_finish);
     }
 }
