@@ -219,6 +219,7 @@ public static class IngameScene
         Add("oba", BlockPrefab<BlockBall>("BlockBall"));
         Add("opn", BlockPrefab<BlockPinata>("BlockPinata"), drop: false);
         Add("ocb", BlockPrefab<BlockBubble>("BlockBubble"), drop: false);
+        Add("0", BlockPrefab<Block>("BlockHole"), drop: false);
         GameObject bring = BlockPrefab<BlockBring>("BlockBring");
         foreach (string d in new[] { "1", "2", "3" })
         {

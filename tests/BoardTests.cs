@@ -182,4 +182,27 @@ public class BoardTests
         Assert.Equal(0, Data.moveCount.Value);
         Assert.False(LevelResultChecker.level_finish);
     }
+
+    [Theory]
+    [InlineData(2, "ow", null)]
+    [InlineData(3, "opl", null)]
+    [InlineData(3, "opc", null)]
+    [InlineData(4, "opb1", "b1")]
+    [InlineData(5, "oj", null)]
+    [InlineData(7, "oba", null)]
+    [InlineData(7, "obl1", "b1")]
+    public void Obstacle_ReactsToAMatchBesideIt(int gid, string code, string colour)
+    {
+        using Play play = Level(gid);
+        TileSlot slot = Map.GetAllSlots().First(s => s.getBlock()?.code.StartsWith(code) == true);
+        Block before = slot.getBlock();
+        Func<int> hp = () => before is BlockPopCorn ? (int)typeof(BlockPopCorn).GetField("_currentHP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(before) : 0;
+        int hpBefore = hp(), jackGoal = Data.collectGoals.GetValueOrDefault("ojg");
+        TileSlot beside = Map.GetAroundSixSlots(slot.col, slot.row).First(n => n.getBlock() is GeneralBlock && (colour == null || n.code == colour) && Group(n).Count is >= 2 and <= 4);
+        BoardCommands.Tap(beside.col, beside.row);
+        play.Run(3);
+        // Broken or collected (gone), a popcorn hit (one HP less), a jack-in-the-box jumped (its goal counted).
+        Assert.True(slot.getBlock() != before || hp() < hpBefore || Data.collectGoals.GetValueOrDefault("ojg") < jackGoal);
+        Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
+    }
 }
