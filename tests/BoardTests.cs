@@ -48,9 +48,9 @@ public class BoardTests
     }
 
     /// <summary>Taps a group of 2-4 general blocks whose code passes want; false when there is none.</summary>
-    static bool TapPair(Play play, Func<string, bool> want)
+    static bool TapPair(Play play, Func<string, bool> want, Func<TileSlot, bool> where = null)
     {
-        TileSlot slot = Map.GetAllSlots().FirstOrDefault(s => s.getBlock() is GeneralBlock && want(s.code) && Group(s).Count is >= 2 and <= 4);
+        TileSlot slot = Map.GetAllSlots().FirstOrDefault(s => s.getBlock() is GeneralBlock && want(s.code) && (where == null || where(s)) && Group(s).Count is >= 2 and <= 4);
         if (slot == null)
         {
             return false;
@@ -204,5 +204,70 @@ public class BoardTests
         // Broken or collected (gone), a popcorn hit (one HP less), a jack-in-the-box jumped (its goal counted).
         Assert.True(slot.getBlock() != before || hp() < hpBefore || Data.collectGoals.GetValueOrDefault("ojg") < jackGoal);
         Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
+    }
+
+    [Fact]
+    public void BubbleCover_PopsWhenTheBlockUnderItMatches()
+    {
+        using Play play = Level(5);
+        TileSlot slot = Map.GetAllSlots().First(s => s.GetCover() != null && s.getBlock() is GeneralBlock && Group(s).Count is >= 2 and <= 4);
+        BoardCommands.Tap(slot.col, slot.row);
+        play.Run(3);
+        Assert.Null(slot.GetCover());
+        Assert.Equal(5, Data.collectGoals["ocb"]);
+    }
+
+    [Fact]
+    public void BringDown_IsCollectedOnTheBottomRow()
+    {
+        using Play play = Level(6);
+        for (int i = 0; i < 20 && Data.collectGoals["ob1"] == 4; i++)
+        {
+            TileSlot piece = Map.GetAllSlots().First(s => s.getBlock()?.code == "ob1");
+            Assert.True(TapPair(play, code => true, s => s.col == piece.col && s.row < piece.row) || TapPair(play, code => true));
+        }
+        Assert.True(Data.collectGoals["ob1"] < 4);
+    }
+
+    [Fact]
+    public void LockedAndClusterCells_FillAtTheStart()
+    {
+        using Play play = Level(2);
+        Assert.All(new[] { 0, 4, 8, 12 }, col => Assert.IsType<GeneralBlock>(Map.getTileSlot(col, 0).getBlock()));
+        Assert.Equal(1, new[] { Code(5, 9), Code(5, 10), Code(6, 10) }.Distinct().Count());
+        Assert.StartsWith("b", Code(5, 9));
+    }
+
+    [Fact]
+    public void Pinata_TappedShakesAndUsesNoMove()
+    {
+        using Play play = Level(8);
+        Block pinata = Map.getTileSlot(6, 0).getBlock();
+        BoardCommands.Tap(6, 0);
+        play.Run(1);
+        Assert.IsType<BlockPinata>(pinata);
+        Assert.Same(pinata, Map.getTileSlot(6, 0).getBlock());
+        Assert.Equal(20, Data.moveCount.Value);
+    }
+
+    [Fact]
+    public void PreviewIcons_ShowWhatAGroupWouldMake()
+    {
+        using Play play = Level(8);
+        Assert.Equal("Rocket_b5", Map.getTileSlot(1, 2).getBlock().GetComponent<SpriteRenderer>().sprite.name);
+        Assert.Equal("TNT_b5", Map.getTileSlot(6, 2).getBlock().GetComponent<SpriteRenderer>().sprite.name);
+        Assert.Equal("UFO_b5", Map.getTileSlot(11, 4).getBlock().GetComponent<SpriteRenderer>().sprite.name);
+        Assert.True(Map.getTileSlot(12, 10).HasAdjacencySpecialBlockEffect());
+    }
+
+    [Fact]
+    public void Rockets_TurnAfterEachTurn()
+    {
+        using Play play = Level(8);
+        Block rocket = Map.getTileSlot(0, 10).getBlock();
+        Func<object> direction = () => typeof(BlockRocket).GetField("_currentDirection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rocket);
+        object before = direction();
+        Assert.True(TapPair(play, code => true));
+        Assert.NotEqual(before, direction());
     }
 }
