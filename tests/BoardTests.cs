@@ -221,12 +221,18 @@ public class BoardTests
     public void BringDown_IsCollectedOnTheBottomRow()
     {
         using Play play = Level(6);
-        for (int i = 0; i < 20 && Data.collectGoals["ob1"] == 4; i++)
+        Block piece = Map.getTileSlot(2, 9).getBlock();
+        for (int i = 0; i < 25 && Data.collectGoals["ob1"] == 3; i++)
         {
-            TileSlot piece = Map.GetAllSlots().First(s => s.getBlock()?.code == "ob1");
-            Assert.True(TapPair(play, code => true, s => s.col == piece.col && s.row < piece.row) || TapPair(play, code => true));
+            TileSlot at = piece.getConnectedSlot();
+            TileSlot below = Map.GetAllSlots().FirstOrDefault(s => s.col == at.col && s.row < at.row && (s.getBlock() is SpecialBlock || s.getBlock() is GeneralBlock && Group(s).Count > 1));
+            if (below == null || !BoardCommands.Tap(below.col, below.row))
+            {
+                Assert.True(TapPair(play, code => true, s => Math.Abs(s.col - at.col) == 1 && s.row < at.row) || TapPair(play, code => true));
+            }
+            play.Run(3);
         }
-        Assert.True(Data.collectGoals["ob1"] < 4);
+        Assert.Equal(2, Data.collectGoals["ob1"]);
     }
 
     [Fact]
