@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Ingame;
 using Xunit;
 
 /// <summary>The in-game board: a served level loaded into the Ingame scene and played through Input.</summary>
@@ -21,6 +22,8 @@ public class BoardTests
         net.tutorialList = GameDataManager.ParseList<TutorialInfo_Json>(new JSONObject(result["tutorial_list"].ToString()));
         net.userInfo = new UserInfo_Jons { game_level = playerLevel > 0 ? playerLevel : gid + 1, myItemList = net.itemList.Select(i => new MyItem_Json { iid = i.iid, item_cnt = 3 }).ToList() };
         GameGlobalData.NowPlayLevel = gid;
+        POPUP_DEFINE.Clear();
+        POPUP_DEFINE.POPUP_STATE = 0;
         // An earlier test's goal display left listening (its scene went without a level finish).
         ((System.Collections.IDictionary)typeof(SignalManager<object>).GetField("_listeners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         HomeStoryGlobalDataStorage.Instance.levelStartItems.Clear();
@@ -132,18 +135,38 @@ public class BoardTests
         Assert.Equal(17, Data.moveCount.Value);
     }
 
-    [Fact]
-    public void TapSpecial_FiresItAndTheBoardRefills()
+    [Theory]
+    [InlineData(8, 0, 10)]
+    [InlineData(11, 10, 10)]
+    [InlineData(11, 12, 10)]
+    public void TapSpecial_FiresItAndTheBoardRefills(int gid, int col, int row)
     {
-        using Play play = Level(8);
-        int cleared = 0;
-        BoardCommands.Tap(0, 10);
-        play.Run(4);
-        Console.WriteLine(BoardCommands.Board());
-        Assert.IsNotType<BlockRocket>(Map.getTileSlot(0, 10).getBlock());
-        Assert.Equal(19, Data.moveCount.Value);
-        Assert.True(Singleton<ScoreManager>.Instance.totalScore.Value > cleared);
+        using Play play = Level(gid);
+        Block special = Map.getTileSlot(col, row).getBlock();
+        int moves = Data.moveCount.Value;
+        BoardCommands.Tap(col, row);
+        play.Run(5);
+        Assert.IsAssignableFrom<SpecialBlock>(special);
+        Assert.DoesNotContain(Map.GetAllSlots(), s => s.getBlock() == special);
+        Assert.Equal(moves - 1, Data.moveCount.Value);
+        Assert.True(Singleton<ScoreManager>.Instance.totalScore.Value > 0);
         Assert.All(Map.GetAllSlots(), s => Assert.NotNull(s.getBlock()));
+        Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
+    }
+
+    [Theory]
+    [InlineData(0, GameDefine.TNTX2)]
+    [InlineData(2, GameDefine.TNT_ROCKET)]
+    [InlineData(4, GameDefine.UFO_ROCKET)]
+    [InlineData(6, GameDefine.UFO_TNT)]
+    [InlineData(8, GameDefine.UFOX2)]
+    public void TouchingSpecials_Combine(int col, string combo)
+    {
+        using Play play = Level(11);
+        BoardCommands.Tap(col, 10);
+        Assert.Contains(combo, Seen(play, 6));
+        Assert.DoesNotContain(Map.GetAllSlots(), s => s.getBlock() is BlockMix);
+        Assert.Equal(24, Data.moveCount.Value);
         Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
     }
 
@@ -181,6 +204,11 @@ public class BoardTests
         Console.WriteLine(BoardCommands.Board());
         Assert.Equal(0, Data.moveCount.Value);
         Assert.False(LevelResultChecker.level_finish);
+        // The fail popup closes (its own part): the level finishes, every controller with it.
+        PopupSingleton<LevelFailPopup>.Instance.DispatchEvent(EventDispatcher.COMPLETE);
+        Assert.True(GameManager.Instance.IsLevelFinish);
+        Assert.True(LevelResultChecker.level_finish);
+        Assert.All(Map.GetAllSlots(), s => Assert.Null(s.getBlock()));
     }
 
     [Theory]
@@ -275,5 +303,36 @@ public class BoardTests
         object before = direction();
         Assert.True(TapPair(play, code => true));
         Assert.NotEqual(before, direction());
+    }
+
+    [Fact]
+    public void NoMoveAtTheStart_TheBoardShuffles()
+    {
+        using Play play = Level(12);
+        Assert.Contains(Map.GetAllSlots(), s => s.getBlock() is GeneralBlock && Group(s).Count > 1);
+        Assert.Equal(INPUT_STATE.DEFAULT, GameManager.Instance.getController<InputController>().CurrentState);
+    }
+
+    [Fact]
+    public void NoMoveAndNoShuffle_GameOver()
+    {
+        using Play play = Level(13);
+        BoardCommands.Tap(6, 5);
+        play.Run(3);
+        Assert.Equal(9, Data.moveCount.Value);
+        Assert.False(POPUP_DEFINE.IsEmpty());
+        PopupSingleton<LevelFailPopup>.Instance.DispatchEvent(EventDispatcher.COMPLETE);
+        Assert.True(GameManager.Instance.IsLevelFinish);
+    }
+
+    [Fact]
+    public void Tutorial_ShowsOnLevel1AndItsTapPlays()
+    {
+        using Play play = Level(1, playerLevel: 1);
+        Assert.True(TutorialManager.Instance.IsTutorial);
+        BoardCommands.Tap(0, 8);
+        play.Run(4);
+        Assert.Equal(29, Data.moveCount.Value);
+        Assert.False(TutorialManager.Instance.IsTutorial);
     }
 }
