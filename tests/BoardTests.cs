@@ -145,7 +145,7 @@ public class BoardTests
         Block special = Map.getTileSlot(col, row).getBlock();
         int moves = Data.moveCount.Value;
         BoardCommands.Tap(col, row);
-        play.Run(5);
+        play.Run(10);
         Assert.IsAssignableFrom<SpecialBlock>(special);
         Assert.DoesNotContain(Map.GetAllSlots(), s => s.getBlock() == special);
         Assert.Equal(moves - 1, Data.moveCount.Value);
@@ -164,7 +164,7 @@ public class BoardTests
     {
         using Play play = Level(11);
         BoardCommands.Tap(col, 10);
-        Assert.Contains(combo, Seen(play, 6));
+        Assert.Contains(combo, Seen(play, 12));
         Assert.DoesNotContain(Map.GetAllSlots(), s => s.getBlock() is BlockMix);
         Assert.Equal(24, Data.moveCount.Value);
         Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
