@@ -320,7 +320,7 @@ public class BoardTests
         BoardCommands.Tap(6, 5);
         play.Run(3);
         Assert.Equal(9, Data.moveCount.Value);
-        Assert.False(POPUP_DEFINE.IsEmpty());
+        Assert.Equal(POPUP_DEFINE.POPUP_LEVEL_FAIL_RESTART, POPUP_DEFINE.POPUP_STATE);
         PopupSingleton<LevelFailPopup>.Instance.DispatchEvent(EventDispatcher.COMPLETE);
         Assert.True(GameManager.Instance.IsLevelFinish);
     }
