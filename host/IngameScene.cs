@@ -135,6 +135,13 @@ public static class IngameScene
         Set(tutorialView, "Arrows", Objects(tutorialView.transform, "Arrow", 4));
         Set(tutorialView, "characters", Objects(tutorialView.transform, "character", 2));
         Set(tutorialView, "uiHardItems", hardItems);
+        foreach (FieldInfo f in Fields(typeof(UITutorial)))
+        {
+            if (f.GetValue(tutorialView) is GameObject ui)
+            {
+                ui.AddComponent<RectTransform>();
+            }
+        }
         Set(Wire.Make<TutorialManager>("TutorialManager", r), "tutorialView", tutorialView);
 
         GameManager gm = Wire.Make<GameManager>("GameManager", r);
