@@ -11,7 +11,7 @@ using Xunit;
 public class BoardTests
 {
     /// <summary>Sets what the login sets from the server's game_init (levels, items, tutorials, the player), then loads Ingame.</summary>
-    static Play Level(int gid, int playerLevel = 0)
+    static Play Level(int gid, int playerLevel = 0, params int[] startItems)
     {
         Play play = new Play();
         JObject result = (JObject)JArray.Parse(play.Server.HandleText("[{\"cmd\":\"game_init_v2\",\"id\":0,\"params\":{}}]"))[0];
@@ -27,6 +27,7 @@ public class BoardTests
         // An earlier test's goal display left listening (its scene went without a level finish).
         ((System.Collections.IDictionary)typeof(SignalManager<object>).GetField("_listeners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         HomeStoryGlobalDataStorage.Instance.levelStartItems.Clear();
+        HomeStoryGlobalDataStorage.Instance.levelStartItems.AddRange(startItems);
         UnityEngine.Random.InitState(gid);
         SceneManager.LoadSceneNow("Ingame");
         play.Run(8);
@@ -103,6 +104,15 @@ public class BoardTests
         Assert.Equal(2 * GameDefine.MATCHING_SCORE, Singleton<ScoreManager>.Instance.totalScore.Value);
         Assert.All(Map.GetAllSlots(), s => Assert.NotNull(s.getBlock()));
         Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
+    }
+
+    [Fact]
+    public void Intro_PutsTheStartBoostersOnTheBoard()
+    {
+        using Play play = Level(1, 0, GameDefine.START_ITEM_ROCKET_IID, GameDefine.START_ITEM_TNT_IID);
+        Assert.Contains(Map.GetAllSlots(), s => s.getBlock() is BlockRocket);
+        Assert.Contains(Map.GetAllSlots(), s => s.getBlock() is BlockTNT);
+        Assert.Equal(INPUT_STATE.DEFAULT, GameManager.Instance.getController<InputController>().CurrentState);
     }
 
     [Fact]
@@ -184,14 +194,40 @@ public class BoardTests
     public void Level1_WonByTappingPairs_FinaleThenClear()
     {
         using Play play = Level(1);
+        WinByPairs(play);
+        Assert.Equal(INPUT_STATE.FINALE, GameManager.Instance.getController<InputController>().CurrentState);
+        int moves = Data.moveCount.Value, score = Singleton<ScoreManager>.Instance.totalScore.Value;
+        play.Run(15);
+        Assert.Equal(0, Data.moveCount.Value);
+        Assert.True(Singleton<ScoreManager>.Instance.totalScore.Value >= score + moves * GameDefine.FINALE);
+        Assert.True(LevelResultChecker.level_finish);
+    }
+
+    static void WinByPairs(Play play)
+    {
         for (int i = 0; i < 30 && Data.collectGoals.Values.Any(v => v > 0); i++)
         {
             Assert.True(TapPair(play, code => Data.collectGoals.TryGetValue(code, out int left) && left > 0) || TapPair(play, code => true));
         }
-        play.Run(10);
-        Console.WriteLine(BoardCommands.Board());
-        Assert.True(LevelResultChecker.level_finish);
+    }
+
+    [Fact]
+    public void Finale_ATapSkipsIt()
+    {
+        using Play play = Level(1);
+        WinByPairs(play);
+        InputController input = GameManager.Instance.getController<InputController>();
+        for (int i = 0; i < 600 && input.CurrentState != INPUT_STATE.FINALE; i++)
+        {
+            play.Run(1 / 60f);
+        }
+        Assert.True(Data.moveCount.Value > 3);
+        // A tap in the finale skips it: the moves left are scored at once.
+        BoardCommands.Tap(6, 5);
+        play.Run(0.2f);
         Assert.Equal(0, Data.moveCount.Value);
+        play.Run(10);
+        Assert.True(LevelResultChecker.level_finish);
     }
 
     [Fact]
