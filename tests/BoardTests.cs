@@ -8,8 +8,11 @@ using Ingame;
 using Xunit;
 
 /// <summary>The in-game board: a served level loaded into the Ingame scene and played through Input.</summary>
-public class BoardTests
+public class BoardTests : IDisposable
 {
+    /// <summary>GameManager marks the scene in-game; a later start from scene 0 must not see it.</summary>
+    public void Dispose() => GameGlobalData.CURRENT_SCENE = 0;
+
     /// <summary>Sets what the login sets from the server's game_init (levels, items, tutorials, the player), then loads Ingame.</summary>
     static Play Level(int gid, int playerLevel = 0, params int[] startItems)
     {
