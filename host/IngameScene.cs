@@ -154,6 +154,11 @@ public static class IngameScene
         {
             StartPopup(r);
         }
+        if (!PoolManager.Pools.ContainsKey("popupPool"))
+        {
+            // The goal slide's ad booster (SlideManager) comes from this pool.
+            Pool(r, "popupPool", new List<GameObject> { EngineLoop.Prefab(() => Wire.Make<InGameStartBoosterAD>("InGameStartBooster").gameObject) });
+        }
         root.SetActive(true);
     }
 
