@@ -48,25 +48,22 @@ public static class BoardCommands
         }
         StringBuilder sb = new StringBuilder();
         int maxCol = slots.Max(s => s.col), maxRow = slots.Max(s => s.row);
+        Func<TileSlot, string> cell = slot => slot == null ? "" : slot.IsSleep ? "#" : (slot.getBlock() == null ? "." : slot.getBlock().code)
+            + (slot.GetCover() != null ? "+" + slot.GetCover().code : "");
+        int width = Math.Max(5, slots.Max(s => cell(s).Length) + 1);
         for (int row = maxRow; row >= 0; row--)
         {
             sb.Append(row.ToString().PadLeft(2)).Append(' ');
             for (int col = 0; col <= maxCol; col++)
             {
-                TileSlot slot = slots.FirstOrDefault(s => s.col == col && s.row == row);
-                string cell = slot == null ? "" : slot.IsSleep ? "#" : slot.getBlock() == null ? "." : slot.getBlock().code;
-                if (slot != null && slot.GetCover() != null)
-                {
-                    cell += "+" + slot.GetCover().code;
-                }
-                sb.Append(cell.PadRight(col % 2 == 0 ? 5 : 5));
+                sb.Append(cell(slots.FirstOrDefault(s => s.col == col && s.row == row)).PadRight(width));
             }
             sb.Append('\n');
         }
         sb.Append("   ");
         for (int col = 0; col <= maxCol; col++)
         {
-            sb.Append(col.ToString().PadRight(5));
+            sb.Append(col.ToString().PadRight(width));
         }
         IngameDataStorage data = Singleton<IngameDataStorage>.Instance;
         sb.Append("\nmoves ").Append(data.moveCount.Value).Append("  score ").Append(Singleton<ScoreManager>.Instance.totalScore.Value)
