@@ -72,9 +72,11 @@ public static class IngameScene
         {
             UIHardItem item = Wire.Make<UIHardItem>("HardItem" + (i + 2), bottom.transform);
             Set(item, "_iid", i + 2);
+            Wire.OnClick(item.gameObject, item.SelectItem);
             hardItems[i] = item;
         }
         Set(bottom, "uIHardItems", hardItems);
+        Wire.OnClick(bottom.transform.Find("btnPause").gameObject, bottom.BtnPauseHandler);
         Set(uiMain, "_uiTopController", top);
         Set(uiMain, "_uiBottomController", bottom);
 
