@@ -251,7 +251,7 @@ namespace GameServerStandIn
 
         // ---- levels ----
         // Codes in levels.json (GameDefine, 13x11): b1-b5 colours, "" empty, "0" hole, bla locked cell, bcr cluster cell, ow wood,
-        // opl beach ball, opb<d> colour balloon, opc4 popcorn (4 hits), oj jack-in-the-box, ob1 bring-down,
+        // opl beach ball, opb<d> colour balloon, opc<h> popcorn (h hits), oj jack-in-the-box, ob<d> bring-down, rnd random colour,
         // oba ball, obl<d> balloon of colour b<d>, opn pinata, r rocket, t TNT, u<d> UFO; covers: ocb bubble.
         JObject Level(int gid) => (JObject)levelList.FirstOrDefault(l => (int)l["gid"] == gid);
 
