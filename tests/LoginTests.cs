@@ -60,7 +60,7 @@ public class LoginTests : IDisposable
             Assert.Equal(1, GameGlobalData.NowPlayLevel);
             Assert.Equal(play.Server.State.ca_uid, Singleton<LocalDataManager>.Instance.GetCAUID());
             Assert.Equal(1, play.Server.State.levels[1].play);
-            Assert.Equal(10, Singleton<NetworkManager>.Instance.levelInfoList.Count);
+            Assert.Equal(13, Singleton<NetworkManager>.Instance.levelInfoList.Count);
         }
     }
 
@@ -177,7 +177,7 @@ public class LoginTests : IDisposable
             play.Run(2f);
             Assert.Equal("Ingame", Scene);
             Assert.Equal(play.Server.State.ca_uid, Singleton<NetworkManager>.Instance.userInfo.ca_uid);
-            Assert.Equal(10, Singleton<NetworkManager>.Instance.levelInfoList.Count);
+            Assert.Equal(13, Singleton<NetworkManager>.Instance.levelInfoList.Count);
         }
     }
 
