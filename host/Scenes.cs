@@ -21,5 +21,10 @@ public static class Scenes
     static void BuildStart()
     {
         new GameObject("GameStart").AddComponent<GameStart>();
+        // NetworkManager's loading pool, kept with the managers that outlive scene loads.
+        if (!PathologicalGames.PoolManager.Pools.ContainsKey("NetWorkPool"))
+        {
+            Object.DontDestroyOnLoad(PathologicalGames.PoolManager.Pools.Create("NetWorkPool").gameObject);
+        }
     }
 }

@@ -102,7 +102,8 @@ public class GameDataManager : Singleton<GameDataManager>
         }
         levels.Sort((a, b) => a.gid.CompareTo(b.gid));
         SetLevels(levels);
-        File.WriteAllText(LevelFilePath, JsonHelper.ToJson(levels.ToArray()));
+        // A bare array, as JsonHelper.FromJson reads it back.
+        File.WriteAllText(LevelFilePath, JsonFx.Json.JsonWriter.Serialize(levels.ToArray()));
         GameData.newLevelsInfo = null;
     }
 

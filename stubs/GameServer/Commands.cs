@@ -363,7 +363,7 @@ namespace GameServerStandIn
             if (c == null) return Fail("unknown cid " + I(p, "cid"));
             State.coin += (int)c["coin"];
             State.pay_count++;
-            State.pay_price += (int)Math.Ceiling(double.Parse((string)c["price"], CultureInfo.InvariantCulture));
+            State.pay_price += ((int)c["price"] + 99) / 100; // price in hundredths
             return Ok(new { coin = State.coin.ToString(), add_coin = (int)c["coin"] });
         }
 
@@ -377,7 +377,7 @@ namespace GameServerStandIn
             Grant(1, (int)pk["coin"]);
             foreach (var kv in (JObject)pk["items"]) Grant(int.Parse(kv.Key), (int)kv.Value);
             Grant(10, (int)pk["free_life_time"]);
-            if (!free) { State.pay_count++; State.pay_price += (int)Math.Ceiling(double.Parse((string)pk["price"], CultureInfo.InvariantCulture)); }
+            if (!free) { State.pay_count++; State.pay_price += ((int)pk["price"] + 99) / 100; }
             return Ok(new { pid, coin = State.coin.ToString() });
         }
 

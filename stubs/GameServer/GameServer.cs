@@ -93,7 +93,9 @@ namespace GameServerStandIn
                 {
                     string body;
                     using (var r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
-                    answer = HandleText(Commands(body, ctx.Request.ContentType, ctx.Request.QueryString["commands"]));
+                    string commands = Commands(body, ctx.Request.ContentType, ctx.Request.QueryString["commands"]);
+                    // A request without commands is the game's country lookup (ip-api's shape).
+                    answer = commands.Trim().Length == 0 ? "{\"status\":\"success\",\"countryCode\":\"US\"}" : HandleText(commands);
                 }
                 catch (Exception e)
                 {
