@@ -103,10 +103,13 @@ namespace GameServerStandIn
                     answer = new JArray(Error(0, "", "bad request: " + e.Message)).ToString(Formatting.None);
                 }
                 byte[] bytes = Encoding.UTF8.GetBytes(answer);
-                ctx.Response.ContentType = "application/json; charset=utf-8";
-                ctx.Response.ContentLength64 = bytes.Length;
-                try { ctx.Response.OutputStream.Write(bytes, 0, bytes.Length); ctx.Response.Close(); }
-                catch (Exception) { }
+                try
+                {
+                    ctx.Response.ContentType = "application/json; charset=utf-8";
+                    ctx.Response.ContentLength64 = bytes.Length;
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length); ctx.Response.Close();
+                }
+                catch (Exception) { } // the server was stopped meanwhile
             }
         }
 
