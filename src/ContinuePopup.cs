@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Out of moves: offers 5 more moves for coins (item_buy of item 1, the "Move+" pack, at its bundle_1_price).
 /// A bought continue dispatches BUY_MOVE once the popup has closed (LevelResultChecker adds the moves);
-/// giving up (Close) opens the level fail popup. Short of coins or offline, the popup waits in the queue behind
+/// giving up (Close) reports the loss (game_end) and opens the level fail popup. Short of coins or offline, the popup waits in the queue behind
 /// the coin shop or the connection-lost popup.
 /// </summary>
 public class ContinuePopup : PopupBase<ContinuePopup>
@@ -82,6 +82,9 @@ public class ContinuePopup : PopupBase<ContinuePopup>
 		if (closeReason == CloseReason.BOUGHT)
 			DispatchEvent(BUY_MOVE);
 		else if (closeReason == CloseReason.GIVE_UP)
+		{
+			Singleton<NetworkManager>.Instance.GameResult(Singleton<IngameDataStorage>.Instance.GetResultData(false));
 			PopupSingleton<LevelFailPopup>.Instance.ShowPopup();
+		}
 	}
 }

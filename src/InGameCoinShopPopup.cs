@@ -289,7 +289,7 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 			if (Singleton<NetworkManager>.Instance.coinList[i].cid == 1)
 			{
 				coinText1.text = Singleton<NetworkManager>.Instance.coinList[i].coin.ToString();
-				coinPriceText1.text = Singleton<InAppManager>.Instance.GetProductMoneyString("tp_coin_60");
+				coinPriceText1.text = Singleton<InAppManager>.Instance.GetProductMoneyString("hs_coin_60");
 
 				if (Singleton<NetworkManager>.Instance.coinList[i].tag == 1)
 				{
@@ -329,7 +329,7 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 				standardObject[1].SetActive(true);
 				includeHeartObject[1].SetActive(false);
 				coinText3.text = Singleton<NetworkManager>.Instance.coinList[i].coin.ToString();
-				coinPriceText3.text = Singleton<InAppManager>.Instance.GetProductMoneyString("tp_coin_230");
+				coinPriceText3.text = Singleton<InAppManager>.Instance.GetProductMoneyString("hs_coin_230");
 				if (Singleton<NetworkManager>.Instance.coinList[i].tag == 1)
 				{
 					popularObject.anchoredPosition = new Vector2(-300, 73);
@@ -347,7 +347,7 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 				standardObject[2].SetActive(true);
 				includeHeartObject[2].SetActive(false);
 				coinText4.text = Singleton<NetworkManager>.Instance.coinList[i].coin.ToString();
-				coinPriceText4.text = Singleton<InAppManager>.Instance.GetProductMoneyString("tp_coin_500");
+				coinPriceText4.text = Singleton<InAppManager>.Instance.GetProductMoneyString("hs_coin_500");
 				if (Singleton<NetworkManager>.Instance.coinList[i].tag == 1)
 				{
 					popularObject.anchoredPosition = new Vector2(-300, -54);
@@ -365,7 +365,7 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 				standardObject[3].SetActive(true);
 				includeHeartObject[3].SetActive(false);
 				coinText5.text = Singleton<NetworkManager>.Instance.coinList[i].coin.ToString();
-				coinPriceText5.text = Singleton<InAppManager>.Instance.GetProductMoneyString("tp_coin_1100");
+				coinPriceText5.text = Singleton<InAppManager>.Instance.GetProductMoneyString("hs_coin_1100");
 
 				if (Singleton<NetworkManager>.Instance.coinList[i].tag == 1)
 				{

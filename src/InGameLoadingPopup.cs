@@ -233,6 +233,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 	{
 		if (!isTween)
 		{
+			isTween = true;
 			POPUP_DEFINE.POPUP_STATE = 8;
 			Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: true);
 			// The background is chosen before any ad, so it is already set when implShowPopup runs

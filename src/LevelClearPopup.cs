@@ -183,10 +183,8 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		{
 			prevStarPoint = starPoint;
 		}
-		// This runs after SetTrophy has already set starPoint to 1, 2 or 3. It resets starPoint to
-		// 0, so the honor loops below add nothing, ShowFX/ShowFX2 play no tier sound, and the tier
-		// stays 0 until something else sets it.
-		this.starPoint = 0;
+		// The stored result is used up; the field keeps the tier SetTrophy set (1, 2 or 3).
+		starPoint = 0;
 		Singleton<NetworkManager>.Instance.RefreshRankData(GameGlobalData.NowPlayLevel, Singleton<HomeStoryGlobalDataStorage>.Instance.lastLevelLevelScore, Singleton<HomeStoryGlobalDataStorage>.Instance.lastLevelTrophy);
 		base.StartCoroutine("ShowScore");
 		if (this.friendRankView)
@@ -813,7 +811,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 				Singleton<NetworkManager>.Instance.userInfo.game_level++;
 				Singleton<LifeManager>.Instance.RemoveOneLife();
 				// This path calls CheckSuccessShare with isRestart true and then calls
-				// InGameLoadingPopup with the same arguments again.
+				// InGameLoadingPopup with the same arguments again; its guard ignores the second call.
 				this.CheckSuccessShare(true, false, false);
 				PopupSingleton<InGameLoadingPopup>.Instance.ShowPopup(true, false, false);
 				return;

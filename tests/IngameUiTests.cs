@@ -35,8 +35,10 @@ public class IngameUiTests
         Assert.True(done());
     }
 
+    /// <summary>Presses the button once its popup has finished opening, as a player does.</summary>
     static void Click(Play play, string name)
     {
+        play.Run(0.5f);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(false), b => b.name == name && b.gameObject.activeInHierarchy);
         Commands.Click(name);
         play.Run(1f);
