@@ -8,7 +8,7 @@ using Xunit;
 public class IngameUiTests
 {
     /// <summary>Signs in as a guest (auth and game init, as Login does) and starts LEVEL as the level start does.</summary>
-    static Play InLevel(int level = 1)
+    static Play InLevel(int level = 1, int playerLevel = 1, int coin = 500)
     {
         Play play = new Play();
         play.Run(1f);
@@ -19,6 +19,8 @@ public class IngameUiTests
         Singleton<NetworkManager>.Instance.proxy.SetGameInitDataAfterSendAuth(ok => init = ok);
         for (int i = 0; i < 100 && init == null; i++) play.Run(0.1f);
         Assert.True(init);
+        play.Server.State.coin = Singleton<NetworkManager>.Instance.userInfo.coin = coin;
+        play.Server.State.game_level = Singleton<NetworkManager>.Instance.userInfo.game_level = playerLevel;
         // Login.GoToMain's steps before the first level
         Singleton<GameDataManager>.Instance.CompareAndUpdateCachedLevelDataFile(GameDataManager.GameData.newLevelsInfo);
         Singleton<LifeManager>.Instance.StartLifeManager();
@@ -54,6 +56,73 @@ public class IngameUiTests
             foreach (string code in Storage.collectGoals.Keys.ToList()) Storage.collectGoals[code] = 0;
         Singleton<GameManager>.Instance.executeLogic(LOGIC_SEQUENCE.LEVEL_RESULT_CHECK, new ObserverData());
         play.Run(2f);
+    }
+
+    static UIHardItem HardItem(int iid) => UnityEngine.Object.FindObjectsOfType<UIHardItem>().First(i => i.iid == iid);
+
+    [Fact]
+    public void PunchGunHitsACellAndIsCountedHereAndOnTheServer()
+    {
+        using (Play play = InLevel(playerLevel: 12))
+        {
+            InputController input = Singleton<GameManager>.Instance.getController<InputController>();
+            HardItem(2).SelectItem();
+            Assert.Equal(INPUT_STATE.ITEM, input.CurrentState);
+            string before = BoardCommands.Board();
+            BoardCommands.Tap(6, 5);
+            play.Run(3f);
+            Assert.NotEqual(before, BoardCommands.Board());
+            Assert.Equal(2, play.Server.State.items[2]);
+            Assert.Equal(2, Storage.dicMyItemSpecDatas[2].item_cnt);
+            Assert.Equal(INPUT_STATE.DEFAULT, input.CurrentState);
+        }
+    }
+
+    [Fact]
+    public void SelectingTheSameItemAgainCancelsIt()
+    {
+        using (Play play = InLevel(playerLevel: 12))
+        {
+            HardItem(3).SelectItem();
+            HardItem(3).SelectItem();
+            play.Run(1f);
+            Assert.Equal(INPUT_STATE.DEFAULT, Singleton<GameManager>.Instance.getController<InputController>().CurrentState);
+            Assert.Equal(3, play.Server.State.items[3]);
+        }
+    }
+
+    [Fact]
+    public void AnItemAtZeroIsBoughtInTheItemShop()
+    {
+        using (Play play = InLevel(playerLevel: 12))
+        {
+            Storage.dicMyItemSpecDatas[4].item_cnt = 0;
+            HardItem(4).UpdateCount();
+            HardItem(4).SelectItem();
+            play.Run(1f);
+            Assert.Equal(POPUP_DEFINE.ITEM_SHOP_POPUP, POPUP_DEFINE.POPUP_STATE);
+            Click(play, "BuyItem2");
+            play.Run(1f);
+            Assert.Equal(500 - 315, play.Server.State.coin);
+            Assert.Equal(500 - 315, Singleton<NetworkManager>.Instance.userInfo.coin);
+            Assert.Equal(3 + 5, play.Server.State.items[4]);
+            Assert.Equal(3 + 5, Storage.dicMyItemSpecDatas[4].item_cnt);
+        }
+    }
+
+    [Fact]
+    public void AnItemShortOfCoinsOffersTheCoinShop()
+    {
+        using (Play play = InLevel(playerLevel: 12, coin: 10))
+        {
+            Singleton<HardItemManager>.Instance.Buy(2);
+            Click(play, "BuyItem1");
+            // a player who never paid is offered the starter pack first, then the coin shop
+            Assert.Equal(POPUP_DEFINE.INGAME_STARTERPACK_POPUP, POPUP_DEFINE.POPUP_STATE);
+            Click(play, "Close");
+            Assert.Equal(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP, POPUP_DEFINE.POPUP_STATE);
+            Assert.Equal(10, play.Server.State.coin);
+        }
     }
 
     [Fact]
