@@ -181,4 +181,36 @@ public class IngameUiTests
             WaitFor(play, () => SceneManager.GetActiveScene().name == "Ingame" && GameGlobalData.NowPlayLevel == 2);
         }
     }
+
+    [Fact]
+    public void CoinShopListsPricesAndAPurchaseIsRefusedAsUnpaid()
+    {
+        using (Play play = InLevel())
+        {
+            Singleton<NetworkManager>.Instance.coinSaleInfo = null; // no coin sale running
+            PopupSingleton<InGameCoinShopPopup>.Instance.ShowPopup();
+            play.Run(1f);
+            Assert.Equal(3, POPUP_DEFINE.POPUP_STATE);
+            Assert.Equal("$0.99", PopupSingleton<InGameCoinShopPopup>.Instance.coinPriceText1.text);
+            Assert.StartsWith("$", PopupSingleton<InGameCoinShopPopup>.Instance.coinPriceText5.text); // asked under its registered id
+            Click(play, "Buy1Button");
+            play.Run(1f);
+            Assert.Equal(POPUP_DEFINE.IAP_FAIL_POPUP, POPUP_DEFINE.POPUP_STATE);
+            Assert.Equal(500, play.Server.State.coin);
+        }
+    }
+
+    [Fact]
+    public void CoinShopPurchaseThatPaysIsCreditedByTheServer()
+    {
+        using (Play play = InLevel())
+        {
+            PopupSingleton<InGameCoinShopPopup>.Instance.ShowPopup();
+            UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchaseForTest();
+            Click(play, "Buy3Button");
+            play.Run(2f);
+            Assert.Equal(500 + 230, play.Server.State.coin);
+            Assert.Equal(500 + 230, Singleton<NetworkManager>.Instance.userInfo.coin);
+        }
+    }
 }
