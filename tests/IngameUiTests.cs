@@ -15,6 +15,7 @@ public class IngameUiTests
         POPUP_DEFINE.Clear();
         POPUP_DEFINE.POPUP_STATE = 0;
         GameGlobalData.CURRENT_SCENE = GameGlobalData.MAIN_SCENE;
+        Singleton<AdManager>.Instance.InitAdMobMediation(); // as Login starts the ads
         bool? init = null;
         Singleton<NetworkManager>.Instance.proxy.SetGameInitDataAfterSendAuth(ok => init = ok);
         for (int i = 0; i < 100 && init == null; i++) play.Run(0.1f);
@@ -211,6 +212,78 @@ public class IngameUiTests
             play.Run(2f);
             Assert.Equal(500 + 230, play.Server.State.coin);
             Assert.Equal(500 + 230, Singleton<NetworkManager>.Instance.userInfo.coin);
+        }
+    }
+
+    static void SpendLives()
+    {
+        while (Singleton<LifeManager>.Instance.life > 0) Singleton<LifeManager>.Instance.RemoveOneLife();
+    }
+
+    static void Escape(Play play)
+    {
+        Input.SetKeyDown(KeyCode.Escape);
+        play.Run(1f);
+    }
+
+    [Fact]
+    public void QueuedPopupsShowOneAtATimeAndTheBackKeyClosesTheTopOne()
+    {
+        using (Play play = InLevel())
+        {
+            POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFEFULL_POPUP);
+            POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+            play.Run(1f);
+            Assert.Equal(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP, POPUP_DEFINE.POPUP_STATE);
+            Escape(play);
+            Assert.Equal(POPUP_DEFINE.IN_GAME_LIFEFULL_POPUP, POPUP_DEFINE.POPUP_STATE);
+            Escape(play);
+            Assert.Equal(0, POPUP_DEFINE.POPUP_STATE);
+            Assert.False(Singleton<GameManager>.Instance.popUpBlocker.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void OutOfLivesALifeIsBoughtWithCoins()
+    {
+        using (Play play = InLevel())
+        {
+            SpendLives();
+            POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+            Click(play, "OnClickBuyLife_0");
+            play.Run(1f);
+            Assert.Equal(500 - 90, play.Server.State.coin);
+            Assert.Equal(500 - 90, Singleton<NetworkManager>.Instance.userInfo.coin);
+            Assert.Equal(5, Singleton<LifeManager>.Instance.life);
+        }
+    }
+
+    [Fact]
+    public void OutOfLivesAnAdGivesALife()
+    {
+        using (Play play = InLevel(playerLevel: 12))
+        {
+            SpendLives();
+            play.Server.State.life = 0;
+            POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+            Click(play, "OnClickAdForLife_1");
+            play.Run(3f);
+            Assert.Equal(1, Singleton<LifeManager>.Instance.life);
+            Assert.Equal(1, play.Server.State.life);
+        }
+    }
+
+    [Fact]
+    public void OptionsRestartOpensTheLevelInfoAndStartsTheLevelAgain()
+    {
+        using (Play play = InLevel())
+        {
+            UnityEngine.Object.FindObjectOfType<UIIngameBottomController>().BtnPauseHandler();
+            Click(play, "ReStart");
+            Assert.Equal(POPUP_DEFINE.LEVEL_INFO_POPUP, POPUP_DEFINE.POPUP_STATE);
+            Click(play, "btnPlay");
+            WaitFor(play, () => play.Server.State.levels[1].play == 2);
+            WaitFor(play, () => SceneManager.GetActiveScene().name == "Ingame" && UnityEngine.Object.FindObjectOfType<InGameOptionPopup>(true).Switch.activeSelf == false);
         }
     }
 }
