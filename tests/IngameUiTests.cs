@@ -2,13 +2,14 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The in-game items, HUD and popups, from a guest's first level.</summary>
 public class IngameUiTests
 {
     /// <summary>Signs in as a guest (auth and game init, as Login does) and starts LEVEL as the level start does.</summary>
-    static Play InLevel(int level = 1, int playerLevel = 1, int coin = 500)
+    static Play InLevel(int level = 1, int playerLevel = 1, int coin = 500, float settle = 6f, Action before = null)
     {
         Play play = new Play();
         play.Run(1f);
@@ -26,9 +27,10 @@ public class IngameUiTests
         Singleton<GameDataManager>.Instance.CompareAndUpdateCachedLevelDataFile(GameDataManager.GameData.newLevelsInfo);
         Singleton<LifeManager>.Instance.StartLifeManager();
         GameGlobalData.NowPlayLevel = level;
+        before?.Invoke();
         Singleton<NetworkManager>.Instance.SendGameStart(level, null, () => SceneManager.LoadScene("Ingame"));
         WaitFor(play, () => SceneManager.GetActiveScene().name == "Ingame");
-        play.Run(6f); // the goal slide
+        play.Run(settle); // the goal slide
         return play;
     }
 
@@ -284,6 +286,48 @@ public class IngameUiTests
             Click(play, "btnPlay");
             WaitFor(play, () => play.Server.State.levels[1].play == 2);
             WaitFor(play, () => SceneManager.GetActiveScene().name == "Ingame" && UnityEngine.Object.FindObjectOfType<InGameOptionPopup>(true).Switch.activeSelf == false);
+        }
+    }
+
+    [Fact]
+    public void TheLevelStartsWithTheGoalSlide()
+    {
+        using (Play play = InLevel())
+        {
+            // the slide showed level 1's goals (b1 x10, b2 x10) in its two-goal row, then closed and let the player play
+            Text[] amounts = PopupSingleton<InGameStartPopup>.Instance.GetComponentsInChildren<Text>(true).Where(t => t.name.StartsWith("txtGoalAmout")).ToArray();
+            Assert.Equal(new[] { "10", "10" }, amounts.Where(t => t.text != "").Select(t => t.text));
+            Assert.False(PopupSingleton<InGameStartPopup>.Instance.Switch.activeSelf);
+            Assert.Equal(INPUT_STATE.DEFAULT, Singleton<GameManager>.Instance.getController<InputController>().CurrentState);
+        }
+    }
+
+    [Fact]
+    public void AStartBoosterChosenBeforeTheLevelIsPlacedOnTheBoard()
+    {
+        // as the level info popup leaves it when the UFO booster is picked
+        using (Play play = InLevel(before: () => Singleton<HomeStoryGlobalDataStorage>.Instance.levelStartItems.Add(GameDefine.START_ITEM_UFO_IID)))
+        {
+            Assert.Matches(@"\bu\d", BoardCommands.Board());
+        }
+    }
+
+    [Fact]
+    public void TheStartSlideOffersABoosterForAnAd()
+    {
+        // from level 10, every third level start offers a free booster: two level starts were played before
+        InGameBoosterAdManager offers = null;
+        using (Play play = InLevel(10, playerLevel: 10, settle: 1.5f, before: () =>
+        {
+            offers = Singleton<MetaContentsManager>.Instance.ingameAdBoosterManager;
+            offers.IsBoosterAvailable(10);
+            offers.IsBoosterAvailable(10);
+        }))
+        {
+            Click(play, "OnClickWactchAD");
+            play.Run(8f);
+            Assert.Equal(1, play.Server.State.ad_used["game_booster_view_ad"]);
+            Assert.Equal(INPUT_STATE.DEFAULT, Singleton<GameManager>.Instance.getController<InputController>().CurrentState);
         }
     }
 }
