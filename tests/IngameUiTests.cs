@@ -330,4 +330,24 @@ public class IngameUiTests
             Assert.Equal(INPUT_STATE.DEFAULT, Singleton<GameManager>.Instance.getController<InputController>().CurrentState);
         }
     }
+
+    static string Hud(string name, Component under = null) =>
+        (under != null ? under.transform.Find(name) : GameObject.Find(name).transform).GetComponent<Text>().text;
+
+    [Fact]
+    public void TheHudShowsMovesScoreGoalsAndItemCounts()
+    {
+        using (Play play = InLevel(playerLevel: 12))
+        {
+            Assert.Equal("30", Hud("txtMove"));
+            Assert.Equal("0", Hud("txtScore"));
+            Assert.Equal("10", Hud("txtGoalAmout1", UnityEngine.Object.FindObjectOfType<UIIngameTopGoal>().viewGoalItems[1]));
+            Assert.Equal("3", Hud("txtCount", HardItem(2)));
+            HardItem(2).SelectItem();
+            BoardCommands.Tap(6, 5);
+            play.Run(3f);
+            Assert.Equal("2", Hud("txtCount", HardItem(2)));
+            Assert.Equal("30", Hud("txtMove")); // an item costs no move
+        }
+    }
 }
