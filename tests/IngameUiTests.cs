@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UniRx;
 using Xunit;
 
 /// <summary>The in-game items, HUD and popups, from a guest's first level.</summary>
@@ -348,6 +349,75 @@ public class IngameUiTests
             play.Run(3f);
             Assert.Equal("2", Hud("txtCount", HardItem(2)));
             Assert.Equal("30", Hud("txtMove")); // an item costs no move
+        }
+    }
+
+    [Fact]
+    public void TheFreeLifePopupGrantsAnHourOfFreeLives()
+    {
+        using (Play play = InLevel())
+        {
+            POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_FREELIFE_POPUP);
+            play.Run(1f);
+            Assert.Equal(POPUP_DEFINE.IN_GAME_FREE_Life_POPUP, POPUP_DEFINE.POPUP_STATE);
+            Assert.Equal(1, Singleton<LifeManager>.Instance.isFreeLife);
+            Click(play, "Close");
+            Assert.Equal(0, POPUP_DEFINE.POPUP_STATE);
+        }
+    }
+
+    /// <summary>As a player signed in with Facebook who let the game see their friends.</summary>
+    static void FacebookFriends(Play play)
+    {
+        Singleton<FacebookManager>.Instance.FBLogInWithFriendsPermissions("test").Subscribe(_ => { });
+        play.Run(0.5f);
+        Assert.True(Singleton<FacebookManager>.Instance.Permission_User_Friends);
+    }
+
+    [Fact]
+    public void AskingFriendsForLivesSendsThemARequest()
+    {
+        using (Play play = InLevel())
+        {
+            FacebookFriends(play);
+            POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_ASK_LIFE_POPUP);
+            play.Run(1f);
+            Assert.NotEqual("0", PopupSingleton<InGameAskLifePopup>.Instance.txtFriendCount.text);
+            Click(play, "buttonSend");
+            Assert.Equal(0, POPUP_DEFINE.POPUP_STATE);
+        }
+    }
+
+    [Fact]
+    public void FriendsInvitedFromTheInvitePopup()
+    {
+        using (Play play = InLevel())
+        {
+            FacebookFriends(play);
+            POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_INVITE_POPUP);
+            play.Run(1f);
+            Assert.NotEmpty(PopupSingleton<InGameInvitePopup>.Instance.GetComponentsInChildren<InviteListItem>());
+            Click(play, "buttonInvite");
+            Assert.Equal(0, POPUP_DEFINE.POPUP_STATE);
+        }
+    }
+
+    [Fact]
+    public void AFriendsLifeIsTakenFromTheMessagePopup()
+    {
+        using (Play play = InLevel())
+        {
+            FacebookFriends(play);
+            play.Server.State.messages.Add(new GameServerStandIn.Message { mid = 1, type = "life", fb_uid = "1001", name = "Ann" });
+            SpendLives();
+            POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_MESSAGE_POPUP);
+            play.Run(1f);
+            MessageItem row = PopupSingleton<InGameMessagePopup>.Instance.GetComponentsInChildren<MessageItem>().Single();
+            Assert.Equal("Ann", row.txtSender.text);
+            row.btnAccept.onClick.Invoke();
+            play.Run(1f);
+            Assert.Equal(1, Singleton<LifeManager>.Instance.life);
+            Assert.Equal(0, POPUP_DEFINE.POPUP_STATE); // the last message taken closes the popup
         }
     }
 }
