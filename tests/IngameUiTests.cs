@@ -420,4 +420,24 @@ public class IngameUiTests
             Assert.Equal(0, POPUP_DEFINE.POPUP_STATE); // the last message taken closes the popup
         }
     }
+
+    [Fact]
+    public void ATreasureLevelIsPlayedFromTheTreasureBoxInfo()
+    {
+        using (Play play = InLevel())
+        {
+            Singleton<NetworkManager>.Instance.SendCheckTreasure(); // get_tbox_info
+            play.Run(1f);
+            Assert.Contains(Singleton<NetworkManager>.Instance.tBoxRewardList, r => r.gid == 10 && r.reward_1_num == 300);
+            GameGlobalData.NowPlayTreasureLevel = 1;
+            POPUP_DEFINE.Add(POPUP_DEFINE.TREASUREBOX_LEVELINFO_POPUP);
+            int loads = 0;
+            Action<Scene, LoadSceneMode> loaded = (scene, mode) => loads++;
+            SceneManager.sceneLoaded += loaded;
+            Click(play, "OnClickPlay"); // game_start_tbox, then the level again
+            WaitFor(play, () => loads == 1 && SceneManager.GetActiveScene().name == "Ingame");
+            SceneManager.sceneLoaded -= loaded;
+            Assert.Equal(4, Singleton<LifeManager>.Instance.life);
+        }
+    }
 }
