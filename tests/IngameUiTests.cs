@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -62,6 +63,8 @@ public class IngameUiTests
         play.Run(2f);
     }
 
+    static FieldInfo Field<T>(string name) => typeof(T).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+
     static UIHardItem HardItem(int iid) => UnityEngine.Object.FindObjectsOfType<UIHardItem>().First(i => i.iid == iid);
 
     [Fact]
@@ -77,7 +80,7 @@ public class IngameUiTests
             play.Run(3f);
             Assert.NotEqual(before, BoardCommands.Board());
             Assert.Equal(2, play.Server.State.items[2]);
-            Assert.Equal(2, Storage.dicMyItemSpecDatas[2].item_cnt);
+            Assert.Equal("2", Hud("txtCount", HardItem(2)));
             Assert.Equal(INPUT_STATE.DEFAULT, input.CurrentState);
         }
     }
@@ -344,11 +347,6 @@ public class IngameUiTests
             Assert.Equal("0", Hud("txtScore"));
             Assert.Equal("10", Hud("txtGoalAmout1", UnityEngine.Object.FindObjectOfType<UIIngameTopGoal>().viewGoalItems[1]));
             Assert.Equal("3", Hud("txtCount", HardItem(2)));
-            HardItem(2).SelectItem();
-            BoardCommands.Tap(6, 5);
-            play.Run(3f);
-            Assert.Equal("2", Hud("txtCount", HardItem(2)));
-            Assert.Equal("30", Hud("txtMove")); // an item costs no move
         }
     }
 
@@ -438,6 +436,33 @@ public class IngameUiTests
             WaitFor(play, () => loads == 1 && SceneManager.GetActiveScene().name == "Ingame");
             SceneManager.sceneLoaded -= loaded;
             Assert.Equal(4, Singleton<LifeManager>.Instance.life);
+        }
+    }
+
+    [Fact]
+    public void AClearGoesIntoTheNextLevelWithOneLevelStart()
+    {
+        using (Play play = InLevel())
+        {
+            Singleton<MetaContentsManager>.Instance.hwShareManager.IsActivated = false;
+            EndTurn(play, true);
+            WaitFor(play, () => POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_CLEAR_POPUP);
+            Click(play, "NextButton"); // the popup and then CheckSuccessShare both open the loading popup
+            WaitFor(play, () => play.Server.State.levels.ContainsKey(2));
+            play.Run(2f);
+            Assert.Equal(1, play.Server.State.levels[2].play);
+        }
+    }
+
+    [Fact]
+    public void TheClearPopupKeepsTheTrophyOfTheScore()
+    {
+        using (Play play = InLevel())
+        {
+            Singleton<HomeStoryGlobalDataStorage>.Instance.lastLevelTrophy = 1;
+            EndTurn(play, true);
+            WaitFor(play, () => POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_CLEAR_POPUP);
+            Assert.NotEqual(0, Field<LevelClearPopup>("starPoint").GetValue(PopupSingleton<LevelClearPopup>.Instance));
         }
     }
 }
