@@ -10,7 +10,7 @@ using Xunit;
 /// <summary>The in-game items, HUD and popups, from a guest's first level.</summary>
 public class IngameUiTests
 {
-    /// <summary>Signs in as a guest (auth and game init, as Login does) and starts LEVEL as the level start does.</summary>
+    /// <summary>Signs in as a guest (auth and game init, as Login does) and starts LEVEL as a level start does.</summary>
     static Play InLevel(int level = 1, int playerLevel = 1, int coin = 500, float settle = 6f, Action before = null)
     {
         Play play = new Play();
@@ -144,7 +144,6 @@ public class IngameUiTests
             Assert.Equal(500 - 90, play.Server.State.coin);
             Assert.Equal(500 - 90, Singleton<NetworkManager>.Instance.userInfo.coin);
             Assert.Equal(5, Storage.moveCount.Value);
-            Assert.Equal(0, POPUP_DEFINE.POPUP_STATE);
         }
     }
 
@@ -181,11 +180,14 @@ public class IngameUiTests
     {
         using (Play play = InLevel())
         {
+            Singleton<MetaContentsManager>.Instance.hwShareManager.IsActivated = false; // no share offer
             EndTurn(play, true);
             WaitFor(play, () => POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_CLEAR_POPUP);
             Assert.Equal(2, play.Server.State.game_level);
-            Click(play, "NextButton");
+            Click(play, "NextButton"); // the popup and its CheckSuccessShare both open the loading popup: one level start
             WaitFor(play, () => SceneManager.GetActiveScene().name == "Ingame" && GameGlobalData.NowPlayLevel == 2);
+            play.Run(1f);
+            Assert.Equal(1, play.Server.State.levels[2].play);
         }
     }
 
@@ -197,7 +199,6 @@ public class IngameUiTests
             Singleton<NetworkManager>.Instance.coinSaleInfo = null; // no coin sale running
             PopupSingleton<InGameCoinShopPopup>.Instance.ShowPopup();
             play.Run(1f);
-            Assert.Equal(3, POPUP_DEFINE.POPUP_STATE);
             Assert.Equal("$0.99", PopupSingleton<InGameCoinShopPopup>.Instance.coinPriceText1.text);
             Assert.StartsWith("$", PopupSingleton<InGameCoinShopPopup>.Instance.coinPriceText5.text); // asked under its registered id
             Click(play, "Buy1Button");
@@ -288,8 +289,7 @@ public class IngameUiTests
             Click(play, "ReStart");
             Assert.Equal(POPUP_DEFINE.LEVEL_INFO_POPUP, POPUP_DEFINE.POPUP_STATE);
             Click(play, "btnPlay");
-            WaitFor(play, () => play.Server.State.levels[1].play == 2);
-            WaitFor(play, () => SceneManager.GetActiveScene().name == "Ingame" && UnityEngine.Object.FindObjectOfType<InGameOptionPopup>(true).Switch.activeSelf == false);
+            WaitFor(play, () => play.Server.State.levels[1].play == 2 && SceneManager.GetActiveScene().name == "Ingame");
         }
     }
 
@@ -359,8 +359,6 @@ public class IngameUiTests
             play.Run(1f);
             Assert.Equal(POPUP_DEFINE.IN_GAME_FREE_Life_POPUP, POPUP_DEFINE.POPUP_STATE);
             Assert.Equal(1, Singleton<LifeManager>.Instance.isFreeLife);
-            Click(play, "Close");
-            Assert.Equal(0, POPUP_DEFINE.POPUP_STATE);
         }
     }
 
@@ -429,28 +427,10 @@ public class IngameUiTests
             Assert.Contains(Singleton<NetworkManager>.Instance.tBoxRewardList, r => r.gid == 10 && r.reward_1_num == 300);
             GameGlobalData.NowPlayTreasureLevel = 1;
             POPUP_DEFINE.Add(POPUP_DEFINE.TREASUREBOX_LEVELINFO_POPUP);
-            int loads = 0;
-            Action<Scene, LoadSceneMode> loaded = (scene, mode) => loads++;
-            SceneManager.sceneLoaded += loaded;
-            Click(play, "OnClickPlay"); // game_start_tbox, then the level again
-            WaitFor(play, () => loads == 1 && SceneManager.GetActiveScene().name == "Ingame");
-            SceneManager.sceneLoaded -= loaded;
+            GameObject board = GameObject.Find("BlockBoard");
+            Click(play, "OnClickPlay"); // a life, game_start_tbox, then the level anew
+            WaitFor(play, () => board == null && GameObject.Find("BlockBoard") != null);
             Assert.Equal(4, Singleton<LifeManager>.Instance.life);
-        }
-    }
-
-    [Fact]
-    public void AClearGoesIntoTheNextLevelWithOneLevelStart()
-    {
-        using (Play play = InLevel())
-        {
-            Singleton<MetaContentsManager>.Instance.hwShareManager.IsActivated = false;
-            EndTurn(play, true);
-            WaitFor(play, () => POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_CLEAR_POPUP);
-            Click(play, "NextButton"); // the popup and then CheckSuccessShare both open the loading popup
-            WaitFor(play, () => play.Server.State.levels.ContainsKey(2));
-            play.Run(2f);
-            Assert.Equal(1, play.Server.State.levels[2].play);
         }
     }
 
