@@ -75,10 +75,11 @@ public class IngameUiTests
             InputController input = Singleton<GameManager>.Instance.getController<InputController>();
             HardItem(2).SelectItem();
             Assert.Equal(INPUT_STATE.ITEM, input.CurrentState);
-            string before = BoardCommands.Board();
-            BoardCommands.Tap(6, 5);
+            TileSlot slot = Singleton<MapDataManager>.Instance.GetAllSlots().First(t => t.col == 6 && t.row == 5);
+            Block hit = slot.getBlock();
+            Commands.Run(new[] { "tap", "6", "5" });
             play.Run(3f);
-            Assert.NotEqual(before, BoardCommands.Board());
+            Assert.NotEqual(hit, slot.getBlock());
             Assert.Equal(2, play.Server.State.items[2]);
             Assert.Equal("2", Hud("txtCount", HardItem(2)));
             Assert.Equal(INPUT_STATE.DEFAULT, input.CurrentState);
@@ -312,7 +313,7 @@ public class IngameUiTests
         // as the level info popup leaves it when the UFO booster is picked
         using (Play play = InLevel(before: () => Singleton<HomeStoryGlobalDataStorage>.Instance.levelStartItems.Add(GameDefine.START_ITEM_UFO_IID)))
         {
-            Assert.Matches(@"\bu\d", BoardCommands.Board());
+            Assert.Contains(Singleton<MapDataManager>.Instance.GetAllSlots(), t => t.getBlock() is BlockUFO);
         }
     }
 
