@@ -149,16 +149,17 @@ public class IngameUiTests
     }
 
     [Fact]
-    public void OutOfMovesRefusedShowsFailAndReportsTheLoss()
+    public void OutOfMovesRefusedReportsTheLossAndRetries()
     {
         using (Play play = InLevel())
         {
             EndTurn(play, false);
             Click(play, "Close");
             Assert.Equal(POPUP_DEFINE.LEVEL_FAIL_POPUP, POPUP_DEFINE.POPUP_STATE);
-            Click(play, "Close");
-            WaitFor(play, () => SceneManager.GetActiveScene().name == "Lobby");
             Assert.Equal(1, play.Server.State.levels[1].fail);
+            Click(play, "RetryButton"); // the level info popup comes through the queue
+            Click(play, "btnPlay");
+            WaitFor(play, () => play.Server.State.levels[1].play == 2 && SceneManager.GetActiveScene().name == "Ingame");
         }
     }
 
