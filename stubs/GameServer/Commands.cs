@@ -36,9 +36,14 @@ namespace GameServerStandIn
                 // ads: each watched ad uses one of the day's views of its kind
                 case "life_view_ad": return Ad(cmd, () => { s.life = Math.Min(MaxLife, s.life + 1); });
                 case "coin_view_ad": return Ad(cmd, () => s.coin += I(Options, "ad_coin_reward"));
+                // the start slide's booster: flag 1 buys it with coins (the game's price, 100), else an ad was watched
+                case "game_booster_view_ad":
+                    if (I(p, "flag") != 1) return Ad(cmd, null);
+                    if (s.coin < 100) return Fail("not enough coins");
+                    s.coin -= 100;
+                    return Ok(new { coin = s.coin.ToString() });
                 case "game_fail_view_ad":
                 case "game_fail_tbox_view_ad":
-                case "game_booster_view_ad":
                 case "honor_double_view_ad":
                 case "game_play_view_ad":
                 case "game_quit_view_ad": return Ad(cmd, null);
