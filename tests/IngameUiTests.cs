@@ -166,10 +166,9 @@ public class IngameUiTests
     [Fact]
     public void OptionsQuitReportsTheLossAndGoesToTheLobby()
     {
-        using (Play play = InLevel())
+        using (Play play = InLevel(playerLevel: 5)) // the pause button shows from level 5
         {
-            UnityEngine.Object.FindObjectOfType<UIIngameBottomController>().BtnPauseHandler();
-            play.Run(1f);
+            Click(play, "btnPause");
             Assert.Equal(17, POPUP_DEFINE.POPUP_STATE);
             Click(play, "GameQuit");
             WaitFor(play, () => SceneManager.GetActiveScene().name == "Lobby");
@@ -285,9 +284,9 @@ public class IngameUiTests
     [Fact]
     public void OptionsRestartOpensTheLevelInfoAndStartsTheLevelAgain()
     {
-        using (Play play = InLevel())
+        using (Play play = InLevel(playerLevel: 5))
         {
-            UnityEngine.Object.FindObjectOfType<UIIngameBottomController>().BtnPauseHandler();
+            Click(play, "btnPause");
             Click(play, "ReStart");
             Assert.Equal(POPUP_DEFINE.LEVEL_INFO_POPUP, POPUP_DEFINE.POPUP_STATE);
             Click(play, "btnPlay");
