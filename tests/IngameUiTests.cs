@@ -73,7 +73,7 @@ public class IngameUiTests
         using (Play play = InLevel(playerLevel: 12))
         {
             InputController input = Singleton<GameManager>.Instance.getController<InputController>();
-            HardItem(2).SelectItem();
+            Click(play, "HardItem2");
             Assert.Equal(INPUT_STATE.ITEM, input.CurrentState);
             TileSlot slot = Singleton<MapDataManager>.Instance.GetAllSlots().First(t => t.col == 6 && t.row == 5);
             Block hit = slot.getBlock();
@@ -91,9 +91,8 @@ public class IngameUiTests
     {
         using (Play play = InLevel(playerLevel: 12))
         {
-            HardItem(3).SelectItem();
-            HardItem(3).SelectItem();
-            play.Run(1f);
+            Click(play, "HardItem3");
+            Click(play, "HardItem3");
             Assert.Equal(INPUT_STATE.DEFAULT, Singleton<GameManager>.Instance.getController<InputController>().CurrentState);
             Assert.Equal(3, play.Server.State.items[3]);
         }
@@ -106,8 +105,7 @@ public class IngameUiTests
         {
             Storage.dicMyItemSpecDatas[4].item_cnt = 0;
             HardItem(4).UpdateCount();
-            HardItem(4).SelectItem();
-            play.Run(1f);
+            Click(play, "HardItem4"); // at 0 the item button opens its shop
             Assert.Equal(POPUP_DEFINE.ITEM_SHOP_POPUP, POPUP_DEFINE.POPUP_STATE);
             Click(play, "BuyItem2");
             play.Run(1f);
