@@ -29,6 +29,11 @@ public static class IngameScene
         Pool(r, GameDefine.BLOCK_POOL_NAME, Distinct(specs.blockSpecList.ConvertAll(s => s.prefab)));
         Pool(r, GameDefine.EFFECT_POOL_NAME, effects.effectPrefabList);
 
+        // The level's data and score live in this scene, so the next level starts from a new board.
+        Wire.Make<MapDataManager>("MapDataManager", r);
+        Wire.Make<IngameDataStorage>("IngameDataStorage", r);
+        Wire.Make<ScoreManager>("ScoreManager", r);
+
         HSPoolManager pools = Wire.Make<HSPoolManager>("HSPoolManager", r);
         Set(pools, "_blockSpecDB", specs);
         Set(pools, "_effectDB", effects);
@@ -129,7 +134,9 @@ public static class IngameScene
 
         HardItemManager hardItemManager = Wire.Make<HardItemManager>("HardItemManager", r);
         Set(hardItemManager, "inputController", input);
-        Set(hardItemManager, "ItemDesc", Wire.Make<UIIngameItemDescription>("ItemDesc", hardItemManager.transform));
+        UIIngameItemDescription itemDesc = Wire.Make<UIIngameItemDescription>("ItemDesc", hardItemManager.transform);
+        Set(itemDesc, "icons", new List<Sprite> { Sprite.Blank("Item_2"), Sprite.Blank("Item_3"), Sprite.Blank("Item_4"), Sprite.Blank("Item_5") });
+        Set(hardItemManager, "ItemDesc", itemDesc);
         Set(hardItemManager, "changeLayerTargets", new Canvas[0]);
 
         Wire.Make<SlideManager>("SlideManager", r);
