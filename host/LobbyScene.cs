@@ -29,6 +29,7 @@ public static class LobbyScene
         lobby.CheatGameObj.SetActive(false);
         lobby.TreasureMapObject.SetActive(false);
         lobby.TreasureBoxButton.SetActive(false);
+        Wire.OnClick(lobby.TreasureBoxButton, lobby.CilckTreasureBoxButton);
         lobby.GachaTutorialObject.SetActive(false);
         lobby.leagueButton.gameObject.AddComponent<Animator>();
 

@@ -86,13 +86,13 @@ public class LobbyTests : IDisposable
         using (var play = EnterLobby(5))
         {
             CloseAll(play);
-            Assert.True(UiCommands.Run(new[] { "ball", "3" }));
+            Assert.True(UiCommands.Run(new[] { "ball", "4" }));
             play.Run(1f);
             Assert.True(Open<LevelInfoPopup>());
             var ui = PopupSingleton<LevelInfoPopup>.Instance.uiLevelInfo;
-            Assert.Equal(3, GameGlobalData.NowPlayLevel);
-            Assert.Equal("4", ui.listGoals[0].txtCount.text);   // goal_data "opl_4/opc_3"
-            Assert.Equal("3", ui.listGoals[1].txtCount.text);
+            Assert.Equal(4, GameGlobalData.NowPlayLevel);
+            Assert.Equal("5", ui.listGoals[0].txtCount.text);   // goal_data "opb_5/b2_12"
+            Assert.Equal("12", ui.listGoals[1].txtCount.text);
             Assert.True(ui.NormalLevelPivot.activeSelf);
             Assert.False(ui.btnChallenge.gameObject.activeSelf);
             Assert.True(Click("ItemButtonMove3"));
@@ -105,8 +105,8 @@ public class LobbyTests : IDisposable
             play.Run(3f);
             Assert.Equal(4, Singleton<LifeManager>.Instance.life);
             Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
-            Assert.Equal(3, GameGlobalData.NowPlayLevel);
-            Assert.Equal(1, play.Server.State.levels[3].play);
+            Assert.Equal(4, GameGlobalData.NowPlayLevel);
+            Assert.Equal(1, play.Server.State.levels[4].play);
         }
     }
 
@@ -321,9 +321,10 @@ public class LobbyTests : IDisposable
     {
         using (var play = EnterLobby(5))
         {
-            SceneManager.LoadScene("Login");
+            GameGlobalData.NowPlayLevel = 5;
+            SceneManager.LoadScene("Ingame");
             play.Run(0.5f);
-            CustomSceneManager.ChangeScene("Lobby", "Loading");
+            CustomSceneManager.ChangeScene("Lobby", "Loading");   // as the in-game Test.LevelStart does
             play.Run(0.5f);
             Assert.Equal("Loading", SceneManager.GetActiveScene().name);
             play.Run(1.5f);
@@ -336,9 +337,14 @@ public class LobbyTests : IDisposable
             typeof(TestIntro).GetField("_inputLevel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ti, input);
             intro.SetActive(true);
             play.Run(0.1f);
+            // The server's level is in place as the scene changes (Ingame's levelStart then takes NowPlayLevel's).
+            int gid = 0;
+            Action<Scene, Scene> changed = (from, to) => gid = Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData.gid;
+            SceneManager.activeSceneChanged += changed;
             input.onEndEdit.Invoke("4");
             play.Run(2f);
-            Assert.Equal(4, Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData.gid);
+            SceneManager.activeSceneChanged -= changed;
+            Assert.Equal(4, gid);
             Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
         }
     }

@@ -157,6 +157,8 @@ public class SocialTests : IDisposable
         {
             var nm = Singleton<NetworkManager>.Instance;
             Assert.True(Singleton<Lobby>.Instance.TreasureBoxButton.activeSelf);
+            Commands.Click("BtnOK");   // the welcome notice shown at entry
+            play.Run(1f);
             Commands.Click("TreasureBoxButton");
             play.Run(1f);
             Assert.True(PopupSingleton<TreasureRewardInfoPopup>.Instance.Switch.activeSelf);
