@@ -8,11 +8,8 @@ using Ingame;
 using Xunit;
 
 /// <summary>The in-game board: a served level loaded into the Ingame scene and played through Input.</summary>
-public class BoardTests : IDisposable
+public class BoardTests
 {
-    /// <summary>GameManager marks the scene in-game; a later start from scene 0 must not see it.</summary>
-    public void Dispose() => GameGlobalData.CURRENT_SCENE = 0;
-
     /// <summary>Sets what the login sets from the server's game_init (levels, items, tutorials, the player), then loads Ingame.</summary>
     static Play Level(int gid, int playerLevel = 0, params int[] startItems)
     {
@@ -25,10 +22,6 @@ public class BoardTests : IDisposable
         net.tutorialList = GameDataManager.ParseList<TutorialInfo_Json>(new JSONObject(result["tutorial_list"].ToString()));
         net.userInfo = new UserInfo_Jons { game_level = playerLevel > 0 ? playerLevel : gid + 1, myItemList = net.itemList.Select(i => new MyItem_Json { iid = i.iid, item_cnt = 3 }).ToList() };
         GameGlobalData.NowPlayLevel = gid;
-        POPUP_DEFINE.Clear();
-        POPUP_DEFINE.POPUP_STATE = 0;
-        // An earlier test's goal display left listening (its scene went without a level finish).
-        ((System.Collections.IDictionary)typeof(SignalManager<object>).GetField("_listeners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         HomeStoryGlobalDataStorage.Instance.levelStartItems.Clear();
         HomeStoryGlobalDataStorage.Instance.levelStartItems.AddRange(startItems);
         UnityEngine.Random.InitState(gid);

@@ -6,25 +6,14 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class LobbyTests : IDisposable
+public class LobbyTests
 {
-    /// <summary>The statics a later start reads go back to a fresh start's.</summary>
-    public void Dispose()
-    {
-        GameGlobalData.CURRENT_SCENE = 0;
-        GameGlobalData.isClearLevel = false;
-        POPUP_DEFINE.Clear();
-        POPUP_DEFINE.POPUP_STATE = 0;
-    }
-
     /// <summary>A returning player at level (server state) logs in as Login does and enters the lobby.</summary>
     static Play EnterLobby(int level = 5, bool cleared = false, long welcomeBackAt = 0)
     {
+        var play = new Play();
         GameGlobalData.isClearLevel = cleared;
         GameGlobalData.NowPlayLevel = cleared ? level : 0;
-        typeof(GameDataManager).GetField("dataInitialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-        typeof(Lobby).GetField("entryPopupsQueued", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-        var play = new Play();
         play.Run(1f);
         Singleton<NetworkManager>.Instance.proxy.SendCheckAuth(ok =>
         {

@@ -6,31 +6,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>The title screen and the login over the server stand-in (issue 3).</summary>
-public class LoginTests : IDisposable
+public class LoginTests
 {
-    public LoginTests() { NewProcess(); }
-
-    public void Dispose() { NewProcess(); }
-
-    /// <summary>The game statics a new start of the program would have.</summary>
-    static void NewProcess()
-    {
-        GameGlobalData.CURRENT_SCENE = 0;
-        POPUP_DEFINE.POPUP_STATE = 0;
-        POPUP_DEFINE.Clear();
-        typeof(GameDataManager).GetField("dataInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        GameDataManager.GameData = new GameDataManager.GameInitData();
-    }
-
-    /// <summary>Ends the program and starts it again on the same data folder.</summary>
-    static void Restart()
-    {
-        EngineLoop.Reset();
-        ServiceStandIns.ResetForTest();
-        NewProcess();
-        SceneManager.LoadSceneNow(Scenes.START);
-    }
-
     static string Scene => SceneManager.GetActiveScene().name;
     static Login Title => Singleton<Login>.Instance;
     static void Key(string key) => Commands.Run(new[] { "key", key });
@@ -73,7 +50,7 @@ public class LoginTests : IDisposable
             Commands.Click("GuestButton");
             play.Run(2f);
             play.Server.State.game_level = 3;
-            Restart();
+            play.Restart();
             play.Run(2f);
             Assert.Equal("Lobby", Scene);
             Assert.True(Singleton<LocaleManager>.Instance.Loaded);
@@ -171,7 +148,7 @@ public class LoginTests : IDisposable
             Commands.Click("GuestButton");
             play.Run(2f);
             play.Server.Stop();
-            Restart();
+            play.Restart();
             play.Run(19f);
             Assert.Equal("Login", Scene);
             play.Run(2f);
@@ -221,7 +198,7 @@ public class LoginTests : IDisposable
             Commands.Click("GuestButton");
             play.Run(2f);
             string caUID = play.Server.State.ca_uid;
-            Restart();
+            play.Restart();
             play.Run(2f);
             Assert.Equal("Ingame", Scene);
             Assert.Equal(caUID, play.Server.State.ca_uid);

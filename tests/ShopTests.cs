@@ -5,17 +5,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The lobby's selling screens: item shop, booster offer, coin shop, reward ads and gacha.</summary>
-public class ShopTests : IDisposable
+public class ShopTests
 {
-    /// <summary>The next test starts before any scene, as the game does.</summary>
-    public void Dispose()
-    {
-        GameGlobalData.CURRENT_SCENE = 0;
-        POPUP_DEFINE.POPUP_STATE = 0;
-        while (!POPUP_DEFINE.IsEmpty())
-            POPUP_DEFINE.GetNextPopup();
-    }
-
     /// <summary>A guest of this level and coins, signed in with the server stand-in and in the lobby.</summary>
     static Play InLobby(int level = 6, int coin = 500, Action<GameServerStandIn.PlayerState> player = null)
     {
@@ -27,6 +18,7 @@ public class ShopTests : IDisposable
         Until(play, () => authed);
         play.Server.State.game_level = level;
         play.Server.State.coin = coin;
+        play.Server.State.notices_read.Add(1);   // the welcome notice is read: no entry popup before the shop's
         player?.Invoke(play.Server.State);
         Singleton<NetworkManager>.Instance.SendGameInit(string.Empty, false, 0, ok => loaded = ok);
         Until(play, () => loaded);

@@ -19,9 +19,6 @@ public class SocialTests : IDisposable
     {
         SceneManager.sceneLoaded -= parts;
         Console.SetOut(stdout);
-        GameGlobalData.CURRENT_SCENE = 0;
-        POPUP_DEFINE.Clear();
-        POPUP_DEFINE.POPUP_STATE = 0;
     }
 
     /// <summary>Starts the game and enters the lobby as a guest, as Login does after its account check.</summary>
@@ -40,6 +37,8 @@ public class SocialTests : IDisposable
         SceneManager.LoadScene("Lobby");
         play.Run(2f);
         Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+        Commands.Click("BtnOK");   // claims the welcome notice a first entry shows
+        play.Run(1f);
         return play;
     }
 
@@ -157,8 +156,6 @@ public class SocialTests : IDisposable
         {
             var nm = Singleton<NetworkManager>.Instance;
             Assert.True(Singleton<Lobby>.Instance.TreasureBoxButton.activeSelf);
-            Commands.Click("BtnOK");   // the welcome notice shown at entry
-            play.Run(1f);
             Commands.Click("TreasureBoxButton");
             play.Run(1f);
             Assert.True(PopupSingleton<TreasureRewardInfoPopup>.Instance.Switch.activeSelf);
