@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
