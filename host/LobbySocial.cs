@@ -89,11 +89,12 @@ public static class LobbySocial
             Button(p, "OnClickClaimButton", p.OnClickClaimButton);
             Button(p, "Close", p.Close);
         });
+        // Shown by activating its object.
         Popup<SuccessSharePopup>("SuccessSharePopup", root, p =>
         {
             Set(p, "ui", Wire.Make<UIShareSuccessPopup>("ui", p.transform));
             Set(p, "tween", p.GetComponent<PopupTween>());
-        });
+        }).gameObject.SetActive(false);
 
         // Events.
         Popup<AwsChallengeRewardPopup>("AwsChallengeRewardPopup", root, p => Button(p, "OnClickClaim", p.OnClickClaim));
