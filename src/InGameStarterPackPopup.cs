@@ -1,39 +1,5 @@
-using System.Collections.Generic;
-using UnityEngine.UI;
-
 /// <summary>Starter package offer in game, opened from the queue when the coins run short; buying closes it.</summary>
-public class InGameStarterPackPopup : PopupBase<InGameStarterPackPopup>
+public class InGameStarterPackPopup : StarterPackPopup<InGameStarterPackPopup>
 {
-	public int pid = 12;
-	public Text txtPrice;
-
-	private Dictionary<string, object> appEventPayload;
-
-	protected InGameStarterPackPopup() { }
-
-	public void setAppEventPayload(Dictionary<string, object> payload)
-	{
-		if (payload != null)
-			appEventPayload = payload;
-	}
-
-	public override void ShowPopup()
-	{
-		if (!Open(POPUP_DEFINE.INGAME_STARTERPACK_POPUP))
-			return;
-		txtPrice.text = Singleton<InAppManager>.Instance.GetProductMoneyString(PackageItem.ProductId(pid));
-		Singleton<AppEventManager>.Instance.LogFirebaseEvent("OPEN_STARTER_PACK_INGAME", appEventPayload, true);
-	}
-
-	public void OnClickBuy()
-	{
-		AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
-		PackageItem.Purchase(pid, Close);
-	}
-
-	protected override void TweenCompClose()
-	{
-		appEventPayload = null;
-		base.TweenCompClose();
-	}
+	protected InGameStarterPackPopup() : base(POPUP_DEFINE.INGAME_STARTERPACK_POPUP, "OPEN_STARTER_PACK_INGAME") { }
 }
