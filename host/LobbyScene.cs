@@ -71,6 +71,8 @@ public static class LobbyScene
         Wire.OnClick(option.TestButton, option.ClickTestTouch);
         Wire.OnClick(Button("OptionButton", Canvas), () => POPUP_DEFINE.Add(11));
         Wire.OnClick(Button("LifeButton", Canvas), lobby.OnClickLifeButton);
+        Wire.OnClick(Button("CoinButton", Canvas), () => POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP));
+        Wire.OnClick(Button("GachaButton", Canvas), () => POPUP_DEFINE.Add(71));
         Popup<QuitPopup>("QuitPopup", "Close", "OKBUTTON");
         Popup<LifeFullPopup>("LifeFullPopup", "Close");
         Popup<FreeLifePopup>("FreeLifePopup", "Close");
