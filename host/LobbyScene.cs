@@ -66,6 +66,9 @@ public static class LobbyScene
         typeof(OptionPopup).GetField("shareButtonScript", BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(option, Wire.Make<UIShareButton>("shareButton", option.transform));
         option.TestButton.SetActive(false);
+        typeof(OptionPopup).GetField("strID_FBLogin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(option, "Popup_Button_Option_FB_Login");
+        typeof(OptionPopup).GetField("strID_FBLogout", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(option, "Popup_Button_Option_FB_Logout");
+        LanguageList(option);
         Finish(option, "Close", "SoundOffButton", "SoundOnButton", "EffectOffButton", "EffectOnButton",
             "HintOffButton", "HintOnButton", "FacebookButton", "HelpMessageButton", "FAQMessageButton", "CreditButton", "OnLanguageButtonClick");
         Wire.OnClick(option.TestButton, option.ClickTestTouch);
@@ -210,6 +213,27 @@ public static class LobbyScene
         popup.uiLevelInfo = ui;
         popup.friendRankView = Wire.Make<ScrollFriendRankView>("friendRankView", popup.transform, false);
         Finish(popup);
+    }
+
+    /// <summary>The options' language list: one toggle per language LocaleManager has, each with its lock and
+    /// check marks and a button choosing it (the inspector's lists and onClick).</summary>
+    static void LanguageList(OptionPopup option)
+    {
+        Transform list = option.languagePopup.transform;
+        foreach (LocaleManager.LOCALE_CODE code in Enum.GetValues(typeof(LocaleManager.LOCALE_CODE)))
+        {
+            int idx = option.langCodes.Count;
+            GameObject lang = new GameObject("Lang_" + code);
+            lang.transform.SetParent(list, false);
+            option.langToggles.Add(lang.AddComponent<Toggle>());
+            option.langCodes.Add(code);
+            option.listLocks.Add((GameObject)Wire.Child(lang.transform, "Lock", typeof(GameObject)));
+            option.listLocks[idx].SetActive(false);
+            option.listCheck.Add((GameObject)Wire.Child(lang.transform, "Check", typeof(GameObject)));
+            Wire.OnClick(Button("Language_" + code, lang.transform), () => option.OnLanguageSelect(idx));
+        }
+        Wire.OnClick(Button("OnLanguagePopupClose", list), option.OnLanguagePopupClose);
+        option.languagePopup.SetActive(false);
     }
 
     static UILevelInfoBooster Booster(Transform parent, string name)

@@ -64,7 +64,17 @@ public partial class FacebookManager
 		isFirstAppEvent = PlayerPrefs.GetInt(PP_FIRST_APP_EVENT, 0) == 0;
 		isLaunchFunnel = isFirstAppEvent;
 		PlayerPrefs.SetInt(PP_FIRST_APP_EVENT, 1);
-		FB.Init();
+		FB.Init(OnInitComplete);
+	}
+
+	/// <summary>The SDK keeps the login between starts: a player logged in before is logged in again.</summary>
+	private void OnInitComplete()
+	{
+		if (FB.IsLoggedIn)
+		{
+			isFBLogin = true;
+			fbAccessToken = AccessToken.CurrentAccessToken.TokenString;
+		}
 	}
 
 	#region Login

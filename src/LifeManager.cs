@@ -14,6 +14,8 @@ public class LifeManager : Singleton<LifeManager>
 	private const int COIN_AD_WAIT_TIME = 1200;
 	private const string PP_LIFE = "LIFE_COUNT";
 	private const string PP_LIFE_REST = "LIFE_REST_TIME";
+	// The clock time (UTC timestamp) the count and countdown were saved at.
+	private const string PP_LIFE_SAVED = "LIFE_SAVED_AT";
 
 	public int life = MAX_LIFE;
 	/// <summary>다음 생명이 찰 때까지 남은 초 (가득 차 있으면 0)</summary>
@@ -51,6 +53,21 @@ public class LifeManager : Singleton<LifeManager>
 	{
 		life = Mathf.Clamp(PlayerPrefs.GetInt(PP_LIFE, MAX_LIFE), 0, MAX_LIFE);
 		restTime = life < MAX_LIFE ? Mathf.Clamp(PlayerPrefs.GetInt(PP_LIFE_REST, LIFE_CHARGE_TIME), 1, LIFE_CHARGE_TIME) : 0;
+		// Lives refill for the time the game was closed, as the device clock tells.
+		int saved = PlayerPrefs.GetInt(PP_LIFE_SAVED, 0);
+		int closed = saved > 0 ? GameUtils.ConvertToTimestamp(DateTime.UtcNow) - saved : 0;
+		if (life < MAX_LIFE && closed > 0)
+		{
+			restTime -= closed;
+			while (restTime <= 0 && life < MAX_LIFE)
+			{
+				life++;
+				restTime += LIFE_CHARGE_TIME;
+			}
+			if (life >= MAX_LIFE)
+				restTime = 0;
+		}
+		Save();
 		secondTimer = 0f;
 		started = true;
 	}
@@ -100,6 +117,7 @@ public class LifeManager : Singleton<LifeManager>
 	{
 		PlayerPrefs.SetInt(PP_LIFE, life);
 		PlayerPrefs.SetInt(PP_LIFE_REST, restTime);
+		PlayerPrefs.SetInt(PP_LIFE_SAVED, GameUtils.ConvertToTimestamp(DateTime.UtcNow));
 	}
 
 	/// <summary>무제한 생명 중에는 줄지 않는다</summary>
@@ -158,6 +176,12 @@ public class LifeManager : Singleton<LifeManager>
 		if (span.TotalHours >= 1)
 			return string.Format("{0}:{1:D2}:{2:D2}", (int)span.TotalHours, span.Minutes, span.Seconds);
 		return string.Format("{0:D2}:{1:D2}", span.Minutes, span.Seconds);
+	}
+
+	void OnApplicationPause(bool paused)
+	{
+		if (started && paused)
+			Save();
 	}
 
 	public override void OnApplicationQuit()

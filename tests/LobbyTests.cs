@@ -338,6 +338,95 @@ public class LobbyTests
         }
     }
 
+    [Fact]
+    public void LevelInfoShowsTheBoosterTutorialAtItsUnlockLevel()
+    {
+        using (var play = EnterLobby(2))
+        {
+            CloseAll(play);
+            NetworkManager.Instance.userInfo.myItemList.Find(x => x.iid == 8).item_cnt = 0;
+            UiCommands.Run(new[] { "ball", "2" });   // tutorial_list: gid 2, location 2 (level info), item 8
+            play.Run(1f);
+            var ui = PopupSingleton<LevelInfoPopup>.Instance.uiLevelInfo;
+            Assert.True(ui.goTutorial.activeInHierarchy);
+            Assert.Equal("Try a free +3 Moves booster: tap it!", ui.txtTutorialDesc.text);
+            Assert.True(Click("ItemButtonMove3"));   // free in the tutorial, though none is owned
+            play.Run(0.5f);
+            Assert.True(GameGlobalData.UseStartItemRocket);
+            Assert.False(ui.goTutorial.activeSelf);
+            Click("btnClose");
+            play.Run(1f);
+            UiCommands.Run(new[] { "ball", "1" });   // only at the player's own level
+            play.Run(1f);
+            Assert.False(ui.goTutorial.activeSelf);
+        }
+    }
+
+    static OptionPopup Options(Play play)
+    {
+        CloseAll(play);
+        Assert.True(Click("OptionButton"));
+        play.Run(1f);
+        return PopupSingleton<OptionPopup>.Instance;
+    }
+
+    static void Restart(Play play)
+    {
+        play.Restart();
+        play.Run(3f);
+        Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void ChosenLanguageIsKeptAfterRestart()
+    {
+        using (var play = EnterLobby(5))
+        {
+            var option = Options(play);
+            Assert.True(Click("OnLanguageButtonClick"));
+            Assert.True(option.langToggles[option.langCodes.IndexOf(Singleton<LocaleManager>.Instance.LocaleCode)].isOn);
+            Assert.True(Click("Language_ko"));
+            play.Run(1f);
+            Assert.Equal(LocaleManager.LOCALE_CODE.ko, Singleton<LocaleManager>.Instance.LocaleCode);
+            Assert.True(option.langToggles[option.langCodes.IndexOf(LocaleManager.LOCALE_CODE.ko)].isOn);
+            Assert.False(option.languagePopup.activeSelf);
+            Restart(play);
+            Assert.Equal(LocaleManager.LOCALE_CODE.ko, Singleton<LocaleManager>.Instance.LocaleCode);
+        }
+    }
+
+    [Fact]
+    public void FacebookLoginFromOptionsIsKeptAfterRestart()
+    {
+        using (var play = EnterLobby(5))
+        {
+            Options(play);
+            Assert.True(Click("FacebookButton"));
+            play.Run(3f);
+            Assert.True(Singleton<FacebookManager>.Instance.isFBLogin);
+            Restart(play);
+            var option = Options(play);
+            Assert.True(Singleton<FacebookManager>.Instance.isFBLogin);
+            Assert.Equal("Log out", option.FaceBookText.text);
+            Assert.Equal("FB UID : " + play.Server.State.fb_uid, option.FB_UidText.text);
+        }
+    }
+
+    [Fact]
+    public void LivesRefillForTheTimeTheGameWasClosed()
+    {
+        using (var play = EnterLobby(5))
+        {
+            for (int i = 0; i < 3; i++) Singleton<LifeManager>.Instance.RemoveOneLife();   // 2 left, the next in 1200 s
+            // Closed for two periods and 100 s more, as the phone's clock tells at the next start.
+            PlayerPrefs.SetInt("LIFE_SAVED_AT", PlayerPrefs.GetInt("LIFE_SAVED_AT") - 2 * LifeManager.LIFE_CHARGE_TIME - 100);
+            Restart(play);
+            Assert.Equal(4, Singleton<LifeManager>.Instance.life);
+            Assert.InRange(Singleton<LifeManager>.Instance.restTime, 1090, 1100);
+            Assert.Equal("4", Singleton<Lobby>.Instance.txtLife.text);
+        }
+    }
+
     /// <summary>Claims the notice queued at entry and closes other popups with the back key.</summary>
     static void CloseAll(Play play)
     {

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -115,7 +116,7 @@ namespace Facebook.Unity
 
         internal static void ResetState()
         {
-            LogOut(); IsInitialized = false; nextRequestId = 7000000000001;
+            Forget(); IsInitialized = false; nextRequestId = 7000000000001;
             lock (Inbox) { Inbox.Clear(); Inbox.AddRange(Seed()); Sent.Clear(); }
         }
 
@@ -126,6 +127,17 @@ namespace Facebook.Unity
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
             IsInitialized = true;
+            // As the SDK does, the access token of an earlier login is back at the next start (until it expires).
+            try
+            {
+                var kept = File.Exists(TokenFile) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(TokenFile)) : null;
+                if (kept != null && (DateTime)kept["expires"] > DateTime.UtcNow)
+                {
+                    Granted.UnionWith(((Newtonsoft.Json.Linq.JArray)kept["permissions"]).Select(p => (string)p));
+                    AccessToken.CurrentAccessToken = new AccessToken((string)kept["token"], MeId, (DateTime)kept["expires"], Granted.OrderBy(p => p, StringComparer.Ordinal), (DateTime)kept["refreshed"]);
+                }
+            }
+            catch (Exception e) { Debug.LogWarning("FB: unreadable kept login, logged out: " + e.Message); }
             if (onInitComplete != null) EngineLoop.Post(() => onInitComplete());
         }
 
@@ -140,6 +152,10 @@ namespace Facebook.Unity
             if (permissions != null) Granted.UnionWith(permissions);
             var token = new AccessToken("local-user-token-" + MeId, MeId, DateTime.UtcNow.AddDays(60), Granted.OrderBy(p => p, StringComparer.Ordinal), DateTime.UtcNow);
             AccessToken.CurrentAccessToken = token;
+            File.WriteAllText(TokenFile, JsonConvert.SerializeObject(new Dictionary<string, object>
+            {
+                { "token", token.TokenString }, { "expires", token.ExpirationTime }, { "refreshed", token.LastRefresh }, { "permissions", token.Permissions },
+            }));
             var result = new Result(new Dictionary<string, object>
             {
                 { "access_token", token.TokenString }, { "user_id", MeId },
@@ -149,7 +165,11 @@ namespace Facebook.Unity
             Answer(callback, result);
         }
 
-        public static void LogOut() { AccessToken.CurrentAccessToken = null; Granted.Clear(); }
+        public static void LogOut() { Forget(); File.Delete(TokenFile); }
+
+        /// <summary>The login kept between starts, in the app's data folder.</summary>
+        static string TokenFile => Path.Combine(Application.persistentDataPath, "facebook_login.json");
+        static void Forget() { AccessToken.CurrentAccessToken = null; Granted.Clear(); }
 
         /// <summary>Answers the graph queries the game makes: me, me/friends, me/invitable_friends, me/apprequests,
         /// me/permissions, {id}/picture, {request id} (GET and DELETE).</summary>
