@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Lives and timed buffs. A missing life comes back every LIFE_CHARGE_TIME seconds of game time;
+/// Lives and timed buffs. A missing life comes back every LIFE_CHARGE_TIME seconds of game time, and at
+/// the next start for the time the game was closed (device clock);
 /// unlimited lives and the UFO/turtle/one-move/medal buffs run from their tick for their time
 /// (seconds). The buff flags are ints: 1 on, 0 off.
 /// </summary>
