@@ -185,7 +185,7 @@ public class BlockPlaceController : MonoBehaviour, IController
     }
 
     /// <summary>
-    /// Each cover entry is "col_row_code"; entries without an underscore, such as empty ones, are
+    /// Each cover entry is "col_row_code"; entries without a code, such as empty ones, are
     /// skipped.
     /// </summary>
     void PlaceLoadedBlockCover()
@@ -197,7 +197,7 @@ public class BlockPlaceController : MonoBehaviour, IController
         foreach (var s in seperatedBlockCoverStream)
         {
             var split = s.Split('_');
-            if (split.Length > 1)
+            if (split.Length > 2)
             {
                 int col = int.Parse(split[0]);
                 int row = int.Parse(split[1]);

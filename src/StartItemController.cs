@@ -10,6 +10,7 @@ public class StartItemController : EventDispatcher, IController
     private List<TileSlot> _targetSlots;
 
     private int _currentCreateCount;
+    private int _setItemCount;
     
     public void Init()
     {
@@ -77,6 +78,7 @@ public class StartItemController : EventDispatcher, IController
     {
         var time = 0f;
         Block targetBlock = null;
+        _setItemCount = _setItems.Count;
 
         foreach (var iid in _setItems)
         {
@@ -104,7 +106,7 @@ public class StartItemController : EventDispatcher, IController
 
         // An empty item list dispatches COMPLETE at once; otherwise CreateAnimationComplete
         // dispatches it.
-        if (_setItems.Count == 0 || targetBlock == null)
+        if (_setItemCount == 0)
         {
             DispatchEvent(COMPLETE);
         }
@@ -120,7 +122,7 @@ public class StartItemController : EventDispatcher, IController
     {
         _currentCreateCount++;
 
-        if (_setItems.Count == _currentCreateCount)
+        if (_setItemCount == _currentCreateCount)
         {
             BlockPreviewIconController.Instance.Check();
             _currentCreateCount = 0;

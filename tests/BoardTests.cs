@@ -11,7 +11,7 @@ using Xunit;
 public class BoardTests
 {
     /// <summary>Sets what the login sets from the server's game_init (levels, items, tutorials, the player), then loads Ingame.</summary>
-    static Play Level(int gid, int playerLevel = 0, params int[] startItems)
+    static Play Level(int gid, int playerLevel = 0, float intro = 8, params int[] startItems)
     {
         Play play = new Play();
         JObject result = (JObject)JArray.Parse(play.Server.HandleText("[{\"cmd\":\"game_init_v2\",\"id\":0,\"params\":{}}]"))[0];
@@ -26,7 +26,7 @@ public class BoardTests
         HomeStoryGlobalDataStorage.Instance.levelStartItems.AddRange(startItems);
         UnityEngine.Random.InitState(gid);
         SceneManager.LoadSceneNow("Ingame");
-        play.Run(8);
+        play.Run(intro);
         return play;
     }
 
@@ -105,7 +105,12 @@ public class BoardTests
     [Fact]
     public void Intro_PutsTheStartBoostersOnTheBoard()
     {
-        using Play play = Level(1, 0, GameDefine.START_ITEM_ROCKET_IID, GameDefine.START_ITEM_TNT_IID);
+        using Play play = Level(1, 0, 0, GameDefine.START_ITEM_ROCKET_IID, GameDefine.START_ITEM_TNT_IID);
+        // Input opens only once every booster is on the board.
+        for (int i = 0; i < 600 && GameManager.Instance.getController<InputController>().CurrentState != INPUT_STATE.DEFAULT; i++)
+        {
+            play.Run(1 / 60f);
+        }
         Assert.Contains(Map.GetAllSlots(), s => s.getBlock() is BlockRocket);
         Assert.Contains(Map.GetAllSlots(), s => s.getBlock() is BlockTNT);
         Assert.Equal(INPUT_STATE.DEFAULT, GameManager.Instance.getController<InputController>().CurrentState);
@@ -275,6 +280,16 @@ public class BoardTests
         play.Run(3);
         Assert.Null(slot.GetCover());
         Assert.Equal(5, Data.collectGoals["ocb"]);
+    }
+
+    [Fact]
+    public void CoverEntryWithoutCode_IsSkipped()
+    {
+        using Play play = Level(5, 0, 0);
+        Singleton<NetworkManager>.Instance.levelInfoList[4].block_cover_data += "/7_1";
+        play.Run(8);
+        Assert.Equal(6, Map.GetAllSlots().Count(s => s.GetCover() != null));
+        Assert.Equal(INPUT_STATE.DEFAULT, GameManager.Instance.getController<InputController>().CurrentState);
     }
 
     [Fact]
