@@ -40,6 +40,11 @@ public class InAppManager : Singleton<InAppManager>, IStoreListener
         builder.AddProduct("mega_bundle_pack", ProductType.Consumable);
         builder.AddProduct("super_bundle_pack", ProductType.Consumable);
         builder.AddProduct("toy_bundle_pack", ProductType.Consumable);
+        builder.AddProduct("tp_coin_60_sale", ProductType.Consumable);
+        builder.AddProduct("tp_coin_110_sale", ProductType.Consumable);
+        builder.AddProduct("tp_coin_230_sale", ProductType.Consumable);
+        builder.AddProduct("tp_coin_500_sale", ProductType.Consumable);
+        builder.AddProduct("tp_coin_1100_sale", ProductType.Consumable);
         UnityPurchasing.Initialize(this, builder);
     }
 

@@ -185,8 +185,13 @@ public class IngameUiTests
             Assert.Equal(2, play.Server.State.game_level);
             Click(play, "NextButton"); // the popup and its CheckSuccessShare both open the loading popup: one level start
             WaitFor(play, () => SceneManager.GetActiveScene().name == "Ingame" && GameGlobalData.NowPlayLevel == 2);
-            play.Run(1f);
+            play.Run(8f);
             Assert.Equal(1, play.Server.State.levels[2].play);
+            // a fresh board, goals and score: level 2's own
+            Assert.Equal("ow:7 b3:15", string.Join(" ", Storage.collectGoals.Select(g => g.Key + ":" + g.Value)));
+            Assert.Equal(25, Storage.moveCount.Value);
+            Assert.Equal(0, Singleton<ScoreManager>.Instance.totalScore.Value);
+            Assert.Equal(INPUT_STATE.DEFAULT, Singleton<GameManager>.Instance.getController<InputController>().CurrentState);
         }
     }
 
@@ -208,16 +213,20 @@ public class IngameUiTests
     }
 
     [Fact]
-    public void CoinShopPurchaseThatPaysIsCreditedByTheServer()
+    public void CoinShopSaleRowPurchaseThatPaysIsCreditedByTheServer()
     {
         using (Play play = InLevel())
         {
+            // the server's coin sale is on: the sale rows show the sale coins at the regular price
             PopupSingleton<InGameCoinShopPopup>.Instance.ShowPopup();
+            play.Run(1f);
+            Assert.Equal("345", PopupSingleton<InGameCoinShopPopup>.Instance.coinText3_Sale.text);
+            Assert.Equal("$4.99", PopupSingleton<InGameCoinShopPopup>.Instance.coinPriceText3_Sale.text);
             UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchaseForTest();
-            Click(play, "Buy3Button");
+            Click(play, "Buy3Button_Sale");
             play.Run(2f);
-            Assert.Equal(500 + 230, play.Server.State.coin);
-            Assert.Equal(500 + 230, Singleton<NetworkManager>.Instance.userInfo.coin);
+            Assert.Equal(500 + 345, play.Server.State.coin);
+            Assert.Equal(500 + 345, Singleton<NetworkManager>.Instance.userInfo.coin);
         }
     }
 

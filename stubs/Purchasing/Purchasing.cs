@@ -160,15 +160,18 @@ namespace UnityEngine.Purchasing
 
         static readonly decimal[] Tiers = { 0.99m, 1.99m, 4.99m, 9.99m, 19.99m, 49.99m, 99.99m };
 
-        // Prices: products whose id ends in a number are ranked by that number, the others by their order; rank i costs Tiers[i].
+        // Prices: products whose id ends in a number (or a number and "_sale") are ranked by that number, the others by
+        // their order; rank i costs Tiers[i].
         internal static List<Product> PriceList(List<ProductDefinition> defs)
         {
-            var numbered = defs.Select(d => (d, m: Regex.Match(d.id, @"(\d+)$"))).Where(x => x.m.Success)
-                .OrderBy(x => long.Parse(x.m.Value, CultureInfo.InvariantCulture)).Select(x => x.d).ToList();
-            var others = defs.Except(numbered).ToList();
+            Func<ProductDefinition, Match> number = d => Regex.Match(d.id, @"(\d+)(_sale)?$");
+            var numbers = defs.Select(number).Where(m => m.Success).Select(m => long.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture))
+                .Distinct().OrderBy(n => n).ToList();
+            var others = defs.Where(d => !number(d).Success).ToList();
             return defs.Select(d =>
             {
-                int rank = numbered.Contains(d) ? numbered.IndexOf(d) : others.IndexOf(d);
+                Match m = number(d);
+                int rank = m.Success ? numbers.IndexOf(long.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)) : others.IndexOf(d);
                 decimal price = Tiers[Math.Min(rank, Tiers.Length - 1)];
                 string title = d.id.Replace('_', ' ');
                 return new Product(d, new ProductMetadata("$" + price.ToString("0.00", CultureInfo.InvariantCulture), title, title, "USD", price));
