@@ -105,7 +105,7 @@ public class BoardTests
     [Fact]
     public void Intro_PutsTheStartBoostersOnTheBoard()
     {
-        using Play play = Level(1, 0, 0, GameDefine.START_ITEM_ROCKET_IID, GameDefine.START_ITEM_TNT_IID);
+        using Play play = Level(1, 0, 0, GameDefine.START_ITEM_ROCKET_IID, GameDefine.START_ITEM_TNT_IID, GameDefine.START_ITEM_UFO_IID);
         // Input opens only once every booster is on the board.
         for (int i = 0; i < 600 && GameManager.Instance.getController<InputController>().CurrentState != INPUT_STATE.DEFAULT; i++)
         {
@@ -113,6 +113,7 @@ public class BoardTests
         }
         Assert.Contains(Map.GetAllSlots(), s => s.getBlock() is BlockRocket);
         Assert.Contains(Map.GetAllSlots(), s => s.getBlock() is BlockTNT);
+        Assert.Contains(Map.GetAllSlots(), s => s.getBlock() is BlockUFO);
         Assert.Equal(INPUT_STATE.DEFAULT, GameManager.Instance.getController<InputController>().CurrentState);
     }
 
