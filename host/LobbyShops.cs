@@ -61,15 +61,38 @@ public static class LobbyShops
         Btn(adExhausted.Switch, "Close", adExhausted.Close);
 
         var gacha = Popup(Wire.Make<GachaPopup>("GachaPopup", root), g => g.Switch);
+        // The popup's parts as the scene nests them: the machines under Main, the draw's capsules and results under RewradObject.
+        Nest(gacha.Main, gacha.CoinText, gacha.FreeButtonObject, gacha.FreeTimeObject, gacha.MainCoinButtonObject, gacha.MainFreeButtonObject,
+            gacha.MainCoustumeButtonObject, gacha.MainSaleButtonObject, gacha.TutorialObject);
+        Nest(gacha.FreeTimeObject, gacha.FreeTimeText);
+        Nest(gacha.MainSaleButtonObject, gacha.MainoriginCoinText, gacha.MainSalecoinText, gacha.MainsaleRateText);
+        Nest(gacha.RewradObject, gacha.BlueRewardAniObject, gacha.GoldRewardAniObject, gacha.RewardResultObject, gacha.OneRewardObject,
+            gacha.ThreeRewardObject, gacha.TouchTextObject, gacha.TutorialObject_1, gacha.TutorialObject_2, gacha.TutorialCostumeObject);
+        Nest(gacha.BlueRewardAniObject, gacha.NormalOpenAniBallUpImage, gacha.NormalOpenAniBallDownImage);
+        Nest(gacha.OneRewardObject, gacha.NormalIdleBallObject);
+        Nest(gacha.NormalIdleBallObject, gacha.NormalIdleBallUpImage, gacha.NormalIdleBallDownImage);
+        Nest(gacha.RewardResultObject, gacha.goBtnJotceCloset, gacha.goBtnPlay, gacha.goBtnPremium, gacha.ResultCostumeButtonObject,
+            gacha.FreeResultButtonObject, gacha.NormalResultButtonObject, gacha.ExplaneCoinText);
+        Nest(gacha.NormalResultButtonObject, gacha.coinText, gacha.saleCoinObject);
+        Nest(gacha.saleCoinObject, gacha.originCoinText, gacha.saleRateText);
         gacha.RewradObject.SetActive(false);
         gacha.InfoObject.SetActive(false);
         gacha.freeItemImage = Children<Image>(gacha.Main.transform, "freeItemImage", 8);
         gacha.coinItemImage = Children<Image>(gacha.Main.transform, "coinItemImage", 8);
-        gacha.GoldOpenAniBallUpImage = Children<Image>(gacha.RewradObject.transform, "GoldOpenAniBallUpImage", 3);
-        gacha.GoldOpenAniBallDownImage = Children<Image>(gacha.RewradObject.transform, "GoldOpenAniBallDownImage", 3);
-        gacha.GoldIdleBallUpImage = Children<Image>(gacha.RewradObject.transform, "GoldIdleBallUpImage", 3);
-        gacha.GoldIdleBallDownImage = Children<Image>(gacha.RewradObject.transform, "GoldIdleBallDownImage", 3);
-        gacha.GoldIdleBallObject = Children<GameObject>(gacha.RewradObject.transform, "GoldIdleBallObject", 3);
+        gacha.GoldOpenAniBallUpImage = Children<Image>(gacha.GoldRewardAniObject.transform, "GoldOpenAniBallUpImage", 3);
+        gacha.GoldOpenAniBallDownImage = Children<Image>(gacha.GoldRewardAniObject.transform, "GoldOpenAniBallDownImage", 3);
+        gacha.GoldIdleBallObject = Children<GameObject>(gacha.ThreeRewardObject.transform, "GoldIdleBallObject", 3);
+        gacha.GoldIdleBallUpImage = new Image[3];
+        gacha.GoldIdleBallDownImage = new Image[3];
+        for (int i = 0; i < 3; i++)
+        {
+            int idx = i;
+            gacha.GoldIdleBallUpImage[i] = (Image)Wire.Child(gacha.GoldIdleBallObject[i].transform, "GoldIdleBallUpImage" + i, typeof(Image));
+            gacha.GoldIdleBallDownImage[i] = (Image)Wire.Child(gacha.GoldIdleBallObject[i].transform, "GoldIdleBallDownImage" + i, typeof(Image));
+            // A capsule is tapped on itself; it hides once opened.
+            Btn(gacha.GoldIdleBallObject[i], "ClickCapculeBall" + idx, () => gacha.ClickCapculeBall(idx));
+        }
+        Btn(gacha.NormalIdleBallObject, "ClickCapculeBall3", () => gacha.ClickCapculeBall(3));
         gacha.CostumeButtonFX = Children<GameObject>(gacha.Main.transform, "CostumeButtonFX", 2);
         foreach (GameObject main in new[] { gacha.MainCoinButtonObject, gacha.MainSaleButtonObject, gacha.MainFreeButtonObject })
             main.AddComponent<Animator>();
@@ -82,12 +105,6 @@ public static class LobbyShops
         Btn(gacha.Main, "OnClickFreeGachaInfo", gacha.OnClickFreeGachaInfo);
         Btn(gacha.Main, "OnClickCoinGachaInfo", gacha.OnClickCoinGachaInfo);
         Btn(gacha.InfoObject, "CloseInfo", gacha.CloseInfo);
-        for (int i = 0; i < 3; i++)
-        {
-            int idx = i;
-            Btn(gacha.ThreeRewardObject, "ClickCapculeBall" + idx, () => gacha.ClickCapculeBall(idx));
-        }
-        Btn(gacha.OneRewardObject, "ClickCapculeBall3", () => gacha.ClickCapculeBall(3));
         Btn(gacha.RewardResultObject, "CloseRewardObject", gacha.CloseRewardObject);
         Btn(gacha.goBtnPlay, "PlayGame", gacha.PlayGame);
         Btn(gacha.NormalResultButtonObject, "GachaMoreBuntton0", () => gacha.GachaMoreBuntton(0));
@@ -187,6 +204,13 @@ public static class LobbyShops
             if (child.gameObject != switchObject && child.name != keep)
                 child.SetParent(switchObject.transform, false);
         switchObject.SetActive(false);
+    }
+
+    /// <summary>Puts each part (a GameObject or a component's object) under parent.</summary>
+    static void Nest(GameObject parent, params Object[] parts)
+    {
+        foreach (Object part in parts)
+            (part is GameObject go ? go.transform : ((Component)part).transform).SetParent(parent.transform, false);
     }
 
     static void Hide(Component c, string child)
