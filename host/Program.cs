@@ -68,7 +68,7 @@ public static class Commands
                 Input.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
                 return true;
             case "click":
-                return Click(words[1]);
+                return Click(words[1], words.Length > 2 ? int.Parse(words[2]) : 1);
             case "network":
                 // The phone's connection: `network off` takes it away, `network on` gives it back.
                 Application.internetReachability = words[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -77,11 +77,12 @@ public static class Commands
         return BoardCommands.Run(words) || UiCommands.Run(words);
     }
 
-    public static bool Click(string name)
+    /// <summary>Presses the nth (from 1, in the order `ui` lists them) active Button named name.</summary>
+    public static bool Click(string name, int nth = 1)
     {
         foreach (UnityEngine.UI.Button button in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(false))
         {
-            if (button.name == name && button.gameObject.activeInHierarchy)
+            if (button.name == name && button.gameObject.activeInHierarchy && --nth == 0)
             {
                 button.Press();
                 return true;

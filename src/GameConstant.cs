@@ -6,7 +6,7 @@ public static class GameConstant
     public enum ADType { NONE, R_LIFE_ADD_1, R_COIN_ADD_1, R_BOOSTER, R_QUEST_REWARD_MULTIPLE, I_PLAY_2, I_QUIT }
     public enum ADActionType { IMPRESSION, START, FAILED }
     public enum FlagType { JOYCE_DAYLY_MISSION_TUTORIAL = 1 }
-    public enum ConfigType { LIFE_ADD = 1 }
+    public enum ConfigType { COIN_ADD = 1, LIFE_ADD = 2 } // the server's ad_list types (InGameLifeShopPopup reads type 2 for lives)
     public enum QuestADType { Quest_Reward_X2 }
 
     // Network

@@ -140,6 +140,14 @@ public partial class NetworkManager : Singleton<NetworkManager>
                 OptionList[options.keys[i]] = options.list[i].IsString ? options.list[i].str : options.list[i].ToString();
             }
         }
+        // The coin ad's tuning: its reward from the options, its unlock level and registration age from the ad list.
+        if (OptionList.ContainsKey("ad_coin_reward")) GameGlobalData.ad_coin_reward = int.Parse(OptionList["ad_coin_reward"]);
+        ADList_Json coinAd = adList == null ? null : adList.Find(x => x.ad_type == (int)GameConstant.ConfigType.COIN_ADD);
+        if (coinAd != null)
+        {
+            GameGlobalData.AD_For_Coin_UnlockLV = coinAd.unlock_level;
+            GameGlobalData.AD_For_Coin_SinceAgo = coinAd.reg_since_ago;
+        }
         if (userInfo.myItemList == null) userInfo.myItemList = new List<MyItem_Json>();
         if (questInfoList == null) questInfoList = new List<QuestInfo_Json>();
         if (tBoxlevelInfoList == null) tBoxlevelInfoList = new List<tBoxGameInfo_Json>();
