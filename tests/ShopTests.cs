@@ -181,6 +181,22 @@ public class ShopTests
     }
 
     [Fact]
+    public void ClosingTheCoinShopOffersTheCoinAdPastTheServersUnlock()
+    {
+        using (var play = InLobby(6, 100, p => p.reg_time -= 2 * 86400)) // the ad list's coin ad: level > 5, registered > 0 days
+        {
+            POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP);
+            play.Run(1f);
+            Click("Close");
+            play.Run(1.5f);
+            Assert.True(Shown(PopupSingleton<CoinShopADPopup>.Instance));
+            Click("OnShowAdButtonClick");
+            Until(play, () => Shown(PopupSingleton<AdRewardPopup>.Instance));
+            Assert.Equal(130, play.Server.State.coin); // the server's ad_coin_reward
+        }
+    }
+
+    [Fact]
     public void CoinAdCreditsCoinsAndUsesOneOfTheDaysAds()
     {
         using (var play = InLobby(6, 100))
