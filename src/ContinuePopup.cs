@@ -83,7 +83,7 @@ public class ContinuePopup : PopupBase<ContinuePopup>
 			DispatchEvent(BUY_MOVE);
 		else if (closeReason == CloseReason.GIVE_UP)
 		{
-			Singleton<NetworkManager>.Instance.GameResult(Singleton<IngameDataStorage>.Instance.GetResultData(false));
+			LevelResultChecker.SendResult(Singleton<IngameDataStorage>.Instance.GetResultData(false));
 			PopupSingleton<LevelFailPopup>.Instance.ShowPopup();
 		}
 	}

@@ -45,7 +45,16 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
         });
 
         LevelResultData resultData = Singleton<IngameDataStorage>.Instance.GetResultData(isSuccess: false);
-        Singleton<NetworkManager>.Instance.GameResult(resultData);
+        SendResult(resultData);
+    }
+
+    /// <summary>A treasure level's result goes to game_end_tbox for the treasure level; any other to game_end.</summary>
+    public static void SendResult(LevelResultData r)
+    {
+        if (GameGlobalData.isTreauseLevel)
+            Singleton<NetworkManager>.Instance.GameResulttBox(r.isSuccess, r.score, GameGlobalData.NowPlayTreasureLevel, r.move, r.addMove, r.item1, r.item2, r.item3, r.item4, r.item5, r.resultReason);
+        else
+            Singleton<NetworkManager>.Instance.GameResult(r);
     }
 
     public void execute(ObserverData data)
@@ -188,7 +197,7 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
     {
         Singleton<LifeManager>.Instance.AddLife1();
         LevelResultData resultData = Singleton<IngameDataStorage>.Instance.GetResultData(isSuccess: true);
-        Singleton<NetworkManager>.Instance.GameResult(resultData);
+        SendResult(resultData);
     }
 
     private void ShowLevelSuccessPopUp()

@@ -245,6 +245,7 @@ public class Lobby : Singleton<Lobby>
 		if (Singleton<LifeManager>.Instance.life > 0 || Singleton<LifeManager>.Instance.isFreeLife == 1)
 		{
 			Singleton<LifeManager>.Instance.RemoveOneLife();
+			GameGlobalData.isTreauseLevel = true; // as LevelInfoPopup clears it for a normal level
 			PopupSingleton<LoadingPopup>.Instance.ShowPopup(true, false, false);
 		}
 		else

@@ -155,6 +155,11 @@ public class SocialTests : IDisposable
         using (var play = ToLobby())
         {
             var nm = Singleton<NetworkManager>.Instance;
+            play.Server.State.game_level_tbox = nm.userInfo.game_level_tbox = 5; // level 5 gives rewards
+            int coin = play.Server.State.coin, level = play.Server.State.game_level;
+            // GameManager plays levelInfoList[NowPlayLevel - 1] (Login's level data step; a level ball sets the level)
+            Singleton<GameDataManager>.Instance.CompareAndUpdateCachedLevelDataFile(GameDataManager.GameData.newLevelsInfo);
+            GameGlobalData.NowPlayLevel = 1;
             Assert.True(Singleton<Lobby>.Instance.TreasureBoxButton.activeSelf);
             Commands.Click("TreasureBoxButton");
             play.Run(1f);
@@ -162,14 +167,21 @@ public class SocialTests : IDisposable
             Commands.Click("StartClose");
             play.Run(3f);
             Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
-            Assert.Equal(1, GameGlobalData.NowPlayTreasureLevel);
-            Assert.False(string.IsNullOrEmpty(nm.tBoxlevelInfoList[0].block_data));
-            // The level is won: the result goes to the server as the end of a treasure level sends it.
-            nm.GameResulttBox(true, 1000, 1, 5, 0, 0, 0, 0, 0, 0, 0);
-            play.Run(1f);
-            nm.SendCheckTreasure();
-            play.Run(1f);
-            Assert.Equal(2, nm.userInfo.game_level_tbox);
+            Assert.Equal(5, GameGlobalData.NowPlayTreasureLevel);
+            Assert.False(string.IsNullOrEmpty(nm.tBoxlevelInfoList[4].block_data));
+            play.Run(6f); // the goal slide
+            // The level is won on its last move: the result checker sends the treasure result.
+            var storage = Singleton<IngameDataStorage>.Instance;
+            storage.moveCount.Value = 0;
+            foreach (string code in storage.collectGoals.Keys.ToList()) storage.collectGoals[code] = 0;
+            Singleton<GameManager>.Instance.executeLogic(LOGIC_SEQUENCE.LEVEL_RESULT_CHECK, new ObserverData());
+            play.Run(4f);
+            Assert.Contains("Game End tbox : ", log.ToString());
+            Assert.Equal(6, play.Server.State.game_level_tbox);
+            Assert.Equal(level, play.Server.State.game_level); // no normal level is cleared
+            Assert.Equal(coin + 100, play.Server.State.coin); // level 5's rewards: 100 coins and an item
+            Assert.Contains(nm.treasureResult.rewardInfo, r => r.reward_type == 1 && r.reward_value == "100");
+            Assert.Equal(POPUP_DEFINE.LEVEL_CLEAR_POPUP, POPUP_DEFINE.POPUP_STATE);
         }
     }
 
