@@ -356,6 +356,8 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 				list[2] = 7;
 				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == 7).item_cnt--;
 			}
+			// The level played now is a treasure level only when it starts as one (its result goes to game_end_tbox).
+			GameGlobalData.isTreauseLevel = isTreasure;
 			if (isTreasure)
 			{
 				Singleton<NetworkManager>.Instance.SendGameStarttBox(GameGlobalData.NowPlayTreasureLevel, list, StartCallback);

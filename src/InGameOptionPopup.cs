@@ -230,7 +230,7 @@ public class InGameOptionPopup : PopupSingleton<InGameOptionPopup>
     private void SendGameResult()
     {
         var result = Singleton<IngameDataStorage>.Instance.GetResultData(false);
-        Singleton<NetworkManager>.Instance.GameResult(result);
+        LevelResultChecker.SendResult(result, isQuit: true);
         Singleton<GameManager>.Instance.levelFinish();
 
         PopupSingleton<InGameLoadingPopup>.Instance.ShowPopup(false);

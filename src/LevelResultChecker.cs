@@ -49,10 +49,10 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
     }
 
     /// <summary>A treasure level's result goes to game_end_tbox for the treasure level; any other to game_end.</summary>
-    public static void SendResult(LevelResultData r)
+    public static void SendResult(LevelResultData r, bool isQuit = false)
     {
         if (GameGlobalData.isTreauseLevel)
-            Singleton<NetworkManager>.Instance.GameResulttBox(r.isSuccess, r.score, GameGlobalData.NowPlayTreasureLevel, r.move, r.addMove, r.item1, r.item2, r.item3, r.item4, r.item5, r.resultReason);
+            Singleton<NetworkManager>.Instance.GameResulttBox(r.isSuccess, r.score, GameGlobalData.NowPlayTreasureLevel, r.move, r.addMove, r.item1, r.item2, r.item3, r.item4, r.item5, r.resultReason, isQuit);
         else
             Singleton<NetworkManager>.Instance.GameResult(r);
     }

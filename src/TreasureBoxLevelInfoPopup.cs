@@ -26,7 +26,6 @@ public class TreasureBoxLevelInfoPopup : PopupBase<TreasureBoxLevelInfoPopup>
 		{
 			Close();
 			Singleton<LifeManager>.Instance.RemoveOneLife();
-			GameGlobalData.isTreauseLevel = true;
 			PopupSingleton<InGameLoadingPopup>.Instance.ShowPopup(true, true, false);
 		}
 		else
