@@ -35,19 +35,19 @@ public static class IngameScene
         Wire.Make<ScoreManager>("ScoreManager", r);
 
         HSPoolManager pools = Wire.Make<HSPoolManager>("HSPoolManager", r);
-        Set(pools, "_blockSpecDB", specs);
-        Set(pools, "_effectDB", effects);
-        Set(Wire.Make<BlockFactory>("BlockFactory", r), "_blockSpecDB", specs);
+        Wire.Set(pools, "_blockSpecDB", specs);
+        Wire.Set(pools, "_effectDB", effects);
+        Wire.Set(Wire.Make<BlockFactory>("BlockFactory", r), "_blockSpecDB", specs);
         EffectFactory effectFactory = Wire.Make<EffectFactory>("EffectFactory", r);
-        Set(effectFactory, "blockSpecDB", specs);
+        Wire.Set(effectFactory, "blockSpecDB", specs);
         effectFactory.ufoBlockVibratePrefab = Fx(effects, "FX_UFOVibrate");
         effectFactory.ufoBlockLInePrefab = Fx(effects, "FX_UFOLine");
         effectFactory.ufoX2Prefab = Fx(effects, "FX_UFOX2");
-        Set(effectFactory, "effectTestPrefab", Fx(effects, "FX_Test"));
+        Wire.Set(effectFactory, "effectTestPrefab", Fx(effects, "FX_Test"));
 
         BlockPreviewIconController preview = Wire.Make<BlockPreviewIconController>("BlockPreviewIconController", r);
         SpecialBlockController special = Wire.Make<SpecialBlockController>("SpecialBlockController", r);
-        Set(special, "_blockPreviewController", preview);
+        Wire.Set(special, "_blockPreviewController", preview);
 
         BlockBoard board = Wire.Make<BlockBoard>("BlockBoard", r);
         board.boardShaker = board.gameObject.AddComponent<BoardShaker>();
@@ -60,30 +60,30 @@ public static class IngameScene
         for (int i = 0; i < 4; i++)
         {
             UIIngameTopGoalItem item = Wire.Make<UIIngameTopGoalItem>("GoalItem" + (i + 1), goal.transform);
-            Set(item, "blockIcons", Children<Image>(item.transform, "blockIcon", i + 1));
-            Set(item, "successCheckIcon", Children<Image>(item.transform, "successCheckIcon", i + 1));
-            Set(item, "txtGoalAmouts", Children<Text>(item.transform, "txtGoalAmout", i + 1));
-            Set(item, "blockAtlas", new SpriteAtlas("GoalAtlas"));
+            Wire.Set(item, "blockIcons", Wire.Children<Image>(item.transform, "blockIcon", i + 1));
+            Wire.Set(item, "successCheckIcon", Wire.Children<Image>(item.transform, "successCheckIcon", i + 1));
+            Wire.Set(item, "txtGoalAmouts", Wire.Children<Text>(item.transform, "txtGoalAmout", i + 1));
+            Wire.Set(item, "blockAtlas", new SpriteAtlas("GoalAtlas"));
             goal.viewGoalItems[i] = item;
         }
         UIIngameTopScore score = Wire.Make<UIIngameTopScore>("score", top.transform);
-        Set(score, "medalIcons", Objects(score.transform, "medalIcon", 3));
-        Set(score, "TrophyIcons", Objects(score.transform, "TrophyIcon", 3));
-        Set(top, "goal", goal);
-        Set(top, "score", score);
+        Wire.Set(score, "medalIcons", Objects(score.transform, "medalIcon", 3));
+        Wire.Set(score, "TrophyIcons", Objects(score.transform, "TrophyIcon", 3));
+        Wire.Set(top, "goal", goal);
+        Wire.Set(top, "score", score);
         UIIngameBottomController bottom = Wire.Make<UIIngameBottomController>("UIIngameBottomController", uiMain.transform);
         UIHardItem[] hardItems = new UIHardItem[4];
         for (int i = 0; i < 4; i++)
         {
             UIHardItem item = Wire.Make<UIHardItem>("HardItem" + (i + 2), bottom.transform);
-            Set(item, "_iid", i + 2);
+            Wire.Set(item, "_iid", i + 2);
             Wire.OnClick(item.gameObject, item.SelectItem);
             hardItems[i] = item;
         }
-        Set(bottom, "uIHardItems", hardItems);
+        Wire.Set(bottom, "uIHardItems", hardItems);
         Wire.OnClick(bottom.transform.Find("btnPause").gameObject, bottom.BtnPauseHandler);
-        Set(uiMain, "_uiTopController", top);
-        Set(uiMain, "_uiBottomController", bottom);
+        Wire.Set(uiMain, "_uiTopController", top);
+        Wire.Set(uiMain, "_uiBottomController", bottom);
 
         // The controllers, one object each, as GameManager.refControllers lists them.
         GameObject controllers = new GameObject("Controllers");
@@ -93,7 +93,7 @@ public static class IngameScene
         place.blockBoard = board;
         place.blockDB = specs;
         place.clusterController = place.gameObject.AddComponent<ClusteringBlockPlaceController>();
-        Set(place, "_blockIconPreviewController", preview);
+        Wire.Set(place, "_blockIconPreviewController", preview);
         place.tile_prefab = EngineLoop.Prefab(() =>
         {
             GameObject tile = new GameObject("TileSlot");
@@ -110,18 +110,18 @@ public static class IngameScene
             return spawner;
         });
         SpecialBlockSpawner spawnerCtl = Wire.Make<SpecialBlockSpawner>("SpecialBlockSpawner", c);
-        Set(spawnerCtl, "_blockIconPreviewController", preview);
+        Wire.Set(spawnerCtl, "_blockIconPreviewController", preview);
         DropController drop = Wire.Make<DropController>("DropController", c);
-        Set(drop, "_blockIconPreviewController", preview);
+        Wire.Set(drop, "_blockIconPreviewController", preview);
         ShuffleChecker shuffle = Wire.Make<ShuffleChecker>("ShuffleChecker", c);
-        Set(shuffle, "_blockIconPreviewController", preview);
+        Wire.Set(shuffle, "_blockIconPreviewController", preview);
         FinaleController finale = Wire.Make<FinaleController>("FinaleController", r);
         InputController input = Wire.Make<InputController>("InputController", c);
-        Set(input, "finaleController", finale);
-        Set(finale, "inputController", input);
+        Wire.Set(input, "finaleController", finale);
+        Wire.Set(finale, "inputController", input);
         LevelResultChecker result = Wire.Make<LevelResultChecker>("LevelResultChecker", c);
-        Set(result, "finaleController", finale);
-        Set(result, "LevelClearEffect", Wire.Make<LevelClearTextEffect>("LevelClearTextEffect", r));
+        Wire.Set(result, "finaleController", finale);
+        Wire.Set(result, "LevelClearEffect", Wire.Make<LevelClearTextEffect>("LevelClearTextEffect", r));
         List<GameObject> refControllers = new List<GameObject>
         {
             place.gameObject, Wire.Make<MatchingController>("MatchingController", c).gameObject, spawnerCtl.gameObject,
@@ -133,30 +133,30 @@ public static class IngameScene
         };
 
         HardItemManager hardItemManager = Wire.Make<HardItemManager>("HardItemManager", r);
-        Set(hardItemManager, "inputController", input);
+        Wire.Set(hardItemManager, "inputController", input);
         UIIngameItemDescription itemDesc = Wire.Make<UIIngameItemDescription>("ItemDesc", hardItemManager.transform);
-        Set(itemDesc, "icons", new List<Sprite> { Sprite.Blank("Item_2"), Sprite.Blank("Item_3"), Sprite.Blank("Item_4"), Sprite.Blank("Item_5") });
-        Set(hardItemManager, "ItemDesc", itemDesc);
-        Set(hardItemManager, "changeLayerTargets", new Canvas[0]);
+        Wire.Set(itemDesc, "icons", new List<Sprite> { Sprite.Blank("Item_2"), Sprite.Blank("Item_3"), Sprite.Blank("Item_4"), Sprite.Blank("Item_5") });
+        Wire.Set(hardItemManager, "ItemDesc", itemDesc);
+        Wire.Set(hardItemManager, "changeLayerTargets", new Canvas[0]);
 
         Wire.Make<SlideManager>("SlideManager", r);
         UITutorial tutorialView = Wire.Make<UITutorial>("UITutorial", r);
-        Set(tutorialView, "Arrows", Objects(tutorialView.transform, "Arrow", 4));
-        Set(tutorialView, "characters", Objects(tutorialView.transform, "character", 2));
-        Set(tutorialView, "uiHardItems", hardItems);
-        foreach (FieldInfo f in Fields(typeof(UITutorial)))
+        Wire.Set(tutorialView, "Arrows", Objects(tutorialView.transform, "Arrow", 4));
+        Wire.Set(tutorialView, "characters", Objects(tutorialView.transform, "character", 2));
+        Wire.Set(tutorialView, "uiHardItems", hardItems);
+        foreach (FieldInfo f in Wire.Fields(typeof(UITutorial)))
         {
             if (f.GetValue(tutorialView) is GameObject ui)
             {
                 ui.AddComponent<RectTransform>();
             }
         }
-        Set(Wire.Make<TutorialManager>("TutorialManager", r), "tutorialView", tutorialView);
+        Wire.Set(Wire.Make<TutorialManager>("TutorialManager", r), "tutorialView", tutorialView);
 
         GameManager gm = Wire.Make<GameManager>("GameManager", r);
-        Set(gm, "levelDataParser", Wire.Make<LevelDataParser>("LevelDataParser", r));
-        Set(gm, "uiMain", uiMain);
-        Set(gm, "refControllers", refControllers);
+        Wire.Set(gm, "levelDataParser", Wire.Make<LevelDataParser>("LevelDataParser", r));
+        Wire.Set(gm, "uiMain", uiMain);
+        Wire.Set(gm, "refControllers", refControllers);
 
         IngamePopups.Build();
         if (UnityEngine.Object.FindObjectOfType<InGameStartPopup>(true) == null)
@@ -180,12 +180,12 @@ public static class IngameScene
         for (int i = 0; i < 4; i++)
         {
             UISlideLevelStartGoalItem item = Wire.Make<UISlideLevelStartGoalItem>("GoalItem" + (i + 1), popup.Main.transform);
-            Set(item, "txtGoalAmouts", Children<Text>(item.transform, "txtGoalAmout", i + 1));
-            Set(item, "IconGoalList", Children<Image>(item.transform, "IconGoal", i + 1));
-            Set(item, "blockAtlas", new SpriteAtlas("GoalAtlas"));
+            Wire.Set(item, "txtGoalAmouts", Wire.Children<Text>(item.transform, "txtGoalAmout", i + 1));
+            Wire.Set(item, "IconGoalList", Wire.Children<Image>(item.transform, "IconGoal", i + 1));
+            Wire.Set(item, "blockAtlas", new SpriteAtlas("GoalAtlas"));
             goals.Add(item);
         }
-        Set(popup, "GoalList", goals);
+        Wire.Set(popup, "GoalList", goals);
         popup.Switch.SetActive(false);
     }
 
@@ -222,7 +222,7 @@ public static class IngameScene
             Add("u" + d, ufo, fxName: "FX_UFO");
             Add("opb" + d, BlockPrefab<BlockColorPlane>("BlockColorPlane"));
             GameObject balloon = BlockPrefab<BlockBalloon>("BlockBalloon" + d);
-            Set(balloon.GetComponent<BlockBalloon>(), "color_code", "b" + d);
+            Wire.Set(balloon.GetComponent<BlockBalloon>(), "color_code", "b" + d);
             Add("obl" + d, balloon);
         }
         Add(GameDefine.ROCKET, BlockPrefab<BlockRocket>("BlockRocket"), fxName: "FX_Rocket");
@@ -256,7 +256,7 @@ public static class IngameScene
             GameObject go = new GameObject(name);
             go.AddComponent<SpriteRenderer>();
             T block = go.AddComponent<T>();
-            foreach (FieldInfo f in Fields(typeof(T)))
+            foreach (FieldInfo f in Wire.Fields(typeof(T)))
             {
                 if ((f.FieldType == typeof(Effector) || f.FieldType == typeof(EffectorByTimer)) && f.GetValue(block) == null)
                 {
@@ -298,8 +298,8 @@ public static class IngameScene
         go.transform.SetParent(parent, false);
         go.AddComponent<SpriteRenderer>();
         go.AddComponent<Animator>();
-        Set(go.AddComponent<Effector>(), "duration", 0.3f);
-        Set(go.AddComponent<EffectorByTimer>(), "time", 0.3f);
+        Wire.Set(go.AddComponent<Effector>(), "duration", 0.3f);
+        Wire.Set(go.AddComponent<EffectorByTimer>(), "time", 0.3f);
         go.AddComponent<ZalriBex.PCSortingGroup>();
         foreach (string child in new[] { "Block", "Wild_00" })
         {
@@ -329,16 +329,6 @@ public static class IngameScene
         return result;
     }
 
-    static List<T> Children<T>(Transform parent, string name, int count) where T : Component
-    {
-        List<T> list = new List<T>();
-        for (int i = 0; i < count; i++)
-        {
-            list.Add((T)Wire.Child(parent, name + i, typeof(T)));
-        }
-        return list;
-    }
-
     static GameObject[] Objects(Transform parent, string name, int count)
     {
         GameObject[] list = new GameObject[count];
@@ -347,36 +337,5 @@ public static class IngameScene
             list[i] = ((RectTransform)Wire.Child(parent, name + i, typeof(RectTransform))).gameObject;
         }
         return list;
-    }
-
-    static IEnumerable<FieldInfo> Fields(Type type)
-    {
-        for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                yield return f;
-            }
-        }
-    }
-
-    /// <summary>Sets a serialized field as the inspector does.</summary>
-    static void Set(object target, string field, object value)
-    {
-        foreach (FieldInfo f in Fields(target.GetType()))
-        {
-            if (f.Name == field)
-            {
-                if (value is System.Collections.IList list && f.FieldType.IsArray && !(value is Array))
-                {
-                    Array array = Array.CreateInstance(f.FieldType.GetElementType(), list.Count);
-                    list.CopyTo(array, 0);
-                    value = array;
-                }
-                f.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

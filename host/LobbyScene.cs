@@ -144,23 +144,20 @@ public static class LobbyScene
     /// <summary>The popup's own PopupTween and its UI widget parts (UINoticePopup, ...) where unset.</summary>
     static void Widgets(Component c)
     {
-        for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        foreach (FieldInfo f in Wire.Fields(c.GetType()))
         {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            if (!Wire.IsSerialized(f) || !typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)
+                || (f.GetValue(c) as UnityEngine.Object) != null)
             {
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)
-                    || (f.GetValue(c) as UnityEngine.Object) != null)
-                {
-                    continue;
-                }
-                if (f.FieldType == typeof(PopupTween))
-                {
-                    f.SetValue(c, c.GetComponent<PopupTween>());
-                }
-                else if (f.FieldType.Name.StartsWith("UI") && !f.FieldType.IsAbstract)
-                {
-                    f.SetValue(c, typeof(Wire).GetMethod("Make").MakeGenericMethod(f.FieldType).Invoke(null, new object[] { f.Name, c.transform, true }));
-                }
+                continue;
+            }
+            if (f.FieldType == typeof(PopupTween))
+            {
+                f.SetValue(c, c.GetComponent<PopupTween>());
+            }
+            else if (f.FieldType.Name.StartsWith("UI") && !f.FieldType.IsAbstract)
+            {
+                f.SetValue(c, typeof(Wire).GetMethod("Make").MakeGenericMethod(f.FieldType).Invoke(null, new object[] { f.Name, c.transform, true }));
             }
         }
     }

@@ -16,18 +16,18 @@ public static class LobbyShops
 
         var shop = Popup(Wire.Make<LobbyItemShopPopup>("LobbyItemShopPopup", root), shop0 => shop0.Switch);
         shop.ItemImage = new Sprite[0];
-        shop.fromPositions = Children<Transform>(shop.transform, "fromPosition", 3);
-        Btn(shop.Switch, "BuyItem1", () => shop.BuyItem(1));
-        Btn(shop.Switch, "BuyItem2", () => shop.BuyItem(2));
-        Btn(shop.Switch, "BuyItem3", () => shop.BuyItem(3));
-        Btn(shop.Switch, "Close", shop.Close);
+        shop.fromPositions = Wire.Children<Transform>(shop.transform, "fromPosition", 3).ToArray();
+        Wire.Button(shop.Switch, "BuyItem1", () => shop.BuyItem(1));
+        Wire.Button(shop.Switch, "BuyItem2", () => shop.BuyItem(2));
+        Wire.Button(shop.Switch, "BuyItem3", () => shop.BuyItem(3));
+        Wire.Button(shop.Switch, "Close", shop.Close);
 
         var rec = Popup(Wire.Make<LobbyItemRecommedPopup>("LobbyItemRecommedPopup", root), r => r.Switch);
         rec.itemImage = new[] { Sprite.Blank("item_move3"), Sprite.Blank("item_ufo"), Sprite.Blank("item_turtle") };
-        rec.fromPositions = Children<Transform>(rec.transform, "fromPosition", 1);
-        Btn(rec.UseButtonObj, "ItemUseButton", rec.ItemUseButton);
-        Btn(rec.BuyButtonObj, "ItemBuyButton", rec.ItemBuyButton);
-        Btn(rec.Switch, "Close", rec.Close);
+        rec.fromPositions = Wire.Children<Transform>(rec.transform, "fromPosition", 1).ToArray();
+        Wire.Button(rec.UseButtonObj, "ItemUseButton", rec.ItemUseButton);
+        Wire.Button(rec.BuyButtonObj, "ItemBuyButton", rec.ItemBuyButton);
+        Wire.Button(rec.Switch, "Close", rec.Close);
 
         var coinShop = Popup(Wire.Make<PackageCoinShop>("PackageCoinShop", root), c => c.Switch);
         coinShop.Content.AddComponent<RectTransform>();
@@ -40,25 +40,25 @@ public static class LobbyShops
             more.AddComponent<Button>();
             return more;
         });
-        Btn(coinShop.Switch, "Close", coinShop.Close);
+        Wire.Button(coinShop.Switch, "Close", coinShop.Close);
 
         var starter = Popup(Wire.Make<StarterPackPopup>("StarterPackPopup", root), s => s.Switch);
-        Btn(starter.Switch, "OnClickBuy", starter.OnClickBuy);
-        Btn(starter.Switch, "Close", starter.Close);
+        Wire.Button(starter.Switch, "OnClickBuy", starter.OnClickBuy);
+        Wire.Button(starter.Switch, "Close", starter.Close);
 
         var iapFail = Popup(Wire.Make<IAPFailPopup>("IAPFailPopup", root), p => p.Switch);
-        Btn(iapFail.Switch, "OnClose", iapFail.OnClose);
+        Wire.Button(iapFail.Switch, "OnClose", iapFail.OnClose);
 
         var coinAd = Popup(Wire.Make<CoinShopADPopup>("CoinShopADPopup", root), p => p.Switch);
-        Btn(coinAd.Switch, "OnShowAdButtonClick", coinAd.OnShowAdButtonClick);
-        Btn(coinAd.Switch, "Close", coinAd.Close);
+        Wire.Button(coinAd.Switch, "OnShowAdButtonClick", coinAd.OnShowAdButtonClick);
+        Wire.Button(coinAd.Switch, "Close", coinAd.Close);
 
         var adReward = Popup(Wire.Make<AdRewardPopup>("AdRewardPopup", root), p => p.Switch);
-        Btn(adReward.ReShowObj, "ShowAdRe", adReward.ShowAdRe);
-        Btn(adReward.Switch, "Close", adReward.Close);
+        Wire.Button(adReward.ReShowObj, "ShowAdRe", adReward.ShowAdRe);
+        Wire.Button(adReward.Switch, "Close", adReward.Close);
 
         var adExhausted = Popup(Wire.Make<AdExhaustedPopup>("AdExhaustedPopup", root), p => p.Switch);
-        Btn(adExhausted.Switch, "Close", adExhausted.Close);
+        Wire.Button(adExhausted.Switch, "Close", adExhausted.Close);
 
         var gacha = Popup(Wire.Make<GachaPopup>("GachaPopup", root), g => g.Switch);
         // The popup's parts as the scene nests them: the machines under Main, the draw's capsules and results under RewradObject.
@@ -77,11 +77,11 @@ public static class LobbyShops
         Nest(gacha.saleCoinObject, gacha.originCoinText, gacha.saleRateText);
         gacha.RewradObject.SetActive(false);
         gacha.InfoObject.SetActive(false);
-        gacha.freeItemImage = Children<Image>(gacha.Main.transform, "freeItemImage", 8);
-        gacha.coinItemImage = Children<Image>(gacha.Main.transform, "coinItemImage", 8);
-        gacha.GoldOpenAniBallUpImage = Children<Image>(gacha.GoldRewardAniObject.transform, "GoldOpenAniBallUpImage", 3);
-        gacha.GoldOpenAniBallDownImage = Children<Image>(gacha.GoldRewardAniObject.transform, "GoldOpenAniBallDownImage", 3);
-        gacha.GoldIdleBallObject = Children<GameObject>(gacha.ThreeRewardObject.transform, "GoldIdleBallObject", 3);
+        gacha.freeItemImage = Wire.Children<Image>(gacha.Main.transform, "freeItemImage", 8).ToArray();
+        gacha.coinItemImage = Wire.Children<Image>(gacha.Main.transform, "coinItemImage", 8).ToArray();
+        gacha.GoldOpenAniBallUpImage = Wire.Children<Image>(gacha.GoldRewardAniObject.transform, "GoldOpenAniBallUpImage", 3).ToArray();
+        gacha.GoldOpenAniBallDownImage = Wire.Children<Image>(gacha.GoldRewardAniObject.transform, "GoldOpenAniBallDownImage", 3).ToArray();
+        gacha.GoldIdleBallObject = Wire.Children<GameObject>(gacha.ThreeRewardObject.transform, "GoldIdleBallObject", 3).ToArray();
         gacha.GoldIdleBallUpImage = new Image[3];
         gacha.GoldIdleBallDownImage = new Image[3];
         for (int i = 0; i < 3; i++)
@@ -90,31 +90,31 @@ public static class LobbyShops
             gacha.GoldIdleBallUpImage[i] = (Image)Wire.Child(gacha.GoldIdleBallObject[i].transform, "GoldIdleBallUpImage" + i, typeof(Image));
             gacha.GoldIdleBallDownImage[i] = (Image)Wire.Child(gacha.GoldIdleBallObject[i].transform, "GoldIdleBallDownImage" + i, typeof(Image));
             // A capsule is tapped on itself; it hides once opened.
-            Btn(gacha.GoldIdleBallObject[i], "ClickCapculeBall" + idx, () => gacha.ClickCapculeBall(idx));
+            Wire.Button(gacha.GoldIdleBallObject[i], "ClickCapculeBall" + idx, () => gacha.ClickCapculeBall(idx));
         }
-        Btn(gacha.NormalIdleBallObject, "ClickCapculeBall3", () => gacha.ClickCapculeBall(3));
-        gacha.CostumeButtonFX = Children<GameObject>(gacha.Main.transform, "CostumeButtonFX", 2);
+        Wire.Button(gacha.NormalIdleBallObject, "ClickCapculeBall3", () => gacha.ClickCapculeBall(3));
+        gacha.CostumeButtonFX = Wire.Children<GameObject>(gacha.Main.transform, "CostumeButtonFX", 2).ToArray();
         foreach (GameObject main in new[] { gacha.MainCoinButtonObject, gacha.MainSaleButtonObject, gacha.MainFreeButtonObject })
             main.AddComponent<Animator>();
-        Btn(gacha.FreeButtonObject, "OnClickFreeButton", gacha.OnClickFreeButton);
-        Btn(gacha.MainCoinButtonObject, "OnClickCoinButton", gacha.OnClickCoinButton);
-        Btn(gacha.MainSaleButtonObject, "OnClickCoinButton", gacha.OnClickCoinButton);
-        Btn(gacha.MainFreeButtonObject, "OnClickCoinButton", gacha.OnClickCoinButton);
-        Btn(gacha.Main, "OnClickClosetButton", gacha.OnClickClosetButton);
-        Btn(gacha.Main, "OnClickInfoButton", gacha.OnClickInfoButton);
-        Btn(gacha.Main, "OnClickFreeGachaInfo", gacha.OnClickFreeGachaInfo);
-        Btn(gacha.Main, "OnClickCoinGachaInfo", gacha.OnClickCoinGachaInfo);
-        Btn(gacha.InfoObject, "CloseInfo", gacha.CloseInfo);
-        Btn(gacha.RewardResultObject, "CloseRewardObject", gacha.CloseRewardObject);
-        Btn(gacha.goBtnPlay, "PlayGame", gacha.PlayGame);
-        Btn(gacha.NormalResultButtonObject, "GachaMoreBuntton0", () => gacha.GachaMoreBuntton(0));
-        Btn(gacha.FreeResultButtonObject, "GachaMoreBuntton1", () => gacha.GachaMoreBuntton(1));
+        Wire.Button(gacha.FreeButtonObject, "OnClickFreeButton", gacha.OnClickFreeButton);
+        Wire.Button(gacha.MainCoinButtonObject, "OnClickCoinButton", gacha.OnClickCoinButton);
+        Wire.Button(gacha.MainSaleButtonObject, "OnClickCoinButton", gacha.OnClickCoinButton);
+        Wire.Button(gacha.MainFreeButtonObject, "OnClickCoinButton", gacha.OnClickCoinButton);
+        Wire.Button(gacha.Main, "OnClickClosetButton", gacha.OnClickClosetButton);
+        Wire.Button(gacha.Main, "OnClickInfoButton", gacha.OnClickInfoButton);
+        Wire.Button(gacha.Main, "OnClickFreeGachaInfo", gacha.OnClickFreeGachaInfo);
+        Wire.Button(gacha.Main, "OnClickCoinGachaInfo", gacha.OnClickCoinGachaInfo);
+        Wire.Button(gacha.InfoObject, "CloseInfo", gacha.CloseInfo);
+        Wire.Button(gacha.RewardResultObject, "CloseRewardObject", gacha.CloseRewardObject);
+        Wire.Button(gacha.goBtnPlay, "PlayGame", gacha.PlayGame);
+        Wire.Button(gacha.NormalResultButtonObject, "GachaMoreBuntton0", () => gacha.GachaMoreBuntton(0));
+        Wire.Button(gacha.FreeResultButtonObject, "GachaMoreBuntton1", () => gacha.GachaMoreBuntton(1));
 
         var gachaInfo = Wire.Make<GachaInfoPopup>("GachaInfoPopup", root);
         Under(gachaInfo.transform, gachaInfo.transform.Find("Switch").gameObject, "blocker");
         Hide(gachaInfo, "blocker");
-        SetField(gachaInfo, "tween", gachaInfo.gameObject.AddComponent<PopupTween>());
-        Btn(gachaInfo.transform.Find("Switch").gameObject, "OnCloseClick", gachaInfo.OnCloseClick);
+        Wire.Set(gachaInfo, "tween", gachaInfo.gameObject.AddComponent<PopupTween>());
+        Wire.Button(gachaInfo.transform.Find("Switch").gameObject, "OnCloseClick", gachaInfo.OnCloseClick);
     }
 
     /// <summary>The scene's object named name (made by another part of the scene, or here).</summary>
@@ -216,24 +216,6 @@ public static class LobbyShops
     static void Hide(Component c, string child)
     {
         c.transform.Find(child).gameObject.SetActive(false);
-    }
-
-    static void SetField(object target, string field, object value)
-    {
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-    }
-
-    static T[] Children<T>(Transform parent, string name, int count) where T : class
-    {
-        T[] list = new T[count];
-        for (int i = 0; i < count; i++)
-            list[i] = (T)Wire.Child(parent, name + i, typeof(T));
-        return list;
-    }
-
-    static Button Btn(GameObject parent, string name, UnityAction onClick)
-    {
-        return Wire.OnClick((GameObject)Wire.Child(parent.transform, name, typeof(GameObject)), onClick);
     }
 
     /// <summary>A shop row prefab with its component and texts.</summary>

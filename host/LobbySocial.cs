@@ -33,7 +33,7 @@ public static class LobbySocial
             p.PrefabItemsMessages = messageRow;
             p.dynamicScrollRect = Scroll(p.Main.transform);
             p.ItemHeightSize = 100f;
-            Set(p, "shareButtonScript", ShareButton(p));
+            Wire.Set(p, "shareButtonScript", ShareButton(p));
             Wire.OnClick(p.GuestLoginObject, p.FBLoginButton);
             Wire.OnClick(p.goPermission, p.OnPermissionOkClick);
             Button(p, "Close", p.Close);
@@ -80,7 +80,7 @@ public static class LobbySocial
         // Share.
         Popup<ShareIntroPopup>("ShareIntroPopup", root, p =>
         {
-            Set(p, "shareButtonScript", ShareButton(p));
+            Wire.Set(p, "shareButtonScript", ShareButton(p));
             Button(p, "LoginButton", p.LoginButton);
             Button(p, "Close", p.Close);
         });
@@ -92,8 +92,8 @@ public static class LobbySocial
         // Shown by activating its object.
         Popup<SuccessSharePopup>("SuccessSharePopup", root, p =>
         {
-            Set(p, "ui", Wire.Make<UIShareSuccessPopup>("ui", p.transform));
-            Set(p, "tween", p.GetComponent<PopupTween>());
+            Wire.Set(p, "ui", Wire.Make<UIShareSuccessPopup>("ui", p.transform));
+            Wire.Set(p, "tween", p.GetComponent<PopupTween>());
         }).gameObject.SetActive(false);
 
         // Events.
@@ -110,12 +110,6 @@ public static class LobbySocial
     static Dorteria.UnityEngine.UI.Ext.DynamicScrollRectVertical Scroll(Transform parent)
     {
         return Wire.Make<Dorteria.UnityEngine.UI.Ext.DynamicScrollRectVertical>("dynamicScrollRect", parent);
-    }
-
-    /// <summary>Sets a private serialized reference, as the inspector does.</summary>
-    public static void Set(Component c, string field, object value)
-    {
-        c.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, value);
     }
 
     /// <summary>
@@ -142,7 +136,7 @@ public static class LobbySocial
     /// <summary>A child button named after the handler it calls.</summary>
     public static void Button(Component popup, string name, UnityEngine.Events.UnityAction onClick)
     {
-        Wire.OnClick(((GameObject)Wire.Child(Switch(popup), name, typeof(GameObject))), onClick);
+        Wire.Button(Switch(popup).gameObject, name, onClick);
     }
 
     /// <summary>The share button of a popup (UIShareButton with its Button on the same object).</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
@@ -30,25 +31,71 @@ public static class Wire
     /// <summary>Gives each unset serialized reference of c a child object named after the field.</summary>
     public static void Fill(Component c)
     {
-        for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        foreach (FieldInfo f in Fields(c.GetType()))
+        {
+            if (!IsSerialized(f) || f.IsInitOnly || f.IsNotSerialized)
+            {
+                continue;
+            }
+            object value = f.GetValue(c);
+            if (f.FieldType.IsArray && value == null && IsEngineType(f.FieldType.GetElementType()))
+            {
+                f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+            }
+            else if ((value == null || (value is UnityEngine.Object o && o == null)) && IsEngineType(f.FieldType))
+            {
+                f.SetValue(c, Child(c.transform, f.Name, f.FieldType));
+            }
+        }
+    }
+
+    /// <summary>The instance fields of type and its bases up to MonoBehaviour.</summary>
+    public static IEnumerable<FieldInfo> Fields(Type type)
+    {
+        for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
         {
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || f.IsNotSerialized)
-                {
-                    continue;
-                }
-                object value = f.GetValue(c);
-                if (f.FieldType.IsArray && value == null && IsEngineType(f.FieldType.GetElementType()))
-                {
-                    f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-                }
-                else if ((value == null || (value is UnityEngine.Object o && o == null)) && IsEngineType(f.FieldType))
-                {
-                    f.SetValue(c, Child(c.transform, f.Name, f.FieldType));
-                }
+                yield return f;
             }
         }
+    }
+
+    /// <summary>Whether the inspector shows f (public or [SerializeField]).</summary>
+    public static bool IsSerialized(FieldInfo f)
+    {
+        return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+    }
+
+    /// <summary>Sets a serialized field as the inspector does (a list given for an array field becomes one).</summary>
+    public static void Set(object target, string field, object value)
+    {
+        foreach (FieldInfo f in Fields(target.GetType()))
+        {
+            if (f.Name == field)
+            {
+                if (value is IList list && f.FieldType.IsArray && !(value is Array))
+                {
+                    Array array = Array.CreateInstance(f.FieldType.GetElementType(), list.Count);
+                    list.CopyTo(array, 0);
+                    value = array;
+                }
+                f.SetValue(target, value);
+                return;
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>count children of parent named NAME{first}.., each with a T (or just the objects).</summary>
+    public static List<T> Children<T>(Transform parent, string name, int count, int first = 0) where T : class
+    {
+        List<T> list = new List<T>();
+        for (int i = first; i < first + count; i++)
+        {
+            list.Add((T)Child(parent, name + i, typeof(T)));
+        }
+        return list;
     }
 
     /// <summary>A child of parent named NAME, with a component of type (or just the object).</summary>
@@ -73,6 +120,12 @@ public static class Wire
         Button button = go.GetComponent<Button>() ?? go.AddComponent<Button>();
         button.onClick.AddListener(onClick);
         return button;
+    }
+
+    /// <summary>A child of parent named NAME with a Button calling onClick.</summary>
+    public static Button Button(GameObject parent, string name, UnityAction onClick)
+    {
+        return OnClick((GameObject)Child(parent.transform, name, typeof(GameObject)), onClick);
     }
 
     static bool IsEngineType(Type type)

@@ -57,7 +57,7 @@ public class SocialTests : IDisposable
         if (!PoolManager.Pools.ContainsKey("NetWorkPool")) PoolManager.Pools.Create("NetWorkPool");
         Transform parent = new GameObject("LobbyPopups").transform;
         if (UnityEngine.Object.FindObjectOfType<OptionPopup>(true) == null)
-            LobbySocial.Popup<OptionPopup>("OptionPopup", parent, p => LobbySocial.Set(p, "shareButtonScript", LobbySocial.ShareButton(p)));
+            LobbySocial.Popup<OptionPopup>("OptionPopup", parent, p => Wire.Set(p, "shareButtonScript", LobbySocial.ShareButton(p)));
         if (UnityEngine.Object.FindObjectOfType<LoadingPopup>(true) == null)
             LobbySocial.Popup<LoadingPopup>("LoadingPopup", parent, p =>
             {
