@@ -6,13 +6,14 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The start: starts the server stand-in (unless GAME_SERVER_URL names one), loads scene 0, then runs
-/// frames in virtual time and reads typed commands from standard input, one a line.
+/// frames in virtual time and reads typed commands from standard input, one a line. A scene name given as
+/// the argument is loaded instead of scene 0, as the editor starts the scene it has open.
 /// </summary>
 public static class Program
 {
     const float SETTLE = 1f; // virtual seconds run after each command
 
-    public static int Main()
+    public static int Main(string[] args)
     {
         GameServer server = null;
         if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
@@ -22,7 +23,7 @@ public static class Program
         }
         Scenes.Register();
         SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[scene] " + scene.name + " loaded");
-        SceneManager.LoadSceneNow(Scenes.START);
+        SceneManager.LoadSceneNow(args.Length > 0 ? args[0] : Scenes.START);
         EngineLoop.Run(SETTLE);
 
         string line;
@@ -77,7 +78,8 @@ public static class Commands
         return BoardCommands.Run(words) || UiCommands.Run(words);
     }
 
-    /// <summary>Presses the nth (from 1, in the order `ui` lists them) active Button named name.</summary>
+    /// <summary>Presses the nth (from 1, in the order `ui` lists them) active Button named name, or else the GUI button
+    /// labelled name that the last frame drew.</summary>
     public static bool Click(string name, int nth = 1)
     {
         foreach (UnityEngine.UI.Button button in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(false))
@@ -88,7 +90,10 @@ public static class Commands
                 return true;
             }
         }
-        Console.WriteLine("no active button " + name);
+        if (!GUI.Press(name))
+        {
+            Console.WriteLine("no active button " + name);
+        }
         return true;
     }
 }

@@ -16,6 +16,9 @@ public static class Scenes
         SceneManager.RegisterScene(2, "Lobby", LobbyScene.Build);
         SceneManager.RegisterScene(3, "Ingame", IngameScene.Build);
         SceneManager.RegisterScene(4, "Loading", LoadingScene.Build);
+        SceneManager.RegisterScene(5, "Test", TestScenes.BuildTest);
+        SceneManager.RegisterScene(6, "TestIntro", TestScenes.BuildTestIntro);
+        SceneManager.RegisterScene(7, "DemoScript", TestScenes.BuildDemoScript);
     }
 
     static void BuildStart()

@@ -14,6 +14,8 @@ public static class Initiate
     {
         GameObject init = new GameObject();
         init.name = "Fader";
+        // The fader outlives the scene it loads, to fade that scene in and give time back.
+        Object.DontDestroyOnLoad( init );
 
         init.AddComponent<Fader>();
         Fader scr = init.GetComponent<Fader>();
@@ -84,6 +86,9 @@ class Fader : MonoBehaviour
                     else
                         Destroy( gameObject );
                 }
+                // Faded in: the next pass gives time back and removes the fader.
+                else if( alpha == 0 )
+                    work = false;
             }
             else
             {

@@ -67,6 +67,8 @@ public class TestIntro : MonoBehaviour {
 		var loadLevelData = JsonUtility.FromJson<LevelData> (data_string);
 		// Stored before the scene change so the data is in place when Ingame loads.
 		Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData = loadLevelData;
+		// Ingame plays NowPlayLevel's level, so it is set to the level loaded.
+		GameGlobalData.NowPlayLevel = loadLevelData.gid;
 		Debug.Log (loadLevelData);
 		CustomSceneManager.ChangeScene ("Ingame");
 	}

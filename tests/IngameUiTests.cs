@@ -221,7 +221,7 @@ public class IngameUiTests
             PopupSingleton<InGameCoinShopPopup>.Instance.ShowPopup();
             play.Run(1f);
             Assert.Equal("345", PopupSingleton<InGameCoinShopPopup>.Instance.coinText3_Sale.text);
-            Assert.Equal("$4.99", PopupSingleton<InGameCoinShopPopup>.Instance.coinPriceText3_Sale.text);
+            Assert.Equal("$3.99", PopupSingleton<InGameCoinShopPopup>.Instance.coinPriceText3_Sale.text);
             UnityEngine.Purchasing.StandardPurchasingModule.PayNextPurchaseForTest();
             Click(play, "Buy3Button_Sale");
             play.Run(2f);

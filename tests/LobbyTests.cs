@@ -122,6 +122,7 @@ public class LobbyTests
             UiCommands.Run(new[] { "ball", "7" });   // hard_level_list: gid 7
             play.Run(1f);
             Assert.True(ui.HardLevelPivot.activeSelf);
+            Assert.True(ui.uiBoosterUFO.goBestItem.activeSelf);   // best_iid 6
             Click("btnClose");
             play.Run(1f);
             Assert.False(Open<LevelInfoPopup>());
@@ -306,35 +307,24 @@ public class LobbyTests
     }
 
     [Fact]
-    public void LoadingSceneGoesToLobbyAndTestIntroLoadsLevelFromServer()
+    public void TestIntroPlaysTheLevelItAsksTheServerForAndLoadingSceneGoesToLobby()
     {
         using (var play = EnterLobby(5))
         {
-            GameGlobalData.NowPlayLevel = 5;
-            SceneManager.LoadScene("Ingame");
-            play.Run(0.5f);
+            SceneManager.LoadScene("TestIntro");
+            play.Run(0.1f);
+            GameObject.Find("_inputLevel").GetComponent<InputField>().onEndEdit.Invoke("4");
+            play.Run(2f);
+            Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
+            // Level 4's board (the player is at level 5): its goals and its five pinatas.
+            Assert.Equal("opb:5 b2:12", string.Join(" ", Singleton<IngameDataStorage>.Instance.collectGoals.Select(g => g.Key + ":" + g.Value)));
+            Assert.Equal(5, Singleton<MapDataManager>.Instance.GetAllSlots().Count(s => s.getBlock()?.code.StartsWith("opb") == true));
+
             CustomSceneManager.ChangeScene("Lobby", "Loading");   // as the in-game Test.LevelStart does
             play.Run(0.5f);
             Assert.Equal("Loading", SceneManager.GetActiveScene().name);
             play.Run(1.5f);
             Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
-
-            var input = Wire.Make<InputField>("input");
-            var intro = new GameObject("TestIntro");
-            intro.SetActive(false);
-            var ti = intro.AddComponent<TestIntro>();
-            typeof(TestIntro).GetField("_inputLevel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ti, input);
-            intro.SetActive(true);
-            play.Run(0.1f);
-            // The server's level is in place as the scene changes (Ingame's levelStart then takes NowPlayLevel's).
-            int gid = 0;
-            Action<Scene, Scene> changed = (from, to) => gid = Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData.gid;
-            SceneManager.activeSceneChanged += changed;
-            input.onEndEdit.Invoke("4");
-            play.Run(2f);
-            SceneManager.activeSceneChanged -= changed;
-            Assert.Equal(4, gid);
-            Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
         }
     }
 

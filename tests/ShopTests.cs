@@ -131,6 +131,7 @@ public class ShopTests
             CoinItem first = Rows<CoinItem>()[0];
             Assert.Equal("60", first.txtCoin.text);
             Assert.Equal("$0.99", first.txtPrice.text);
+            Assert.Equal("$1.99", Rows<PackageItem>()[0].txtPrice.text);   // the starter pack, as the catalog sells it
             first.btnBuy.Press();
             play.Run(1f);
             Assert.True(Shown(PopupSingleton<IAPFailPopup>.Instance));

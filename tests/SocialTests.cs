@@ -248,7 +248,7 @@ public class SocialTests : IDisposable
             Assert.Equal(1, play.Server.State.tutorial_flags[(int)GameConstant.FlagType.JOYCE_DAYLY_MISSION_TUTORIAL]);
             Assert.Equal((int)Dorteria.GDPR.GDPR_STATUS.ACCEPTED, play.Server.State.gdpr_status);
             Assert.True(Singleton<Lobby>.Instance.IsAcceptedGDPR());
-            Assert.Equal("US", Singleton<LocalDataManager>.Instance.GetCountryCode()); // asked on start
+            Assert.Equal(System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName, Singleton<LocalDataManager>.Instance.GetCountryCode()); // asked on start
         }
     }
 

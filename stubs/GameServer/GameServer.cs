@@ -1,6 +1,7 @@
 // Stand-in for the game's server: an HTTP server on 127.0.0.1 answering the game's command batches.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -74,7 +75,7 @@ namespace GameServerStandIn
             return p;
         }
 
-        static JObject Resource(string name)
+        internal static JObject Resource(string name)
         {
             using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream("GameServer." + name))
             using (var r = new StreamReader(s))
@@ -94,8 +95,8 @@ namespace GameServerStandIn
                     string body;
                     using (var r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
                     string commands = Commands(body, ctx.Request.ContentType, ctx.Request.QueryString["commands"]);
-                    // A request without commands is the game's country lookup (ip-api's shape).
-                    answer = commands.Trim().Length == 0 ? "{\"status\":\"success\",\"countryCode\":\"US\"}" : HandleText(commands);
+                    // A request without commands is the game's country lookup (ip-api's shape): the machine's region.
+                    answer = commands.Trim().Length == 0 ? new JObject { ["status"] = "success", ["countryCode"] = RegionInfo.CurrentRegion.TwoLetterISORegionName }.ToString(Formatting.None) : HandleText(commands);
                 }
                 catch (Exception e)
                 {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
 namespace UnityEngine.Purchasing
@@ -158,21 +157,15 @@ namespace UnityEngine.Purchasing
             });
         }
 
-        static readonly decimal[] Tiers = { 0.99m, 1.99m, 4.99m, 9.99m, 19.99m, 49.99m, 99.99m };
-
-        // Prices: products whose id ends in a number (or a number and "_sale") are ranked by that number, the others by
-        // their order; rank i costs Tiers[i].
+        // Prices: each product costs what the game server's catalog (coin, coin sale and package lists) sells it for, in cents.
         internal static List<Product> PriceList(List<ProductDefinition> defs)
         {
-            Func<ProductDefinition, Match> number = d => Regex.Match(d.id, @"(\d+)(_sale)?$");
-            var numbers = defs.Select(number).Where(m => m.Success).Select(m => long.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture))
-                .Distinct().OrderBy(n => n).ToList();
-            var others = defs.Where(d => !number(d).Success).ToList();
+            var catalog = GameServerStandIn.GameServer.Resource("catalog.json");
+            var cents = new[] { "coin_list", "coin_sale_list", "package_list" }.SelectMany(l => catalog[l])
+                .Where(p => p["product_id"] != null).ToDictionary(p => (string)p["product_id"], p => (int)p["price"]);
             return defs.Select(d =>
             {
-                Match m = number(d);
-                int rank = m.Success ? numbers.IndexOf(long.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)) : others.IndexOf(d);
-                decimal price = Tiers[Math.Min(rank, Tiers.Length - 1)];
+                decimal price = cents.GetValueOrDefault(d.id) / 100m;
                 string title = d.id.Replace('_', ' ');
                 return new Product(d, new ProductMetadata("$" + price.ToString("0.00", CultureInfo.InvariantCulture), title, title, "USD", price));
             }).ToList();

@@ -97,6 +97,7 @@ namespace UnityEngine.SceneManagement
             Time.s_levelLoad = Time.s_time;
             Guard(() => activeSceneChanged?.Invoke(old, s_active));
             Guard(e.build);
+            foreach (var mb in EngineLoop.s_behaviours.ToArray()) if (mb.isActiveAndEnabled) EngineLoop.CallByName(mb, "OnLevelWasLoaded", e.index);
             Guard(() => sceneLoaded?.Invoke(s_active, LoadSceneMode.Single));
         }
         public static void LoadSceneNow(int buildIndex) { var e = Find(buildIndex); if (e == null) Request(null, "#" + buildIndex); else LoadSceneNow(e.name); }
