@@ -45,6 +45,7 @@ public static class LobbyScene
         miniMap.gameObject.SetActive(true);
         Wire.OnClick(Button("ShowMap", Canvas), () => miniMap.ShowMap());
         Wire.OnClick(Button("OnCloseButtonClick", miniMap.@switch.transform), miniMap.OnCloseButtonClick);
+        miniMap.goHomeButton.transform.SetParent(miniMap.@switch.transform, false);
         Wire.OnClick(miniMap.goHomeButton, miniMap.OnHomeButtonClick);
         Wire.OnClick(miniMap.blocker, miniMap.OnBlockerClick);
 
@@ -64,13 +65,14 @@ public static class LobbyScene
         Finish(loading);
         OptionPopup option = Wire.Make<OptionPopup>("OptionPopup", Canvas, false);
         typeof(OptionPopup).GetField("shareButtonScript", BindingFlags.Instance | BindingFlags.NonPublic)
-            .SetValue(option, Wire.Make<UIShareButton>("shareButton", option.transform));
+            .SetValue(option, LobbySocial.ShareButton(option));
         option.TestButton.SetActive(false);
+        option.HintOnObject.SetActive(false);
         typeof(OptionPopup).GetField("strID_FBLogin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(option, "Popup_Button_Option_FB_Login");
         typeof(OptionPopup).GetField("strID_FBLogout", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(option, "Popup_Button_Option_FB_Logout");
         LanguageList(option);
-        Finish(option, "Close", "SoundOffButton", "SoundOnButton", "EffectOffButton", "EffectOnButton",
-            "HintOffButton", "HintOnButton", "FacebookButton", "HelpMessageButton", "FAQMessageButton", "CreditButton", "OnLanguageButtonClick");
+        Finish(option, "Close", "SoundOnObject/SoundOffButton", "SoundOffObject/SoundOnButton", "EffectOnObject/EffectOffButton", "EffectOffObject/EffectOnButton",
+            "HintOnObject/HintOffButton", "HintOffObject/HintOnButton", "FacebookButton", "HelpMessageButton", "FAQMessageButton", "CreditButton", "OnLanguageButtonClick");
         Wire.OnClick(option.TestButton, option.ClickTestTouch);
         Wire.OnClick(Button("OptionButton", Canvas), () => POPUP_DEFINE.Add(11));
         Wire.OnClick(Button("LifeButton", Canvas), lobby.OnClickLifeButton);
@@ -79,10 +81,17 @@ public static class LobbyScene
         Popup<QuitPopup>("QuitPopup", "Close", "OKBUTTON");
         Popup<LifeFullPopup>("LifeFullPopup", "Close");
         Popup<FreeLifePopup>("FreeLifePopup", "Close");
-        Popup<NoticePopup>("NoticePopup", "Close");
-        Popup<ReviewPopup>("ReviewPopup", "OnRateItClick", "OnCloseClick");
+        Popup<NoticePopup>("NoticePopup");
+        ReviewPopup review = Popup<ReviewPopup>("ReviewPopup", "OnCloseClick");
+        // The rate button shows once a star is tapped; each star lights up to the one tapped.
+        Wire.OnClick(review.buttonRate.gameObject, review.OnRateItClick).gameObject.SetActive(false);
+        for (int i = 0; i < 5; i++)
+        {
+            int star = i;
+            review.listStarts.Add(Children(Wire.Button(review.Main, "OnStarClick" + i, () => review.OnStarClick(star)).transform, "Star", 1)[0]);
+        }
         Popup<ReviewSorryPopup>("ReviewSorryPopup", "OnLaterClick", "OnSureClick", "OnCloseClick");
-        Popup<MothersDayWelcomePopup>("MothersDayWelcomePopup", "Close");
+        Popup<MothersDayWelcomePopup>("MothersDayWelcomePopup");
         Popup<TrophyContestPopup>("TrophyContestPopup", "OnClose");
         Popup<FBLoginSuccessPopup>("FBLoginSuccessPopup", "Close");
 
@@ -91,14 +100,14 @@ public static class LobbyScene
         // The life shop (no life left, the top bar's heart), unless the shop or social part made it.
         if (UnityEngine.Object.FindObjectOfType<LifeShopPopup>(true) == null)
         {
-            Popup<LifeShopPopup>("LifeShopPopup", "Close", "OnClickBuyLife_0", "OnClickBuyLife_1", "OnClickAdForLife_1",
-                "OnClickAdForLife_2", "MessageButton", "AskLifeButton");
+            Popup<LifeShopPopup>("LifeShopPopup", "Close", "goButtonBuy/OnClickBuyLife_0", "goShopFrame1/OnClickBuyLife_1", "goShopFrame1/OnClickAdForLife_1",
+                "goShopFrame2/OnClickAdForLife_2", "MessageButton", "AskLifeButton");
         }
     }
 
     /// <summary>
     /// A popup prefab: T with its fields filled, its content under Switch (hidden), a PopupTween and one
-    /// Button per named method (the inspector's onClick), named after the method.
+    /// Button per named method (the inspector's onClick), named after the method ("field/Method": under that part).
     /// </summary>
     public static T Popup<T>(string name, params string[] buttons) where T : Component
     {
@@ -132,10 +141,12 @@ public static class LobbyScene
             sw.SetActive(false);
         }
         Transform parent = sw != null ? sw.transform : popup.transform;
-        foreach (string method in buttons)
+        foreach (string path in buttons)
         {
+            string method = path.Substring(path.IndexOf('/') + 1);
             MethodInfo m = typeof(T).GetMethod(method, Type.EmptyTypes);
-            Wire.OnClick(Button(method, parent), () => m.Invoke(popup, null));
+            Transform under = path.Contains("/") ? ((GameObject)typeof(T).GetField(path.Split('/')[0]).GetValue(popup)).transform : parent;
+            Wire.OnClick(Button(method, under), () => m.Invoke(popup, null));
         }
         popup.gameObject.SetActive(true);
         return popup;

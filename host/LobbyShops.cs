@@ -54,6 +54,9 @@ public static class LobbyShops
         Wire.Button(coinAd.Switch, "Close", coinAd.Close);
 
         var adReward = Popup(Wire.Make<AdRewardPopup>("AdRewardPopup", root), p => p.Switch);
+        Wire.Set(adReward, "strID_Reward_Item", "Popup_Description_AD_Reward_Item");
+        Wire.Set(adReward, "strID_Reward_Heart", "Popup_Description_AD_Reward_Heart");
+        Wire.Set(adReward, "strID_Reward_Coin", "Popup_Description_AD_Reward_Coin");
         Wire.Button(adReward.ReShowObj, "ShowAdRe", adReward.ShowAdRe);
         Wire.Button(adReward.Switch, "Close", adReward.Close);
 

@@ -36,6 +36,9 @@ public static class LobbySocial
             Wire.Set(p, "shareButtonScript", ShareButton(p));
             Wire.OnClick(p.GuestLoginObject, p.FBLoginButton);
             Wire.OnClick(p.goPermission, p.OnPermissionOkClick);
+            Wire.Nest(p, "goTopGDPRNotice", "btnReadMore");
+            Wire.Nest(p, "goGDPRInfo", "btnPolicyLink", "btnGDPRClose");
+            Wire.Nest(p, "goTestRoot", "btnDelete", "txtStatus");
             Button(p, "Close", p.Close);
         });
 
@@ -114,7 +117,7 @@ public static class LobbySocial
 
     /// <summary>
     /// A popup object of T under parent as the scene holds it: inactive until wire (the inspector's other
-    /// references) has run, with its PopupTween and its Switch (the shown part) hidden.
+    /// references) has run, with its PopupTween and its parts under its Switch (the shown part), hidden.
     /// </summary>
     public static T Popup<T>(string name, Transform parent, System.Action<T> wire = null) where T : Component
     {
@@ -123,6 +126,13 @@ public static class LobbySocial
         FieldInfo sw = typeof(T).GetField("Switch", BindingFlags.Public | BindingFlags.Instance);
         if (sw != null && sw.GetValue(popup) is GameObject go && go != popup.gameObject)
         {
+            foreach (Transform part in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<Transform>(popup.transform)))
+            {
+                if (part != go.transform)
+                {
+                    part.SetParent(go.transform, false);
+                }
+            }
             go.SetActive(false);
         }
         if (wire != null)

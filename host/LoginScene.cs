@@ -16,6 +16,7 @@ public static class LoginScene
 
         ForceUpdatePopup update = Popup<ForceUpdatePopup>(login.PopupTrans);
         update.CloseObject.transform.SetParent(update.Main.transform, false);
+        Wire.Nest(update, "Main", "titleText", "desText", "txtButton");
         Wire.OnClick(update.CloseObject, update.Close);
         Wire.OnClick(Button(update.Main, "UpdateButton"), update.UpdateButton);
 

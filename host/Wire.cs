@@ -87,6 +87,29 @@ public static class Wire
         throw new MissingFieldException(target.GetType().Name, field);
     }
 
+    /// <summary>Puts the objects of target's fields named in parts under the object of its field named parent, as the scene nests them.</summary>
+    public static void Nest(Component target, string parent, params string[] parts)
+    {
+        Transform to = Part(target, parent);
+        foreach (string part in parts)
+        {
+            Part(target, part).SetParent(to, false);
+        }
+    }
+
+    static Transform Part(Component target, string field)
+    {
+        foreach (FieldInfo f in Fields(target.GetType()))
+        {
+            if (f.Name == field)
+            {
+                object value = f.GetValue(target);
+                return value is GameObject go ? go.transform : ((Component)value).transform;
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+
     /// <summary>count children of parent named NAME{first}.., each with a T (or just the objects).</summary>
     public static List<T> Children<T>(Transform parent, string name, int count, int first = 0) where T : class
     {
