@@ -77,6 +77,7 @@ public static class LobbyScene
         Wire.OnClick(Button("CoinButton", Canvas), () => POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP));
         Wire.OnClick(Button("GachaButton", Canvas), () => POPUP_DEFINE.Add(71));
         Popup<QuitPopup>("QuitPopup", "Close", "OKBUTTON");
+        Popup<InGameConnectionLostPopup>("InGameConnectionLostPopup", "Close");
         Popup<LifeFullPopup>("LifeFullPopup", "Close");
         Popup<FreeLifePopup>("FreeLifePopup", "Close");
         Popup<NoticePopup>("NoticePopup", "Close");

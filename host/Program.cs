@@ -73,6 +73,11 @@ public static class Commands
                 // The phone's connection: `network off` takes it away, `network on` gives it back.
                 Application.internetReachability = words[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
                 return true;
+            case "pause":
+            case "resume":
+                // Leaving the app (home button) and coming back: OnApplicationPause and OnApplicationFocus.
+                EngineLoop.SetPaused(words[0] == "pause");
+                return true;
         }
         return BoardCommands.Run(words) || UiCommands.Run(words);
     }

@@ -5,8 +5,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
-/// Modal notice shown when the connection drops; the optional callback runs only after the close
-/// tween finishes.
+/// Modal notice shown when the connection drops, in game and in the lobby (each scene's blocker);
+/// the optional callback runs only after the close tween finishes.
 /// </summary>
 public class InGameConnectionLostPopup : PopupSingleton<InGameConnectionLostPopup>
 {
@@ -48,7 +48,10 @@ public class InGameConnectionLostPopup : PopupSingleton<InGameConnectionLostPopu
         OnCloseHandler = OnClose;
 
         isTween = true;
-        Singleton<GameManager>.Instance.popUpBlocker.SetActive(true);
+        if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
+            Singleton<Lobby>.Instance.PopupBlocker.SetActive(true);
+        else
+            Singleton<GameManager>.Instance.popUpBlocker.SetActive(true);
         InitPopup();
         POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.IN_GAME_CONNECTION_LOST_POPUP;
         Switch.SetActive(true);
@@ -76,7 +79,10 @@ public class InGameConnectionLostPopup : PopupSingleton<InGameConnectionLostPopu
         // cannot unblock input under another.
         if (POPUP_DEFINE.IsEmpty())
         {
-            Singleton<GameManager>.Instance.popUpBlocker.SetActive(false);
+            if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
+                Singleton<Lobby>.Instance.PopupBlocker.SetActive(false);
+            else
+                Singleton<GameManager>.Instance.popUpBlocker.SetActive(false);
         }
 
         if(OnCloseHandler != null)

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Lives and timed buffs. A missing life comes back every LIFE_CHARGE_TIME seconds of game time, and at
 /// the next start for the time the game was closed (device clock);
 /// unlimited lives and the UFO/turtle/one-move/medal buffs run from their tick for their time
-/// (seconds). The buff flags are ints: 1 on, 0 off.
+/// (seconds), and at the next start until their saved end time (device clock). The buff flags are ints: 1 on, 0 off.
 /// </summary>
 public class LifeManager : Singleton<LifeManager>
 {
@@ -17,6 +17,12 @@ public class LifeManager : Singleton<LifeManager>
 	private const string PP_LIFE_REST = "LIFE_REST_TIME";
 	// The clock time (UTC timestamp) the count and countdown were saved at.
 	private const string PP_LIFE_SAVED = "LIFE_SAVED_AT";
+	// The clock times (UTC timestamps) unlimited lives and the buffs end at, 0 when off.
+	private const string PP_FREE_LIFE_END = "FREE_LIFE_END";
+	private const string PP_TURTLE_END = "TURTLE_BUFF_END";
+	private const string PP_UFO_END = "UFO_BUFF_END";
+	private const string PP_ONE_MOVE_END = "ONE_MOVE_BUFF_END";
+	private const string PP_MEDAL_END = "MEDAL_BUFF_END";
 
 	public int life = MAX_LIFE;
 	/// <summary>다음 생명이 찰 때까지 남은 초 (가득 차 있으면 0)</summary>
@@ -68,6 +74,11 @@ public class LifeManager : Singleton<LifeManager>
 			if (life >= MAX_LIFE)
 				restTime = 0;
 		}
+		isFreeLife = LoadBuff(PP_FREE_LIFE_END, out lastLifeTick, out freeFeedTime);
+		isTurtleBuff = LoadBuff(PP_TURTLE_END, out turtleTick, out TurtleBuffTime);
+		isUFOBuff = LoadBuff(PP_UFO_END, out ufoTick, out UFOBuffTime);
+		isOneMoveBuff = LoadBuff(PP_ONE_MOVE_END, out oneMoveTick, out OneMoveBuffTime);
+		isMedalBuff = LoadBuff(PP_MEDAL_END, out medalTick, out medalBuffTime);
 		Save();
 		secondTimer = 0f;
 		started = true;
@@ -119,6 +130,25 @@ public class LifeManager : Singleton<LifeManager>
 		PlayerPrefs.SetInt(PP_LIFE, life);
 		PlayerPrefs.SetInt(PP_LIFE_REST, restTime);
 		PlayerPrefs.SetInt(PP_LIFE_SAVED, GameUtils.ConvertToTimestamp(DateTime.UtcNow));
+		SaveBuff(PP_FREE_LIFE_END, isFreeLife, lastLifeTick + freeFeedTime);
+		SaveBuff(PP_TURTLE_END, isTurtleBuff, turtleTick + TurtleBuffTime);
+		SaveBuff(PP_UFO_END, isUFOBuff, ufoTick + UFOBuffTime);
+		SaveBuff(PP_ONE_MOVE_END, isOneMoveBuff, oneMoveTick + OneMoveBuffTime);
+		SaveBuff(PP_MEDAL_END, isMedalBuff, medalTick + medalBuffTime);
+	}
+
+	/// <summary>A buff's end (game time) as a clock time.</summary>
+	private static void SaveBuff(string key, int on, int end)
+	{
+		PlayerPrefs.SetInt(key, on == 1 ? GameUtils.ConvertToTimestamp(DateTime.UtcNow) + end - Now : 0);
+	}
+
+	/// <summary>A buff saved with its end time runs on from now for the time left; 1 when on.</summary>
+	private static int LoadBuff(string key, out int tick, out int time)
+	{
+		tick = Now;
+		time = Mathf.Max(0, PlayerPrefs.GetInt(key, 0) - GameUtils.ConvertToTimestamp(DateTime.UtcNow));
+		return time > 0 ? 1 : 0;
 	}
 
 	/// <summary>무제한 생명 중에는 줄지 않는다</summary>

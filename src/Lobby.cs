@@ -34,6 +34,7 @@ public class Lobby : Singleton<Lobby>
 	public int reviewRate;
 
 	private static bool entryPopupsQueued;
+	private static bool reviewQueued;
 
 	protected Lobby() { }
 
@@ -123,6 +124,7 @@ public class Lobby : Singleton<Lobby>
 					PopupSingleton<PackageCoinShop>.Instance.ShowPopup();
 				}
 				break;
+			case POPUP_DEFINE.IN_GAME_CONNECTION_LOST_POPUP: PopupSingleton<InGameConnectionLostPopup>.Instance.ShowPopup(); break;
 			case (int)POPUP.LIFE_SHOP: PopupSingleton<LifeShopPopup>.Instance.ShowPopup(); break;
 			case (int)POPUP_DEFINE.ORDER.ITEM_SHOP: PopupSingleton<LobbyItemShopPopup>.Instance.ShowPopup(); break;
 			case (int)POPUP_DEFINE.ORDER.COIN_RECOMMEND: PopupSingleton<LobbyItemRecommedPopup>.Instance.ShowPopup(); break;
@@ -161,11 +163,18 @@ public class Lobby : Singleton<Lobby>
 		}
 	}
 
-	/// <summary>Opens the level info popup of level gid (a level ball was tapped, or the next level after a clear).</summary>
+	/// <summary>Opens the level info popup of level gid (a level ball was tapped, or the next level after a clear).
+	/// After a clear the review prompt comes first, once a start, until the review is written.</summary>
 	public void GameStart(int gid, bool firstSessionLoginNpcPop = false, bool levelPassOn = false)
 	{
 		GameGlobalData.NowPlayLevel = gid;
-		if (POPUP_DEFINE.IsDisplayed())
+		if (levelPassOn && !reviewQueued && Singleton<LocalDataManager>.Instance.GetWriteReviewState() != GameConstant.REVIEW_STATE_WRITE_COMPLETE)
+		{
+			reviewQueued = true;
+			POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+			POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_PLAY_REVIEW);
+		}
+		else if (POPUP_DEFINE.IsDisplayed())
 			POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
 		else
 			PopupSingleton<LevelInfoPopup>.Instance.ShowPopup(gid);

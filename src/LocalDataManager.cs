@@ -90,6 +90,7 @@ public class LocalDataManager : Singleton<LocalDataManager>
     public void SetFirstZeroLifeEarned() { SetI("FirstZeroLifeEarned", 1); }
     public void SetFirstFreeMoveEarned() { SetI("FirstFreeMoveEarned", 1); }
     public void SetDailyTutorial() { SetI("DailyTutorial", 1); }
+    public int GetWriteReviewState() { return I("WriteReviewState"); }
     public void SetWriteReviewState(int state) { SetI("WriteReviewState", state); }
     public void SetFreeLifeUp(int value) { SetI("FreeLifeUp", value); }
     public void SetFreeGachaCount() { Inc("FreeGachaCount"); }

@@ -195,11 +195,13 @@ public class LocalPushManager : Singleton<LocalPushManager>
     private void SetLocalNoti()
     {
 		int timeGap;
-        if (LifeManager.Instance != null)
+		// The lives as they are now; at quit LifeManager.Instance is already gone (its own OnApplicationQuit may run first).
+		LifeManager lives = FindObjectOfType<LifeManager>();
+        if (lives != null)
         {
             //라이프 가득
 
-            if (LifeManager.Instance.life < 5)
+            if (lives.life < 5)
             {
                 if (GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE ||
                     GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
@@ -208,7 +210,7 @@ public class LocalPushManager : Singleton<LocalPushManager>
                     // seconds, so each missing life beyond the one in progress adds 1200 seconds.
                     // The check above keeps life under 5, so the gap is never negative from the
                     // first term.
-                    timeGap = (4 - LifeManager.Instance.life) * 1200 + LifeManager.Instance.restTime;
+                    timeGap = (4 - lives.life) * 1200 + lives.restTime;
                     if (GameGlobalData.localpush_life == 1)
                     {
                         ShowLocalNotification(FullLife, timeGap);
@@ -217,7 +219,7 @@ public class LocalPushManager : Singleton<LocalPushManager>
             }
 
             //1Life 남았을 때
-            if (LifeManager.Instance.life == 0)
+            if (lives.life == 0)
             {
                 if (GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE ||
                    GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
@@ -226,7 +228,7 @@ public class LocalPushManager : Singleton<LocalPushManager>
                     {
 						// With zero lives, restTime is the wait until the first life returns, so
 						// this fires when exactly one life is available.
-						ShowLocalNotification(OneLife, LifeManager.Instance.restTime);
+						ShowLocalNotification(OneLife, lives.restTime);
 					}
                 }
             }

@@ -2,8 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// One inbox row: the message's sender and an accept button. Accepting a message takes its life and
-/// hands the row back to the inbox popup of the scene, which removes it.
+/// One inbox row: the message's sender and an accept button. Accepting a message takes what it gives
+/// (a life for a life gift, message_type 1; the server gives the rest) and hands the row back to the
+/// inbox popup of the scene, which removes it.
 /// </summary>
 public class MessageItem : MonoBehaviour
 {
@@ -26,7 +27,8 @@ public class MessageItem : MonoBehaviour
 	{
 		AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
 		Singleton<NetworkManager>.Instance.ClaimMessage(message.mid);
-		Singleton<LifeManager>.Instance.AddLife1();
+		if (message.message_type == 1)
+			Singleton<LifeManager>.Instance.AddLife1();
 		if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
 			PopupSingleton<MessagePopup>.Instance.Callback(this);
 		else

@@ -287,12 +287,15 @@ public partial class NetworkManager : Singleton<NetworkManager>
         }, null, "8888_CLAIM_MESSAGE");
     }
 
-    /// <summary>Claims a notice's rewards; true when the server accepted it.</summary>
+    /// <summary>Claims a notice's rewards; true when the server accepted it. The player's items (user_item) come with it.</summary>
     public IObservable<bool> ReqNotice(int nid)
     {
         JSONObject param = new JSONObject();
         param.AddField("nid", nid);
-        return RequestSuccess(Command("set_notice", 0, param), true);
+        JSONObject commands = new JSONObject();
+        commands.Add(Command("set_notice", 0, param));
+        commands.Add(Command("user_item", 1));
+        return RequestSuccess(commands, true);
     }
 
     /// <summary>Claims the welcome-back reward (the popup adds the coins itself).</summary>
@@ -301,7 +304,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         return RequestSuccess(Command("set_welcomeback_reward", 0));
     }
 
-    // withUserInfo: the reply's result is the player's user_info after the rewards (set_notice).
+    // withUserInfo: the reply's result is the player's user_info after the rewards (set_notice), then its items.
     IObservable<bool> RequestSuccess(JSONObject command, bool withUserInfo = false)
     {
         return Observable.Create<bool>(observer =>
@@ -310,6 +313,11 @@ public partial class NetworkManager : Singleton<NetworkManager>
             {
                 bool success = json != null && json.IsArray && json.list.Count > 0 && IsSuccess(json.list[0]);
                 if (success && withUserInfo && json.list[0]["result"] != null) SetUserInfo(json.list[0]["result"]);
+                if (success && withUserInfo && json.list.Count > 1 && IsSuccess(json.list[1]))
+                {
+                    UpdateMyItems(json.list[1]["result"]);
+                    CheckInGameItem(userInfo.myItemList);
+                }
                 ShowLoadingAnimation(false);
                 observer.OnNext(success);
                 observer.OnCompleted();

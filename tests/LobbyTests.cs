@@ -107,8 +107,15 @@ public class LobbyTests
             play.Run(5f);
             Assert.Equal(5, NetworkManager.Instance.userInfo.game_level);
             Assert.False(GameGlobalData.isClearLevel);
+            Assert.True(Open<NoticePopup>());   // the entry notice, the review prompt, then the next level's info
+            Assert.True(Click("BtnOK"));
+            play.Run(2f);
+            Assert.True(Open<ReviewPopup>());
+            Assert.True(Click("OnRateItClick"));
+            play.Run(1f);
             Assert.True(Open<LevelInfoPopup>());
             Assert.Equal(5, GameGlobalData.NowPlayLevel);
+            Assert.Equal(GameConstant.REVIEW_STATE_WRITE_COMPLETE, Singleton<LocalDataManager>.Instance.GetWriteReviewState());
         }
     }
 
@@ -171,6 +178,10 @@ public class LobbyTests
             play.Run(3f);
             Assert.Equal(0, Singleton<LifeManager>.Instance.life);
             Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
+            EngineLoop.Quit();   // the host's quit; the hour goes on at the next start
+            Restart(play);
+            Assert.Equal(1, Singleton<LifeManager>.Instance.isFreeLife);
+            Assert.StartsWith("59:", Singleton<Lobby>.Instance.txtLifeTime.text);
         }
     }
 
@@ -265,11 +276,13 @@ public class LobbyTests
             // Both were queued at entry; the dispatcher shows one after the other.
             Assert.True(Open<NoticePopup>());
             int coins = NetworkManager.Instance.userInfo.coin;
-            Assert.True(Click("BtnOK"));   // set_notice: 100 coins
+            int items = NetworkManager.Instance.userInfo.myItemList.Find(x => x.iid == 2).item_cnt;
+            Assert.True(Click("BtnOK"));   // set_notice: 100 coins and an item 2
             play.Run(2f);
             Assert.False(Open<NoticePopup>());
             Assert.Empty(GameGlobalData.noticeInfo.listNoticeInfos);
             Assert.Equal(coins + 100, NetworkManager.Instance.userInfo.coin);
+            Assert.Equal(items + 1, NetworkManager.Instance.userInfo.myItemList.Find(x => x.iid == 2).item_cnt);
             Assert.True(Open<MothersDayWelcomePopup>());
             Assert.True(Click("BtnClaim"));   // set_welcomeback_reward: 200 coins
             play.Run(3f);
@@ -280,16 +293,16 @@ public class LobbyTests
     }
 
     [Fact]
-    public void QueuedReviewLeadsToSorryThenContestAndFacebookPopups()
+    public void ReviewAfterAClearLeadsToSorryThenContestAndFacebookPopups()
     {
-        using (var play = EnterLobby(5))
+        using (var play = EnterLobby(4, cleared: true))
         {
-            CloseAll(play);
+            play.Run(5f);
+            Assert.True(Click("BtnOK"));   // the entry notice
+            play.Run(2f);
+            Assert.True(Open<ReviewPopup>());   // back from a cleared level
             // The queue gives the popup added last first.
             POPUP_DEFINE.Add((int)POPUP_NUMBER.CONTEST);
-            POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_PLAY_REVIEW);
-            play.Run(1f);
-            Assert.True(Open<ReviewPopup>());
             Assert.True(Click("OnCloseClick"));   // "not now" queues the sorry popup
             play.Run(1f);
             Assert.True(Open<ReviewSorryPopup>());
@@ -299,6 +312,9 @@ public class LobbyTests
             Input.SetKeyDown(KeyCode.Escape);
             play.Run(1f);
             Assert.False(Open<TrophyContestPopup>());
+            Assert.True(Open<LevelInfoPopup>());   // the next level's info, queued under the review
+            Input.SetKeyDown(KeyCode.Escape);
+            play.Run(1f);
             POPUP_DEFINE.Add(PopupList.PopupIndex.FBLOGINSUC);
             play.Run(1f);
             Assert.True(Open<FBLoginSuccessPopup>());
@@ -401,6 +417,14 @@ public class LobbyTests
         using (var play = EnterLobby(5))
         {
             Options(play);
+            Commands.Run(new[] { "network", "off" });
+            Assert.True(Click("FacebookButton"));   // offline: the connection-lost notice, then the options again
+            play.Run(2f);
+            Assert.True(Open<InGameConnectionLostPopup>());
+            Assert.True(Click("Close"));
+            play.Run(2f);
+            Assert.True(Open<OptionPopup>());
+            Commands.Run(new[] { "network", "on" });
             Assert.True(Click("FacebookButton"));
             play.Run(3f);
             Assert.True(Singleton<FacebookManager>.Instance.isFBLogin);

@@ -115,9 +115,14 @@ public class SocialTests : IDisposable
             play.Run(2f);
             Assert.False(PopupSingleton<AskLifePopup>.Instance.Switch.activeSelf);
             Singleton<LifeManager>.Instance.life = 1;
+            play.Server.State.messages.Add(new GameServerStandIn.Message { mid = 99, type = "move", fb_uid = "1001", name = "Ann" });
             POPUP_DEFINE.Add((int)POPUP.MESSAGE_SHOP);
             play.Run(2f);
-            Assert.Equal(3, PopupSingleton<MessagePopup>.Instance.listObj.Count);
+            var rows = PopupSingleton<MessagePopup>.Instance.listObj;
+            Assert.Equal(4, rows.Count);
+            rows.Select(o => o.GetComponent<MessageItem>()).Single(m => m.message.message_type == 2).btnAccept.Press();
+            play.Run(2f);
+            Assert.Equal(1, Singleton<LifeManager>.Instance.life);   // a move gift gives no life
             Commands.Click("btnAccept");
             play.Run(2f);
             Assert.Equal(2, PopupSingleton<MessagePopup>.Instance.listObj.Count);
@@ -216,16 +221,18 @@ public class SocialTests : IDisposable
             GameGlobalData.localpush_life = 1;
             GameGlobalData.localpush_exit = 1;
             Singleton<LifeManager>.Instance.life = 2;
-            EngineLoop.SetPaused(true);
+            Commands.Run(new[] { "pause" });
             var ids = UTNotifications.Manager.Instance.ScheduledNotifications.Select(n => n.id).ToList();
             Assert.Contains(1, ids); // lives full
             Assert.Contains(2, ids); // 24 hours after leaving
-            EngineLoop.SetPaused(false);
+            Commands.Run(new[] { "resume" });
             play.Run(1f);
             Assert.Empty(UTNotifications.Manager.Instance.ScheduledNotifications);
             Singleton<NetworkManager>.Instance.GetIOSPush();
             play.Run(1f);
             Assert.Contains("[server] get_push_setting", log.ToString());
+            EngineLoop.Quit(); // the host's quit schedules them too, with the lives
+            Assert.Contains(1, UTNotifications.Manager.Instance.ScheduledNotifications.Select(n => n.id));
         }
     }
 

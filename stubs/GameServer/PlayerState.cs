@@ -31,6 +31,7 @@ namespace GameServerStandIn
     {
         public int mid;
         public string type; // "life" or "move"
+        public int message_type => type == "life" ? 1 : 2; // as the game reads it: 1 a life, 2 moves
         public string fb_uid;
         public string name;
         public long time;
