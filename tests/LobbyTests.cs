@@ -111,7 +111,8 @@ public class LobbyTests
             Assert.True(Click("BtnOK"));
             play.Run(2f);
             Assert.True(Open<ReviewPopup>());
-            Assert.True(Click("OnRateItClick"));
+            Assert.True(Click("OnStarClick4"));
+            Assert.True(Click("buttonRate"));
             play.Run(1f);
             Assert.True(Open<LevelInfoPopup>());
             Assert.Equal(5, GameGlobalData.NowPlayLevel);
