@@ -246,6 +246,11 @@ public static class IngameScene
         {
             Add("ob" + d, bring, bring: true);
         }
+        // Action effects whose end ends the round: a rocket's line starts 0.272 s in (two rockets' 0.368 s) and
+        // runs up to 12 cells, one every ROCKET_INTERVAL, to the board's edge; two TNTs hit at 1.4 s.
+        Duration(Fx(fx, "FX_RocketCreate"), 1f);
+        Duration(Fx(fx, "FX_RocketX2Create"), 1.1f);
+        Duration(Fx(fx, "FX_TNTX2Create"), 1.6f);
     }
 
     /// <summary>A block prefab: its class on a sprite, with its effect children filled.</summary>
@@ -308,6 +313,13 @@ public static class IngameScene
             ch.AddComponent<SpriteRenderer>();
         }
         return go;
+    }
+
+    /// <summary>An effect's length as its inspector sets it, on both effector kinds.</summary>
+    static void Duration(GameObject effect, float seconds)
+    {
+        Wire.Set(effect.GetComponent<Effector>(), "duration", seconds);
+        Wire.Set(effect.GetComponent<EffectorByTimer>(), "time", seconds);
     }
 
     static void Pool(Transform parent, string name, List<GameObject> prefabs)

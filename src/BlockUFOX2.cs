@@ -71,6 +71,10 @@ public class BlockUFOX2 : BlockMix
 				tile.RemoveAdjacencySpecialBlockEffect();
 				Observable.Timer(TimeSpan.FromSeconds(delay)).Subscribe(_ => {
 					tile.OnDamageBy(code);// Tile안에 있는 Block의 OnDamageBy를 호출합니다. Tile은 단지 연결고리
+					if(tile.getBlock() is ITargetSpecialBlock)
+					{
+						(tile.getBlock() as ITargetSpecialBlock).OnDamage(this);
+					}
 				});
 			}
 		}

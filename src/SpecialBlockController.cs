@@ -95,6 +95,11 @@ public class SpecialBlockController : Singleton<SpecialBlockController>
             {
                 _allBlocks.AddUnique<Block>(block);
                 block.OnSyncDamageBySpecialBlock();
+                // An obstacle hit directly by a special block takes the hit from the round's special block.
+                if (block is ITargetSpecialBlock)
+                {
+                    (block as ITargetSpecialBlock).OnDamage(_allBlocks.OfType<SpecialBlock>().FirstOrDefault());
+                }
 
                 if ((block is BlockJack) == false)
                 {

@@ -147,11 +147,12 @@ public class BoardTests
         Assert.Equal(17, Data.moveCount.Value);
     }
 
+    /// <summary>Every general block the special clears scores and counts for its goal.</summary>
     [Theory]
-    [InlineData(8, 0, 10)]
-    [InlineData(11, 10, 10)]
-    [InlineData(11, 12, 10)]
-    public void TapSpecial_FiresItAndTheBoardRefills(int gid, int col, int row)
+    [InlineData(8, 0, 10, 12, "b1:18 b4:19")]   // a rocket's line down to the board's right edge
+    [InlineData(11, 10, 10, 4, "b1:89 b2:90")]  // a TNT's blast (the UFOs in it stay)
+    [InlineData(11, 12, 10, 34, "b1:56 b2:90")] // a UFO's colour
+    public void TapSpecial_FiresItAndTheBoardRefills(int gid, int col, int row, int cleared, string goals)
     {
         using Play play = Level(gid);
         Block special = Map.getTileSlot(col, row).getBlock();
@@ -161,7 +162,8 @@ public class BoardTests
         Assert.IsAssignableFrom<SpecialBlock>(special);
         Assert.DoesNotContain(Map.GetAllSlots(), s => s.getBlock() == special);
         Assert.Equal(moves - 1, Data.moveCount.Value);
-        Assert.True(Singleton<ScoreManager>.Instance.totalScore.Value > 0);
+        Assert.Equal(cleared * GameDefine.MATCHING_SCORE, Singleton<ScoreManager>.Instance.totalScore.Value);
+        Assert.Equal(goals, string.Join(" ", Data.collectGoals.Select(g => g.Key + ":" + g.Value)));
         Assert.All(Map.GetAllSlots(), s => Assert.NotNull(s.getBlock()));
         Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
     }
@@ -188,6 +190,10 @@ public class BoardTests
         using Play play = Level(8);
         BoardCommands.Tap(12, 10);
         Assert.Contains(GameDefine.ROCKETX2, Seen(play, 4));
+        // Its lines clear 21 general blocks to the board's edges, five b1 and six b4 among them.
+        Assert.Equal(21 * GameDefine.MATCHING_SCORE, Singleton<ScoreManager>.Instance.totalScore.Value);
+        Assert.Equal(15, Data.collectGoals["b1"]);
+        Assert.Equal(14, Data.collectGoals["b4"]);
         Assert.DoesNotContain(Map.GetAllSlots(), s => s.getBlock() is BlockMix);
         Assert.True(TurnCompleteController.IS_TURN_COMPLETE);
     }
@@ -321,7 +327,7 @@ public class BoardTests
     }
 
     [Fact]
-    public void Pinata_TappedShakesAndUsesNoMove()
+    public void Pinata_TappedShakesAndUsesNoMove_ASpecialBlockBreaksIt()
     {
         using Play play = Level(8);
         Block pinata = Map.getTileSlot(6, 0).getBlock();
@@ -330,6 +336,13 @@ public class BoardTests
         Assert.IsType<BlockPinata>(pinata);
         Assert.Same(pinata, Map.getTileSlot(6, 0).getBlock());
         Assert.Equal(20, Data.moveCount.Value);
+        // The b5 group above it makes a TNT that falls beside it; the TNT's blast breaks it.
+        BoardCommands.Tap(6, 2);
+        play.Run(3);
+        Assert.IsType<BlockTNT>(Map.getTileSlot(6, 1).getBlock());
+        BoardCommands.Tap(6, 1);
+        play.Run(3);
+        Assert.DoesNotContain(Map.GetAllSlots(), s => s.getBlock() is BlockPinata);
     }
 
     [Fact]
