@@ -211,6 +211,7 @@ public static class LobbyScene
         ui.gameObject.SetActive(true);
         popup.uiLevelInfo = ui;
         popup.friendRankView = Wire.Make<ScrollFriendRankView>("friendRankView", popup.transform, false);
+        Wire.Set(popup.friendRankView, "txtRows", Wire.Children<Text>(popup.friendRankView.transform, "Rank", 5));
         Finish(popup);
     }
 

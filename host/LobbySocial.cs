@@ -48,14 +48,27 @@ public static class LobbySocial
                 int index = i;
                 p.txtQuests[i] = (UnityEngine.UI.Text)Wire.Child(p.Switch.transform, "Quest" + i, typeof(UnityEngine.UI.Text));
                 Wire.OnClick(p.txtQuests[i].gameObject, () => p.OnClickClaim(index));
+                Button(p, "Cancel" + i, () => p.OnClickCancel(index));
             }
+            p.goExtraClaim.transform.SetParent(p.Switch.transform, false);
+            Wire.OnClick(p.goExtraClaim, p.OnClickExtraClaim);
             Button(p, "Close", p.Close);
         });
+        Wire.OnClick(LobbyScene.Button("QuestButton", LobbyScene.Canvas), () => POPUP_DEFINE.Add(QuestPopup.QUEST_POPUP));
         Popup<QeustMoreRewardPopup>("QeustMoreRewardPopup", root, p =>
         {
             Button(p, "ShowAdButton", p.ShowAdButton);
             Button(p, "Close", p.Close);
         });
+
+        // Rankings: the league and the player's world ranks, from the lobby's league button.
+        Popup<RankingPopup>("RankingPopup", root, p =>
+        {
+            Wire.Set(p, "txtRows", Wire.Children<UnityEngine.UI.Text>(p.Switch.transform, "Row", 5));
+            Wire.Set(p, "txtWorldRanks", Wire.Children<UnityEngine.UI.Text>(p.Switch.transform, "WorldRank", 3));
+            Button(p, "OnClose", p.OnClose);
+        });
+        Singleton<Lobby>.Instance.leagueButton.onClick.AddListener(() => POPUP_DEFINE.Add(RankingPopup.RANKING_POPUP));
 
         // Treasure mode.
         Popup<TreasureOpenPopup>("TreasureOpenPopup", root, p => Button(p, "OKButton", p.OKButton));

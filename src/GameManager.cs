@@ -354,11 +354,19 @@ public class GameManager : Singleton<GameManager> {
 
     public void CheckQuest()
     {
+        quest_cnt_1 = CheckCountQuest(0);
+        quest_cnt_2 = CheckCountQuest(1);
+        quest_cnt_3 = CheckCountQuest(2);
     }
 
+    // What this level collected of quest goal's q_goal (a goal block code).
     public int CheckCountQuest(int goal)
     {
-        return 0;
+        List<QuestInfo_Json> quests = Singleton<NetworkManager>.Instance.questInfoList;
+        IngameDataStorage storage = Singleton<IngameDataStorage>.Instance;
+        if (quests == null || goal >= quests.Count || !storage.IsGoalBlock(quests[goal].q_goal))
+            return 0;
+        return storage.goalBlocks[quests[goal].q_goal] - storage.collectGoals[quests[goal].q_goal];
     }
 
 

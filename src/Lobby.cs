@@ -10,6 +10,7 @@ using UnityEngine.UI;
 public class Lobby : Singleton<Lobby>
 {
 	private const string VIEW_COUNT_KEY = "PopupViewCount";
+	private const string TBOX_OPEN_KEY = "TboxOpenShown";
 
 	public GameObject PopupBlocker;
 	public GameObject LoadingBlocker;
@@ -71,6 +72,13 @@ public class Lobby : Singleton<Lobby>
 	private void Update()
 	{
 		RefreshTopUI();
+
+		// The treasure open popup's OK: the treasure map shows, then the box's rewards it queued.
+		if (GameGlobalData.isTreasureMap && !POPUP_DEFINE.IsDisplayed())
+		{
+			GameGlobalData.isTreasureMap = false;
+			PopupSingleton<LoadingPopup>.Instance.ShowPopup(false, true);
+		}
 
 		if (!POPUP_DEFINE.IsDisplayed() && !POPUP_DEFINE.IsEmpty())
 			ShowQueuedPopup(POPUP_DEFINE.GetNextPopup());
@@ -227,11 +235,19 @@ public class Lobby : Singleton<Lobby>
 		var levels = Singleton<NetworkManager>.Instance.tBoxlevelInfoList;
 		if (TreasureBoxButton != null)
 			TreasureBoxButton.SetActive(levels != null && levels.Count > 0);
+		// A box the server opens after the last one seen is announced once (by its tbox_id); the box found
+		// at the first check is already open.
+		int tboxID = Singleton<NetworkManager>.Instance.tboxID;
+		if (levels != null && levels.Count > 0 && PlayerPrefs.GetInt(TBOX_OPEN_KEY, tboxID) != tboxID)
+			POPUP_DEFINE.Add((int)POPUP_NUMBER.TREASURE_OPEN);
+		PlayerPrefs.SetInt(TBOX_OPEN_KEY, tboxID);
 	}
 
 	/// <summary>The treasure box button: opens the treasure rewards, which then lead to the treasure level.</summary>
 	public void CilckTreasureBoxButton()
 	{
+		// The next box's rewards: box 5 until treasure level 5 is cleared, then box 10.
+		PopupSingleton<TreasureRewardInfoPopup>.Instance.showIndex = Singleton<NetworkManager>.Instance.userInfo.game_level_tbox <= 5 ? 0 : 1;
 		POPUP_DEFINE.Add((int)POPUP_NUMBER.TREASURE_REWARD);
 	}
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -5,6 +6,7 @@ using UnityEngine.UI;
 public class ScrollFriendRankView : MonoBehaviour
 {
 	public Text txtLevel;
+	public Text[] txtRows;
 	public int level;
 
 	public void SetLevel(int gid)
@@ -13,6 +15,12 @@ public class ScrollFriendRankView : MonoBehaviour
 		gameObject.SetActive(true);
 		if (txtLevel != null)
 			txtLevel.text = gid.ToString();
+		// The Facebook friends (the player's own row among them, RefreshRankData) who reached this level, furthest first.
+		List<UserInfo_Jons> friends = Singleton<NetworkManager>.Instance.friendsList;
+		List<UserInfo_Jons> reached = Singleton<FacebookManager>.Instance.isFBLogin && friends != null ? friends.FindAll(f => f.game_level >= gid) : new List<UserInfo_Jons>();
+		reached.Sort((a, b) => b.game_level.CompareTo(a.game_level));
+		for (int i = 0; i < txtRows.Length; i++)
+			txtRows[i].text = i < reached.Count ? string.Format("{0}. {1}  {2}", i + 1, reached[i].name, reached[i].game_level) : string.Empty;
 	}
 
 	public void OnClose()

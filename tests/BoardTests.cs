@@ -205,7 +205,7 @@ public class BoardTests
         Assert.True(LevelResultChecker.level_finish);
     }
 
-    static void WinByPairs(Play play)
+    internal static void WinByPairs(Play play)
     {
         for (int i = 0; i < 30 && Data.collectGoals.Values.Any(v => v > 0); i++)
         {

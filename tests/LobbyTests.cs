@@ -427,6 +427,66 @@ public class LobbyTests
         }
     }
 
+    [Fact]
+    public void AWonLevelCountsWhatItCollectedTowardTheQuests()
+    {
+        using (var play = EnterLobby(2))
+        {
+            CloseAll(play);
+            UiCommands.Run(new[] { "ball", "1" });   // goals b1_10/b2_10; quests q1 b1, q2 b2, q3 ow
+            play.Run(1f);
+            Click("btnPlay");
+            play.Run(8f);
+            BoardTests.WinByPairs(play);
+            play.Run(20f);
+            Assert.Equal(new[] { 10, 10, 0 }, play.Server.State.quests.Select(q => q.process_value));
+            Assert.Equal(10, NetworkManager.Instance.questInfoList[0].process_value);
+        }
+    }
+
+    [Fact]
+    public void LeagueButtonShowsTheWorldRanksAndLevelInfoTheFriendsOnThatLevel()
+    {
+        using (var play = EnterLobby(5))
+        {
+            Options(play);
+            Assert.True(Click("FacebookButton"));   // friends at levels 9, 6 and 3
+            play.Run(3f);
+            CloseAll(play);
+            Assert.True(Click("leagueButton"));
+            play.Run(1f);
+            // By level (below 9 and 6), gold and crystal trophies (none yet).
+            Assert.Equal(new[] { "3", "4", "4" }, PopupSingleton<RankingPopup>.Instance.txtWorldRanks.Select(t => t.text));
+            CloseAll(play);
+            UiCommands.Run(new[] { "ball", "4" });
+            play.Run(1f);
+            Assert.Equal(new[] { "1. Alex Kim  9", "2. Brooke Lee  6", "", "", "" },
+                PopupSingleton<LevelInfoPopup>.Instance.friendRankView.txtRows.Select(t => t.text));
+        }
+    }
+
+    [Fact]
+    public void ANewTreasureBoxIsAnnouncedThenTheMapAndTheNextBoxShow()
+    {
+        using (var play = EnterLobby(5))
+        {
+            CloseAll(play);
+            Assert.False(POPUP_DEFINE.IsDisplayed());   // the box open at the first start is not announced
+            play.Server.State.tbox_id = 2;   // the server opens the next box
+            Restart(play);
+            Assert.True(Open<TreasureOpenPopup>());
+            Assert.True(Click("OKButton"));
+            play.Run(3f);
+            Assert.True(Singleton<Lobby>.Instance.TreasureMapObject.activeSelf);
+            Assert.True(Open<TreasureRewardInfoPopup>());
+            var box = PopupSingleton<TreasureRewardInfoPopup>.Instance;   // treasure level 1: box 5, 100 coins and an item
+            Assert.Equal(new[] { "x100", "x1" }, new[] { box.ObjText[1].text, box.ObjText[3].text });
+            Assert.Equal(box.ItemImages[0], box.itemImage1.sprite);
+            Restart(play);   // announced once
+            Assert.False(POPUP_DEFINE.IsDisplayed());
+        }
+    }
+
     /// <summary>Claims the notice queued at entry and closes other popups with the back key.</summary>
     static void CloseAll(Play play)
     {

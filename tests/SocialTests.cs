@@ -136,7 +136,7 @@ public class SocialTests : IDisposable
             string qid = nm.questInfoList[0].qid;
             int coin = nm.userInfo.coin, reward = nm.questInfoList[0].q_reward_1_num;
             nm.ad_honor_double_available_cnt = 1;
-            POPUP_DEFINE.Add(QuestPopup.QUEST_POPUP);
+            Commands.Click("QuestButton");
             play.Run(1f);
             Assert.Equal(nm.questInfoList[0].q_goal_num + "/" + nm.questInfoList[0].q_goal_num + "  +" + reward, PopupSingleton<QuestPopup>.Instance.txtQuests[0].text);
             Commands.Click("Quest0");
@@ -344,8 +344,9 @@ public class SocialTests : IDisposable
             var nm = Singleton<NetworkManager>.Instance;
             nm.ad_honor_double_available_cnt = 0;
             nm.TestQuestNetwork();
-            POPUP_DEFINE.Add(QuestPopup.QUEST_POPUP);
+            Commands.Click("QuestButton");
             play.Run(1f);
+            Assert.False(PopupSingleton<QuestPopup>.Instance.goExtraClaim.activeSelf);
             for (int i = 0; i < 3; i++)
             {
                 Commands.Click("Quest" + i);
@@ -356,14 +357,16 @@ public class SocialTests : IDisposable
             play.Run(1f);
             Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(log.ToString(), "\\[server\\] quest_claim").Count);
             int coin = nm.userInfo.coin;
-            nm.ExtraClaimQuestForNetwork(null);
+            Assert.True(PopupSingleton<QuestPopup>.Instance.goExtraClaim.activeSelf); // open after three claims
+            Commands.Click("goExtraClaim");
             play.Run(1f);
             Assert.Equal(coin + 100, nm.userInfo.coin);
-            Assert.Equal(0, nm.questExtraInfo.extraGoalProcess);
-            string qid = nm.questInfoList[0].qid;
-            nm.CancelQuestForNetwork(qid, PopupSingleton<QuestPopup>.Instance.InitPopup);
+            Assert.False(PopupSingleton<QuestPopup>.Instance.goExtraClaim.activeSelf);
+            string qid = nm.questInfoList[0].qid, text = PopupSingleton<QuestPopup>.Instance.txtQuests[0].text;
+            Commands.Click("Cancel0");
             play.Run(1f);
             Assert.NotEqual(qid, nm.questInfoList[0].qid);
+            Assert.NotEqual(text, PopupSingleton<QuestPopup>.Instance.txtQuests[0].text);
         }
     }
 

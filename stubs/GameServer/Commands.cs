@@ -477,7 +477,7 @@ namespace GameServerStandIn
             State.quest_extra = 0;
             Grant(1, (int)e["coin"]);
             Grant((int)e["reward_id"], (int)e["reward_num"]);
-            return Ok(new JObject { ["coin"] = e["coin"], ["reward"] = new JArray(new JObject { ["reward_id"] = e["reward_id"], ["reward_num"] = e["reward_num"] }) });
+            return Ok(new JObject { ["coin"] = e["coin"], ["reward_1"] = e["reward_id"], ["reward_1_num"] = e["reward_num"], ["extraGoalProcess"] = State.quest_extra });
         }
 
         // ---- treasure (tbox): ten levels made from the normal levels' boards ----
