@@ -67,4 +67,17 @@ public class InGameBoosterAdManager
 	{
 		EarnedBoosterID = -1;
 	}
+
+	/// <summary>받은 부스터를 이번 판에 준다: 이동 수는 바로 더하고, 블록은 시작 아이템으로 놓인다 (부메랑 블록은 없어 UFO)</summary>
+	public void ApplyBooster()
+	{
+		switch (EarnedBoosterID)
+		{
+			case 0: Singleton<IngameDataStorage>.Instance.moveCount.Value += 3; break;
+			case 1: Singleton<HomeStoryGlobalDataStorage>.Instance.levelStartItems.Add(GameDefine.START_ITEM_UFO_IID); break;
+			case 2: Singleton<HomeStoryGlobalDataStorage>.Instance.levelStartItems.Add(GameDefine.START_ITEM_ROCKET_IID); break;
+			case 3: Singleton<HomeStoryGlobalDataStorage>.Instance.levelStartItems.Add(GameDefine.START_ITEM_TNT_IID); break;
+			case 4: Singleton<IngameDataStorage>.Instance.moveCount.Value += 1; break;
+		}
+	}
 }

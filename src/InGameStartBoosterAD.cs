@@ -235,6 +235,9 @@ public class InGameStartBoosterAD : MonoBehaviour {
             Singleton<FacebookManager>.Instance.SendAppEventConsumeCoin(manager.coinPrice, "Level AD Booster", "Level AD Booster", COIN_CONSUME_SUBCATEGORY.LEVEL_AD_BOOSTER);
         }
 
+        if (result)
+            manager.ApplyBooster();
+
         OnClickSkip();
     }
 

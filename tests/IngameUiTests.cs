@@ -334,12 +334,19 @@ public class IngameUiTests
             offers = Singleton<MetaContentsManager>.Instance.ingameAdBoosterManager;
             offers.IsBoosterAvailable(10);
             offers.IsBoosterAvailable(10);
+            UnityEngine.Random.InitState(3); // a seed whose roll is the rocket
         }))
         {
+            Func<int> specials = () => Singleton<MapDataManager>.Instance.GetAllSlots().Count(t => t.getBlock() is BlockUFO or BlockRocket or BlockTNT);
+            int before = specials();
             Click(play, "OnClickWactchAD");
             play.Run(8f);
             Assert.Equal(1, play.Server.State.ad_used["game_booster_view_ad"]);
             Assert.Equal(INPUT_STATE.DEFAULT, Singleton<GameManager>.Instance.getController<InputController>().CurrentState);
+            // the booster won is on the board: Move3 / Boomerang (a UFO) / rocket / TNT / Move1
+            int won = offers.EarnedBoosterID;
+            Assert.Equal(new[] { 38, 35, 35, 35, 36 }[won], Storage.moveCount.Value);
+            Assert.Equal(won is >= 1 and <= 3 ? before + 1 : before, specials());
         }
     }
 
