@@ -155,8 +155,19 @@ public class GameManager : Singleton<GameManager> {
     {
         IsLevelFinish = false;
         LevelData levelData;
-        // NowPlayLevel is 1-based, while levelInfoList is 0-based.
-        levelData = Singleton<NetworkManager>.Instance.levelInfoList[GameGlobalData.NowPlayLevel-1];
+        if (GameGlobalData.isTreauseLevel)
+        {
+            // A treasure level is built from the server's treasure level list (NowPlayTreasureLevel is 1-based too);
+            // its one star point stands for all three.
+            tBoxGameInfo_Json tBox = Singleton<NetworkManager>.Instance.tBoxlevelInfoList[GameGlobalData.NowPlayTreasureLevel-1];
+            levelData = new LevelData { gid = tBox.gid, move = tBox.moves, block_data = tBox.block_data, block_cover_data = tBox.block_cover_data, drop_block_data = tBox.drop_block_data,
+                drop_rate = tBox.drop_rate, goal_data = tBox.goal_data, star_point_1 = tBox.star_point, star_point_2 = tBox.star_point, star_point_3 = tBox.star_point };
+        }
+        else
+        {
+            // NowPlayLevel is 1-based, while levelInfoList is 0-based.
+            levelData = Singleton<NetworkManager>.Instance.levelInfoList[GameGlobalData.NowPlayLevel-1];
+        }
         // This must be set before IngameDataStorage.LevelStart, which reads it.
         Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData = levelData;
 

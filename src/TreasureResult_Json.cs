@@ -39,6 +39,9 @@ public class tBoxGameInfo_Json
 {
     public int gid;
     public string block_data;
+    public string block_cover_data;
+    public string drop_block_data;
+    public string goal_data;
     public int moves;
     public int game_mode;
     public string drop_rate;

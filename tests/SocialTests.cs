@@ -157,9 +157,6 @@ public class SocialTests : IDisposable
             var nm = Singleton<NetworkManager>.Instance;
             play.Server.State.game_level_tbox = nm.userInfo.game_level_tbox = 5; // level 5 gives rewards
             int coin = play.Server.State.coin, level = play.Server.State.game_level;
-            // GameManager plays levelInfoList[NowPlayLevel - 1] (Login's level data step; a level ball sets the level)
-            Singleton<GameDataManager>.Instance.CompareAndUpdateCachedLevelDataFile(GameDataManager.GameData.newLevelsInfo);
-            GameGlobalData.NowPlayLevel = 1;
             Assert.True(Singleton<Lobby>.Instance.TreasureBoxButton.activeSelf);
             Commands.Click("TreasureBoxButton");
             play.Run(1f);
@@ -168,10 +165,12 @@ public class SocialTests : IDisposable
             play.Run(3f);
             Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
             Assert.Equal(5, GameGlobalData.NowPlayTreasureLevel);
-            Assert.False(string.IsNullOrEmpty(nm.tBoxlevelInfoList[4].block_data));
             play.Run(6f); // the goal slide
-            // The level is won on its last move: the result checker sends the treasure result.
+            // treasure level 5's own board (the server's tbox_level_list), not a normal level's
             var storage = Singleton<IngameDataStorage>.Instance;
+            Assert.Equal(24, storage.moveCount.Value);
+            Assert.Equal("ow:12 b1:20", string.Join(" ", storage.collectGoals.Select(g => g.Key + ":" + g.Value)));
+            // The level is won on its last move: the result checker sends the treasure result.
             storage.moveCount.Value = 0;
             foreach (string code in storage.collectGoals.Keys.ToList()) storage.collectGoals[code] = 0;
             Singleton<GameManager>.Instance.executeLogic(LOGIC_SEQUENCE.LEVEL_RESULT_CHECK, new ObserverData());

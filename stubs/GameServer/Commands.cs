@@ -480,17 +480,8 @@ namespace GameServerStandIn
             return Ok(new JObject { ["coin"] = e["coin"], ["reward"] = new JArray(new JObject { ["reward_id"] = e["reward_id"], ["reward_num"] = e["reward_num"] }) });
         }
 
-        // ---- treasure (tbox): ten levels made from the normal levels' boards ----
-        JArray TboxLevels() => new JArray(Enumerable.Range(0, 10).Select(i =>
-        {
-            var l = (JObject)levelList[i % levelList.Count];
-            return new JObject
-            {
-                ["gid"] = i + 1, ["block_data"] = l["block_data"], ["block_cover_data"] = l["block_cover_data"], ["drop_block_data"] = l["drop_block_data"],
-                ["drop_rate"] = l["drop_rate"], ["goal_data"] = l["goal_data"], ["moves"] = (int)l["move"] - 3, ["game_mode"] = 1,
-                ["star_point"] = l["star_point_1"], ["is_drop"] = 1
-            };
-        }));
+        // ---- treasure (tbox): ten levels of their own (levels.json tbox_levels) ----
+        JArray TboxLevels() => (JArray)Resource("levels.json")["tbox_levels"];
 
         JObject TboxInfo() => new JObject
         {
