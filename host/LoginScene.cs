@@ -21,6 +21,11 @@ public static class LoginScene
 
         LogInConnectionLostPopup lost = Popup<LogInConnectionLostPopup>(login.PopupTrans, login.Blocker);
         Wire.OnClick(Button(lost.Main, "OKButton"), lost.Close);
+
+        CoppaGDPRPopup consent = Popup<CoppaGDPRPopup>(login.PopupTrans);
+        consent.inputYear.transform.SetParent(consent.Main.transform, false);
+        consent.inputMonth.transform.SetParent(consent.Main.transform, false);
+        Wire.OnClick(Button(consent.Main, "AcceptButton"), consent.OnClickAccept);
     }
 
     /// <summary>A popup under parent: its Switch (hidden) holds Main, the panel its PopupTween scales.</summary>

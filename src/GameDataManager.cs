@@ -170,18 +170,13 @@ public class GameDataManager : Singleton<GameDataManager>
         dataInitialized = true;
     }
 
-    /// <summary>Game data without the server: the last init reply, or a new player's data.</summary>
+    /// <summary>Game data without the server: the last init reply. A new player has none, so the data stays not ready.</summary>
     public void SetOfflineGameData()
     {
         if (dataInitialized) return;
         if (File.Exists(InitFilePath))
         {
             SetAllGameData(File.ReadAllText(InitFilePath), true);
-        }
-        if (!dataInitialized)
-        {
-            Singleton<NetworkManager>.Instance.ApplyGameInitData(new JSONObject());
-            dataInitialized = true;
         }
     }
 

@@ -196,6 +196,22 @@ public class IngameUiTests
     }
 
     [Fact]
+    public void ShareOfferAfterAClearSharesTheImage()
+    {
+        using (Play play = InLevel(playerLevel: 3)) // a replay: the next screen waits for the share offer
+        {
+            EndTurn(play, true);
+            WaitFor(play, () => POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_CLEAR_POPUP);
+            Click(play, "NextButton");
+            var share = PopupSingleton<SuccessSharePopup>.Instance;
+            Assert.True(share.gameObject.activeSelf);
+            Click(play, "ShareButton"); // the share sheet answers Shared: the offer closes and the replay goes back to the lobby
+            Assert.False(share.gameObject.activeSelf);
+            WaitFor(play, () => SceneManager.GetActiveScene().name == "Lobby");
+        }
+    }
+
+    [Fact]
     public void CoinShopListsPricesAndAPurchaseIsRefusedAsUnpaid()
     {
         using (Play play = InLevel())

@@ -15,6 +15,7 @@ public class LobbyTests
         GameGlobalData.isClearLevel = cleared;
         GameGlobalData.NowPlayLevel = cleared ? level : 0;
         play.Run(1f);
+        play.Consent();
         Singleton<NetworkManager>.Instance.proxy.SendCheckAuth(ok =>
         {
             play.Server.State.game_level = level;

@@ -18,9 +18,18 @@ public class LoginTests
         {
             play.Run(1f);
             Assert.Equal("Login", Scene);
+            var consent = PopupSingleton<CoppaGDPRPopup>.Instance;
+            Assert.True(consent.Switch.activeSelf);
+            Assert.False(Title.LoginButton.activeSelf || Title.GuestButton.activeSelf);
+            play.Consent("1990", "5");
+            play.Run(1f);
+            Assert.False(consent.Switch.activeSelf);
             Assert.True(Title.LoginButton.activeSelf && Title.GuestButton.activeSelf);
             Assert.False(Title.LoadingAnimation.activeSelf);
             Assert.Equal(1, PlayerPrefs.GetInt(CoppaGDPRChecker.SavePPKey, 0));
+            Commands.Click("GuestButton");
+            play.Run(2f);
+            Assert.Equal((1990, 5, 1), (play.Server.State.coppa_year, play.Server.State.coppa_month, play.Server.State.gdpr_status));
         }
     }
 
@@ -30,6 +39,7 @@ public class LoginTests
         using (var play = new Play())
         {
             play.Run(1f);
+            play.Consent();
             Commands.Click("GuestButton");
             play.Run(2f);
             Assert.Equal("Ingame", Scene);
@@ -46,6 +56,7 @@ public class LoginTests
         using (var play = new Play())
         {
             play.Run(1f);
+            play.Consent();
             Commands.Click("GuestButton");
             play.Run(2f);
             play.Server.State.game_level = 3;
@@ -63,6 +74,7 @@ public class LoginTests
         using (var play = new Play())
         {
             play.Run(1f);
+            play.Consent();
             Commands.Click("LoginButton");
             play.Run(2f);
             Assert.Equal("Ingame", Scene);
@@ -77,6 +89,7 @@ public class LoginTests
         using (var play = new Play())
         {
             play.Run(1f);
+            play.Consent();
             Application.internetReachability = NetworkReachability.NotReachable;
             Commands.Click("LoginButton");
             play.Run(1f);
@@ -96,6 +109,8 @@ public class LoginTests
         using (var play = new Play())
         {
             play.Server.RequiredVersion = "200";
+            play.Run(1f);
+            play.Consent();
             play.Run(1f);
             var popup = Singleton<ForceUpdatePopup>.Instance;
             Assert.True(popup.Switch.activeSelf && popup.CloseObject.activeSelf);
@@ -117,6 +132,8 @@ public class LoginTests
             play.Server.RequiredVersion = "200";
             play.Server.ForceUpdate = 1;
             play.Run(1f);
+            play.Consent();
+            play.Run(1f);
             var popup = Singleton<ForceUpdatePopup>.Instance;
             Assert.False(popup.CloseObject.activeSelf);
             Key("escape");
@@ -133,6 +150,8 @@ public class LoginTests
         {
             play.Server.RequiredVersion = "100";
             play.Run(1f);
+            play.Consent();
+            play.Run(1f);
             Assert.True(Singleton<NetworkManager>.Instance.InitialVersionCheckSuccessed);
             Assert.False(Singleton<ForceUpdatePopup>.Instance.Switch.activeSelf);
         }
@@ -144,6 +163,7 @@ public class LoginTests
         using (var play = new Play())
         {
             play.Run(1f);
+            play.Consent();
             Commands.Click("GuestButton");
             play.Run(2f);
             play.Server.Stop();
@@ -158,11 +178,26 @@ public class LoginTests
     }
 
     [Fact]
+    public void FirstStartWithoutServerKeepsWaiting()
+    {
+        using (var play = new Play(withServer: false))
+        {
+            play.Run(1f);
+            play.Consent();
+            Commands.Click("GuestButton");
+            play.Run(25f);
+            Assert.Equal("Login", Scene);
+            Assert.True(Title.LoadingAnimation.activeSelf);
+        }
+    }
+
+    [Fact]
     public void BackKeyOpensAndClosesQuitPopup()
     {
         using (var play = new Play())
         {
             play.Run(1f);
+            play.Consent();
             var quit = PopupSingleton<QuitPopup>.Instance;
             Key("escape");
             play.Run(1f);
@@ -181,6 +216,7 @@ public class LoginTests
         using (var play = new Play())
         {
             play.Run(1f);
+            play.Consent();
             Commands.Click("GuestButton");
             Key("escape");
             play.Run(0.1f);
@@ -194,6 +230,7 @@ public class LoginTests
         using (var play = new Play())
         {
             play.Run(1f);
+            play.Consent();
             Commands.Click("GuestButton");
             play.Run(2f);
             string caUID = play.Server.State.ca_uid;

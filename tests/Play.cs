@@ -82,6 +82,14 @@ public sealed class Play : IDisposable
 
     public void Run(float seconds) => EngineLoop.Run(seconds);
 
+    /// <summary>Accepts the title's consent popup as the player does: types the birth year and month, then accepts.</summary>
+    public void Consent(string year = "1990", string month = "5")
+    {
+        Commands.Run(new[] { "type", "inputYear", year });
+        Commands.Run(new[] { "type", "inputMonth", month });
+        Commands.Click("AcceptButton");
+    }
+
     public void Dispose()
     {
         EngineLoop.Reset();

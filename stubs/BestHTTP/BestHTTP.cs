@@ -24,6 +24,7 @@ namespace BestHTTP
         readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
         readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
         CancellationTokenSource abort;
+        bool offline;
 
         public Uri Uri { get; set; }
         public HTTPMethods MethodType { get; set; }
@@ -64,6 +65,7 @@ namespace BestHTTP
         {
             State = HTTPRequestStates.Queued;
             abort = new CancellationTokenSource();
+            offline = Application.internetReachability == NetworkReachability.NotReachable;
             EngineLoop.Track(Task.Run(Run));
             return this;
         }
@@ -77,6 +79,8 @@ namespace BestHTTP
             var timeout = new CancellationTokenSource(Timeout > TimeSpan.Zero ? Timeout : System.Threading.Timeout.InfiniteTimeSpan);
             try
             {
+                // The phone's connection was off (`network off`) when it was sent: it fails, as on a phone without one.
+                if (offline) throw new HttpRequestException("No connection");
                 if (string.Equals(Uri.Host, "graph.facebook.com", StringComparison.OrdinalIgnoreCase))
                 {
                     // Facebook's graph host belongs to the sign-in stand-in, so it is answered here.

@@ -32,7 +32,8 @@ namespace UnityEngine
         }
         public static string temporaryCachePath { get { var p = Path.Combine(persistentDataPath, "Cache"); Directory.CreateDirectory(p); return p; } }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
+        /// <summary>As on a phone, inside the app: WWW serves it from the app's StreamingAssets folder.</summary>
+        public static string streamingAssetsPath => "jar:file://" + dataPath + "!/assets";
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isEditor => false;
         public static bool isMobilePlatform => true;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine core): WWW and WWWForm over HttpClient; answers land on the frame after the request.
+// Stand-in for the Unity engine (UnityEngine core): WWW and WWWForm over HttpClient (and the app's own assets); answers land on the frame after the request.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,8 +16,10 @@ namespace UnityEngine
         /// <summary>Not Unity API: when false (default) only loopback hosts, the host of GAME_SERVER_URL and file:// are
         /// reached; other hosts fail as if offline, so runs never depend on the internet.</summary>
         public static bool allowRemoteHosts = false;
+        static readonly byte[] s_blankImage = new Texture2D(4, 4).EncodeToPNG();
 
         readonly CancellationTokenSource m_cancel = new CancellationTokenSource();
+        readonly bool m_offline = Application.internetReachability == NetworkReachability.NotReachable; // `network off`: no host is reached
         volatile bool m_done;
         byte[] m_bytes = new byte[0];
         string m_error;
@@ -38,7 +40,15 @@ namespace UnityEngine
             byte[] bytes = null; string error = null; var got = new Dictionary<string, string>();
             try
             {
-                if (url != null && url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
+                if (url != null && url.StartsWith(Application.streamingAssetsPath + "/", StringComparison.OrdinalIgnoreCase))
+                {
+                    // The app's own assets, from its StreamingAssets folder; missing art is a blank image.
+                    var p = Path.Combine(Application.dataPath, "StreamingAssets", url.Substring(Application.streamingAssetsPath.Length + 1));
+                    if (File.Exists(p)) bytes = await File.ReadAllBytesAsync(p, token);
+                    else if (Path.GetExtension(p).ToLowerInvariant() is ".png" or ".jpg" or ".jpeg") bytes = s_blankImage;
+                    else error = "Couldn't open file " + url;
+                }
+                else if (url != null && url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
                 {
                     var p = url.Substring(5);
                     while (p.StartsWith("//")) p = p.Substring(1);
@@ -47,6 +57,7 @@ namespace UnityEngine
                     else error = "Couldn't open file " + p;
                 }
                 else if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != "http" && uri.Scheme != "https")) error = "<url> malformed";
+                else if (m_offline) error = "Cannot resolve destination host";
                 else if (!allowRemoteHosts && !uri.IsLoopback && !SameHost(uri, Environment.GetEnvironmentVariable("GAME_SERVER_URL"))) error = "Cannot resolve destination host";
                 else
                 {
