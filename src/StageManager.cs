@@ -500,9 +500,10 @@ public class StageManager : Singleton<StageManager>, IEventDynamicScrollRect
 		Transform nextLevle = null;
 		Observable.Timer(System.TimeSpan.FromSeconds(2.0f)).Subscribe(_ =>
 		{
-			// The new level is committed locally here, after the move starts. Later lookups such
-			// as the open effect and UserCurrentStage use the incremented value.
-			NetworkManager.Instance.userInfo.game_level++;
+			// The new level, the one after the level cleared, is committed locally here, after the move
+			// starts (the server's user_info may already have set it). Later lookups such as the open
+			// effect and UserCurrentStage use it.
+			NetworkManager.Instance.userInfo.game_level = GameGlobalData.NowPlayLevel + 1;
 			LocalDataManager.Instance.SetGameLevel(NetworkManager.Instance.userInfo.game_level);
 			nextLevle = FindLevelball(NetworkManager.Instance.userInfo.game_level);
 

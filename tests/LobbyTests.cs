@@ -9,11 +9,9 @@ using Xunit;
 public class LobbyTests
 {
     /// <summary>A returning player at level (server state) logs in as Login does and enters the lobby.</summary>
-    static Play EnterLobby(int level = 5, bool cleared = false, long welcomeBackAt = 0)
+    static Play EnterLobby(int level = 5, long welcomeBackAt = 0)
     {
         var play = new Play();
-        GameGlobalData.isClearLevel = cleared;
-        GameGlobalData.NowPlayLevel = cleared ? level : 0;
         play.Run(1f);
         play.Consent();
         Singleton<NetworkManager>.Instance.proxy.SendCheckAuth(ok =>
@@ -100,23 +98,37 @@ public class LobbyTests
         }
     }
 
+    /// <summary>A level-1 player plays level 1 from the map, wins it and closes the clear popup: back in the lobby,
+    /// whose user_info already has the server's level 2.</summary>
+    static Play ClearFirstLevel()
+    {
+        Play play = EnterLobby(1);
+        CloseAll(play);
+        UiCommands.Run(new[] { "ball", "1" });
+        play.Run(1f);
+        Click("btnPlay");
+        play.Run(8f);
+        BoardCommands.Tap(0, 8);   // the tutorial's pair
+        play.Run(3f);
+        BoardTests.WinByPairs(play);
+        play.Run(20f);
+        Assert.True(Click("Close"));
+        play.Run(8f);
+        return play;
+    }
+
     [Fact]
     public void ClearedLevelMovesToNextLevelAndOpensItsInfo()
     {
-        using (var play = EnterLobby(4, cleared: true))
+        using (var play = ClearFirstLevel())
         {
-            play.Run(5f);
-            Assert.Equal(5, NetworkManager.Instance.userInfo.game_level);
-            Assert.False(GameGlobalData.isClearLevel);
-            Assert.True(Open<NoticePopup>());   // the entry notice, the review prompt, then the next level's info
-            Assert.True(Click("BtnOK"));
-            play.Run(2f);
-            Assert.True(Open<ReviewPopup>());
+            Assert.Equal(2, NetworkManager.Instance.userInfo.game_level);
+            Assert.True(Open<ReviewPopup>());   // the review prompt, then the next level's info
             Assert.True(Click("OnStarClick4"));
             Assert.True(Click("buttonRate"));
             play.Run(1f);
             Assert.True(Open<LevelInfoPopup>());
-            Assert.Equal(5, GameGlobalData.NowPlayLevel);
+            Assert.Equal(2, GameGlobalData.NowPlayLevel);
             Assert.Equal(GameConstant.REVIEW_STATE_WRITE_COMPLETE, Singleton<LocalDataManager>.Instance.GetWriteReviewState());
         }
     }
@@ -298,11 +310,8 @@ public class LobbyTests
     [Fact]
     public void ReviewAfterAClearLeadsToSorryThenContestAndFacebookPopups()
     {
-        using (var play = EnterLobby(4, cleared: true))
+        using (var play = ClearFirstLevel())
         {
-            play.Run(5f);
-            Assert.True(Click("BtnOK"));   // the entry notice
-            play.Run(2f);
             Assert.True(Open<ReviewPopup>());   // back from a cleared level
             // The queue gives the popup added last first.
             POPUP_DEFINE.Add((int)POPUP_NUMBER.CONTEST);
