@@ -27,6 +27,7 @@ public class AdRewardPopup : PopupSingleton<AdRewardPopup>
     }
 
     private bool isTween;
+    private bool isRequeued;
     public bool isAdditionalAdForCoin;
 
     public GameObject Switch;
@@ -65,6 +66,10 @@ public class AdRewardPopup : PopupSingleton<AdRewardPopup>
     {
         AudioManager.PlayEffect(SoundCommon.NEW_ITEM, false);
 
+        // A popup brought back from the queue shows the same reward without granting it again.
+        bool grant = !isRequeued;
+        isRequeued = false;
+
         // Icons are indexed by the RewardType value, so the array order must match the enum. NONE
         // (-1) activates no icon.
         for (int i = 0; i < rewardIcons.Length; i++)
@@ -97,9 +102,9 @@ public class AdRewardPopup : PopupSingleton<AdRewardPopup>
             // never offers another re-watch.
             if (isAdditionalAdForCoin == false)
             {
-                if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
+                if (grant && GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
                     Singleton<FacebookManager>.Instance.SendAppEventADRewardComplete("Coin Store from Lobby", "Coin", GameGlobalData.ad_coin_reward, this.coinADLocation.ToString());
-                else if (GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE)
+                else if (grant && GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE)
                     Singleton<FacebookManager>.Instance.SendAppEventADRewardComplete("Coin Store from InGame", "Coin", GameGlobalData.ad_coin_reward, this.coinADLocation.ToString());
 
                 // The re-watch is offered only when both thresholds are exceeded and the server
@@ -128,9 +133,9 @@ public class AdRewardPopup : PopupSingleton<AdRewardPopup>
             }
             else
             {
-                if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
+                if (grant && GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
                     Singleton<FacebookManager>.Instance.SendAppEventADRewardComplete("Coin Store from Lobby", "Again Coin", GameGlobalData.ad_coin_reward, string.Empty);
-                else if (GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE)
+                else if (grant && GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE)
                     Singleton<FacebookManager>.Instance.SendAppEventADRewardComplete("Coin Store from InGame", "Again Coin", GameGlobalData.ad_coin_reward, string.Empty);
 
                 OneObj.SetActive(true);
@@ -161,6 +166,7 @@ public class AdRewardPopup : PopupSingleton<AdRewardPopup>
             // Coins are added when the fly-in ends plus 0.8 s, so the balance changes as the coins
             // land. For example, a move time of 1.2 s adds them at 2.0 s. The timer does not
             // depend on the popup staying open.
+            if (grant)
             Observable.Timer(TimeSpan.FromSeconds(Singleton<LocalDataManager>.Instance.var.EarnMoveToTime + 0.8f)).Subscribe(_ =>
             {
                 Singleton<NetworkManager>.Instance.userInfo.coin += GameGlobalData.ad_coin_reward;
@@ -299,6 +305,7 @@ public class AdRewardPopup : PopupSingleton<AdRewardPopup>
     {
         // Queues this popup again, then the network error popup, and closes without clearing the
         // reward.
+        isRequeued = true;
         POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
         POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
         Close1();
@@ -306,6 +313,7 @@ public class AdRewardPopup : PopupSingleton<AdRewardPopup>
 
     void OnAdBlocked()
     {
+        isRequeued = true;
         POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
         POPUP_DEFINE.Add(POPUP_DEFINE.AD_EXHAUSTED_POPUP);
         Close1();

@@ -194,6 +194,16 @@ public class ShopTests
             Click("OnShowAdButtonClick");
             Until(play, () => Shown(PopupSingleton<AdRewardPopup>.Instance));
             Assert.Equal(130, play.Server.State.coin); // the server's ad_coin_reward
+            play.Run(4f);
+            Assert.Equal(130, User.coin);
+            // A second ad whose report fails brings the reward popup back without its coins again.
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Click("ShowAdRe");
+            play.Run(2f);
+            Click("Close");   // the connection-lost popup
+            play.Run(4f);
+            Assert.True(Shown(PopupSingleton<AdRewardPopup>.Instance));
+            Assert.Equal(130, User.coin);
         }
     }
 
