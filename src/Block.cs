@@ -294,8 +294,9 @@ public class Block : EventDispatcher
 
 	protected void OnEffectProgress()
 	{
-		IDisposable disposable = _effectProgressTimer.Pop();
-		disposable.Dispose();
+		// A one-shot timer releases itself after firing; the popped entry may belong to a timer
+		// still pending, so it is only counted off here and not disposed.
+		_effectProgressTimer.Pop();
 
 		if (_effectProgressTimer.Count == 0)
 		{
