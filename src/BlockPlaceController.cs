@@ -105,6 +105,7 @@ public class BlockPlaceController : MonoBehaviour, IController
     private void PlaceLoadBlocks()
     {
         clusteringTargetSlots.Clear();
+        _dicExtraBlock.Clear();
         _mapDataManager.JackBoxCount = 0;
         int count = 0;
         string blockStream = Singleton<IngameDataStorage>.Instance.loadedLevelData.block_data;
