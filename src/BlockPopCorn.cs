@@ -164,10 +164,11 @@ public class BlockPopCorn : BlockObstacle, IAroundMatchingObstacle
 
 	private void AttackAroundObstacle()
 	{
-		// If the pool return came first, nothing is damaged, and the drop lock taken in
-		// PlayCollectingAnimation stays held.
+		// If the pool return came first, nothing is damaged, but the drop lock taken in
+		// PlayCollectingAnimation is still released.
 		if (IsReturnedPool)
 		{
+			DropController.DecreaseDropLockCount();
 			return;
 		}
 
