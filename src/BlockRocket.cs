@@ -153,7 +153,7 @@ public class BlockRocket : SpecialBlock
     private void DefaultRotate()
     {
         var r = transform.localRotation.eulerAngles;
-        // Only handles the starting directions 1 to 3; any other direction keeps its current
+        // Handles directions 1 to 6; any other direction keeps its current
         // angle.
         switch (_currentDirection)
         {
@@ -165,6 +165,15 @@ public class BlockRocket : SpecialBlock
                 break;
             case 3:
                 r.z = -58.6f;
+                break;
+            case 4:
+                r.z = -118.6f;
+                break;
+            case 5:
+                r.z = -180f;
+                break;
+            case 6:
+                r.z = -238.6f;
                 break;
         }
         transform.localEulerAngles = r;
