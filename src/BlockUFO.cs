@@ -150,9 +150,9 @@ public class BlockUFO: SpecialBlock
 			TileSlot targetSlot = _targetSlots[_createLineIndex];
 			CreateLightEffectOnTargetSlot(targetSlot);
 
-			// Checked before the counter is advanced and before later lines are added, so only a
-			// line whose tween ends after all lines exist triggers the finish.
-			if (_lineEffects.Count == _targetSlots.Count) {
+			// Checked before the counter is advanced, so only the last line's tween triggers the
+			// finish.
+			if (_createLineIndex == _targetSlots.Count - 1) {
 				CompleteLineEffects();
 			}
 

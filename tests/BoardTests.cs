@@ -157,8 +157,13 @@ public class BoardTests
         using Play play = Level(gid);
         Block special = Map.getTileSlot(col, row).getBlock();
         int moves = Data.moveCount.Value;
+        var errors = new List<string>();
+        Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+        Application.logMessageReceived += onLog;
         BoardCommands.Tap(col, row);
         play.Run(10);
+        Application.logMessageReceived -= onLog;
+        Assert.Empty(errors);   // its effects go back to their pools once
         Assert.IsAssignableFrom<SpecialBlock>(special);
         Assert.DoesNotContain(Map.GetAllSlots(), s => s.getBlock() == special);
         Assert.Equal(moves - 1, Data.moveCount.Value);
