@@ -29,6 +29,7 @@ public class DropController : EventDispatcher, IController, IFlowController, IUp
     public void Init()
     {
         DROP_LOCK_COUNT = 0;
+        _DROP_LOCK = false;
         _mapDataManager = Singleton<MapDataManager>.Instance;
         allTiles = _mapDataManager._mapTileSlot1D;
     }
