@@ -95,7 +95,7 @@ public class EffectFactory : Singleton<EffectFactory> {
 
 
 	/// <summary>
-	/// Despawns the effects still active, but the tracking list is not cleared here.
+	/// Despawns the effects still active and clears the tracking list.
 	/// </summary>
 	public	void	LevelFinish()
 	{
@@ -103,5 +103,6 @@ public class EffectFactory : Singleton<EffectFactory> {
 
 			_poolManager.ReturnEffect( effect );
 		}
+		_activatedEffect.Clear();
 	}
 }
