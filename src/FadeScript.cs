@@ -23,6 +23,7 @@ public static class Initiate
         scr.fadeDamp = damp;
         scr.fadeScene = scene;
         scr.fadeColor = col;
+        scr.fadeTexture = Texture2D.whiteTexture;
         scr.start = true;
     }
 
@@ -66,6 +67,7 @@ class Fader : MonoBehaviour
             if( work )
             {
 
+                fade = fadeColor;
                 fade.a = alpha;
                 // alpha moves by fadeDamp per OnGUI call, not per second. With 0.5 it reaches 1
                 // after two calls, and OnGUI can run more than once a frame.
@@ -84,7 +86,10 @@ class Fader : MonoBehaviour
                     if( fadeScene != null )
                         SceneManager.LoadScene( fadeScene );
                     else
+                    {
+                        Time.timeScale = 1;
                         Destroy( gameObject );
+                    }
                 }
                 // Faded in: the next pass gives time back and removes the fader.
                 else if( alpha == 0 )
