@@ -24,10 +24,13 @@ public class FinaleController : EventDispatcher
 
     private bool _isDropCheckEnalbe;
 
+    private bool _isFinaleRunning;
+
     private System.IDisposable _rocketCreateTimer;
     
     private int _currentCreatedCompleteRocket = 0;
     private int _createTotalCount = 0;
+    private int _rocketTotalCount = 0;
 
     private int _currentRunRocketCompleteCount = 0;
 
@@ -73,6 +76,7 @@ public class FinaleController : EventDispatcher
     /// </summary>
     public void StartFinale()
     {
+        this._isFinaleRunning = true;
         this.inputController.ChangeState(INPUT_STATE.FINALE);
         DropController.ADDDropLockCount(this.GetType());
         this.collectTargets();
@@ -122,6 +126,8 @@ public class FinaleController : EventDispatcher
 
         // rockCnt is only the number of rockets that can actually be placed.
         int rockCnt = Mathf.Min(cnt, this._targetSlots.Count);
+        this._rocketTotalCount = rockCnt;
+        this._currentCreatedCompleteRocket = 0;
 
         // Shuffling means rockets land on random tiles, since CreateTheRocket always takes index
         // 0.
@@ -137,6 +143,23 @@ public class FinaleController : EventDispatcher
             Singleton<ScoreManager>.Instance.AddScore(GameDefine.FINALE);
         }, (err) => {
             this._rocketCreateTimer.Dispose();
+        }, () => {
+            // With no tile for a rocket, the specials already on the board fire once every move
+            // has scored.
+            if (rockCnt == 0)
+            {
+                if (this._specialBlocks.Count > 0)
+                {
+                    this.RunRockets();
+                }
+                else
+                {
+                    // No special block runs, so the lock taken in StartFinale is released here.
+                    this.blocker.gameObject.SetActive(false);
+                    DropController.DecreaseDropLockCount();
+                    this.OnTheRocketRunComplete();
+                }
+            }
         });
 
         // The blocker stays up while rockets are being created and comes down in RunRockets.
@@ -152,8 +175,7 @@ public class FinaleController : EventDispatcher
     /// </summary>
     private void CreateTheRocket()
     {
-        // The total is counted at creation time, so CreateTheRocketComplete can tell when the last
-        // pending effect has finished.
+        // The total is counted at creation time.
         this._createTotalCount ++;
 
         Block rocket = this._blockFactory.GetBlock(GameDefine.ROCKET);
@@ -182,13 +204,17 @@ public class FinaleController : EventDispatcher
     }
 
     /// <summary>
-    /// Rockets fire only after the last created rocket's effect finishes. An effect that completes
-    /// before a later rocket is created could make the counts match early.
+    /// Rockets fire only after the creation effect of every rocket that can be placed has
+    /// finished.
     /// </summary>
     private void CreateTheRocketComplete()
     {
+        if (!this._isFinaleRunning)
+        {
+            return;
+        }
         this._currentCreatedCompleteRocket++;
-        if (this._currentCreatedCompleteRocket == this._createTotalCount)
+        if (this._currentCreatedCompleteRocket == this._rocketTotalCount)
         {
             this.RunRockets();
         }
@@ -218,6 +244,10 @@ public class FinaleController : EventDispatcher
 
     private void OnTheRocketRunComplete()
     {
+        if (!this._isFinaleRunning)
+        {
+            return;
+        }
         this.CheckRemainUFO();
     }
 
@@ -260,6 +290,10 @@ public class FinaleController : EventDispatcher
 
     private void UFOComplete()
     {
+        if (!this._isFinaleRunning)
+        {
+            return;
+        }
         this._isDropCheckEnalbe = true;
     }
 
@@ -308,6 +342,7 @@ public class FinaleController : EventDispatcher
     /// </summary>
     private void CompleteFinale()
     {
+        this._isFinaleRunning = false;
         this._isDropCheckEnalbe = false;
         this._rocketCreateTimer.Dispose();
         this._specialBlocks.Clear();
