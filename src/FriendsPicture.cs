@@ -17,7 +17,18 @@ public class FriendsPicture : Singleton<FriendsPicture> {
             {
                 if (!Singleton<NetworkManager>.Instance.userPictureDictionary.ContainsKey(uidString))
                 {
-                    Singleton<NetworkManager>.Instance.GetImage(uidString, SetPhoto);
+                    string requestUid = uidString;
+                    Singleton<NetworkManager>.Instance.GetImage(requestUid, texture =>
+                    {
+                        if (requestUid == uidString)
+                        {
+                            SetPhoto(texture);
+                        }
+                        else if (!Singleton<NetworkManager>.Instance.userPictureDictionary.ContainsKey(requestUid))
+                        {
+                            Singleton<NetworkManager>.Instance.userPictureDictionary.Add(requestUid, texture);
+                        }
+                    });
                 }
                 else
                 {
