@@ -201,7 +201,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			Debug.Log("[TP_AD] Interstitial at play is off");
 			GameGlobalData.ShowCloseInterstitial = false;
 		}
-		else if (Singleton<NetworkManager>.Instance.userInfo != null && Singleton<NetworkManager>.Instance.userInfo.game_level < GameGlobalData.ad_interstitial_play_unlock)
+		else if (Singleton<NetworkManager>.Instance.userInfo == null || Singleton<NetworkManager>.Instance.userInfo.game_level < GameGlobalData.ad_interstitial_play_unlock)
 		{
 			Debug.Log("[TP_AD] Interstitial not enough level");
 			GameGlobalData.ShowCloseInterstitial = false;
