@@ -95,6 +95,8 @@ public class InGameStartPopup : PopupSingleton<InGameStartPopup>
 
         // 슬라이드에서 설정한 목표 수집
         var listSlideGoals = Singleton<IngameDataStorage>.Instance.collectGoals;
+        if (listSlideGoals.Count == 0)
+            return;
 
         // 목표 갯수에 따라 UI 셋팅 [시작]
         var goalItem = GoalList[listSlideGoals.Count - 1];
