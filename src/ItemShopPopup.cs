@@ -523,10 +523,11 @@ public class ItemShopPopup : PopupSingleton<ItemShopPopup> {
     }
 
     /// <summary>
-    /// Queues this popup and popup 4; isItem stays false until the popup is closed.
+    /// Closes and queues this popup and popup 4; isItem stays false until the popup is closed.
     /// </summary>
     public void OnItemBuyFailed()
     {
+        Close();
         POPUP_DEFINE.Add(18);
         POPUP_DEFINE.Add(4);
     }
