@@ -71,12 +71,13 @@ public class LevelDataParser : MonoBehaviour {
         string[] droprate = _levelData.drop_rate.Split('|');
 
         List<string> allDropBlocks = MapDataManager.Instance.allDropBlocks;
-        // This list is never cleared here, so its entries build up across parses.
+        // This list is cleared below, so its entries do not build up across parses.
         List<BlockCodeAndCount> allDropBlockCodeAndCount = MapDataManager.Instance.allDropBlockCodeAndCount;
 
         int total = 0;
 
         allDropBlocks.Clear();
+        allDropBlockCodeAndCount.Clear();
         for ( int i = 0; i < droprate.Length; i++ )
         {
             // Every index gets a list, even an empty group, unlike the default drops.
