@@ -450,6 +450,8 @@ public class LevelFailPopup : PopupSingleton<LevelFailPopup>
 		Switch.SetActive(false);
 		Singleton<NetworkManager>.Instance.userInfo.league_honor_point += tempHonorPoint;
 		Singleton<NetworkManager>.Instance.userInfo.league_honor_point += tempHonorBuffPoint;
+		tempHonorPoint = 0;
+		tempHonorBuffPoint = 0;
 
 		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 
