@@ -36,10 +36,10 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 
 
 	/// <summary>
-	/// Splits a comma list of levels into ints; int.Parse throws on any empty or non-numeric entry.
+	/// Splits a comma list of levels into ints, skipping empty entries; int.Parse throws on any non-numeric entry.
 	/// </summary>
 	int[] ChecktartGetLevel(string tmpS){	// 스트링으로 받아온걸 리스트로 변환
-		string[] tmp = tmpS.Split(',');
+		string[] tmp = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 		int[] dest = new int[tmp.Length];
 
 		for (int i = 0; i < tmp.Length; i++) {

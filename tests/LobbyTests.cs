@@ -89,7 +89,10 @@ public class LobbyTests
             Assert.True(Click("ItemButtonMove3"));
             play.Run(0.5f);
             Assert.True(GameGlobalData.UseStartItemRocket);
+            var loading = PopupSingleton<LoadingPopup>.Instance;
             Assert.True(Click("btnPlay"));
+            for (int i = 0; i < 30 && !loading.roading[2].activeSelf; i++) play.Run(0.1f);
+            Assert.True(loading.roading[2].activeSelf);   // tip 3, for levels 4 to 10
             play.Run(3f);
             Assert.Equal(4, Singleton<LifeManager>.Instance.life);
             Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
