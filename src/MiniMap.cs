@@ -212,15 +212,16 @@ public class MiniMap : Singleton<MiniMap> ,IEventDynamicScrollRect
             firstScrolled = true;
             // A contest open jumps to four stages past the first stage with fewer than 15 crystal
             // trophies; JumpToStage clamps this to totalStage.
+            int jumpStage = currPosition;
             for (int i = 0; i < arrayCrystalTrophies.Length; i++)
             {
                 if (arrayCrystalTrophies[i] < 15)
                 {
-                    currPosition = i + 1 + 4;
+                    jumpStage = i + 1 + 4;
                     break;
                 }
             }
-            JumpToStage(currPosition);
+            JumpToStage(jumpStage);
         }
         else if (!firstScrolled)
         {
