@@ -39,6 +39,7 @@ public class MothersDayWelcomePopup : PopupSingleton<MothersDayWelcomePopup> {
     /// </summary>
     private void InitPopup() {
         ui.BtnClaim.OnClickAsObservable()
+            .Where(_ => !isTween)
             .First()
             .Subscribe(_ => OnClickClaim());
     }
