@@ -178,7 +178,14 @@ public partial class NetworkManager : Singleton<NetworkManager>
 			}
 			LocationData data = null;
 
-			data = JsonUtility.FromJson<LocationData>(www.text);
+			try
+			{
+				data = JsonUtility.FromJson<LocationData>(www.text);
+			}
+			catch (Exception)
+			{
+				data = null;
+			}
 
 			if (data == null)
 			{
