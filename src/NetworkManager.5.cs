@@ -821,6 +821,10 @@ public partial class NetworkManager : Singleton<NetworkManager>
 				_mResponseImgDelegate(tex);
 			}
 		}
+		else
+		{
+			_mResponseImgDelegate(ImageManager.Instance.textureDefaultPic);
+		}
 	}
 
 	public void GetImage(string uid, ResponseImgDelegate _mResponseImgDelegate)
@@ -852,8 +856,8 @@ public partial class NetworkManager : Singleton<NetworkManager>
 	}
 
 	/// <summary>
-	/// Static, so it can be called without the singleton; the delegate runs only on a successful
-	/// response and is never called on failure.
+	/// Static, so it can be called without the singleton; on failure the delegate receives the
+	/// default picture.
 	/// </summary>
 	public static void SendRequest(string uid, ResponseImgDelegate _mResponseImgDelegate)
 	{
@@ -862,7 +866,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 		HTTPRequest LoadImg = new HTTPRequest(new Uri(StrUrl),
 			(HTTPRequest req, HTTPResponse res) =>
 			{
-				if (res.IsSuccess)
+				if (res != null && res.IsSuccess)
 				{
 					using (BinaryWriter writer = new BinaryWriter(new FileStream(Application.persistentDataPath + "/" + uid, FileMode.Create)))
 					{
@@ -871,6 +875,10 @@ public partial class NetworkManager : Singleton<NetworkManager>
 					}
 
 					_mResponseImgDelegate(res.DataAsTexture2D);
+				}
+				else
+				{
+					_mResponseImgDelegate(ImageManager.Instance.textureDefaultPic);
 				}
 			});
 
