@@ -774,13 +774,13 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
     public void GetIOSPush()
     {
-        // Errors are ignored here. On failure the observable emits null, and null.ToString() would
-        // throw inside UpdateValue, so a null result has to be guarded against before changing
-        // this.
+        // Errors are ignored here. On failure the observable emits null, which is skipped so that
+        // UpdateValue is called only with a real result.
         ReqIosPushSetting().Subscribe(
                    resultJson =>
                    {
-                       Singleton<IosPushManager>.Instance.UpdateValue(resultJson.ToString());
+                       if (resultJson != null)
+                           Singleton<IosPushManager>.Instance.UpdateValue(resultJson.ToString());
                    }, e =>
                    {
                    });
