@@ -410,9 +410,10 @@ public partial class NetworkManager : Singleton<NetworkManager>
         ServerProxy proxy = new ServerProxy();
         proxy.SendMessage(serverURL, message, Singleton<NetworkManager>.Instance.retry, Singleton<NetworkManager>.Instance.connectionTimeout, Singleton<NetworkManager>.Instance.timeout, (response, cmd, retry) =>
         {
-            // The treasure variant clears the offline data but never hides the loading animation
-            // on success; only the error path hides it.
+            // The treasure variant clears the offline data and hides the loading animation on
+            // success as well as on error.
             Singleton<OfflineDataManager>.Instance.ClearOfflineData();
+            ShowLoadingAnimation(false);
         },
         (errorCode) =>
         {
