@@ -43,6 +43,7 @@ public class NoticePopup : PopupSingleton<NoticePopup> {
         noticeInfo = GameGlobalData.noticeInfo.listNoticeInfos[noticeIndex];
         if (noticeInfo == null)
         {
+            noticeIndex++;
             Close();
             return;
         }
