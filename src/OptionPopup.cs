@@ -171,6 +171,17 @@ public class OptionPopup : PopupSingleton<OptionPopup>
             EffectOffObject.SetActive(false);
         }
 
+        if (GameGlobalData.isHint)
+        {
+            HintOnObject.SetActive(false);
+            HintOffObject.SetActive(true);
+        }
+        else
+        {
+            HintOnObject.SetActive(true);
+            HintOffObject.SetActive(false);
+        }
+
         if (!Singleton<FacebookManager>.Instance.isFBLogin)
         {
             presentObj.SetActive(true);
