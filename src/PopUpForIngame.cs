@@ -1,7 +1,7 @@
 using DG.Tweening;
 
 /// <summary>
-/// SetData and OnHide are not virtual, so the manager's calls always run these empty versions.
+/// SetData and OnHide are virtual so subclasses can override them; these base versions do nothing.
 /// </summary>
 public class PopUpForIngame : EventDispatcher
 {
@@ -12,14 +12,14 @@ public class PopUpForIngame : EventDispatcher
 	/**
 	 * PopUp 을 보여줄 때 데이터가 있다면 데이터를 넣어주기 위한 메서드 
 	 */
-	public void SetData(PopUpData data)
+	public virtual void SetData(PopUpData data)
 	{
 	}
 
 	/**
 	 * PopUp 를 숨겨줄 때 필요한 메서드  
 	 */
-	public void OnHide()
+	public virtual void OnHide()
 	{
 	}
 	
