@@ -87,9 +87,9 @@ public class StageRectOcclusion : MonoBehaviour, IBeginDragHandler, IDragHandler
 			Observable.EveryUpdate().
 			Subscribe(position =>
 			{
-				// Reset on every frame, so each step lerps with only one frame's fraction; the
-				// glide eases out rather than running at a fixed duration.
-				lerpTime = 0;
+				// Reset while idle, so the fraction grows from zero over a glide; the glide eases
+				// out and ends once the fraction reaches the snap point.
+				if (!_lerp) lerpTime = 0;
 				if (_lerp)
 				{
 					lerpTime += Time.unscaledDeltaTime * transitionSpeed;
