@@ -145,7 +145,7 @@ public class TreasureRewardInfoPopup : PopupSingleton<TreasureRewardInfoPopup>
 					}
 
 					Objx [1].GetComponent<RectTransform> ().anchoredPosition = new Vector2 (-76f, -121);
-					Objx [3].GetComponent<RectTransform> ().anchoredPosition = new Vector2 (-54.6f, -121f);
+					Objx [3].GetComponent<RectTransform> ().anchoredPosition = new Vector2 (54.6f, -121f);
 				} else if (cc == 3) {
 					Objx [1].SetActive (true);
 					ObjImg [1].sprite = getIconImage (info.reward_1);
@@ -308,7 +308,7 @@ public class TreasureRewardInfoPopup : PopupSingleton<TreasureRewardInfoPopup>
 					}
 
 					Objx [1].GetComponent<RectTransform> ().anchoredPosition = new Vector2 (-76f, -121);
-					Objx [3].GetComponent<RectTransform> ().anchoredPosition = new Vector2 (-54.6f, -121f);
+					Objx [3].GetComponent<RectTransform> ().anchoredPosition = new Vector2 (54.6f, -121f);
 				} else if (cc == 3) {
 					Objx [1].SetActive (true);
 					ObjImg [1].sprite = getIconImage (info.reward_1);
