@@ -38,6 +38,7 @@ public class UIIngameTopGoalItem : MonoBehaviour
 			blockIcons[i].sprite = blockAtlas.GetSprite(key);
 			blockIcons[i].SetNativeSize();
 			txtGoalAmouts[i].text = goalCollect[key].ToString();
+			txtGoalAmouts[i].gameObject.SetActive(true);
 
 			_dicGoalAmoundText[key] = txtGoalAmouts[i];
 			goalItemPos[key] = blockIcons[i].transform.position;
