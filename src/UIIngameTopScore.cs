@@ -1,3 +1,4 @@
+using System;
 using DG.Tweening;
 using UniRx;
 using UnityEngine;
@@ -19,6 +20,8 @@ public class UIIngameTopScore : MonoBehaviour {
 
 	int _currentTrophy;
 
+	IDisposable _scoreSubscription;
+
 	public void LevelStart()
 	{
 
@@ -33,10 +36,14 @@ public class UIIngameTopScore : MonoBehaviour {
 		// star_point_3 = 5000 gives a max of 6000.
 		scoreSlider.maxValue = _score3 * 1.2f;
 
-		Singleton<ScoreManager>.Instance.totalScore.Subscribe(score => {
+		if (_scoreSubscription != null)
+		{
+			_scoreSubscription.Dispose();
+		}
+		_scoreSubscription = Singleton<ScoreManager>.Instance.totalScore.Subscribe(score => {
 
 			UpdateDisplay(score);
-		});
+		}).AddTo(this);
 
 		ReplaceMedalIcons();
 		UpdateTrophy();
@@ -100,6 +107,10 @@ public class UIIngameTopScore : MonoBehaviour {
 		{
 			TrophyIcons[0].SetActive(true);
 			CurrentTrophy = 1;
+		}
+		else
+		{
+			CurrentTrophy = 0;
 		}
 	}
 
