@@ -48,12 +48,12 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 	}
 
 	/// <summary>
-	/// Parses a comma-separated level list such as "3,7,12" into {3,7,12}. int.Parse throws on
-	/// empty or non-numeric parts, so an empty string fails too.
+	/// Parses a comma-separated level list such as "3,7,12" into {3,7,12}, skipping empty parts, so
+	/// an empty string gives no levels. int.Parse throws on non-numeric parts.
 	/// </summary>
 	private int[] ChecktartGetLevel(string tmpS)
 	{
-		string[] array = tmpS.Split(',');
+		string[] array = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 		int[] array2 = new int[array.Length];
 		for (int i = 0; i < array.Length; i++)
 		{
