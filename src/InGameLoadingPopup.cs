@@ -48,12 +48,12 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 	}
 
 	/// <summary>
-	/// Parses a comma-separated level list such as "3,7,12" into {3,7,12}. int.Parse throws on
-	/// empty or non-numeric parts, so an empty string fails too.
+	/// Parses a comma-separated level list such as "3,7,12" into {3,7,12}, skipping empty parts, so
+	/// an empty string gives no levels. int.Parse throws on non-numeric parts.
 	/// </summary>
 	private int[] ChecktartGetLevel(string tmpS)
 	{
-		string[] array = tmpS.Split(',');
+		string[] array = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 		int[] array2 = new int[array.Length];
 		for (int i = 0; i < array.Length; i++)
 		{
@@ -201,7 +201,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			Debug.Log("[TP_AD] Interstitial at play is off");
 			GameGlobalData.ShowCloseInterstitial = false;
 		}
-		else if (Singleton<NetworkManager>.Instance.userInfo != null && Singleton<NetworkManager>.Instance.userInfo.game_level < GameGlobalData.ad_interstitial_play_unlock)
+		else if (Singleton<NetworkManager>.Instance.userInfo == null || Singleton<NetworkManager>.Instance.userInfo.game_level < GameGlobalData.ad_interstitial_play_unlock)
 		{
 			Debug.Log("[TP_AD] Interstitial not enough level");
 			GameGlobalData.ShowCloseInterstitial = false;
