@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The title screen and the login over the server stand-in (issue 3).</summary>
+/// <summary>The title screen and the login over the server stand-in.</summary>
 public class LoginTests
 {
     static string Scene => SceneManager.GetActiveScene().name;
