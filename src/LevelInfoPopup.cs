@@ -57,15 +57,15 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   /// </summary>
   private void SubscribeButtonEvents()
   {
-    this.uiLevelInfo.OnCloseClicked = new System.Action(this.OnCloseClick);
-    this.uiLevelInfo.OnPlayClicked = new System.Action(this.OnPlayClick);
-    this.uiLevelInfo.OnPlayChallengeClicked = new System.Action(this.OnChallengeClick);
+    this.uiLevelInfo.OnCloseClicked = this.OnCloseClick;
+    this.uiLevelInfo.OnPlayClicked = this.OnPlayClick;
+    this.uiLevelInfo.OnPlayChallengeClicked = this.OnChallengeClick;
     this.uiLevelInfo.uiBoosterMove3.ItemButton.onClick.RemoveAllListeners();
-    this.uiLevelInfo.uiBoosterMove3.ItemButton.onClick.AddListener((UnityEngine.Events.UnityAction) (() => this.AddMoveButton()));
+    this.uiLevelInfo.uiBoosterMove3.ItemButton.onClick.AddListener(() => this.AddMoveButton());
     this.uiLevelInfo.uiBoosterUFO.ItemButton.onClick.RemoveAllListeners();
-    this.uiLevelInfo.uiBoosterUFO.ItemButton.onClick.AddListener((UnityEngine.Events.UnityAction) (() => this.AddWildButton()));
+    this.uiLevelInfo.uiBoosterUFO.ItemButton.onClick.AddListener(() => this.AddWildButton());
     this.uiLevelInfo.uiBoosterTurtle.ItemButton.onClick.RemoveAllListeners();
-    this.uiLevelInfo.uiBoosterTurtle.ItemButton.onClick.AddListener((UnityEngine.Events.UnityAction) (() => this.AddTurtleButton()));
+    this.uiLevelInfo.uiBoosterTurtle.ItemButton.onClick.AddListener(() => this.AddTurtleButton());
   }
 
   /// <summary>
@@ -633,7 +633,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     else if (this.IsInGameScene())
       this.implShowPopupIngame(level);
     this.Switch.SetActive(true);
-    this.GetComponent<PopupTween>().ShowPopup(new Action(this.TweenComp));
+    this.GetComponent<PopupTween>().ShowPopup(this.TweenComp);
   }
 
   /// <summary>
@@ -688,7 +688,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     this.isTween = true;
     this.UnregisterAdEvent();
     this.UnsubButtonEvents();
-    this.GetComponent<PopupTween>().ClosePopup(new Action(this.TweenCompClose));
+    this.GetComponent<PopupTween>().ClosePopup(this.TweenCompClose);
     GameGlobalData.UseStartItemRocket = false;
     GameGlobalData.UseStartItemUFO = false;
     GameGlobalData.UseStartItemTNT = false;
@@ -739,7 +739,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 7);
     if (GameGlobalData.UseStartItemRocket)
       Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 8);
-    this.GetComponent<PopupTween>().ClosePopup(new Action(this.TweenCompCloseToPlay));
+    this.GetComponent<PopupTween>().ClosePopup(this.TweenCompCloseToPlay);
   }
 
   /// <summary>
@@ -976,8 +976,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     int myLevel = Singleton<NetworkManager>.Instance.userInfo.game_level;
     // True only when the player's current level equals the shown level and a tutorial with
     // location 0 exists for it. The ordering does not affect the count.
-    IEnumerable<TutorialInfo_Json> source = Singleton<NetworkManager>.Instance.tutorialList.Where<TutorialInfo_Json>((Func<TutorialInfo_Json, bool>) (t => myLevel == t.gid && t.gid == level && t.location == 0));
-    Func<TutorialInfo_Json, int> keySelector = (Func<TutorialInfo_Json, int>) (t => t.order);
+    IEnumerable<TutorialInfo_Json> source = Singleton<NetworkManager>.Instance.tutorialList.Where<TutorialInfo_Json>(t => myLevel == t.gid && t.gid == level && t.location == 0);
+    Func<TutorialInfo_Json, int> keySelector = t => t.order;
     return source.OrderBy<TutorialInfo_Json, int>(keySelector).ToList<TutorialInfo_Json>().Count > 0;
   }
 
@@ -1013,7 +1013,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       dictionary.Add("ca_scene", "Level Start Popup");
       Singleton<AppEventManager>.Instance.LogAdTrackerEvent("ca_ad_rv_initiated", dictionary);
       // The handler removes itself on the first result, so each ad grants at most one reward.
-      Singleton<AdManager>.Instance.OnAdResult += new Action<bool>(this.RewardVideoResult);
+      Singleton<AdManager>.Instance.OnAdResult += this.RewardVideoResult;
       Singleton<NetworkManager>.Instance.Statistics_WatchingAD(GameConstant.ADType.R_BOOSTER, GameConstant.ADActionType.START, GameGlobalData.NowPlayLevel);
       this.isShowAd = true;
       Singleton<AdManager>.Instance.ShowAd();
@@ -1032,7 +1032,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
 
   private void RewardVideoResult(bool result)
   {
-    Singleton<AdManager>.Instance.OnAdResult -= new Action<bool>(this.RewardVideoResult);
+    Singleton<AdManager>.Instance.OnAdResult -= this.RewardVideoResult;
     if (result)
     {
       Dictionary<string, string> dictionary = new Dictionary<string, string>();
@@ -1054,7 +1054,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       GameGlobalData.adRewardBooster = (AdRewardPopup.RewardType) randomBooster;
       // The reward popup is queued right away. A server failure then queues a different popup
       // through OnReportToServerFail.
-      Singleton<NetworkManager>.Instance.WatchingAdForBooster(randomBooster, (System.Action) null, new System.Action(this.OnReportToServerFail));
+      Singleton<NetworkManager>.Instance.WatchingAdForBooster(randomBooster, null, this.OnReportToServerFail);
       POPUP_DEFINE.Add(1);
       POPUP_DEFINE.Add(43);
       if (this.IsLobbyScene())
@@ -1109,7 +1109,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       return;
     this.isTween = true;
     this.UnregisterAdEvent();
-    this.GetComponent<PopupTween>().ClosePopup(new Action(this.TweenCompCloseAfterAD));
+    this.GetComponent<PopupTween>().ClosePopup(this.TweenCompCloseAfterAD);
   }
 
   /// <summary>
@@ -1208,8 +1208,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       // Both timers are tied to this GameObject and are disposed with it. The hat sound follows
       // the effect after hatOffSoundDelay seconds, and the play button animation starts after 2
       // seconds.
-      Observable.Timer(TimeSpan.FromSeconds((double) this.hatOffSoundDelay)).Subscribe<long>((Action<long>) (_ => AudioManager.PlayEffect(SoundCommon.ONE_CLEAR_HAT_OFF, false))).AddTo<IDisposable>(this.gameObject);
-      Observable.Timer(TimeSpan.FromSeconds(2.0)).Subscribe<long>((Action<long>) (_ => this.uiLevelInfo.PlayPlayButtonAnim())).AddTo<IDisposable>(this.gameObject);
+      Observable.Timer(TimeSpan.FromSeconds((double) this.hatOffSoundDelay)).Subscribe<long>(_ => AudioManager.PlayEffect(SoundCommon.ONE_CLEAR_HAT_OFF, false)).AddTo<IDisposable>(this.gameObject);
+      Observable.Timer(TimeSpan.FromSeconds(2.0)).Subscribe<long>(_ => this.uiLevelInfo.PlayPlayButtonAnim()).AddTo<IDisposable>(this.gameObject);
     }
     else
     {
@@ -1327,7 +1327,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     this.UnregisterAdEvent();
     PopupTween component = this.GetComponent<PopupTween>();
     if ((UnityEngine.Object) component != (UnityEngine.Object) null)
-      component.ClosePopup(new Action(this.TweenCompClose2));
+      component.ClosePopup(this.TweenCompClose2);
     else
       this.isTween = false;
   }
