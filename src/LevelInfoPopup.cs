@@ -191,7 +191,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   private IEnumerator bouncingButton(Transform button)
   {
     this.uiLevelInfo.uiAD.ADBtnTransform.localScale = Vector3.one * 0.001f;
-    yield return (object) new WaitForSeconds(0.5f);
+    yield return new WaitForSeconds(0.5f);
     this.uiLevelInfo.uiAD.ADBtnTransform.DOScale(Vector3.one * 0.5f, 0.3f).SetEase<Tweener>(Ease.OutBounce);
   }
 
@@ -213,7 +213,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       this.implInitPopupIngame();
     int num = 0;
     GameGlobalData.dicFailedBoosterID.TryGetValue(GameGlobalData.NowPlayLevel, out num);
-    this.uiLevelInfo.SetLevelText(string.Format(Singleton<LocaleManager>.Instance.GetStr("Popup_Title_Level_Info"), (object) level.ToString()));
+    this.uiLevelInfo.SetLevelText(string.Format(Singleton<LocaleManager>.Instance.GetStr("Popup_Title_Level_Info"), level.ToString()));
     this.uiLevelInfo.uiBoosterMove3.SetActiveCheck(false);
     this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(false);
     this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(false);
@@ -421,7 +421,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       }
     }
     this.InitChallengeMode(level);
-    if ((UnityEngine.Object) this.friendRankView != (UnityEngine.Object) null)
+    if (this.friendRankView != null)
     {
       this.friendRankView.gameObject.SetActive(true);
       this.friendRankView.SetLevel(level);
@@ -494,7 +494,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   /// </summary>
   private IEnumerator ShowFreeTurtleFX()
   {
-    yield return (object) new WaitForSeconds(1f);
+    yield return new WaitForSeconds(1f);
     // In-game, the effect's child transforms are reset to unit scale before showing. The root is
     // skipped by matching its name.
     if (GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE)
@@ -507,9 +507,9 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     }
     this.uiLevelInfo.FXTurtleBuff.SetActive(true);
     this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(false);
-    yield return (object) new WaitForSeconds(0.6f);
+    yield return new WaitForSeconds(0.6f);
     this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(true);
-    yield return (object) new WaitForSeconds(1.5f);
+    yield return new WaitForSeconds(1.5f);
     this.uiLevelInfo.FXTurtleBuff.SetActive(false);
   }
 
@@ -716,7 +716,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     POPUP_DEFINE.POPUP_STATE = 0;
     this.isTween = false;
     this.Switch.SetActive(false);
-    if (!((UnityEngine.Object) this.friendRankView != (UnityEngine.Object) null))
+    if (!(this.friendRankView != null))
       return;
     this.friendRankView.OnClose();
   }
@@ -1026,7 +1026,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   /// </summary>
   private IEnumerator TweenComple()
   {
-    yield return (object) new WaitForSeconds(2f);
+    yield return new WaitForSeconds(2f);
     this.isShowAd = false;
   }
 
@@ -1326,7 +1326,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     this.isTween = true;
     this.UnregisterAdEvent();
     PopupTween component = this.GetComponent<PopupTween>();
-    if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+    if (component != null)
       component.ClosePopup(this.TweenCompClose2);
     else
       this.isTween = false;
@@ -1620,7 +1620,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         // The funnel step is level + 4 for level 5 and level + 5 otherwise, printed with D2. For
         // example, 5 gives "09" and 6 gives "11".
         int num = GameGlobalData.NowPlayLevel != 5 ? GameGlobalData.NowPlayLevel + 5 : GameGlobalData.NowPlayLevel + 4;
-        InitialLaunchFunnelManager.SendAppEvent(string.Format("{0:D2}-1. Level {1} : Play Button Clicked", (object) num, (object) GameGlobalData.NowPlayLevel));
+        InitialLaunchFunnelManager.SendAppEvent(string.Format("{0:D2}-1. Level {1} : Play Button Clicked", num, GameGlobalData.NowPlayLevel));
       }
       this.CloseToPlay();
     }
