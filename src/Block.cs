@@ -86,7 +86,7 @@ public class Block : EventDispatcher
 	{
 		DebugX.Log(specData);
 		this.specData = specData;
-		_icon = GetComponent<SpriteRenderer>() as SpriteRenderer;
+		_icon = GetComponent<SpriteRenderer>();
 		_icon.sprite = specData.blockAtlas.GetSprite(code);
 		SetDropEndEffect();
 	}

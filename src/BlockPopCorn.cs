@@ -120,8 +120,8 @@ public class BlockPopCorn : BlockObstacle, IAroundMatchingObstacle
 		ChangeState(BLOCK_STATE.ON_DAMAGE);
 		// Position is stored before disconnecting, because AttackAroundObstacle runs later and the
 		// slot is gone by then.
-		_col = (int)_connectedSlot.col;
-		_row = (int)_connectedSlot.row;
+		_col = _connectedSlot.col;
+		_row = _connectedSlot.row;
 		_connectedSlot.disconnectBlock();
 		Singleton<ScoreManager>.Instance.AddScore(GameDefine.BREAK_POPCORN);
 		CollectGoal();

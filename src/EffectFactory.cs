@@ -40,7 +40,7 @@ public class EffectFactory : Singleton<EffectFactory> {
 
 	public GameObject	GetTestEffect()
 	{
-		GameObject	 effect	= (GameObject)GameObject.Instantiate( effectTestPrefab );
+		GameObject	 effect	= GameObject.Instantiate( effectTestPrefab );
 		return effect;
 	}
 

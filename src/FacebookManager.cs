@@ -739,7 +739,7 @@ public partial class FacebookManager : Singleton<FacebookManager>
 		}
 		
 		// Game Result Score
-		eventParameters["GAME_RESULT_SCORE"] = (int)(score / 1000) * 1000;
+		eventParameters["GAME_RESULT_SCORE"] = (score / 1000) * 1000;
 		
 		//PLAYTIME_IN_SECONDS
 		int inSeconds = 0;

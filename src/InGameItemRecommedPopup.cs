@@ -390,11 +390,11 @@ public class InGameItemRecommedPopup : PopupSingleton<InGameItemRecommedPopup>
             Singleton<GoodsEarnManager>.Instance.ShowEarnEffect(
                 transform,
                 type,
-                Singleton<LocalDataManager>.Instance.@var.ItemShop[(int)buyItemIndex - 1].count,
+                Singleton<LocalDataManager>.Instance.@var.ItemShop[buyItemIndex - 1].count,
                 Singleton<LocalDataManager>.Instance.@var.ItemShopScaleInGame,
-                fromPositions[(int)buyItemIndex - 1].position,
+                fromPositions[buyItemIndex - 1].position,
                 pos,
-                Singleton<LocalDataManager>.Instance.@var.ItemShop[(int)buyItemIndex - 1].time,
+                Singleton<LocalDataManager>.Instance.@var.ItemShop[buyItemIndex - 1].time,
                 GameConstant.EARN_GOODS_MOVE_AROUND_SPEED,
                 Singleton<LocalDataManager>.Instance.@var.ItemShopMoveSpeed
             );

@@ -27,9 +27,9 @@ public class UIIngameTopScore : MonoBehaviour {
 
 		_ids = Singleton<IngameDataStorage>.Instance;
 
-		_score1 = (int)_ids.loadedLevelData.star_point_1;
-		_score2 = (int)_ids.loadedLevelData.star_point_2;
-		_score3 = (int)_ids.loadedLevelData.star_point_3;
+		_score1 = _ids.loadedLevelData.star_point_1;
+		_score2 = _ids.loadedLevelData.star_point_2;
+		_score3 = _ids.loadedLevelData.star_point_3;
 
 		scoreSlider.minValue = 0f;
 		// The bar runs 20% past the top threshold, so the third medal sits inside it. For example,
