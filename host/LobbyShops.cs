@@ -177,7 +177,7 @@ public static class LobbyShops
             var go = new GameObject(name);
             go.AddComponent<RectTransform>();
             if (component != null)
-                Wire.Fill((Component)go.AddComponent(component));
+                Wire.Fill(go.AddComponent(component));
             if (go.GetComponent<GachaBallItem>() is GachaBallItem ball)
             {
                 ball.ballSprites = Blanks(null, "GachaBall", 3);
