@@ -586,7 +586,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		this.InitPopup();
 		this.isTween = true;
 		this.Switch.SetActive(true);
-		base.GetComponent<PopupTween>().ShowPopup(new Action(this.TweenComp));
+		base.GetComponent<PopupTween>().ShowPopup(this.TweenComp);
 		// This is set after InitPopup, so code run during setup still sees the old value.
 		GameGlobalData.NowPlayLevelSuccess = true;
 	}
@@ -660,7 +660,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		Singleton<GoodsEarnManager>.Instance.CancelEarnEffect();
 		this.FacebookAppEvent();
 		this.isTween = true;
-		base.GetComponent<PopupTween>().ClosePopup(new Action(this.OnCloseTweenComplete));
+		base.GetComponent<PopupTween>().ClosePopup(this.OnCloseTweenComplete);
 	}
 
 	private void BaseClosePopupCompleted()
@@ -832,7 +832,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		}
 		this.FacebookAppEvent();
 		this.isTween = true;
-		base.GetComponent<PopupTween>().ClosePopup(new Action(this.OnNextLevelTweenComplete));
+		base.GetComponent<PopupTween>().ClosePopup(this.OnNextLevelTweenComplete);
 	}
 
 	public void OnChallengeButtonClick()
@@ -871,7 +871,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		GameGlobalData.isChallenge = true;
 		GameGlobalData.showCrystalEarn = false;
 		GameGlobalData.crystalAccess = GameGlobalData.CrystalAccess.CHALLENGE;
-		base.GetComponent<PopupTween>().ClosePopup(new Action(this.TweenCompCloseToPlay));
+		base.GetComponent<PopupTween>().ClosePopup(this.TweenCompCloseToPlay);
 	}
 
 	private void StartCallback()
@@ -885,7 +885,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 			return;
 		}
 		this.isTween = true;
-		base.GetComponent<PopupTween>().ClosePopup(new Action(this.TweenCompClose1));
+		base.GetComponent<PopupTween>().ClosePopup(this.TweenCompClose1);
 	}
 
 	public void LeftSlideButton()
@@ -899,7 +899,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		Vector2 anchoredPosition = this.ContestList.anchoredPosition;
 		if (anchoredPosition.x < 0f && this.ContestList.anchoredPosition.x >= -405f)
 		{
-			this.ContestList.DOAnchorPosX(0f, 0.5f, false).OnComplete(new TweenCallback(this.callbackSlideMove));
+			this.ContestList.DOAnchorPosX(0f, 0.5f, false).OnComplete(this.callbackSlideMove);
 			this.isSlide = true;
 		}
 		// A third page exists only with 3 or more quests.
@@ -910,12 +910,12 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		Vector2 anchoredPosition2 = this.ContestList.anchoredPosition;
 		if (anchoredPosition2.x < -405f && this.ContestList.anchoredPosition.x >= -810f)
 		{
-			this.ContestList.DOAnchorPosX(-405f, 0.5f, false).OnComplete(new TweenCallback(this.callbackSlideMove));
+			this.ContestList.DOAnchorPosX(-405f, 0.5f, false).OnComplete(this.callbackSlideMove);
 			this.isSlide = true;
 		}
 		if (this.ContestList.anchoredPosition.x < -810f)
 		{
-			this.ContestList.DOAnchorPosX(-405f, 0.5f, false).OnComplete(new TweenCallback(this.callbackSlideMove));
+			this.ContestList.DOAnchorPosX(-405f, 0.5f, false).OnComplete(this.callbackSlideMove);
 			this.isSlide = true;
 		}
 	}
@@ -929,7 +929,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		Vector2 anchoredPosition = this.ContestList.anchoredPosition;
 		if (anchoredPosition.x >= 0f)
 		{
-			this.ContestList.DOAnchorPosX(-405f, 0.5f, false).OnComplete(new TweenCallback(this.callbackSlideMove));
+			this.ContestList.DOAnchorPosX(-405f, 0.5f, false).OnComplete(this.callbackSlideMove);
 			this.isSlide = true;
 		}
 		// This reads the position again, but the tween above has not moved it yet. So both checks
@@ -937,7 +937,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		Vector2 anchoredPosition2 = this.ContestList.anchoredPosition;
 		if (anchoredPosition2.x < 0f && this.ContestList.anchoredPosition.x > -405f)
 		{
-			this.ContestList.DOAnchorPosX(-405f, 0.5f, false).OnComplete(new TweenCallback(this.callbackSlideMove));
+			this.ContestList.DOAnchorPosX(-405f, 0.5f, false).OnComplete(this.callbackSlideMove);
 			this.isSlide = true;
 		}
 		if (this.questCnt < 3)
@@ -947,7 +947,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		Vector2 anchoredPosition3 = this.ContestList.anchoredPosition;
 		if (anchoredPosition3.x <= -405f && this.ContestList.anchoredPosition.x >= -810f)
 		{
-			this.ContestList.DOAnchorPosX(-810f, 0.5f, false).OnComplete(new TweenCallback(this.callbackSlideMove));
+			this.ContestList.DOAnchorPosX(-810f, 0.5f, false).OnComplete(this.callbackSlideMove);
 			this.isSlide = true;
 		}
 	}
