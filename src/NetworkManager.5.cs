@@ -913,7 +913,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 			tempTexture = null;
 			if (friendsList[i].fb_uid != null)
 			{
-				GetImage(friendsList[i].fb_uid, new ResponseImgDelegate(SetPhoto));
+				GetImage(friendsList[i].fb_uid, SetPhoto);
 
 				// The loop waits for each picture in turn; the shared tempTexture is cleared
 				// before each request, so the wait ends only when SetPhoto delivers this friend's
