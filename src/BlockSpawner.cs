@@ -190,14 +190,12 @@ public class BlockSpawner : MonoBehaviour
 		// Example: rates 20 and 80 give 0..99; values under 20 pick the first code.
 		float targetPercentage = Mathf.Round(UnityEngine.Random.Range(0, _totalPercent));
 		int sum = 0;
-		string targetBlock = "";
 		foreach (BlockCodeAndCount data in dataList)
         {
             sum += data.percentage;
             if (targetPercentage < sum)
             {
-				targetBlock = data.code;
-				return targetBlock;
+				return data.code;
 			}
         }
 		// Returned only when the total is zero; Spawn then skips this frame.

@@ -64,8 +64,7 @@ public class InGameStartPopup : PopupSingleton<InGameStartPopup>
     }
     private int GetSandTileCount()
     {
-        int count = 0;
-        return count;
+        return 0;
     }
 
     public void ShowPopup()

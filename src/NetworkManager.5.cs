@@ -887,11 +887,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
 	string getUserProfilePicSrc(string __uid)
 	{
-		string result = string.Empty;
-
-		result = "https://graph.facebook.com/" + __uid + "/picture?width=50&height=50";
-
-		return result;
+		return "https://graph.facebook.com/" + __uid + "/picture?width=50&height=50";
 	}
 
 	#endregion

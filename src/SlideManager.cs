@@ -165,10 +165,8 @@ public class SlideManager : Singleton<SlideManager> {
     {
         AudioManager.PlayEffect(SoundCommon.INGAME_START_POPUP, false);
 
-        Transform returnMark = null;
         PopupSingleton<InGameStartPopup>.Instance.ShowPopup();
-        returnMark = PopupSingleton<InGameStartPopup>.Instance.pivotBoosterAD;
-        return returnMark;
+        return PopupSingleton<InGameStartPopup>.Instance.pivotBoosterAD;
     }
 
     private void CloseSliderPopup()
