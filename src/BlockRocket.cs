@@ -90,9 +90,8 @@ public class BlockRocket : SpecialBlock
 
     private void RotateClockWise(float duration)
     {
-        Vector3 v = new Vector3();
         var q = transform.localRotation;
-        v = q.eulerAngles;
+        Vector3 v = q.eulerAngles;
         v.z = targetRotationZ;
         // Always takes 0.3 seconds, whatever duration is passed in.
         transform.DOLocalRotate(v, 0.3f);

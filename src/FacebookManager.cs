@@ -526,9 +526,8 @@ public partial class FacebookManager : Singleton<FacebookManager>
 		eventParameters["GAME_RESULT_NUMBER_OF_TROPHY"] = starPoint;
 		
 		//PLAYTIME_IN_SECONDS
-		int inSeconds = 0;
 		TimeSpan EventDifferTime = DateTime.Now - GameGlobalData.GameStartTime;
-		inSeconds = (int)EventDifferTime.TotalSeconds;
+		int inSeconds = (int)EventDifferTime.TotalSeconds;
 		int timeResult = 0;
 		// Rounds to the nearest 10 seconds, with 5 rounding up: 94 becomes 90, 95 becomes 100.
 		if (inSeconds % 10 > 4)
@@ -742,9 +741,8 @@ public partial class FacebookManager : Singleton<FacebookManager>
 		eventParameters["GAME_RESULT_SCORE"] = (score / 1000) * 1000;
 		
 		//PLAYTIME_IN_SECONDS
-		int inSeconds = 0;
 		TimeSpan EventDifferTime = DateTime.Now - GameGlobalData.GameStartTime;
-		inSeconds = (int)EventDifferTime.TotalSeconds;
+		int inSeconds = (int)EventDifferTime.TotalSeconds;
 		int timeResult = 0;
 		if (inSeconds % 10 > 4)
 		{

@@ -216,11 +216,10 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			}
 			else
 			{
-				int num = -1;
 				// The play-count threshold depends on registration age. A count of -1 means no
 				// interstitial. Otherwise it shows once the plays reach the threshold, for example
 				// 3 plays against a threshold of 3.
-				num = ((Singleton<NetworkManager>.Instance.userInfo.reg_since_ago < GameGlobalData.ad_interstitial_play_since) ? GameGlobalData.ad_interstitial_play_count_before : GameGlobalData.ad_interstitial_play_count_after);
+				int num = ((Singleton<NetworkManager>.Instance.userInfo.reg_since_ago < GameGlobalData.ad_interstitial_play_since) ? GameGlobalData.ad_interstitial_play_count_before : GameGlobalData.ad_interstitial_play_count_after);
 				if (num != -1 && num <= GameGlobalData.currentInterstitialPlayCount)
 				{
 					GameGlobalData.ShowCloseInterstitial = true;

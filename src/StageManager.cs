@@ -208,8 +208,7 @@ public class StageManager : Singleton<StageManager>, IEventDynamicScrollRect
             }
         }
 	    
-		Transform userLevelBall = null;
-        userLevelBall = FindLevelball(NetworkManager.Instance.userInfo.game_level);
+		Transform userLevelBall = FindLevelball(NetworkManager.Instance.userInfo.game_level);
 
 		if(userLevelBall == null)
         {
