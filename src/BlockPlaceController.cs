@@ -225,7 +225,6 @@ public class BlockPlaceController : MonoBehaviour, IController
         {
             for (int row = GameDefine.MAX_ROW - 1; row >= 0; row--)
             {
-                string key = col + "_" + row;
                 TileSlot slot = mapDataManager.getTileSlot(col, row);
                 if (slot != null && slot.currentState != TILE_SLOT_STATE.SLEEP)
                 {

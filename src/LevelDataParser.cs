@@ -10,8 +10,6 @@ public class LevelDataParser : MonoBehaviour {
     /// shared singletons.
     /// </summary>
     public void Parse(){
-        var jsonStr = string.Empty;
-
         _levelData  = HomeStoryGlobalDataStorage.Instance.loadLevelData;
         IngameDataStorage.Instance.loadedLevelData = _levelData;
 

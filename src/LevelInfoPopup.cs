@@ -167,7 +167,6 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   private void SetADButtonFrame()
   {
     this.isADFrame = true;
-    Vector3 vector3 = new Vector3(0.9f, 0.9f, 0.9f);
     this.uiLevelInfo.uiAD.SetActive(true);
     int num = 0;
     GameGlobalData.dicFailedBoosterID.TryGetValue(GameGlobalData.NowPlayLevel, out num);

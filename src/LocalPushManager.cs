@@ -378,8 +378,6 @@ public class LocalPushManager : Singleton<LocalPushManager>
 		if (!isInitialized)
 			return;
 
-		TimeSpan day = new TimeSpan(0, 0, second);
-
         string title = "Home Story";
 		string description = string.Empty;
 
