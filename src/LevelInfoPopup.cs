@@ -57,15 +57,15 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   /// </summary>
   private void SubscribeButtonEvents()
   {
-    this.uiLevelInfo.OnCloseClicked = new System.Action(this.OnCloseClick);
-    this.uiLevelInfo.OnPlayClicked = new System.Action(this.OnPlayClick);
-    this.uiLevelInfo.OnPlayChallengeClicked = new System.Action(this.OnChallengeClick);
+    this.uiLevelInfo.OnCloseClicked = this.OnCloseClick;
+    this.uiLevelInfo.OnPlayClicked = this.OnPlayClick;
+    this.uiLevelInfo.OnPlayChallengeClicked = this.OnChallengeClick;
     this.uiLevelInfo.uiBoosterMove3.ItemButton.onClick.RemoveAllListeners();
-    this.uiLevelInfo.uiBoosterMove3.ItemButton.onClick.AddListener((UnityEngine.Events.UnityAction) (() => this.AddMoveButton()));
+    this.uiLevelInfo.uiBoosterMove3.ItemButton.onClick.AddListener(() => this.AddMoveButton());
     this.uiLevelInfo.uiBoosterUFO.ItemButton.onClick.RemoveAllListeners();
-    this.uiLevelInfo.uiBoosterUFO.ItemButton.onClick.AddListener((UnityEngine.Events.UnityAction) (() => this.AddWildButton()));
+    this.uiLevelInfo.uiBoosterUFO.ItemButton.onClick.AddListener(() => this.AddWildButton());
     this.uiLevelInfo.uiBoosterTurtle.ItemButton.onClick.RemoveAllListeners();
-    this.uiLevelInfo.uiBoosterTurtle.ItemButton.onClick.AddListener((UnityEngine.Events.UnityAction) (() => this.AddTurtleButton()));
+    this.uiLevelInfo.uiBoosterTurtle.ItemButton.onClick.AddListener(() => this.AddTurtleButton());
   }
 
   /// <summary>
@@ -167,7 +167,6 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   private void SetADButtonFrame()
   {
     this.isADFrame = true;
-    Vector3 vector3 = new Vector3(0.9f, 0.9f, 0.9f);
     this.uiLevelInfo.uiAD.SetActive(true);
     int num = 0;
     GameGlobalData.dicFailedBoosterID.TryGetValue(GameGlobalData.NowPlayLevel, out num);
@@ -191,7 +190,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   private IEnumerator bouncingButton(Transform button)
   {
     this.uiLevelInfo.uiAD.ADBtnTransform.localScale = Vector3.one * 0.001f;
-    yield return (object) new WaitForSeconds(0.5f);
+    yield return new WaitForSeconds(0.5f);
     this.uiLevelInfo.uiAD.ADBtnTransform.DOScale(Vector3.one * 0.5f, 0.3f).SetEase<Tweener>(Ease.OutBounce);
   }
 
@@ -213,7 +212,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       this.implInitPopupIngame();
     int num = 0;
     GameGlobalData.dicFailedBoosterID.TryGetValue(GameGlobalData.NowPlayLevel, out num);
-    this.uiLevelInfo.SetLevelText(string.Format(Singleton<LocaleManager>.Instance.GetStr("Popup_Title_Level_Info"), (object) level.ToString()));
+    this.uiLevelInfo.SetLevelText(string.Format(Singleton<LocaleManager>.Instance.GetStr("Popup_Title_Level_Info"), level.ToString()));
     this.uiLevelInfo.uiBoosterMove3.SetActiveCheck(false);
     this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(false);
     this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(false);
@@ -421,7 +420,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       }
     }
     this.InitChallengeMode(level);
-    if ((UnityEngine.Object) this.friendRankView != (UnityEngine.Object) null)
+    if (this.friendRankView != null)
     {
       this.friendRankView.gameObject.SetActive(true);
       this.friendRankView.SetLevel(level);
@@ -494,7 +493,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   /// </summary>
   private IEnumerator ShowFreeTurtleFX()
   {
-    yield return (object) new WaitForSeconds(1f);
+    yield return new WaitForSeconds(1f);
     // In-game, the effect's child transforms are reset to unit scale before showing. The root is
     // skipped by matching its name.
     if (GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE)
@@ -507,9 +506,9 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     }
     this.uiLevelInfo.FXTurtleBuff.SetActive(true);
     this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(false);
-    yield return (object) new WaitForSeconds(0.6f);
+    yield return new WaitForSeconds(0.6f);
     this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(true);
-    yield return (object) new WaitForSeconds(1.5f);
+    yield return new WaitForSeconds(1.5f);
     this.uiLevelInfo.FXTurtleBuff.SetActive(false);
   }
 
@@ -633,7 +632,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     else if (this.IsInGameScene())
       this.implShowPopupIngame(level);
     this.Switch.SetActive(true);
-    this.GetComponent<PopupTween>().ShowPopup(new Action(this.TweenComp));
+    this.GetComponent<PopupTween>().ShowPopup(this.TweenComp);
   }
 
   /// <summary>
@@ -688,7 +687,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     this.isTween = true;
     this.UnregisterAdEvent();
     this.UnsubButtonEvents();
-    this.GetComponent<PopupTween>().ClosePopup(new Action(this.TweenCompClose));
+    this.GetComponent<PopupTween>().ClosePopup(this.TweenCompClose);
     GameGlobalData.UseStartItemRocket = false;
     GameGlobalData.UseStartItemUFO = false;
     GameGlobalData.UseStartItemTNT = false;
@@ -716,7 +715,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     POPUP_DEFINE.POPUP_STATE = 0;
     this.isTween = false;
     this.Switch.SetActive(false);
-    if (!((UnityEngine.Object) this.friendRankView != (UnityEngine.Object) null))
+    if (!(this.friendRankView != null))
       return;
     this.friendRankView.OnClose();
   }
@@ -739,7 +738,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 7);
     if (GameGlobalData.UseStartItemRocket)
       Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 8);
-    this.GetComponent<PopupTween>().ClosePopup(new Action(this.TweenCompCloseToPlay));
+    this.GetComponent<PopupTween>().ClosePopup(this.TweenCompCloseToPlay);
   }
 
   /// <summary>
@@ -976,8 +975,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     int myLevel = Singleton<NetworkManager>.Instance.userInfo.game_level;
     // True only when the player's current level equals the shown level and a tutorial with
     // location 0 exists for it. The ordering does not affect the count.
-    IEnumerable<TutorialInfo_Json> source = Singleton<NetworkManager>.Instance.tutorialList.Where<TutorialInfo_Json>((Func<TutorialInfo_Json, bool>) (t => myLevel == t.gid && t.gid == level && t.location == 0));
-    Func<TutorialInfo_Json, int> keySelector = (Func<TutorialInfo_Json, int>) (t => t.order);
+    IEnumerable<TutorialInfo_Json> source = Singleton<NetworkManager>.Instance.tutorialList.Where<TutorialInfo_Json>(t => myLevel == t.gid && t.gid == level && t.location == 0);
+    Func<TutorialInfo_Json, int> keySelector = t => t.order;
     return source.OrderBy<TutorialInfo_Json, int>(keySelector).ToList<TutorialInfo_Json>().Count > 0;
   }
 
@@ -1013,7 +1012,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       dictionary.Add("ca_scene", "Level Start Popup");
       Singleton<AppEventManager>.Instance.LogAdTrackerEvent("ca_ad_rv_initiated", dictionary);
       // The handler removes itself on the first result, so each ad grants at most one reward.
-      Singleton<AdManager>.Instance.OnAdResult += new Action<bool>(this.RewardVideoResult);
+      Singleton<AdManager>.Instance.OnAdResult += this.RewardVideoResult;
       Singleton<NetworkManager>.Instance.Statistics_WatchingAD(GameConstant.ADType.R_BOOSTER, GameConstant.ADActionType.START, GameGlobalData.NowPlayLevel);
       this.isShowAd = true;
       Singleton<AdManager>.Instance.ShowAd();
@@ -1026,13 +1025,13 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   /// </summary>
   private IEnumerator TweenComple()
   {
-    yield return (object) new WaitForSeconds(2f);
+    yield return new WaitForSeconds(2f);
     this.isShowAd = false;
   }
 
   private void RewardVideoResult(bool result)
   {
-    Singleton<AdManager>.Instance.OnAdResult -= new Action<bool>(this.RewardVideoResult);
+    Singleton<AdManager>.Instance.OnAdResult -= this.RewardVideoResult;
     if (result)
     {
       Dictionary<string, string> dictionary = new Dictionary<string, string>();
@@ -1054,7 +1053,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       GameGlobalData.adRewardBooster = (AdRewardPopup.RewardType) randomBooster;
       // The reward popup is queued right away. A server failure then queues a different popup
       // through OnReportToServerFail.
-      Singleton<NetworkManager>.Instance.WatchingAdForBooster(randomBooster, (System.Action) null, new System.Action(this.OnReportToServerFail));
+      Singleton<NetworkManager>.Instance.WatchingAdForBooster(randomBooster, null, this.OnReportToServerFail);
       POPUP_DEFINE.Add(1);
       POPUP_DEFINE.Add(43);
       if (this.IsLobbyScene())
@@ -1109,7 +1108,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       return;
     this.isTween = true;
     this.UnregisterAdEvent();
-    this.GetComponent<PopupTween>().ClosePopup(new Action(this.TweenCompCloseAfterAD));
+    this.GetComponent<PopupTween>().ClosePopup(this.TweenCompCloseAfterAD);
   }
 
   /// <summary>
@@ -1208,8 +1207,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       // Both timers are tied to this GameObject and are disposed with it. The hat sound follows
       // the effect after hatOffSoundDelay seconds, and the play button animation starts after 2
       // seconds.
-      Observable.Timer(TimeSpan.FromSeconds((double) this.hatOffSoundDelay)).Subscribe<long>((Action<long>) (_ => AudioManager.PlayEffect(SoundCommon.ONE_CLEAR_HAT_OFF, false))).AddTo<IDisposable>(this.gameObject);
-      Observable.Timer(TimeSpan.FromSeconds(2.0)).Subscribe<long>((Action<long>) (_ => this.uiLevelInfo.PlayPlayButtonAnim())).AddTo<IDisposable>(this.gameObject);
+      Observable.Timer(TimeSpan.FromSeconds((double) this.hatOffSoundDelay)).Subscribe<long>(_ => AudioManager.PlayEffect(SoundCommon.ONE_CLEAR_HAT_OFF, false)).AddTo<IDisposable>(this.gameObject);
+      Observable.Timer(TimeSpan.FromSeconds(2.0)).Subscribe<long>(_ => this.uiLevelInfo.PlayPlayButtonAnim()).AddTo<IDisposable>(this.gameObject);
     }
     else
     {
@@ -1326,8 +1325,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     this.isTween = true;
     this.UnregisterAdEvent();
     PopupTween component = this.GetComponent<PopupTween>();
-    if ((UnityEngine.Object) component != (UnityEngine.Object) null)
-      component.ClosePopup(new Action(this.TweenCompClose2));
+    if (component != null)
+      component.ClosePopup(this.TweenCompClose2);
     else
       this.isTween = false;
   }
@@ -1620,7 +1619,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         // The funnel step is level + 4 for level 5 and level + 5 otherwise, printed with D2. For
         // example, 5 gives "09" and 6 gives "11".
         int num = GameGlobalData.NowPlayLevel != 5 ? GameGlobalData.NowPlayLevel + 5 : GameGlobalData.NowPlayLevel + 4;
-        InitialLaunchFunnelManager.SendAppEvent(string.Format("{0:D2}-1. Level {1} : Play Button Clicked", (object) num, (object) GameGlobalData.NowPlayLevel));
+        InitialLaunchFunnelManager.SendAppEvent(string.Format("{0:D2}-1. Level {1} : Play Button Clicked", num, GameGlobalData.NowPlayLevel));
       }
       this.CloseToPlay();
     }

@@ -887,11 +887,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
 	string getUserProfilePicSrc(string __uid)
 	{
-		string result = string.Empty;
-
-		result = "https://graph.facebook.com/" + __uid + "/picture?width=50&height=50";
-
-		return result;
+		return "https://graph.facebook.com/" + __uid + "/picture?width=50&height=50";
 	}
 
 	#endregion
@@ -913,7 +909,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 			tempTexture = null;
 			if (friendsList[i].fb_uid != null)
 			{
-				GetImage(friendsList[i].fb_uid, new ResponseImgDelegate(SetPhoto));
+				GetImage(friendsList[i].fb_uid, SetPhoto);
 
 				// The loop waits for each picture in turn; the shared tempTexture is cleared
 				// before each request, so the wait ends only when SetPhoto delivers this friend's
