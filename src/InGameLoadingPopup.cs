@@ -234,7 +234,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		if (!isTween)
 		{
 			isTween = true;
-			POPUP_DEFINE.POPUP_STATE = 8;
+			POPUP_DEFINE.POPUP_STATE = (int)POPUP.LOADING;
 			Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: true);
 			// The background is chosen before any ad, so it is already set when implShowPopup runs
 			// after the ad closes.
@@ -382,7 +382,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		Singleton<GoodsEarnManager>.Instance.CancelEarnEffect();
 		POPUP_DEFINE.Clear();
 		yield return new WaitForSeconds(4f);
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = (int)POPUP.NONE;
 		isTween = false;
 		Switch.SetActive(value: false);
 		Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: false);
@@ -403,7 +403,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		Singleton<GoodsEarnManager>.Instance.CancelEarnEffect();
 		POPUP_DEFINE.Clear();
 		yield return new WaitForSeconds(0.2f);
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = (int)POPUP.NONE;
 		Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: false);
 		Singleton<GlobalDataManager>.Instance.isDartButton = false;
 		Singleton<GlobalDataManager>.Instance.isSapButton = false;
@@ -453,12 +453,12 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 	/// </summary>
 	private void OnDestroy()
 	{
-		if (POPUP_DEFINE.GetNowPopupState() == 8)
+		if (POPUP_DEFINE.GetNowPopupState() == (int)POPUP.LOADING)
 		{
-			POPUP_DEFINE.Remove(8);
+			POPUP_DEFINE.Remove((int)POPUP.LOADING);
 			if (POPUP_DEFINE.IsEmpty())
 			{
-				POPUP_DEFINE.POPUP_STATE = 0;
+				POPUP_DEFINE.POPUP_STATE = (int)POPUP.NONE;
 			}
 		}
 	}

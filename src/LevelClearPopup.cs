@@ -582,7 +582,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 			GameGlobalData.lastFailedLevel = -1;
 		}
 		Singleton<GameManager>.Instance.popUpBlocker.SetActive(true);
-		POPUP_DEFINE.POPUP_STATE = 20;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.LEVEL_CLEAR_POPUP;
 		this.InitPopup();
 		this.isTween = true;
 		this.Switch.SetActive(true);
@@ -667,7 +667,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 	{
 		this.isTween = false;
 		this.Switch.SetActive(false);
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 		this.isShowPopup = false;
 		if (this.friendRankView != null)
 		{
@@ -772,7 +772,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		Singleton<NetworkManager>.Instance.userInfo.league_honor_point += this.tempHonorBuffPoint;
 		this.tempHonorPoint = 0;
 		this.tempHonorBuffPoint = 0;
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 		if (POPUP_DEFINE.IsEmpty())
 		{
 			Singleton<GameManager>.Instance.popUpBlocker.SetActive(false);

@@ -529,8 +529,7 @@ public class LevelFailPopup : PopupSingleton<LevelFailPopup>
 			else
 			{   //광석 5개를 사용했습니다 시작 아이템 없이 시작
 				POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LEVEL_FAIL_RESTART);
-				// Queues raw popup id 7 after the restart popup.
-				POPUP_DEFINE.Add(7);
+				POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
 			}
 
 			Singleton<FacebookManager>.Instance.SendAppEventFirstZeroLife();

@@ -713,7 +713,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   /// </summary>
   private void BaseClosePopupCompleted()
   {
-    POPUP_DEFINE.POPUP_STATE = 0;
+    POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
     this.isTween = false;
     this.Switch.SetActive(false);
     if (!((UnityEngine.Object) this.friendRankView != (UnityEngine.Object) null))
@@ -825,15 +825,15 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         {
           this.CloseAfterAD();
           PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = 8;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(9);
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LOBBY_ITEM_SHOP);
         }
         else
         {
           this.Close2();
           PopupSingleton<ItemShopPopup>.Instance.CurrentItem = 8;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(18);
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
         }
       }
     }
@@ -889,15 +889,15 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         {
           this.CloseAfterAD();
           PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = 6;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(9);
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LOBBY_ITEM_SHOP);
         }
         else
         {
           this.Close2();
           PopupSingleton<ItemShopPopup>.Instance.CurrentItem = 6;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(18);
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
         }
       }
     }
@@ -957,15 +957,15 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         {
           this.CloseAfterAD();
           PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = 7;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(9);
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LOBBY_ITEM_SHOP);
         }
         else
         {
           this.Close2();
           PopupSingleton<ItemShopPopup>.Instance.CurrentItem = 7;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(18);
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
         }
       }
     }
@@ -1055,8 +1055,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       // The reward popup is queued right away. A server failure then queues a different popup
       // through OnReportToServerFail.
       Singleton<NetworkManager>.Instance.WatchingAdForBooster(randomBooster, (System.Action) null, new System.Action(this.OnReportToServerFail));
-      POPUP_DEFINE.Add(1);
-      POPUP_DEFINE.Add(43);
+      POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+      POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
       if (this.IsLobbyScene())
         this.CloseAfterAD();
       else
@@ -1075,8 +1075,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
 
   private void OnReportToServerSuccess()
   {
-    POPUP_DEFINE.Add(1);
-    POPUP_DEFINE.Add(43);
+    POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+    POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
     if (this.IsLobbyScene())
       this.CloseAfterAD();
     else
@@ -1085,8 +1085,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
 
   private void OnReportToServerFail()
   {
-    POPUP_DEFINE.Add(1);
-    POPUP_DEFINE.Add(4);
+    POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+    POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
     if (this.IsLobbyScene())
       this.CloseAfterAD();
     else
@@ -1095,8 +1095,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
 
   private void OnAdBlocked()
   {
-    POPUP_DEFINE.Add(1);
-    POPUP_DEFINE.Add(44);
+    POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+    POPUP_DEFINE.Add(POPUP_DEFINE.AD_EXHAUSTED_POPUP);
     if (this.IsLobbyScene())
       this.CloseAfterAD();
     else
@@ -1172,7 +1172,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     // The blocker stops input from reaching the game behind the popup. Closing lifts it only once
     // POPUP_DEFINE is empty.
     Singleton<GameManager>.Instance.popUpBlocker.SetActive(true);
-    POPUP_DEFINE.POPUP_STATE = 1;
+    POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.LEVEL_INFO_POPUP;
     this.InitPopup(level);
   }
 
@@ -1302,13 +1302,13 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       if (!Singleton<NetworkManager>.Instance.IsEarnFreeLifeForFirstZeroLife())
       {
         PopupSingleton<InGameFreeLifePopup>.Instance.lifeLocation = 1;
-        POPUP_DEFINE.Add(1);
-        POPUP_DEFINE.Add(26);
+        POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+        POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_FREELIFE_POPUP);
       }
       else
       {
-        POPUP_DEFINE.Add(1);
-        POPUP_DEFINE.Add(7);
+        POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+        POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
       }
       Singleton<FacebookManager>.Instance.SendAppEventFirstZeroLife();
       this.Close2();
@@ -1398,7 +1398,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     this.nowLevel = level;
     Singleton<Lobby>.Instance.SetTopUIDepth(0);
     this.ActiveTutorialObject(false);
-    POPUP_DEFINE.POPUP_STATE = 1;
+    POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.LEVEL_INFO_POPUP;
     Singleton<Lobby>.Instance.PopupBlocker.SetActive(true);
     this.uiLevelInfo.uiBoosterMove3.SetActiveFree(false);
     this.uiLevelInfo.uiBoosterMove3.SetActiveCheck(false);
@@ -1628,13 +1628,13 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     {
       if (!Singleton<NetworkManager>.Instance.IsEarnFreeLifeForFirstZeroLife())
       {
-        POPUP_DEFINE.Add(1);
-        POPUP_DEFINE.Add(26);
+        POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+        POPUP_DEFINE.Add(PopupList.PopupIndex.FREELIFE);
       }
       else
       {
-        POPUP_DEFINE.Add(1);
-        POPUP_DEFINE.Add(7);
+        POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+        POPUP_DEFINE.Add((int)POPUP.LIFE_SHOP);
       }
       Singleton<FacebookManager>.Instance.SendAppEventFirstZeroLife();
       this.Close();
