@@ -119,22 +119,22 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 
 	private void OnReportToServerSuccess()
 	{
-		POPUP_DEFINE.Add(3);
-		POPUP_DEFINE.Add(43);
+		POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_POPUP);
+		POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
 		Close();
 	}
 
 	private void OnReportToServerFail()
 	{
-		POPUP_DEFINE.Add(3);
-		POPUP_DEFINE.Add(4);
+		POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_POPUP);
+		POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
 		Close();
 	}
 
 	private void OnAdBlocked()
 	{
-		POPUP_DEFINE.Add(3);
-		POPUP_DEFINE.Add(44);
+		POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_POPUP);
+		POPUP_DEFINE.Add(POPUP_DEFINE.AD_EXHAUSTED_POPUP);
 		Close();
 	}
 
@@ -209,8 +209,8 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 			adeventData.Add("ca_scene", "Coin Shop");
 			Singleton<AppEventManager>.Instance.LogAdTrackerEvent("ca_ad_rv_completed", adeventData, true, true);
 
-			POPUP_DEFINE.Add(3);
-			POPUP_DEFINE.Add(43);
+			POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_POPUP);
+			POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
 			Close();
 		}
 		else
@@ -590,7 +590,7 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 		}
 
 		// Kept at 3 while the shop is open and reset to 0 in TweenCompClose.
-		POPUP_DEFINE.POPUP_STATE = 3;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.COIN_SHOP_POPUP;
 
 		if (Singleton<NetworkManager>.Instance.coinSaleInfo != null)
 			SaleRateText.text = Singleton<NetworkManager>.Instance.coinSaleInfo.content_value + "%";
@@ -642,7 +642,7 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 
 	public void TweenCompClose()
 	{
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 
 		isTween = false;
 		Switch.SetActive(false);
@@ -651,7 +651,7 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 		// is pending.
 		if (IsADAvailable() && !Singleton<LifeManager>.Instance.isCoinADWaiting)
 		{
-			POPUP_DEFINE.Add(63);
+			POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_AD_POPUP);
 		}
 
 		if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)

@@ -265,7 +265,7 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 		if (!isTween)
 		{
 			// Each popup has a numeric ID used by POPUP_DEFINE; 7 is this popup.
-			POPUP_DEFINE.POPUP_STATE = 7;
+			POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP;
 			Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: true);
 			isTween = true;
 			Switch.SetActive(value: true);
@@ -297,13 +297,13 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 		if (Singleton<LifeManager>.Instance.GetCurrentHeartCount() <= 0 && Singleton<IosPushManager>.Instance.CheckNoMoreHeartPushAsking())
 		{
 			PopupSingleton<AskPushPopup>.Instance.popupType = AskPushPopup.Type.NO_MORE_LIFE;
-			POPUP_DEFINE.Add(70);
+			POPUP_DEFINE.Add(POPUP_DEFINE.ASK_PUSH_POPUP);
 		}
 	}
 
 	public void TweenCompClose()
 	{
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 		isTween = false;
 		Switch.SetActive(value: false);
 		if (POPUP_DEFINE.IsEmpty())
@@ -400,8 +400,8 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 	{
 		// The popup re-queues itself (7) after the follow-up popup (44), so it reopens afterwards.
 		// The same pattern is used for 4, 3, 10 and 15.
-		POPUP_DEFINE.Add(7);
-		POPUP_DEFINE.Add(44);
+		POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+		POPUP_DEFINE.Add(POPUP_DEFINE.AD_EXHAUSTED_POPUP);
 		Close();
 	}
 
@@ -410,16 +410,16 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 		// Popup 1 is queued only while a level is set (NowPlayLevel non-zero).
 		if (GameGlobalData.NowPlayLevel != 0)
 		{
-			POPUP_DEFINE.Add(1);
+			POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
 		}
-		POPUP_DEFINE.Add(43);
+		POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
 		Close();
 	}
 
 	private void OnReportToServerFail()
 	{
-		POPUP_DEFINE.Add(7);
-		POPUP_DEFINE.Add(4);
+		POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+		POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
 		Close();
 	}
 
@@ -433,18 +433,18 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 				// Here Close runs before the queue adds, whereas OnAdBlocked adds first. Both
 				// reach the queue before the close tween ends.
 				Close();
-				POPUP_DEFINE.Add(7);
-				POPUP_DEFINE.Add(4);
+				POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+				POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_CONNECTION_LOST_POPUP);
 			}
 			else if (Singleton<NetworkManager>.Instance.userInfo.coin < lifePrice)
 			{
 				Close();
-				POPUP_DEFINE.Add(7);
+				POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
 				GameGlobalData.CoinShopLocation = 4;
-				POPUP_DEFINE.Add(3);
+				POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP);
 				// The argument to CheckStarterPack depends on whether popup 1 or 21 is already
 				// queued.
-				if (!POPUP_DEFINE.IsContain(1) && !POPUP_DEFINE.IsContain(21))
+				if (!POPUP_DEFINE.IsContain(POPUP_DEFINE.LEVEL_INFO_POPUP) && !POPUP_DEFINE.IsContain(21))
 				{
 					Singleton<NetworkManager>.Instance.CheckStarterPack(2);
 				}
@@ -473,7 +473,7 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 			{
 				// A queued popup 21 is replaced by popup 1 after a purchase.
 				POPUP_DEFINE.Remove(21);
-				POPUP_DEFINE.Add(1);
+				POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
 			}
 			Close();
 		}
@@ -484,8 +484,8 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 		if (Application.internetReachability == NetworkReachability.NotReachable)
 		{
 			Close();
-			POPUP_DEFINE.Add(7);
-			POPUP_DEFINE.Add(4);
+			POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+			POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_CONNECTION_LOST_POPUP);
 		}
 	}
 
@@ -495,8 +495,8 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 		{
 			AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
 			Close();
-			POPUP_DEFINE.Add(7);
-			POPUP_DEFINE.Add(10);
+			POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+			POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_MESSAGE_POPUP);
 		}
 	}
 
@@ -508,8 +508,8 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 			if (Application.internetReachability == NetworkReachability.NotReachable)
 			{
 				Close();
-				POPUP_DEFINE.Add(7);
-				POPUP_DEFINE.Add(4);
+				POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+				POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_CONNECTION_LOST_POPUP);
 			}
 			else if (!Singleton<FacebookManager>.Instance.isFBLogin)
 			{
@@ -521,8 +521,8 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 			else
 			{
 				Close();
-				POPUP_DEFINE.Add(7);
-				POPUP_DEFINE.Add(15);
+				POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
+				POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_ASK_LIFE_POPUP);
 			}
 		}
 	}

@@ -119,7 +119,7 @@ public class InGameMessagePopup : PopupSingleton<InGameMessagePopup>, IEventDyna
 
 		Singleton<GameManager>.Instance.popUpBlocker.SetActive (true);
 
-		POPUP_DEFINE.POPUP_STATE = 10;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.IN_GAME_MESSAGE_POPUP;
 
 		InitPopup ();
 
@@ -172,7 +172,7 @@ public class InGameMessagePopup : PopupSingleton<InGameMessagePopup>, IEventDyna
     {
         isTween = false;
 		Switch.SetActive (false);
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 
 		// The input blocker stays on if other popups are still queued in POPUP_DEFINE.
 		if (POPUP_DEFINE.IsEmpty())
@@ -206,7 +206,7 @@ public class InGameMessagePopup : PopupSingleton<InGameMessagePopup>, IEventDyna
 		// this popup can follow it.
 		Close ();
 
-		POPUP_DEFINE.Add (10);
+		POPUP_DEFINE.Add (POPUP_DEFINE.IN_GAME_MESSAGE_POPUP);
 		POPUP_DEFINE.Add (23); 
 	}
 	public void FBLoginButton(){
@@ -217,8 +217,8 @@ public class InGameMessagePopup : PopupSingleton<InGameMessagePopup>, IEventDyna
 			// With no connection the login attempt is replaced by closing and queuing this popup
 			// plus the offline alert.
 			Close ();
-			POPUP_DEFINE.Add (10);
-			POPUP_DEFINE.Add (4);
+			POPUP_DEFINE.Add (POPUP_DEFINE.IN_GAME_MESSAGE_POPUP);
+			POPUP_DEFINE.Add (POPUP_DEFINE.IN_GAME_CONNECTION_LOST_POPUP);
 		} else {
 
 			//로그인

@@ -223,7 +223,7 @@ public class InGameOptionPopup : PopupSingleton<InGameOptionPopup>
         Close();
 
         // The restart state is queued after Close, so it opens once this popup has gone.
-        POPUP_DEFINE.Add(1);
+        POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
     }
 
 

@@ -322,7 +322,7 @@ public class ItemShopPopup : PopupSingleton<ItemShopPopup> {
 
         GameManager.Instance.popUpBlocker.SetActive(true);
         // 18 is the state this popup also queues in POPUP_DEFINE when it closes for a redirect.
-        POPUP_DEFINE.POPUP_STATE = 18;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.ITEM_SHOP_POPUP;
         // Texts are filled before the popup becomes visible so the tween never shows old values.
         InitPopup();
         isTween = true;
@@ -354,7 +354,7 @@ public class ItemShopPopup : PopupSingleton<ItemShopPopup> {
         // Reopens purchasing only once the popup is fully closed.
         isItem = true;
         Switch.SetActive(false);
-        POPUP_DEFINE.POPUP_STATE = 0;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 
         //플레이중에는 POPUP_STATE에 0이 들어가는 조건이 없다. 보이는건 하나도 없는데 popUpBlocker가 계속 켜진다. 그래서 강제로 끔.
         if (POPUP_DEFINE.IsEmpty())
@@ -376,8 +376,8 @@ public class ItemShopPopup : PopupSingleton<ItemShopPopup> {
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
             Close();
-            POPUP_DEFINE.Add(18);
-            POPUP_DEFINE.Add(4);
+            POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
+            POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_CONNECTION_LOST_POPUP);
         }
         else
         {
@@ -420,7 +420,7 @@ public class ItemShopPopup : PopupSingleton<ItemShopPopup> {
                     if (price >=0 && NetworkManager.Instance.userInfo.coin < price)
                     {                        
                         Close();
-                        POPUP_DEFINE.Add(18);
+                        POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
                         //AppEvent를 IAPWISDOM 팝업 startShow() 함수보다 먼저 보내야함
                         Dictionary<string, object> appEventPayload = new Dictionary<string, object>
                         {
@@ -444,7 +444,7 @@ public class ItemShopPopup : PopupSingleton<ItemShopPopup> {
 
                         PackageCoinShop.Instance.setAppEventPayload(appEventPayload);
 
-                        POPUP_DEFINE.Add(3);
+                        POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP);
 
                         InGameStarterPackPopup.Instance.setAppEventPayload(appEventPayload);
 
@@ -528,7 +528,7 @@ public class ItemShopPopup : PopupSingleton<ItemShopPopup> {
     public void OnItemBuyFailed()
     {
         Close();
-        POPUP_DEFINE.Add(18);
-        POPUP_DEFINE.Add(4);
+        POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
+        POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
     }
 }

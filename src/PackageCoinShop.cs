@@ -236,7 +236,7 @@ public class PackageCoinShop : PopupSingleton<PackageCoinShop>
 
         GameGlobalData.didCLickMoreButton = false;
 
-        POPUP_DEFINE.POPUP_STATE = 3;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.PACKAGE_COINSHOP_POPUP;
 
         Switch.SetActive(true);
 
@@ -288,7 +288,7 @@ public class PackageCoinShop : PopupSingleton<PackageCoinShop>
 
     public void TweenCompClose()
     {
-        POPUP_DEFINE.POPUP_STATE = 0;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
         isTween = false;
 
         foreach (Transform child in Content.transform)
@@ -306,7 +306,7 @@ public class PackageCoinShop : PopupSingleton<PackageCoinShop>
         {
             PopupSingleton<CoinShopADPopup>.Instance.OnCloseHandler = OnCloseHandler;
             OnCloseHandler = null;
-            POPUP_DEFINE.Add(63);
+            POPUP_DEFINE.Add(POPUP_DEFINE.COIN_SHOP_AD_POPUP);
         }
 
         if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
