@@ -440,17 +440,17 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 			{
 				Close();
 				POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
-				GameGlobalData.CoinShopLocation = 4;
+				GameGlobalData.CoinShopLocation = STATISTICS.SHOP.LOCATION.LIFE_SHOP;
 				POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP);
 				// The argument to CheckStarterPack depends on whether popup 1 or 21 is already
 				// queued.
 				if (!POPUP_DEFINE.IsContain(POPUP_DEFINE.LEVEL_INFO_POPUP) && !POPUP_DEFINE.IsContain(21))
 				{
-					Singleton<NetworkManager>.Instance.CheckStarterPack(2);
+					Singleton<NetworkManager>.Instance.CheckStarterPack(STATISTICS.SHOP.SCENE.MAIN_LIFE);
 				}
 				else
 				{
-					Singleton<NetworkManager>.Instance.CheckStarterPack(3);
+					Singleton<NetworkManager>.Instance.CheckStarterPack(STATISTICS.SHOP.SCENE.INGAME_LIFE);
 				}
 			}
 			else
