@@ -285,7 +285,7 @@ public class GachaPopup : PopupSingleton<GachaPopup>
 		Close();
 		// 71 is this popup's own id, the same value written to POPUP_STATE in ShowPopup.
 		POPUP_DEFINE.Add(71);
-		POPUP_DEFINE.Add(4);
+		POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
 	}
 #endregion
 
@@ -317,7 +317,7 @@ public class GachaPopup : PopupSingleton<GachaPopup>
 				Close();
 				GameGlobalData.CoinShopLocation = 6;
 				POPUP_DEFINE.Add(71);
-				POPUP_DEFINE.Add(3);
+				POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP);
 			}
 		}
 		else
@@ -1390,12 +1390,12 @@ public class GachaPopup : PopupSingleton<GachaPopup>
 		{
 			// At the level cap the last level is replayed, since game_level then points past it.
 			GameGlobalData.NowPlayLevel = Singleton<NetworkManager>.Instance.userInfo.game_level - 1;
-			POPUP_DEFINE.Add(1);
+			POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
 		}
 		else
 		{
 			GameGlobalData.NowPlayLevel = Singleton<NetworkManager>.Instance.userInfo.game_level;
-			POPUP_DEFINE.Add(1);
+			POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
 		}
 		
 	}
@@ -1460,7 +1460,7 @@ public class GachaPopup : PopupSingleton<GachaPopup>
 				Close();
 				GameGlobalData.CoinShopLocation = 6;
 				POPUP_DEFINE.Add(71);
-				POPUP_DEFINE.Add(3);			
+				POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP);			
 			}
 		}
 		else if (idx == 1)

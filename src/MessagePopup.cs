@@ -110,7 +110,7 @@ public class MessagePopup : PopupSingleton<MessagePopup>, IEventDynamicScrollRec
             return;
         Singleton<Lobby>.Instance.PopupBlocker.SetActive(true);
 
-        POPUP_DEFINE.POPUP_STATE = 10;
+        POPUP_DEFINE.POPUP_STATE = (int)POPUP.MESSAGE_SHOP;
 
         InitPopup();
 
@@ -177,7 +177,7 @@ public class MessagePopup : PopupSingleton<MessagePopup>, IEventDynamicScrollRec
         isTween = false;
         Switch.SetActive(false);
 
-        POPUP_DEFINE.POPUP_STATE = 0;
+        POPUP_DEFINE.POPUP_STATE = (int)POPUP.NONE;
         if (POPUP_DEFINE.IsEmpty())
             Singleton<Lobby>.Instance.PopupBlocker.SetActive(false);
     }
@@ -226,7 +226,7 @@ public class MessagePopup : PopupSingleton<MessagePopup>, IEventDynamicScrollRec
     {
         Close();
 
-        POPUP_DEFINE.Add(10);
+        POPUP_DEFINE.Add((int)POPUP.MESSAGE_SHOP);
         POPUP_DEFINE.Add(23);
     }
     public void FBLoginButton()
@@ -237,8 +237,8 @@ public class MessagePopup : PopupSingleton<MessagePopup>, IEventDynamicScrollRec
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
             Close();
-            POPUP_DEFINE.Add(10);
-            POPUP_DEFINE.Add(4);
+            POPUP_DEFINE.Add((int)POPUP.MESSAGE_SHOP);
+            POPUP_DEFINE.Add((int)POPUP.MESSAGE);
         }
         else
         {

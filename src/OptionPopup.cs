@@ -401,7 +401,7 @@ public class OptionPopup : PopupSingleton<OptionPopup>
             // When offline, this closes and queues this popup (11) behind popup 4, so popup 4
             // shows first and the options popup reopens after it.
             POPUP_DEFINE.Add(11);
-            POPUP_DEFINE.Add(4);
+            POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
 
         }
         else
@@ -437,7 +437,7 @@ public class OptionPopup : PopupSingleton<OptionPopup>
             Close();
 
             POPUP_DEFINE.Add(11);
-            POPUP_DEFINE.Add(4);
+            POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
 
         }
         else
@@ -458,7 +458,7 @@ public class OptionPopup : PopupSingleton<OptionPopup>
             Close();
 
             POPUP_DEFINE.Add(11);
-            POPUP_DEFINE.Add(4);
+            POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
 
         }
         else

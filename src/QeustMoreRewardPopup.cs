@@ -69,7 +69,7 @@ public class QeustMoreRewardPopup : PopupSingleton<QeustMoreRewardPopup>
 
 		// Closing returns to state 36 and then triggers GetMedal, which grants the double reward
 		// only after a completed ad.
-		POPUP_DEFINE.POPUP_STATE = 36;
+		POPUP_DEFINE.POPUP_STATE = QuestPopup.QUEST_POPUP;
         if (isShowR)
         {
             PopupSingleton<QuestPopup>.Instance.GetMedal(true);
