@@ -66,7 +66,7 @@ public class AdExhaustedPopup : PopupSingleton<AdExhaustedPopup>
         isTween = false;
         Switch.SetActive(false);
 
-        POPUP_DEFINE.POPUP_STATE = 0;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 
         // The input blocker stays up while other popups are still queued in POPUP_DEFINE.
         if (POPUP_DEFINE.IsEmpty() == true)

@@ -269,7 +269,7 @@ public class AdRewardPopup : PopupSingleton<AdRewardPopup>
 
         Switch.SetActive(false);
 
-        POPUP_DEFINE.POPUP_STATE = 0;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 
         if (POPUP_DEFINE.IsEmpty() == true)
         {

@@ -110,7 +110,7 @@ public class AskLifePopup : PopupSingleton<AskLifePopup>, IEventDynamicScrollRec
 		invitableFriends.Clear();
 		toggleInvitableFriends.Clear();
 
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 
 
         isTween = false;

@@ -71,7 +71,7 @@ public class FBLoginSuccessPopup : PopupSingleton<FBLoginSuccessPopup>
         Switch.SetActive(false);
         // Clears the open-popup marker before the IsEmpty check, so the shared blocker is hidden
         // only when no other popup is still open.
-        POPUP_DEFINE.POPUP_STATE = 0;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
         if (POPUP_DEFINE.IsEmpty())
         {
             Singleton<Lobby>.Instance.PopupBlocker.SetActive(false);

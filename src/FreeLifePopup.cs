@@ -77,7 +77,7 @@ public class FreeLifePopup : PopupSingleton<FreeLifePopup>
     {
         isTween = false;
         Switch.SetActive(false);
-        POPUP_DEFINE.POPUP_STATE = 0;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
         // The blocker stays up if another popup still holds state.
         if (POPUP_DEFINE.IsEmpty())
         {

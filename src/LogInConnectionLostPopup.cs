@@ -51,7 +51,7 @@ public class LogInConnectionLostPopup : Singleton<LogInConnectionLostPopup>
     void TweenCompClose()
     {
         Blocker.SetActive(false);
-        POPUP_DEFINE.POPUP_STATE = 0;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
         isTween = false;
         Switch.SetActive(false);
 
