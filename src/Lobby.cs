@@ -47,7 +47,7 @@ public class Lobby : Singleton<Lobby>
 	private void Awake()
 	{
 		GameGlobalData.CURRENT_SCENE = GameGlobalData.LOBBY_SCENE;
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 		// A Facebook login from the lobby reloads it; the success popup then waits in the queue.
 		if (Singleton<FacebookManager>.Instance.lobbyLoginPending)
 		{

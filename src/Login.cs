@@ -380,7 +380,7 @@ public class Login : Singleton<Login>
     /// </summary>
     public void LoadScene(string sceneName)
     {
-        POPUP_DEFINE.POPUP_STATE = 0;
+        POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
 
         if (Singleton<LocaleManager>.Instance.Loaded)
         {

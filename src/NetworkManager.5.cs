@@ -54,7 +54,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
 				// The quest popup is refreshed only when the player is in the lobby and popup
 				// state 36 is current.
-				if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE && POPUP_DEFINE.POPUP_STATE == 36)
+				if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE && POPUP_DEFINE.POPUP_STATE == QuestPopup.QUEST_POPUP)
 				{
 					PopupSingleton<QuestPopup>.Instance.InitPopup();
 				}

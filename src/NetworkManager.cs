@@ -346,7 +346,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
             // Popups are closed before the auth result is checked, so they close on success and on
             // failure alike.
             int state = POPUP_DEFINE.GetNowPopupState();
-            POPUP_DEFINE.POPUP_STATE = 0;
+            POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
             POPUP_DEFINE.Clear();
             Singleton<PopupManager>.Instance.ClosePopup(state);
 
@@ -625,7 +625,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
             // Popup state is reset only after a successful load; the failure paths keep it so
             // PostPopupProcess can close the right popup.
-            POPUP_DEFINE.POPUP_STATE = 0;
+            POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
             POPUP_DEFINE.Clear();
             if (onComplete != null)
             {
@@ -671,34 +671,34 @@ public partial class NetworkManager : Singleton<NetworkManager>
             {
                 PopupSingleton<OptionPopup>.Instance.Close();
             }
-            else if (POPUP_DEFINE.POPUP_STATE == 1)
+            else if (POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_INFO_POPUP)
             {
                 PopupSingleton<LevelInfoPopup>.Instance.Close();
             }
-            else if (POPUP_DEFINE.POPUP_STATE == 7)
+            else if (POPUP_DEFINE.POPUP_STATE == (int)POPUP.LIFE_SHOP)
             {
                 PopupSingleton<LifeShopPopup>.Instance.Close();
             }
-            else if (POPUP_DEFINE.POPUP_STATE == 10)
+            else if (POPUP_DEFINE.POPUP_STATE == (int)POPUP.MESSAGE_SHOP)
             {
                 PopupSingleton<MessagePopup>.Instance.Close();
             }
-            else if (POPUP_DEFINE.POPUP_STATE == 12)
+            else if (POPUP_DEFINE.POPUP_STATE == RankingPopup.RANKING_POPUP)
             {
                 PopupSingleton<RankingPopup>.Instance.OnClose();
             }
         }
         else if (GameGlobalData.CURRENT_SCENE == GameGlobalData.INGAME_SCENE)
         {
-            if (POPUP_DEFINE.POPUP_STATE == 1)
+            if (POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_INFO_POPUP)
             {
                 PopupSingleton<LevelInfoPopup>.Instance.Close2();
             }
-            else if (POPUP_DEFINE.POPUP_STATE == 7)
+            else if (POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP)
             {
                 PopupSingleton<InGameLifeShopPopup>.Instance.Close();
             }
-            else if (POPUP_DEFINE.POPUP_STATE == 10)
+            else if (POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.IN_GAME_MESSAGE_POPUP)
             {
                 PopupSingleton<InGameMessagePopup>.Instance.Close();
             }
@@ -709,7 +709,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         }
 
         // Reached only by the lobby and in-game branches; any other scene has already returned.
-        POPUP_DEFINE.Add(4);
+        POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
     }
 
 

@@ -10,12 +10,12 @@ public class PopupManager : Singleton<PopupManager>
         if (GameGlobalData.CURRENT_SCENE != GameGlobalData.LOBBY_SCENE) return;
         switch (state)
         {
-            case 1: PopupSingleton<LevelInfoPopup>.Instance.Close(); break;
-            case 3: PopupSingleton<PackageCoinShop>.Instance.Close(); break;
-            case 7: PopupSingleton<LifeShopPopup>.Instance.Close(); break;
-            case 10: PopupSingleton<MessagePopup>.Instance.Close(); break;
+            case POPUP_DEFINE.LEVEL_INFO_POPUP: PopupSingleton<LevelInfoPopup>.Instance.Close(); break;
+            case POPUP_DEFINE.PACKAGE_COINSHOP_POPUP: PopupSingleton<PackageCoinShop>.Instance.Close(); break;
+            case (int)POPUP.LIFE_SHOP: PopupSingleton<LifeShopPopup>.Instance.Close(); break;
+            case (int)POPUP.MESSAGE_SHOP: PopupSingleton<MessagePopup>.Instance.Close(); break;
             case 11: PopupSingleton<OptionPopup>.Instance.Close(); break;
-            case 12: PopupSingleton<RankingPopup>.Instance.OnClose(); break;
+            case RankingPopup.RANKING_POPUP: PopupSingleton<RankingPopup>.Instance.OnClose(); break;
             case 65: PopupSingleton<MothersDayWelcomePopup>.Instance.Close(); break;
             case 68: PopupSingleton<NoticePopup>.Instance.Close(); break;
             case 71: PopupSingleton<GachaPopup>.Instance.Close(); break;
