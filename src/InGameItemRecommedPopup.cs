@@ -80,18 +80,18 @@ public class InGameItemRecommedPopup : PopupSingleton<InGameItemRecommedPopup>
 
         for (int i = 0; i < Singleton<NetworkManager>.Instance.userInfo.myItemList.Count; i++)
         {
-            if (Singleton<NetworkManager>.Instance.userInfo.myItemList[i].iid == 8 && Singleton<NetworkManager>.Instance.userInfo.myItemList[i].item_cnt > 0 )
+            if (Singleton<NetworkManager>.Instance.userInfo.myItemList[i].iid == GameConstant.ITEM_INDEX_MOVE && Singleton<NetworkManager>.Instance.userInfo.myItemList[i].item_cnt > 0 )
             {               
                 avail_item.Add(0);
             }
 
-            if (Singleton<NetworkManager>.Instance.userInfo.myItemList[i].iid == 6 && Singleton<NetworkManager>.Instance.userInfo.myItemList[i].item_cnt > 0 )
+            if (Singleton<NetworkManager>.Instance.userInfo.myItemList[i].iid == GameConstant.ITEM_INDEX_UFO && Singleton<NetworkManager>.Instance.userInfo.myItemList[i].item_cnt > 0 )
             {                
                 if (Singleton<LifeManager>.Instance.isUFOBuff == 0)
                     avail_item.Add(1);
             }
 
-            if (Singleton<NetworkManager>.Instance.userInfo.myItemList[i].iid == 7 && Singleton<NetworkManager>.Instance.userInfo.myItemList[i].item_cnt > 0 )
+            if (Singleton<NetworkManager>.Instance.userInfo.myItemList[i].iid == GameConstant.ITEM_INDEX_TURTLE && Singleton<NetworkManager>.Instance.userInfo.myItemList[i].item_cnt > 0 )
             {                
                 if (Singleton<LifeManager>.Instance.isTurtleBuff == 0)
                     avail_item.Add(2);

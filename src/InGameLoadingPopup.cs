@@ -342,19 +342,19 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			list.Add(0);
 			if (GameGlobalData.UseStartItemRocket)
 			{
-				list[0] = 8;
+				list[0] = GameDefine.START_ITEM_ROCKET_IID;
 				// Find returns null if the item is not owned, which would throw here.
-				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == 8).item_cnt--;
+				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == GameDefine.START_ITEM_ROCKET_IID).item_cnt--;
 			}
 			if (GameGlobalData.UseStartItemUFO && Singleton<LifeManager>.Instance.isUFOBuff == 0)
 			{
-				list[1] = 6;
-				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == 6).item_cnt--;
+				list[1] = GameDefine.START_ITEM_UFO_IID;
+				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == GameDefine.START_ITEM_UFO_IID).item_cnt--;
 			}
 			if (GameGlobalData.UseStartItemTNT && Singleton<LifeManager>.Instance.isTurtleBuff == 0)
 			{
-				list[2] = 7;
-				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == 7).item_cnt--;
+				list[2] = GameDefine.START_ITEM_TNT_IID;
+				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == GameDefine.START_ITEM_TNT_IID).item_cnt--;
 			}
 			// The level played now is a treasure level only when it starts as one (its result goes to game_end_tbox).
 			GameGlobalData.isTreauseLevel = isTreasure;

@@ -241,7 +241,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     // is unlocked when game_level is at least that item's unlock_level.
     for (int index1 = 0; index1 < Singleton<NetworkManager>.Instance.userInfo.myItemList.Count; ++index1)
     {
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == 8)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == GameDefine.START_ITEM_ROCKET_IID)
       {
         for (int index2 = 0; index2 < Singleton<NetworkManager>.Instance.itemList.Count; ++index2)
         {
@@ -296,7 +296,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           }
         }
       }
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == 6)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == GameDefine.START_ITEM_UFO_IID)
       {
         for (int index2 = 0; index2 < Singleton<NetworkManager>.Instance.itemList.Count; ++index2)
         {
@@ -357,7 +357,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           }
         }
       }
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == 7)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == GameDefine.START_ITEM_TNT_IID)
       {
         for (int index2 = 0; index2 < Singleton<NetworkManager>.Instance.itemList.Count; ++index2)
         {
@@ -669,12 +669,12 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     // The best-item highlight uses the same 0.9 scale as the shrunken AD-frame buttons, so the two
     // stay the same size.
     float scale = !this.isADFrame ? 1f : 0.9f;
-    this.uiLevelInfo.uiBoosterMove3.SetActiveBestItem(this.hardLevelInfo.best_iid == 8, scale);
-    this.uiLevelInfo.uiBoosterMove3.SetActiveTalkBubble(this.hardLevelInfo.best_iid == 8);
-    this.uiLevelInfo.uiBoosterUFO.SetActiveBestItem(this.hardLevelInfo.best_iid == 6, scale);
-    this.uiLevelInfo.uiBoosterUFO.SetActiveTalkBubble(this.hardLevelInfo.best_iid == 6);
-    this.uiLevelInfo.uiBoosterTurtle.SetActiveBestItem(this.hardLevelInfo.best_iid == 7, scale);
-    this.uiLevelInfo.uiBoosterTurtle.SetActiveTalkBubble(this.hardLevelInfo.best_iid == 7);
+    this.uiLevelInfo.uiBoosterMove3.SetActiveBestItem(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_ROCKET_IID, scale);
+    this.uiLevelInfo.uiBoosterMove3.SetActiveTalkBubble(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_ROCKET_IID);
+    this.uiLevelInfo.uiBoosterUFO.SetActiveBestItem(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_UFO_IID, scale);
+    this.uiLevelInfo.uiBoosterUFO.SetActiveTalkBubble(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_UFO_IID);
+    this.uiLevelInfo.uiBoosterTurtle.SetActiveBestItem(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_TNT_IID, scale);
+    this.uiLevelInfo.uiBoosterTurtle.SetActiveTalkBubble(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_TNT_IID);
   }
 
   /// <summary>
@@ -734,11 +734,11 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     // The event name depends on the mode: crystal for challenge play, gold for normal play.
     string flurryEventName = !GameGlobalData.isChallenge ? "GOLD_TROPHY_CHALLENGE" : "CRYSTAL_TROPHY_CHALLENGE";
     if (GameGlobalData.UseStartItemUFO)
-      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 6);
+      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, GameDefine.START_ITEM_UFO_IID);
     if (GameGlobalData.UseStartItemTNT)
-      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 7);
+      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, GameDefine.START_ITEM_TNT_IID);
     if (GameGlobalData.UseStartItemRocket)
-      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 8);
+      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, GameDefine.START_ITEM_ROCKET_IID);
     this.GetComponent<PopupTween>().ClosePopup(new Action(this.TweenCompCloseToPlay));
   }
 
@@ -780,7 +780,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
     for (int index = 0; index < Singleton<NetworkManager>.Instance.userInfo.myItemList.Count; ++index)
     {
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == 8)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == GameDefine.START_ITEM_ROCKET_IID)
       {
         // In the tutorial the booster can be selected even with zero owned. Once it is selected
         // there, tapping again does not deselect it.
@@ -824,14 +824,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         else if (this.IsLobbyScene())
         {
           this.CloseAfterAD();
-          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = 8;
+          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_ROCKET_IID;
           POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
           POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LOBBY_ITEM_SHOP);
         }
         else
         {
           this.Close2();
-          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = 8;
+          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_ROCKET_IID;
           POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
           POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
         }
@@ -847,7 +847,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
     for (int index = 0; index < Singleton<NetworkManager>.Instance.userInfo.myItemList.Count; ++index)
     {
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == 6)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == GameDefine.START_ITEM_UFO_IID)
       {
         if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].item_cnt > 0 || this.isTutoUFO)
         {
@@ -888,14 +888,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         else if (this.IsLobbyScene())
         {
           this.CloseAfterAD();
-          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = 6;
+          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_UFO_IID;
           POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
           POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LOBBY_ITEM_SHOP);
         }
         else
         {
           this.Close2();
-          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = 6;
+          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_UFO_IID;
           POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
           POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
         }
@@ -915,7 +915,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
     for (int index = 0; index < Singleton<NetworkManager>.Instance.userInfo.myItemList.Count; ++index)
     {
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == 7)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == GameDefine.START_ITEM_TNT_IID)
       {
         if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].item_cnt > 0 || this.isTutoTurtle)
         {
@@ -956,14 +956,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         else if (this.IsLobbyScene())
         {
           this.CloseAfterAD();
-          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = 7;
+          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_TNT_IID;
           POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
           POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LOBBY_ITEM_SHOP);
         }
         else
         {
           this.Close2();
-          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = 7;
+          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_TNT_IID;
           POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
           POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
         }
@@ -1455,7 +1455,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     {
       Singleton<Lobby>.Instance.SetTopUIDepth(1);
       this.ActiveTutorialObject(true);
-      if (this.currentTuto.item_id == 8)
+      if (this.currentTuto.item_id == GameDefine.START_ITEM_ROCKET_IID)
       {
         this.uiLevelInfo.uiBoosterMove3.SetActiveFree(true);
         this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
@@ -1463,7 +1463,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         this.uiLevelInfo.SetArrowAnchor(new Vector2(-170f, 52f));
         this.isTutoMove3 = true;
       }
-      if (this.currentTuto.item_id == 6)
+      if (this.currentTuto.item_id == GameDefine.START_ITEM_UFO_IID)
       {
         this.uiLevelInfo.uiBoosterUFO.SetActiveFree(true);
         this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
@@ -1480,7 +1480,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           this.uiLevelInfo.uiBoosterUFO.SetActiveSelectFX(false);
         }
       }
-      if (this.currentTuto.item_id == 7)
+      if (this.currentTuto.item_id == GameDefine.START_ITEM_TNT_IID)
       {
         this.uiLevelInfo.uiBoosterTurtle.SetActiveFree(true);
         this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);

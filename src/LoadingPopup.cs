@@ -220,22 +220,22 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 		ItemList.Add(0);
 
 		if(GameGlobalData.UseStartItemRocket && !PopupSingleton<LevelInfoPopup>.Instance.IsMoveTutorial){
-			ItemList[0] = 8;
+			ItemList[0] = GameDefine.START_ITEM_ROCKET_IID;
 			// Decrements the local count before the server call; Find returns null if the item is
 			// absent, and then this throws.
-			Singleton<NetworkManager>.Instance.userInfo.myItemList.Find(Item => Item.iid == 8).item_cnt--;
+			Singleton<NetworkManager>.Instance.userInfo.myItemList.Find(Item => Item.iid == GameDefine.START_ITEM_ROCKET_IID).item_cnt--;
 		}
 
 		// UFO and TNT are skipped while their matching buff is active or their tutorial runs, so
 		// no item is used.
 		if(GameGlobalData.UseStartItemUFO && Singleton<LifeManager>.Instance.isUFOBuff == 0 && !PopupSingleton<LevelInfoPopup>.Instance.IsUFOTutorial){
-			ItemList[1] = 6;
-			Singleton<NetworkManager>.Instance.userInfo.myItemList.Find(Item => Item.iid == 6).item_cnt--;
+			ItemList[1] = GameDefine.START_ITEM_UFO_IID;
+			Singleton<NetworkManager>.Instance.userInfo.myItemList.Find(Item => Item.iid == GameDefine.START_ITEM_UFO_IID).item_cnt--;
 		}
 		
 		if(GameGlobalData.UseStartItemTNT && Singleton<LifeManager>.Instance.isTurtleBuff == 0 && !PopupSingleton<LevelInfoPopup>.Instance.IsTurtleTutorial){
-			ItemList[2] = 7;
-			Singleton<NetworkManager>.Instance.userInfo.myItemList.Find(Item => Item.iid == 7).item_cnt--;
+			ItemList[2] = GameDefine.START_ITEM_TNT_IID;
+			Singleton<NetworkManager>.Instance.userInfo.myItemList.Find(Item => Item.iid == GameDefine.START_ITEM_TNT_IID).item_cnt--;
 		}
 
 		if (isTest) {
