@@ -444,7 +444,7 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 				POPUP_DEFINE.Add(POPUP_DEFINE.PACKAGE_COINSHOP_POPUP);
 				// The argument to CheckStarterPack depends on whether popup 1 or 21 is already
 				// queued.
-				if (!POPUP_DEFINE.IsContain(POPUP_DEFINE.LEVEL_INFO_POPUP) && !POPUP_DEFINE.IsContain(21))
+				if (!POPUP_DEFINE.IsContain(POPUP_DEFINE.LEVEL_INFO_POPUP) && !POPUP_DEFINE.IsContain((int)POPUP.GAMESTART))
 				{
 					Singleton<NetworkManager>.Instance.CheckStarterPack(STATISTICS.SHOP.SCENE.MAIN_LIFE);
 				}
@@ -469,10 +469,10 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 		// open, now showing frame 0.
 		if (!POPUP_DEFINE.IsEmpty())
 		{
-			if (POPUP_DEFINE.IsContain(21))
+			if (POPUP_DEFINE.IsContain((int)POPUP.GAMESTART))
 			{
 				// A queued popup 21 is replaced by popup 1 after a purchase.
-				POPUP_DEFINE.Remove(21);
+				POPUP_DEFINE.Remove((int)POPUP.GAMESTART);
 				POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
 			}
 			Close();
