@@ -17,7 +17,7 @@ public class FreeLifePopup : PopupSingleton<FreeLifePopup>
     private void InitPopup()
     {
         // One hour of unlimited lives, in seconds; dev builds use their own length instead.
-        int inf = 3600;
+        int inf = GameConstant.ONE_HOUR;
         if (Singleton<Version_TP>.Instance.isDevVersion == true) { inf = GameConstant.INFINITY_LIFE_DEV;}
     
         // While unlimited lives are already running, the hour is added to the remaining time, so

@@ -38,13 +38,13 @@ public class InGameFreeLifePopup : PopupSingleton<InGameFreeLifePopup>
         // tick is reset first and the flag is set.
         if (Singleton<LifeManager>.Instance.isFreeLife == 1)
         {
-            Singleton<LifeManager>.Instance.freeFeedTime += 3600;
+            Singleton<LifeManager>.Instance.freeFeedTime += GameConstant.ONE_HOUR;
         }
         else
         {
             Singleton<LifeManager>.Instance.InitLifeTick();
             Singleton<LifeManager>.Instance.isFreeLife = 1;
-            Singleton<LifeManager>.Instance.freeFeedTime += 3600;
+            Singleton<LifeManager>.Instance.freeFeedTime += GameConstant.ONE_HOUR;
         }
 
         // Dev builds overwrite the accumulated time with a fixed value rather than adding to it.
