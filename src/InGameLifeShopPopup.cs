@@ -148,7 +148,7 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 		int num2 = 1;
 		if (Singleton<NetworkManager>.Instance.adList != null)
 		{
-			ADList_Json aDList_Json = Singleton<NetworkManager>.Instance.adList.Find((ADList_Json Item) => Item.ad_type == 2);
+			ADList_Json aDList_Json = Singleton<NetworkManager>.Instance.adList.Find((ADList_Json Item) => Item.ad_type == (int)GameConstant.ConfigType.LIFE_ADD);
 			if (aDList_Json != null)
 			{
 				num = aDList_Json.reg_since_ago;
