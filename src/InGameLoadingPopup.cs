@@ -233,7 +233,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		if (!isTween)
 		{
 			isTween = true;
-			POPUP_DEFINE.POPUP_STATE = 8;
+			POPUP_DEFINE.POPUP_STATE = (int)POPUP.LOADING;
 			Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: true);
 			// The background is chosen before any ad, so it is already set when implShowPopup runs
 			// after the ad closes.
@@ -341,19 +341,19 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			list.Add(0);
 			if (GameGlobalData.UseStartItemRocket)
 			{
-				list[0] = 8;
+				list[0] = GameDefine.START_ITEM_ROCKET_IID;
 				// Find returns null if the item is not owned, which would throw here.
-				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == 8).item_cnt--;
+				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == GameDefine.START_ITEM_ROCKET_IID).item_cnt--;
 			}
 			if (GameGlobalData.UseStartItemUFO && Singleton<LifeManager>.Instance.isUFOBuff == 0)
 			{
-				list[1] = 6;
-				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == 6).item_cnt--;
+				list[1] = GameDefine.START_ITEM_UFO_IID;
+				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == GameDefine.START_ITEM_UFO_IID).item_cnt--;
 			}
 			if (GameGlobalData.UseStartItemTNT && Singleton<LifeManager>.Instance.isTurtleBuff == 0)
 			{
-				list[2] = 7;
-				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == 7).item_cnt--;
+				list[2] = GameDefine.START_ITEM_TNT_IID;
+				Singleton<NetworkManager>.Instance.userInfo.myItemList.Find((MyItem_Json Item) => Item.iid == GameDefine.START_ITEM_TNT_IID).item_cnt--;
 			}
 			// The level played now is a treasure level only when it starts as one (its result goes to game_end_tbox).
 			GameGlobalData.isTreauseLevel = isTreasure;
@@ -381,7 +381,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		Singleton<GoodsEarnManager>.Instance.CancelEarnEffect();
 		POPUP_DEFINE.Clear();
 		yield return new WaitForSeconds(4f);
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = (int)POPUP.NONE;
 		isTween = false;
 		Switch.SetActive(value: false);
 		Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: false);
@@ -402,7 +402,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		Singleton<GoodsEarnManager>.Instance.CancelEarnEffect();
 		POPUP_DEFINE.Clear();
 		yield return new WaitForSeconds(0.2f);
-		POPUP_DEFINE.POPUP_STATE = 0;
+		POPUP_DEFINE.POPUP_STATE = (int)POPUP.NONE;
 		Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: false);
 		Singleton<GlobalDataManager>.Instance.isDartButton = false;
 		Singleton<GlobalDataManager>.Instance.isSapButton = false;
@@ -452,12 +452,12 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 	/// </summary>
 	private void OnDestroy()
 	{
-		if (POPUP_DEFINE.GetNowPopupState() == 8)
+		if (POPUP_DEFINE.GetNowPopupState() == (int)POPUP.LOADING)
 		{
-			POPUP_DEFINE.Remove(8);
+			POPUP_DEFINE.Remove((int)POPUP.LOADING);
 			if (POPUP_DEFINE.IsEmpty())
 			{
-				POPUP_DEFINE.POPUP_STATE = 0;
+				POPUP_DEFINE.POPUP_STATE = (int)POPUP.NONE;
 			}
 		}
 	}

@@ -240,7 +240,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     // is unlocked when game_level is at least that item's unlock_level.
     for (int index1 = 0; index1 < Singleton<NetworkManager>.Instance.userInfo.myItemList.Count; ++index1)
     {
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == 8)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == GameDefine.START_ITEM_ROCKET_IID)
       {
         for (int index2 = 0; index2 < Singleton<NetworkManager>.Instance.itemList.Count; ++index2)
         {
@@ -295,7 +295,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           }
         }
       }
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == 6)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == GameDefine.START_ITEM_UFO_IID)
       {
         for (int index2 = 0; index2 < Singleton<NetworkManager>.Instance.itemList.Count; ++index2)
         {
@@ -356,7 +356,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           }
         }
       }
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == 7)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].iid == GameDefine.START_ITEM_TNT_IID)
       {
         for (int index2 = 0; index2 < Singleton<NetworkManager>.Instance.itemList.Count; ++index2)
         {
@@ -668,12 +668,12 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     // The best-item highlight uses the same 0.9 scale as the shrunken AD-frame buttons, so the two
     // stay the same size.
     float scale = !this.isADFrame ? 1f : 0.9f;
-    this.uiLevelInfo.uiBoosterMove3.SetActiveBestItem(this.hardLevelInfo.best_iid == 8, scale);
-    this.uiLevelInfo.uiBoosterMove3.SetActiveTalkBubble(this.hardLevelInfo.best_iid == 8);
-    this.uiLevelInfo.uiBoosterUFO.SetActiveBestItem(this.hardLevelInfo.best_iid == 6, scale);
-    this.uiLevelInfo.uiBoosterUFO.SetActiveTalkBubble(this.hardLevelInfo.best_iid == 6);
-    this.uiLevelInfo.uiBoosterTurtle.SetActiveBestItem(this.hardLevelInfo.best_iid == 7, scale);
-    this.uiLevelInfo.uiBoosterTurtle.SetActiveTalkBubble(this.hardLevelInfo.best_iid == 7);
+    this.uiLevelInfo.uiBoosterMove3.SetActiveBestItem(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_ROCKET_IID, scale);
+    this.uiLevelInfo.uiBoosterMove3.SetActiveTalkBubble(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_ROCKET_IID);
+    this.uiLevelInfo.uiBoosterUFO.SetActiveBestItem(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_UFO_IID, scale);
+    this.uiLevelInfo.uiBoosterUFO.SetActiveTalkBubble(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_UFO_IID);
+    this.uiLevelInfo.uiBoosterTurtle.SetActiveBestItem(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_TNT_IID, scale);
+    this.uiLevelInfo.uiBoosterTurtle.SetActiveTalkBubble(this.hardLevelInfo.best_iid == GameDefine.START_ITEM_TNT_IID);
   }
 
   /// <summary>
@@ -712,7 +712,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   /// </summary>
   private void BaseClosePopupCompleted()
   {
-    POPUP_DEFINE.POPUP_STATE = 0;
+    POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.POPUP_NONE;
     this.isTween = false;
     this.Switch.SetActive(false);
     if (!(this.friendRankView != null))
@@ -733,11 +733,11 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     // The event name depends on the mode: crystal for challenge play, gold for normal play.
     string flurryEventName = !GameGlobalData.isChallenge ? "GOLD_TROPHY_CHALLENGE" : "CRYSTAL_TROPHY_CHALLENGE";
     if (GameGlobalData.UseStartItemUFO)
-      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 6);
+      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, GameDefine.START_ITEM_UFO_IID);
     if (GameGlobalData.UseStartItemTNT)
-      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 7);
+      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, GameDefine.START_ITEM_TNT_IID);
     if (GameGlobalData.UseStartItemRocket)
-      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, 8);
+      Singleton<FacebookManager>.Instance.SendAppEventItemSpend(GameGlobalData.NowPlayLevel, flurryEventName, GameDefine.START_ITEM_ROCKET_IID);
     this.GetComponent<PopupTween>().ClosePopup(this.TweenCompCloseToPlay);
   }
 
@@ -779,7 +779,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
     for (int index = 0; index < Singleton<NetworkManager>.Instance.userInfo.myItemList.Count; ++index)
     {
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == 8)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == GameDefine.START_ITEM_ROCKET_IID)
       {
         // In the tutorial the booster can be selected even with zero owned. Once it is selected
         // there, tapping again does not deselect it.
@@ -823,16 +823,16 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         else if (this.IsLobbyScene())
         {
           this.CloseAfterAD();
-          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = 8;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(9);
+          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_ROCKET_IID;
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LOBBY_ITEM_SHOP);
         }
         else
         {
           this.Close2();
-          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = 8;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(18);
+          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_ROCKET_IID;
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
         }
       }
     }
@@ -846,7 +846,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
     for (int index = 0; index < Singleton<NetworkManager>.Instance.userInfo.myItemList.Count; ++index)
     {
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == 6)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == GameDefine.START_ITEM_UFO_IID)
       {
         if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].item_cnt > 0 || this.isTutoUFO)
         {
@@ -887,16 +887,16 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         else if (this.IsLobbyScene())
         {
           this.CloseAfterAD();
-          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = 6;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(9);
+          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_UFO_IID;
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LOBBY_ITEM_SHOP);
         }
         else
         {
           this.Close2();
-          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = 6;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(18);
+          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_UFO_IID;
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
         }
       }
     }
@@ -914,7 +914,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
     for (int index = 0; index < Singleton<NetworkManager>.Instance.userInfo.myItemList.Count; ++index)
     {
-      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == 7)
+      if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].iid == GameDefine.START_ITEM_TNT_IID)
       {
         if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index].item_cnt > 0 || this.isTutoTurtle)
         {
@@ -955,16 +955,16 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         else if (this.IsLobbyScene())
         {
           this.CloseAfterAD();
-          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = 7;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(9);
+          PopupSingleton<LobbyItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_TNT_IID;
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_LOBBY_ITEM_SHOP);
         }
         else
         {
           this.Close2();
-          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = 7;
-          POPUP_DEFINE.Add(1);
-          POPUP_DEFINE.Add(18);
+          PopupSingleton<ItemShopPopup>.Instance.CurrentItem = GameDefine.START_ITEM_TNT_IID;
+          POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+          POPUP_DEFINE.Add(POPUP_DEFINE.ITEM_SHOP_POPUP);
         }
       }
     }
@@ -1054,8 +1054,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       // The reward popup is queued right away. A server failure then queues a different popup
       // through OnReportToServerFail.
       Singleton<NetworkManager>.Instance.WatchingAdForBooster(randomBooster, null, this.OnReportToServerFail);
-      POPUP_DEFINE.Add(1);
-      POPUP_DEFINE.Add(43);
+      POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+      POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
       if (this.IsLobbyScene())
         this.CloseAfterAD();
       else
@@ -1074,8 +1074,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
 
   private void OnReportToServerSuccess()
   {
-    POPUP_DEFINE.Add(1);
-    POPUP_DEFINE.Add(43);
+    POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+    POPUP_DEFINE.Add(POPUP_DEFINE.AD_REWARD_POPUP);
     if (this.IsLobbyScene())
       this.CloseAfterAD();
     else
@@ -1084,8 +1084,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
 
   private void OnReportToServerFail()
   {
-    POPUP_DEFINE.Add(1);
-    POPUP_DEFINE.Add(4);
+    POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+    POPUP_DEFINE.Add(POPUP_DEFINE.NET_ERROR_POPUP);
     if (this.IsLobbyScene())
       this.CloseAfterAD();
     else
@@ -1094,8 +1094,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
 
   private void OnAdBlocked()
   {
-    POPUP_DEFINE.Add(1);
-    POPUP_DEFINE.Add(44);
+    POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+    POPUP_DEFINE.Add(POPUP_DEFINE.AD_EXHAUSTED_POPUP);
     if (this.IsLobbyScene())
       this.CloseAfterAD();
     else
@@ -1171,7 +1171,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     // The blocker stops input from reaching the game behind the popup. Closing lifts it only once
     // POPUP_DEFINE is empty.
     Singleton<GameManager>.Instance.popUpBlocker.SetActive(true);
-    POPUP_DEFINE.POPUP_STATE = 1;
+    POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.LEVEL_INFO_POPUP;
     this.InitPopup(level);
   }
 
@@ -1301,13 +1301,13 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       if (!Singleton<NetworkManager>.Instance.IsEarnFreeLifeForFirstZeroLife())
       {
         PopupSingleton<InGameFreeLifePopup>.Instance.lifeLocation = 1;
-        POPUP_DEFINE.Add(1);
-        POPUP_DEFINE.Add(26);
+        POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+        POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_FREELIFE_POPUP);
       }
       else
       {
-        POPUP_DEFINE.Add(1);
-        POPUP_DEFINE.Add(7);
+        POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+        POPUP_DEFINE.Add(POPUP_DEFINE.IN_GAME_LIFE_SHOP_POPUP);
       }
       Singleton<FacebookManager>.Instance.SendAppEventFirstZeroLife();
       this.Close2();
@@ -1397,7 +1397,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     this.nowLevel = level;
     Singleton<Lobby>.Instance.SetTopUIDepth(0);
     this.ActiveTutorialObject(false);
-    POPUP_DEFINE.POPUP_STATE = 1;
+    POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.LEVEL_INFO_POPUP;
     Singleton<Lobby>.Instance.PopupBlocker.SetActive(true);
     this.uiLevelInfo.uiBoosterMove3.SetActiveFree(false);
     this.uiLevelInfo.uiBoosterMove3.SetActiveCheck(false);
@@ -1454,7 +1454,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     {
       Singleton<Lobby>.Instance.SetTopUIDepth(1);
       this.ActiveTutorialObject(true);
-      if (this.currentTuto.item_id == 8)
+      if (this.currentTuto.item_id == GameDefine.START_ITEM_ROCKET_IID)
       {
         this.uiLevelInfo.uiBoosterMove3.SetActiveFree(true);
         this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
@@ -1462,7 +1462,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         this.uiLevelInfo.SetArrowAnchor(new Vector2(-170f, 52f));
         this.isTutoMove3 = true;
       }
-      if (this.currentTuto.item_id == 6)
+      if (this.currentTuto.item_id == GameDefine.START_ITEM_UFO_IID)
       {
         this.uiLevelInfo.uiBoosterUFO.SetActiveFree(true);
         this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
@@ -1479,7 +1479,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           this.uiLevelInfo.uiBoosterUFO.SetActiveSelectFX(false);
         }
       }
-      if (this.currentTuto.item_id == 7)
+      if (this.currentTuto.item_id == GameDefine.START_ITEM_TNT_IID)
       {
         this.uiLevelInfo.uiBoosterTurtle.SetActiveFree(true);
         this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
@@ -1627,13 +1627,13 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     {
       if (!Singleton<NetworkManager>.Instance.IsEarnFreeLifeForFirstZeroLife())
       {
-        POPUP_DEFINE.Add(1);
-        POPUP_DEFINE.Add(26);
+        POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+        POPUP_DEFINE.Add(PopupList.PopupIndex.FREELIFE);
       }
       else
       {
-        POPUP_DEFINE.Add(1);
-        POPUP_DEFINE.Add(7);
+        POPUP_DEFINE.Add(POPUP_DEFINE.LEVEL_INFO_POPUP);
+        POPUP_DEFINE.Add((int)POPUP.LIFE_SHOP);
       }
       Singleton<FacebookManager>.Instance.SendAppEventFirstZeroLife();
       this.Close();
