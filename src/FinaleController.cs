@@ -22,7 +22,7 @@ public class FinaleController : EventDispatcher
     private List<SpecialBlock> _specialBlocks = new List<SpecialBlock>();
     private List<BlockUFO> _remainUFO = new List<BlockUFO>();
 
-    private bool _isDropCheckEnalbe;
+    private bool _isDropCheckEnable;
 
     private bool _isFinaleRunning;
 
@@ -294,7 +294,7 @@ public class FinaleController : EventDispatcher
         {
             return;
         }
-        this._isDropCheckEnalbe = true;
+        this._isDropCheckEnable = true;
     }
 
     /// <summary>
@@ -303,7 +303,7 @@ public class FinaleController : EventDispatcher
     /// </summary>
     private void Update()
     {
-        if (!this._isDropCheckEnalbe)
+        if (!this._isDropCheckEnable)
         {
             return;
         }
@@ -343,7 +343,7 @@ public class FinaleController : EventDispatcher
     private void CompleteFinale()
     {
         this._isFinaleRunning = false;
-        this._isDropCheckEnalbe = false;
+        this._isDropCheckEnable = false;
         this._rocketCreateTimer.Dispose();
         this._specialBlocks.Clear();
         this._targetSlots.Clear();
