@@ -92,7 +92,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 	/// <summary>
 	/// Calls the retry action one frame later, not in the same frame.
 	/// </summary>
-	public void WaitAndRety(Action retry)
+	public void WaitAndRetry(Action retry)
 	{
 		StartCoroutine(waitAndRetry(retry));
 	}
