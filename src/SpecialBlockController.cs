@@ -47,7 +47,7 @@ public class SpecialBlockController : Singleton<SpecialBlockController>
         {
             if (block is SpecialBlock)
             {
-                AddSpeicialBlockTile(tile, isSync);
+                AddSpecialBlockTile(tile, isSync);
             }
             else
             {
@@ -72,7 +72,7 @@ public class SpecialBlockController : Singleton<SpecialBlockController>
         {
             if (block is SpecialBlock)
             {
-                AddSpeicialBlockTileByItem(tile);
+                AddSpecialBlockTileByItem(tile);
             }
             else
             {
@@ -110,7 +110,7 @@ public class SpecialBlockController : Singleton<SpecialBlockController>
         }
     }
 
-	private void AddSpeicialBlockTile(TileSlot slot, bool isSync = true)
+	private void AddSpecialBlockTile(TileSlot slot, bool isSync = true)
     {
         if (!ContainSpecialBlock(slot))
         {
@@ -148,7 +148,7 @@ public class SpecialBlockController : Singleton<SpecialBlockController>
         }
     }
 
-    private void AddSpeicialBlockTileByItem(TileSlot slot)
+    private void AddSpecialBlockTileByItem(TileSlot slot)
     {
         if (!ContainSpecialBlock(slot))
         {
