@@ -430,7 +430,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
     /// A package purchase batches three commands: the purchase, user_info and user_item. The
     /// response must contain exactly three results, in that order.
     /// </summary>
-    public void SendBuyPacakge(PurchaseEventArgs _purchaseEvt, string packageId, int pid, Action OnSuccess, Action OnFail)
+    public void SendBuyPackage(PurchaseEventArgs _purchaseEvt, string packageId, int pid, Action OnSuccess, Action OnFail)
     {
         string jsonStr = CreateReqBuyPackage(_purchaseEvt, packageId, pid);
         ServerProxy proxy = new ServerProxy();
@@ -542,7 +542,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
     /// A free package is requested directly, without a store receipt. It batches buy_labor_package,
     /// user_info and user_item, and the response is handled the same way as for a paid package.
     /// </summary>
-    public void SendBuyFreePacakge(int pid, Action OnSuccess, Action OnFail)
+    public void SendBuyFreePackage(int pid, Action OnSuccess, Action OnFail)
     {
         JSONObject jsonReq1 = new JSONObject();
         jsonReq1.AddField("cmd", "buy_labor_package");

@@ -53,7 +53,7 @@ public class PackageItem : MonoBehaviour
 		NetworkManager network = Singleton<NetworkManager>.Instance;
 		network.ShowLoadingAnimation(true, true);
 		Singleton<InAppManager>.Instance.PurchaseItem(productId,
-			e => network.SendBuyPacakge(e, productId, pid, () =>
+			e => network.SendBuyPackage(e, productId, pid, () =>
 			{
 				network.ShowLoadingAnimation(false, false);
 				if (onSuccess != null)

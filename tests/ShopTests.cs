@@ -174,7 +174,7 @@ public class ShopTests
         using (var play = InLobby(6, 100))
         {
             bool done = false;
-            Singleton<NetworkManager>.Instance.SendBuyFreePacakge(20, () => done = true, () => { });
+            Singleton<NetworkManager>.Instance.SendBuyFreePackage(20, () => done = true, () => { });
             Until(play, () => done);
             Assert.Equal(200, User.coin);
             Assert.Equal(0, User.pay_count);
