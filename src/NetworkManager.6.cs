@@ -727,7 +727,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
     }
 
 
-    public void SendOptivmovePopupShow()
+    public void SendOptimovePopupShow()
     {
         JSONObject jsonReq = new JSONObject();
         jsonReq.SetCMD("set_ev_optimove_view");
@@ -746,7 +746,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
             });
     }
 
-    public void SendOptivmoveBonusEarn(int pid, Action OnComplete)
+    public void SendOptimoveBonusEarn(int pid, Action OnComplete)
     {
         JSONObject jsonReq = new JSONObject();
         jsonReq.SetCMD("set_ev_optimove_bonus");

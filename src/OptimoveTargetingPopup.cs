@@ -11,7 +11,7 @@ public class OptimoveTargetingPopup : PopupBase<OptimoveTargetingPopup>
 	public override void ShowPopup()
 	{
 		if (Open(POPUP_DEFINE.OPTIMOVE_TARGETING_POPUP))
-			Singleton<NetworkManager>.Instance.SendOptivmovePopupShow();
+			Singleton<NetworkManager>.Instance.SendOptimovePopupShow();
 	}
 
 	public void OnClickClaim()
@@ -19,6 +19,6 @@ public class OptimoveTargetingPopup : PopupBase<OptimoveTargetingPopup>
 		if (isTween)
 			return;
 		AudioManager.PlayEffect(SoundCommon.BUTTON_CLICK, false);
-		Singleton<NetworkManager>.Instance.SendOptivmoveBonusEarn(pid, Close);
+		Singleton<NetworkManager>.Instance.SendOptimoveBonusEarn(pid, Close);
 	}
 }
