@@ -248,7 +248,7 @@ public class GachaPopup : PopupSingleton<GachaPopup>
 		isTween = true;
 		// isTween stays set through the server request. It is released in InitResultReward or
 		// FailGacha.
-		Singleton<NetworkManager>.Instance.SetGatchStatus(GachaType.FREE_GACHA, 0,SuccessFreeGacha, FailGacha);
+		Singleton<NetworkManager>.Instance.SetGachaStatus(GachaType.FREE_GACHA, 0,SuccessFreeGacha, FailGacha);
 		Lobby.Instance.SetTopUIDepth(1);
 
 		TutorialObject.SetActive(false);
@@ -308,7 +308,7 @@ public class GachaPopup : PopupSingleton<GachaPopup>
 				originCoin = Singleton<NetworkManager>.Instance.userInfo.coin;
 
 				isTween = true;
-				Singleton<NetworkManager>.Instance.SetGatchStatus(GachaType.PAY_GACHA, this.coinPrice,SuccessCoinGacha, FailGacha);
+				Singleton<NetworkManager>.Instance.SetGachaStatus(GachaType.PAY_GACHA, this.coinPrice,SuccessCoinGacha, FailGacha);
 			}
 			else
 			{
@@ -325,7 +325,7 @@ public class GachaPopup : PopupSingleton<GachaPopup>
 			isTween = true;
 
 			originCoin = Singleton<NetworkManager>.Instance.userInfo.coin;
-			Singleton<NetworkManager>.Instance.SetGatchStatus(GachaType.PAY_GACHA, 0,SuccessCoinGacha, FailGacha);
+			Singleton<NetworkManager>.Instance.SetGachaStatus(GachaType.PAY_GACHA, 0,SuccessCoinGacha, FailGacha);
 		}
 
 		isSendAppevent = true;
@@ -1453,7 +1453,7 @@ public class GachaPopup : PopupSingleton<GachaPopup>
 
 				originCoin = Singleton<NetworkManager>.Instance.userInfo.coin;
 
-				Singleton<NetworkManager>.Instance.SetGatchStatus(GachaType.PAY_GACHA, this.coinPrice,SuccessCoinGacha, FailGacha);
+				Singleton<NetworkManager>.Instance.SetGachaStatus(GachaType.PAY_GACHA, this.coinPrice,SuccessCoinGacha, FailGacha);
 			}
 			else
 			{
@@ -1469,7 +1469,7 @@ public class GachaPopup : PopupSingleton<GachaPopup>
 
 			originCoin = Singleton<NetworkManager>.Instance.userInfo.coin;
 
-			Singleton<NetworkManager>.Instance.SetGatchStatus(GachaType.PAY_GACHA, 0,SuccessCoinGacha, FailGacha);
+			Singleton<NetworkManager>.Instance.SetGachaStatus(GachaType.PAY_GACHA, 0,SuccessCoinGacha, FailGacha);
 		}		
 	}
 	

@@ -63,7 +63,7 @@ public class Lobby : Singleton<Lobby>
 	/// map (StageManager.Start) is laid out.</summary>
 	private IEnumerator Start()
 	{
-		Singleton<NetworkManager>.Instance.GetGatchStatus();
+		Singleton<NetworkManager>.Instance.GetGachaStatus();
 		yield return null;
 		MiniMap miniMap = FindObjectOfType<MiniMap>(true);
 		if (miniMap != null && Singleton<NetworkManager>.Instance.userInfo != null)

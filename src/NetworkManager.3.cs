@@ -882,7 +882,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 	/// With no usable CAUID ("none" or "off") no request is sent; the gacha step is marked complete
 	/// at once, so code waiting on isCompleteGachaNetwork still moves on.
 	/// </summary>
-	public void GetGatchStatus()
+	public void GetGachaStatus()
 	{
 		JSONObject cmd1 = new JSONObject();
 		cmd1.AddField("cmd", "get_gacha_info");

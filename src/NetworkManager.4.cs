@@ -80,7 +80,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
     /// Spends a free or paid draw and, in the same batch, refreshes the profile and item list.
     /// OnSuccess runs only after all of them are applied.
     /// </summary>
-    public void SetGatchStatus(GachaType gachaType, int price, Action OnSuccess, Action OnFail)
+    public void SetGachaStatus(GachaType gachaType, int price, Action OnSuccess, Action OnFail)
     {
         this.ShowLoadingAnimation(true, true);
         JSONObject jsonobject = new JSONObject();
@@ -163,12 +163,12 @@ public partial class NetworkManager : Singleton<NetworkManager>
                     return;
                 }
 
-                bool successSetGatcha = jsonobject7.list[0]["success"].b;
+                bool successSetGacha = jsonobject7.list[0]["success"].b;
                 bool successUserInfo = jsonobject7.list[1]["success"].b;
                 bool successUserItem = jsonobject7.list[2]["success"].b;
                 bool successGachaRewardItem = jsonobject7.list[3]["success"].b;
 
-                if (!successSetGatcha ||
+                if (!successSetGacha ||
                     !successUserInfo ||
                     !successUserItem ||
                     !successGachaRewardItem)
