@@ -59,7 +59,7 @@ public class GameDataManager : Singleton<GameDataManager>
     }
 
     public static GameInitData GameData = new GameInitData();
-    public static LevelRankingManager LevelRnakingManager = new LevelRankingManager();
+    public static LevelRankingManager LevelRanking = new LevelRankingManager();
     static bool dataInitialized = false;
 
     string LevelFilePath { get { return Application.persistentDataPath + "/LevelData.txt"; } }
@@ -117,7 +117,7 @@ public class GameDataManager : Singleton<GameDataManager>
 
     public int GetStarPoint(int level)
     {
-        GameRank_Json rank = LevelRnakingManager.GetRank(level);
+        GameRank_Json rank = LevelRanking.GetRank(level);
         return rank == null ? 0 : rank.star_point;
     }
 

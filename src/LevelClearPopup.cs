@@ -383,7 +383,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		int starCount1;
 		int starCount2;
 		int starCount3;
-		GameDataManager.LevelRnakingManager.GetStarCount(out starCount1, out starCount2, out starCount3);
+		GameDataManager.LevelRanking.GetStarCount(out starCount1, out starCount2, out starCount3);
 		string eParam = "Etc";
 		string eParam2 = "Etc";
 		// A positive value gives "Medal+N", zero gives "None", and a negative value keeps "Etc".

@@ -346,7 +346,7 @@ public class LevelFailPopup : PopupSingleton<LevelFailPopup>
 		Singleton<LocaleManager>.Instance.UpdateFont(levelText);
 		levelText.text = string.Format(Singleton<LocaleManager>.Instance.GetStr(strID_Level), GameGlobalData.NowPlayLevel.ToString());
 
-		GameRank_Json rankingList = GameDataManager.LevelRnakingManager.GetCurrentLevelRankingList();
+		GameRank_Json rankingList = GameDataManager.LevelRanking.GetCurrentLevelRankingList();
 	}
 
 	#endregion

@@ -660,7 +660,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 	public void RefreshRankData(int level, int score, int starPoint)
 	{
 		// level is 1-based, while the rank table takes a 0-based index.
-		GameRank_Json localGameRank = GameDataManager.LevelRnakingManager.CheckAndAddRankData(level - 1, score, starPoint);
+		GameRank_Json localGameRank = GameDataManager.LevelRanking.CheckAndAddRankData(level - 1, score, starPoint);
 		GameGlobalData.isLastStageLevelClear = false;
 		// Progress, retention events and friend updates run only for a level inside the list that
 		// is not below the saved level, which means a new or current level.
