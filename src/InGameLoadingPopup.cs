@@ -51,7 +51,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 	/// Parses a comma-separated level list such as "3,7,12" into {3,7,12}, skipping empty parts, so
 	/// an empty string gives no levels. int.Parse throws on non-numeric parts.
 	/// </summary>
-	private int[] ChecktartGetLevel(string tmpS)
+	private int[] ParseLevels(string tmpS)
 	{
 		string[] array = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 		int[] array2 = new int[array.Length];
@@ -112,7 +112,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			{
 				continue;
 			}
-			int[] array = ChecktartGetLevel(Singleton<NetworkManager>.Instance.toolTipList[k].target_level);
+			int[] array = ParseLevels(Singleton<NetworkManager>.Instance.toolTipList[k].target_level);
 			foreach (int num2 in array)
 			{
 				if (num2 == GameGlobalData.NowPlayLevel)

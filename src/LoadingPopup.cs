@@ -38,7 +38,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 	/// <summary>
 	/// Splits a comma list of levels into ints, skipping empty entries; int.Parse throws on any non-numeric entry.
 	/// </summary>
-	int[] ChecktartGetLevel(string tmpS){	// 스트링으로 받아온걸 리스트로 변환
+	int[] ParseLevels(string tmpS){	// 스트링으로 받아온걸 리스트로 변환
 		string[] tmp = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 		int[] dest = new int[tmp.Length];
 
@@ -95,7 +95,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 			// First choice: type 1 tips whose target_level list names this exact level.
 			for(int i = 0; i < Singleton<NetworkManager>.Instance.toolTipList.Count; i++) {
 				if(Singleton<NetworkManager>.Instance.toolTipList[i].type == 1) {
-					foreach(int level in ChecktartGetLevel(Singleton<NetworkManager>.Instance.toolTipList[i].target_level)) {
+					foreach(int level in ParseLevels(Singleton<NetworkManager>.Instance.toolTipList[i].target_level)) {
 						if(level == GameGlobalData.NowPlayLevel) {
 							albeList.Add(Singleton<NetworkManager>.Instance.toolTipList[i].tid);
 						}
