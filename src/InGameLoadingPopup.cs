@@ -41,7 +41,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 
 	public RectTransform loadingText;
 
-	private List<int> albeList = new List<int>();
+	private List<int> tipIds = new List<int>();
 
 	protected InGameLoadingPopup()
 	{
@@ -65,13 +65,13 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 	private void InitPopup(bool isTreasure = false, bool isChampLeague = false)
 	{
 		int num = 0;
-		if (albeList == null)
+		if (tipIds == null)
 		{
-			albeList = new List<int>();
+			tipIds = new List<int>();
 		}
 		else
 		{
-			albeList.Clear();
+			tipIds.Clear();
 		}
 		for (int i = 0; i < roading.Length; i++)
 		{
@@ -117,20 +117,20 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			{
 				if (num2 == GameGlobalData.NowPlayLevel)
 				{
-					albeList.Add(Singleton<NetworkManager>.Instance.toolTipList[k].tid);
+					tipIds.Add(Singleton<NetworkManager>.Instance.toolTipList[k].tid);
 				}
 			}
 		}
-		if (albeList.Count > 0)
+		if (tipIds.Count > 0)
 		{
-			if (albeList.Count == 1)
+			if (tipIds.Count == 1)
 			{
-				num = albeList[0];
+				num = tipIds[0];
 			}
 			else
 			{
-				int index = UnityEngine.Random.Range(0, albeList.Count);
-				num = albeList[index];
+				int index = UnityEngine.Random.Range(0, tipIds.Count);
+				num = tipIds[index];
 			}
 			// Tip IDs are 1-based: tid 3 shows roading[2]. IDs above the array length fall back to
 			// a random one of the first 8.
@@ -152,19 +152,19 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			// bound of 0 disables the tip.
 			if (Singleton<NetworkManager>.Instance.toolTipList[m].type == 1 && Singleton<NetworkManager>.Instance.toolTipList[m].more_level != 0 && Singleton<NetworkManager>.Instance.toolTipList[m].less_level != 0 && Singleton<NetworkManager>.Instance.toolTipList[m].more_level <= GameGlobalData.NowPlayLevel && Singleton<NetworkManager>.Instance.toolTipList[m].less_level >= GameGlobalData.NowPlayLevel)
 			{
-				albeList.Add(Singleton<NetworkManager>.Instance.toolTipList[m].tid);
+				tipIds.Add(Singleton<NetworkManager>.Instance.toolTipList[m].tid);
 			}
 		}
-		if (albeList.Count > 0)
+		if (tipIds.Count > 0)
 		{
-			if (albeList.Count == 1)
+			if (tipIds.Count == 1)
 			{
-				num = albeList[0];
+				num = tipIds[0];
 			}
 			else
 			{
-				int index2 = UnityEngine.Random.Range(0, albeList.Count);
-				num = albeList[index2];
+				int index2 = UnityEngine.Random.Range(0, tipIds.Count);
+				num = tipIds[index2];
 			}
 			// The bound here is Length-1, unlike the type 2 branch, so a tid equal to
 			// roading.Length goes to the random fallback.

@@ -30,7 +30,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 
 	public RectTransform loadingText;
 
-	List<int> albeList = new List<int>();
+	List<int> tipIds = new List<int>();
 
 	protected LoadingPopup () {}
 
@@ -52,10 +52,10 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 	void InitPopup(bool isTreasure = false, bool isChamLeague = false) {
 		int tmpIndex = 0;
 		
-		if (albeList == null) {
-			albeList = new List<int>();
+		if (tipIds == null) {
+			tipIds = new List<int>();
 		} else {
-			albeList.Clear();
+			tipIds.Clear();
 		}
 
 		
@@ -97,17 +97,17 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 				if(Singleton<NetworkManager>.Instance.toolTipList[i].type == 1) {
 					foreach(int level in ParseLevels(Singleton<NetworkManager>.Instance.toolTipList[i].target_level)) {
 						if(level == GameGlobalData.NowPlayLevel) {
-							albeList.Add(Singleton<NetworkManager>.Instance.toolTipList[i].tid);
+							tipIds.Add(Singleton<NetworkManager>.Instance.toolTipList[i].tid);
 						}
 					}
 				}
 			}
 
-			if(albeList.Count > 0) {
-				if(albeList.Count == 1) {
-					tmpIndex = albeList[0];
+			if(tipIds.Count > 0) {
+				if(tipIds.Count == 1) {
+					tmpIndex = tipIds[0];
 				} else {
-					tmpIndex = albeList[UnityEngine.Random.Range(0, albeList.Count)];
+					tmpIndex = tipIds[UnityEngine.Random.Range(0, tipIds.Count)];
 				}
 
 				// A tid above the last index picks one of the first eight at random, so roading
@@ -136,15 +136,15 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 				   Singleton<NetworkManager>.Instance.toolTipList[i].more_level <= GameGlobalData.NowPlayLevel &&
 				   Singleton<NetworkManager>.Instance.toolTipList[i].less_level >= GameGlobalData.NowPlayLevel) {
 
-					albeList.Add(Singleton<NetworkManager>.Instance.toolTipList[i].tid);
+					tipIds.Add(Singleton<NetworkManager>.Instance.toolTipList[i].tid);
 				}
 			}
 
-			if(albeList.Count > 0) {
-				if(albeList.Count == 1) {
-					tmpIndex = albeList[0];
+			if(tipIds.Count > 0) {
+				if(tipIds.Count == 1) {
+					tmpIndex = tipIds[0];
 				} else {
-					tmpIndex = albeList[UnityEngine.Random.Range(0, albeList.Count)];
+					tmpIndex = tipIds[UnityEngine.Random.Range(0, tipIds.Count)];
 				}
 				
 				if(tmpIndex > roading.Length - 1) {
