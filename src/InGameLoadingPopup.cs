@@ -53,18 +53,18 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 	/// </summary>
 	private int[] ParseLevels(string tmpS)
 	{
-		string[] array = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-		int[] array2 = new int[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		string[] parts = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+		int[] levels = new int[parts.Length];
+		for (int i = 0; i < parts.Length; i++)
 		{
-			array2[i] = int.Parse(array[i]);
+			levels[i] = int.Parse(parts[i]);
 		}
-		return array2;
+		return levels;
 	}
 
 	private void InitPopup(bool isTreasure = false, bool isChampLeague = false)
 	{
-		int num = 0;
+		int tipId = 0;
 		if (tipIds == null)
 		{
 			tipIds = new List<int>();
@@ -112,10 +112,10 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			{
 				continue;
 			}
-			int[] array = ParseLevels(Singleton<NetworkManager>.Instance.toolTipList[k].target_level);
-			foreach (int num2 in array)
+			int[] levels = ParseLevels(Singleton<NetworkManager>.Instance.toolTipList[k].target_level);
+			foreach (int level in levels)
 			{
-				if (num2 == GameGlobalData.NowPlayLevel)
+				if (level == GameGlobalData.NowPlayLevel)
 				{
 					tipIds.Add(Singleton<NetworkManager>.Instance.toolTipList[k].tid);
 				}
@@ -125,16 +125,16 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		{
 			if (tipIds.Count == 1)
 			{
-				num = tipIds[0];
+				tipId = tipIds[0];
 			}
 			else
 			{
 				int index = UnityEngine.Random.Range(0, tipIds.Count);
-				num = tipIds[index];
+				tipId = tipIds[index];
 			}
 			// Tip IDs are 1-based: tid 3 shows roading[2]. IDs above the array length fall back to
 			// a random one of the first 8.
-			if (num > roading.Length)
+			if (tipId > roading.Length)
 			{
 				int max = 8;
 				roading[UnityEngine.Random.Range(0, max)].SetActive(value: true);
@@ -142,7 +142,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			else
 			{
 				// A tid of 0 or below would index out of range here.
-				roading[num - 1].SetActive(value: true);
+				roading[tipId - 1].SetActive(value: true);
 			}
 			return;
 		}
@@ -159,22 +159,22 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		{
 			if (tipIds.Count == 1)
 			{
-				num = tipIds[0];
+				tipId = tipIds[0];
 			}
 			else
 			{
 				int index2 = UnityEngine.Random.Range(0, tipIds.Count);
-				num = tipIds[index2];
+				tipId = tipIds[index2];
 			}
 			// The bound here is Length-1, unlike the type 2 branch, so a tid equal to
 			// roading.Length goes to the random fallback.
-			if (num > roading.Length - 1)
+			if (tipId > roading.Length - 1)
 			{
 				roading[UnityEngine.Random.Range(0, roading.Length)].SetActive(value: true);
 			}
 			else
 			{
-				roading[num - 1].SetActive(value: true);
+				roading[tipId - 1].SetActive(value: true);
 			}
 			return;
 		}
@@ -208,20 +208,20 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		}
 		else
 		{
-			string text = Singleton<LocalDataManager>.Instance.GetCountryCode().ToLower();
-			if (string.IsNullOrEmpty(text) || GameGlobalData.listInterstitialExcludeCountryPlay.Contains(text))
+			string countryCode = Singleton<LocalDataManager>.Instance.GetCountryCode().ToLower();
+			if (string.IsNullOrEmpty(countryCode) || GameGlobalData.listInterstitialExcludeCountryPlay.Contains(countryCode))
 			{
-				Debug.Log($"[TP_AD] Interstitial at play is exclude : {text}");
+				Debug.Log($"[TP_AD] Interstitial at play is exclude : {countryCode}");
 				GameGlobalData.ShowCloseInterstitial = false;
 			}
 			else
 			{
-				int num = -1;
+				int playCountThreshold = -1;
 				// The play-count threshold depends on registration age. A count of -1 means no
 				// interstitial. Otherwise it shows once the plays reach the threshold, for example
 				// 3 plays against a threshold of 3.
-				num = ((Singleton<NetworkManager>.Instance.userInfo.reg_since_ago < GameGlobalData.ad_interstitial_play_since) ? GameGlobalData.ad_interstitial_play_count_before : GameGlobalData.ad_interstitial_play_count_after);
-				if (num != -1 && num <= GameGlobalData.currentInterstitialPlayCount)
+				playCountThreshold = ((Singleton<NetworkManager>.Instance.userInfo.reg_since_ago < GameGlobalData.ad_interstitial_play_since) ? GameGlobalData.ad_interstitial_play_count_before : GameGlobalData.ad_interstitial_play_count_after);
+				if (playCountThreshold != -1 && playCountThreshold <= GameGlobalData.currentInterstitialPlayCount)
 				{
 					GameGlobalData.ShowCloseInterstitial = true;
 				}
@@ -238,9 +238,9 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: true);
 			// The background is chosen before any ad, so it is already set when implShowPopup runs
 			// after the ad closes.
-			bool flag = GameGlobalData.hardLevelLoaderType != HardLevelLoaderType.NONE;
-			goBGNormal.SetActive(!flag);
-			goBGHard.SetActive(flag);
+			bool isHardLevel = GameGlobalData.hardLevelLoaderType != HardLevelLoaderType.NONE;
+			goBGNormal.SetActive(!isHardLevel);
+			goBGHard.SetActive(isHardLevel);
 			CheckInterstitialOnClose();
 			if (Singleton<AdManager>.Instance.IsInterstitialReady() && ((GameGlobalData.ShowCloseInterstitial && Singleton<NetworkManager>.Instance.ad_game_play_available_cnt > 0) || (GameGlobalData.ShowQuitInterstitial && Singleton<NetworkManager>.Instance.ad_game_quit_available_cnt > 0)))
 			{
