@@ -20,7 +20,7 @@ public class UIIngameTopGoalItem : MonoBehaviour
 	[SerializeField] SpriteAtlas blockAtlas;
 
 	Dictionary<string , Image> _dicGoalSuccessIcon = new Dictionary<string, Image>();
-	Dictionary<string , Text> _dicGoalAmoundText = new Dictionary<string, Text>();
+	Dictionary<string , Text> _dicGoalAmountText = new Dictionary<string, Text>();
 	#endregion
 
 	public void LevelStart()
@@ -40,7 +40,7 @@ public class UIIngameTopGoalItem : MonoBehaviour
 			txtGoalAmouts[i].text = goalCollect[key].ToString();
 			txtGoalAmouts[i].gameObject.SetActive(true);
 
-			_dicGoalAmoundText[key] = txtGoalAmouts[i];
+			_dicGoalAmountText[key] = txtGoalAmouts[i];
 			goalItemPos[key] = blockIcons[i].transform.position;
 			successCheckIcon[i].gameObject.SetActive(false);
 			_dicGoalSuccessIcon[key] = successCheckIcon[i];
@@ -57,7 +57,7 @@ public class UIIngameTopGoalItem : MonoBehaviour
 		Dictionary<string,int>.KeyCollection keys = goalCollect.Keys;
 		foreach(string key in keys)
 		{
-			_dicGoalAmoundText[key].text = goalCollect[key].ToString();
+			_dicGoalAmountText[key].text = goalCollect[key].ToString();
 			if(goalCollect[key] <= 0)
 			{
 				GameObject icon = _dicGoalSuccessIcon[key].gameObject;
@@ -66,7 +66,7 @@ public class UIIngameTopGoalItem : MonoBehaviour
 				if(icon.activeSelf == false)
 				{
 					icon.SetActive(true);
-					_dicGoalAmoundText[key].gameObject.SetActive(false);
+					_dicGoalAmountText[key].gameObject.SetActive(false);
 				}
 			}
 		}
