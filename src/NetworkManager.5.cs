@@ -1244,7 +1244,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 		initFirebaseAction();
 	}
 
-	void implInitFirebaseAndorid()
+	void implInitFirebaseAndroid()
 	{
 
 	}

@@ -245,7 +245,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         // GAME_SERVER_URL points the game at another server, such as the stand-in on this machine.
         serverURL = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? serverURL;
 
-        initFirebaseAction = new Action(implInitFirebaseAndorid);
+        initFirebaseAction = new Action(implInitFirebaseAndroid);
     }
 
     public void Start()
