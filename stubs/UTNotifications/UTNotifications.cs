@@ -89,7 +89,7 @@ namespace UTNotifications
         public void HideAllNotifications() { }
         public bool NotificationsEnabled() { return enabled; }
         public void SetNotificationsEnabled(bool enabled) { this.enabled = enabled; }
-        public void SetBadge(int bandgeNumber) { badge = bandgeNumber; }
+        public void SetBadge(int badgeNumber) { badge = badgeNumber; }
         public int GetBadge() { return badge; }
 
         /// <summary>TEST ONLY: acts as if the player tapped scheduled notification `id`, as the device would report it.</summary>
