@@ -155,8 +155,8 @@ public class ShuffleChecker : EventDispatcher, IController, IFlowController
 
     private bool CheckTheSlot(TileSlot slot)
     {
-        List<TileSlot> arroundSlots = _mapdataManager.GetAroundSixSlots(slot.col, slot.row);
-        foreach (var destSlot in arroundSlots)
+        List<TileSlot> aroundSlots = _mapdataManager.GetAroundSixSlots(slot.col, slot.row);
+        foreach (var destSlot in aroundSlots)
         {
             if (IsCheckCanShuffleSlot(destSlot))
             {
@@ -225,18 +225,18 @@ public class ShuffleChecker : EventDispatcher, IController, IFlowController
     {
         foreach (var slot in _shuffleEnableSlots)
         {
-            List<TileSlot> arroundSlots = Singleton<MapDataManager>.Instance.GetAroundSixSlots(slot.col ,slot.row);
+            List<TileSlot> aroundSlots = Singleton<MapDataManager>.Instance.GetAroundSixSlots(slot.col ,slot.row);
 
-            foreach (var arroundSlot in arroundSlots)
+            foreach (var aroundSlot in aroundSlots)
             {
-                if (IsCheckCanShuffleSlot(arroundSlot))
+                if (IsCheckCanShuffleSlot(aroundSlot))
                 {
-                    Block destBlock = arroundSlot.getBlock();
+                    Block destBlock = aroundSlot.getBlock();
 
                     // The first adjacent pair of shuffleable slots found becomes the spot where
                     // the matching pair is placed.
                     _preMatchingTile1 = slot;
-                    _preMatchingTile2 = arroundSlot;
+                    _preMatchingTile2 = aroundSlot;
                     return true;
                 }
             }
