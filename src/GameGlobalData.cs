@@ -60,7 +60,7 @@ public static class GameGlobalData
     public static DateTime GameStartTime = DateTime.Now;
     public static DateTime AppLaunchTime = DateTime.Now;
     public static HardLevelLoaderType hardLevelLoaderType = HardLevelLoaderType.NONE;
-    public static int sessionCleartCount = 0;
+    public static int sessionClearCount = 0;
     public static int sessionFailCount = 0;
     public static int QuitIdx = 0;
     public static int teddyLeagueClearPoint = 0;

@@ -258,7 +258,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         {
             paramObj.AddField("result", "success");
             // Session counters go up before sending, so they count offline results as well.
-            GameGlobalData.sessionCleartCount++;
+            GameGlobalData.sessionClearCount++;
         }
         else
         {
@@ -455,7 +455,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
             // isSuceesTreasureResult stays true until the server reply is handled or the request
             // fails.
             isSuceesTreasureResult = true;
-            GameGlobalData.sessionCleartCount++;
+            GameGlobalData.sessionClearCount++;
         }
         else
         {
