@@ -72,13 +72,13 @@ public class BlockBring: Block
 		if (_connectedSlot.isBottom && specData.ISBringDownBlock) {
 			ScoreManager.Instance.AddScore(GameDefine.COLLECT_BRING_DOWN_SCORE);
 
-			PlayCollecEffect();
+			PlayCollectEffect();
 
 			CollectGoal(false);
 		}
 	}
 
-	private void PlayCollecEffect() {
+	private void PlayCollectEffect() {
 		HideIcon();
 		BRING_COUNT++;
 		string triggerName = "BringDown" + code[2] + "C";
