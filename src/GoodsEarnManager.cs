@@ -8,7 +8,7 @@ public class GoodsEarnManager : Singleton<GoodsEarnManager>
 {
     protected GoodsEarnManager() { } // guarantee this will be always a singleton only - can't use the constructor!.
 
-    Coroutine curoutineEffect;
+    Coroutine coroutineEffect;
 
     List<Goods> listSpawnedGoods = new List<Goods>();
 
@@ -81,16 +81,16 @@ public class GoodsEarnManager : Singleton<GoodsEarnManager>
     /// </summary>
     public void ShowEarnEffectPrefab(Transform itemParent, string prefabName, int count, float scale, Vector3 from, Vector3 to, float totalEmissionTime, float moveAroundSpeed = 0.15f, float moveToSpeed = 1f)
     {
-        if (curoutineEffect != null)
+        if (coroutineEffect != null)
         {
-            StopCoroutine(curoutineEffect);
+            StopCoroutine(coroutineEffect);
         }
 
         // Per-item delay. A count of 0 divides to infinity or NaN, but the loop then spawns
         // nothing. For example 0.2s over 40 items gives 0.005s.
         var emmisionTime = totalEmissionTime / (float)count;
 
-        curoutineEffect = StartCoroutine(earnEffectPrefab(itemParent, prefabName, count, scale, emmisionTime, from, to, moveAroundSpeed, moveToSpeed));
+        coroutineEffect = StartCoroutine(earnEffectPrefab(itemParent, prefabName, count, scale, emmisionTime, from, to, moveAroundSpeed, moveToSpeed));
     }
 
     /// <summary>
@@ -222,15 +222,15 @@ public class GoodsEarnManager : Singleton<GoodsEarnManager>
     /// </summary>
     public void ShowEarnEffect(Transform itemParent, Sprite sprite, int count, float scale, Vector3 from, Vector3 to, float totalEmissionTime, float moveAroundSpeed = 0.15f, float moveToSpeed = 1f, System.Action OnAquire = null)
     {
-        if (curoutineEffect != null)
+        if (coroutineEffect != null)
         {
-            StopCoroutine(curoutineEffect);
+            StopCoroutine(coroutineEffect);
         }
 
         // A count of 0 gives an infinite delay, but no item is spawned and no wait is reached.
         var emmisionTime = totalEmissionTime / (float)count;
 
-        curoutineEffect = StartCoroutine(earnEffect(itemParent, sprite, count, scale, emmisionTime, from, to, moveAroundSpeed, moveToSpeed, OnAquire));
+        coroutineEffect = StartCoroutine(earnEffect(itemParent, sprite, count, scale, emmisionTime, from, to, moveAroundSpeed, moveToSpeed, OnAquire));
     }
 
     /// <summary>
@@ -239,9 +239,9 @@ public class GoodsEarnManager : Singleton<GoodsEarnManager>
     /// </summary>
     public void CancelEarnEffect()
     {
-        if (curoutineEffect != null)
+        if (coroutineEffect != null)
         {
-            StopCoroutine(curoutineEffect);
+            StopCoroutine(coroutineEffect);
         }
 
         foreach (var goods in listSpawnedGoods)
