@@ -193,7 +193,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
                     string strdata = jsonobject8.ToString();
                     // The typed fields are read from myAllRewardList after this parse, so it has
                     // to run first.
-                    DatatParseForUnity_MyGachaReward(strdata);
+                    DataParseForUnity_MyGachaReward(strdata);
 
                     if (jsonobject7.list[0].keys.Contains("gacha_remain_time"))
                     {

@@ -202,7 +202,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         gachaRewardItemList = JsonUtility.FromJson<GachaList>(entry);
     }
 
-    void DatatParseForUnity_MyGachaReward(string entry)
+    void DataParseForUnity_MyGachaReward(string entry)
     {
         myAllRewardList = JsonUtility.FromJson<GachRewardAllList>(entry);
     }
