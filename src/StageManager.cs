@@ -50,7 +50,7 @@ public class StageManager : Singleton<StageManager>, IEventDynamicScrollRect
 		}
 	}
 
-	private void ShowCrystalTrophyEranFX()
+	private void ShowCrystalTrophyEarnFX()
 	{
 		// Out-of-range levels do nothing, which leaves isPicMove and scrolling untouched.
 		if(GameGlobalData.showCrystalLevel < 0 || GameGlobalData.showCrystalLevel > GameGlobalData.GameMaxLevel)
