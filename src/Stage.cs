@@ -359,7 +359,7 @@ public class Stage : MonoBehaviour
 		{
 			if (Singleton<NetworkManager>.Instance.friendsList != null)
 			{
-				List<UserInfo_Jons> fiendList = new List<UserInfo_Jons>();
+				List<UserInfo_Jons> friendList = new List<UserInfo_Jons>();
 				for (int i = 0; i < Singleton<NetworkManager>.Instance.friendsList.Count; i++)
 				{
 					// The user's own entry is skipped so only other players appear on the ball
@@ -368,21 +368,21 @@ public class Stage : MonoBehaviour
 					{
 						if (Singleton<NetworkManager>.Instance.friendsList[i].game_level == levelInfo.gid)
 						{
-							fiendList.Add(Singleton<NetworkManager>.Instance.friendsList[i]);
+							friendList.Add(Singleton<NetworkManager>.Instance.friendsList[i]);
 						}
 					}
 				}
-				if (fiendList.Count > 0)
+				if (friendList.Count > 0)
 				{
-					for (int i = 0; i < fiendList.Count; i++)
+					for (int i = 0; i < friendList.Count; i++)
 					{
-						if (fiendList[i] != null)
+						if (friendList[i] != null)
 						{
 							Transform tr = PoolManager.Pools["PoolManager_Stage"].Spawn("FriendPicture");
 
 							// A friend with no fb_uid is treated as an NPC. The method returns at
 							// once, so any later friends on that level are not shown.
-							if (fiendList[i].fb_uid == string.Empty || fiendList[i].fb_uid == null)
+							if (friendList[i].fb_uid == string.Empty || friendList[i].fb_uid == null)
 							{
 								///NPC 로딩.
 								tr.SetParent(t_levelBall, false);
@@ -391,8 +391,8 @@ public class Stage : MonoBehaviour
 								friendPicture.Add(tr);
 								return btnRectTransform;
 							}
-							tr.GetComponent<FriendsPicture>().uidString = fiendList[i].fb_uid;
-							tr.GetComponent<FriendsPicture>().leagIdx = fiendList[i].league_type;
+							tr.GetComponent<FriendsPicture>().uidString = friendList[i].fb_uid;
+							tr.GetComponent<FriendsPicture>().leagIdx = friendList[i].league_type;
 							tr.GetComponent<FriendsPicture>().SetUserImage();
 
 							tr.SetParent(t_levelBall, false);
