@@ -77,7 +77,7 @@ public class AskLifePopup : PopupSingleton<AskLifePopup>, IEventDynamicScrollRec
             // Without the friends permission only the permission panel is shown. The list loads
             // after the permission is granted in OnClickPermissionOK.
             if (Singleton<FacebookManager>.Instance.Permission_User_Friends)
-    			Singleton<FacebookManager>.Instance.CallAPI_game_friends(LoadInviteFriensList);
+    			Singleton<FacebookManager>.Instance.CallAPI_game_friends(LoadInviteFriendsList);
 		}
     }
 
@@ -127,7 +127,7 @@ public class AskLifePopup : PopupSingleton<AskLifePopup>, IEventDynamicScrollRec
 		toggleInvitableFriends.Clear();
 	}
 
-	void LoadInviteFriensList(FB_Friends friendsList)
+	void LoadInviteFriendsList(FB_Friends friendsList)
 	{
 		dynamicScrollRect.RemoveAllListObjects();
 		listObj.Clear();
@@ -366,7 +366,7 @@ public class AskLifePopup : PopupSingleton<AskLifePopup>, IEventDynamicScrollRec
             if(earned)
             {
                 UpdateUIByFriendsPermission();
-    			Singleton<FacebookManager>.Instance.CallAPI_game_friends(LoadInviteFriensList);
+    			Singleton<FacebookManager>.Instance.CallAPI_game_friends(LoadInviteFriendsList);
             }
         });
 	}

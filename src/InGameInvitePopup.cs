@@ -98,7 +98,7 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
             buttonInvite.gameObject.SetActive(true);
             Singleton<FacebookManager>.Instance.CallAPI_invitable_friends((friendsListResult) =>
             {
-                LoadInviteFriensList(friendsListResult);
+                LoadInviteFriendsList(friendsListResult);
             });
         }
         else
@@ -126,7 +126,7 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
                 buttonInvite.gameObject.SetActive(true);
                 Singleton<FacebookManager>.Instance.CallAPI_invitable_friends((friendsListResult) =>
                 {
-                    LoadInviteFriensList(friendsListResult);
+                    LoadInviteFriendsList(friendsListResult);
                 });
             }
         });
@@ -181,7 +181,7 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
     /// Every call first discards the previous list, so an empty or null result leaves the popup
     /// empty with isReadyFriendList still false.
     /// </summary>
-    private void LoadInviteFriensList(FB_Friends friendsList)
+    private void LoadInviteFriendsList(FB_Friends friendsList)
     {
         dynamicScrollRect.RemoveAllListObjects();
         listObj.Clear();
@@ -416,7 +416,7 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
                 buttonInvite.gameObject.SetActive(true);
                 Singleton<FacebookManager>.Instance.CallAPI_invitable_friends((friendsListResult) =>
             {
-                LoadInviteFriensList(friendsListResult);
+                LoadInviteFriendsList(friendsListResult);
             });
             }
         });
