@@ -20,10 +20,10 @@ public class InAppManager : Singleton<InAppManager>, IStoreListener
 
     public void Awake()
     {
-        IniyIAP();
+        InitIAP();
     }
 
-    public void IniyIAP()
+    public void InitIAP()
     {
         var module = StandardPurchasingModule.Instance();
         var builder = ConfigurationBuilder.Instance(module);

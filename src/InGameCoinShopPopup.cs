@@ -604,7 +604,7 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 		{
 			if (Application.internetReachability != NetworkReachability.NotReachable)
 			{
-				Singleton<InAppManager>.Instance.IniyIAP();
+				Singleton<InAppManager>.Instance.InitIAP();
 			}
 		}
 
