@@ -374,7 +374,7 @@ public class StageManager : Singleton<StageManager>, IEventDynamicScrollRect
 		Transform levelFX = null;
 		Transform levelOpenFX = null;
 		int starPoint = GameDataManager.Instance.GetStarPoint(GameGlobalData.NowPlayLevel);
-		Transform nextLevleByMove = null;
+		Transform nextLevelByMove = null;
 
         stageScroll.enabled = false;
 
@@ -489,15 +489,15 @@ public class StageManager : Singleton<StageManager>, IEventDynamicScrollRect
 			if(!moveToNextStage)
 			{
 				myPicture.gameObject.SetActive(true);
-				nextLevleByMove = FindLevelball(NetworkManager.Instance.userInfo.game_level + 1);
+				nextLevelByMove = FindLevelball(NetworkManager.Instance.userInfo.game_level + 1);
 				// This targets the ball for game_level + 1 because the increment at 2.0 s has not
 				// happened yet. The offset of 54 differs from the 60 used when the picture is
 				// first placed.
-				myPicture.DOLocalMove(new Vector3(nextLevleByMove.localPosition.x, nextLevleByMove.localPosition.y + 54, nextLevleByMove.localPosition.z), 1.0f);
+				myPicture.DOLocalMove(new Vector3(nextLevelByMove.localPosition.x, nextLevelByMove.localPosition.y + 54, nextLevelByMove.localPosition.z), 1.0f);
 			}
 		});
 
-		Transform nextLevle = null;
+		Transform nextLevel = null;
 		Observable.Timer(System.TimeSpan.FromSeconds(2.0f)).Subscribe(_ =>
 		{
 			// The new level, the one after the level cleared, is committed locally here, after the move
@@ -505,10 +505,10 @@ public class StageManager : Singleton<StageManager>, IEventDynamicScrollRect
 			// effect and UserCurrentStage use it.
 			NetworkManager.Instance.userInfo.game_level = GameGlobalData.NowPlayLevel + 1;
 			LocalDataManager.Instance.SetGameLevel(NetworkManager.Instance.userInfo.game_level);
-			nextLevle = FindLevelball(NetworkManager.Instance.userInfo.game_level);
+			nextLevel = FindLevelball(NetworkManager.Instance.userInfo.game_level);
 
 			levelOpenFX = PoolManager.Pools["PoolManager_Stage"].Spawn("FX_LevelBallOpen");
-			levelOpenFX.SetParent(nextLevle);
+			levelOpenFX.SetParent(nextLevel);
 			levelOpenFX.localPosition = new Vector3(0, 0, 0);
 			levelOpenFX.localScale = new Vector3(100, 100, 100);
 
