@@ -98,7 +98,7 @@ public static class GameGlobalData
     public static eSpecialPkgWhere specialPkgWhere = eSpecialPkgWhere.NONE;
     public static ShowBeforeCoinshop showBeforeCoinshop = new ShowBeforeCoinshop();
     public static bool isShowAllPackageItem = false;
-    public static bool didCLickMoreButton = false;
+    public static bool didClickMoreButton = false;
     public static bool isShowCoinSaleInfo = false;
     public static bool useLifeShopFrame2 = false;
     public static bool isShowLifeRV = false;

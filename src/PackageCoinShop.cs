@@ -90,11 +90,11 @@ public class PackageCoinShop : PopupSingleton<PackageCoinShop>
 
     private void ShowAllPackageItem()
     {
-        // didCLickMoreButton is set only when the user actually pressed More, not when the shop
+        // didClickMoreButton is set only when the user actually pressed More, not when the shop
         // opens directly in full view.
         if (isAbleClickMorebutton)
         {
-            GameGlobalData.didCLickMoreButton = true;
+            GameGlobalData.didClickMoreButton = true;
         }
 
         foreach (Transform child in Content.transform)
@@ -234,7 +234,7 @@ public class PackageCoinShop : PopupSingleton<PackageCoinShop>
 
         OnCloseHandler = OnClose;
 
-        GameGlobalData.didCLickMoreButton = false;
+        GameGlobalData.didClickMoreButton = false;
 
         POPUP_DEFINE.POPUP_STATE = 3;
 
