@@ -110,7 +110,7 @@ public static class GameGlobalData
     public static bool isSuccessGachaNetwork = false;
     public static bool isFirstSessionShowGachaPopup = true;
     public static bool isShowCostumeTutorial = false;
-    public static bool isShowMesaage = false;
+    public static bool isShowMessage = false;
     public static bool isRealServerCheat = false;
     public static bool UploadGDPR = false;
     public static Dorteria.GDPR.GDPR_STATUS uploadGDPR_Status;

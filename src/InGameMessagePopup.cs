@@ -142,7 +142,7 @@ public class InGameMessagePopup : PopupSingleton<InGameMessagePopup>, IEventDyna
 			if (Singleton<FacebookManager>.Instance.Permission_User_Friends) {
 				// Messages are only fetched once both login and the friends permission are
 				// present; otherwise the permission prompt stays visible.
-				GameGlobalData.isShowMesaage = true;
+				GameGlobalData.isShowMessage = true;
 				
 				GetMessageFromServer ();
 

@@ -138,7 +138,7 @@ public class MessagePopup : PopupSingleton<MessagePopup>, IEventDynamicScrollRec
             // permission prompt is shown instead.
             if (Singleton<FacebookManager>.Instance.Permission_User_Friends)
             {
-                GameGlobalData.isShowMesaage = true;
+                GameGlobalData.isShowMessage = true;
                 GetMessageFromServer();
             }
             else
