@@ -88,12 +88,12 @@ public class ReviewPopup : PopupSingleton<ReviewPopup>
 
         POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_SORRY);
 
-        ClosePoup();
+        ClosePopup();
     }
 
     private void OpenAppStore()
     {
-        // Cleared first, since ClosePoup returns early while isTween is set.
+        // Cleared first, since ClosePopup returns early while isTween is set.
         isTween = false;
 
         Singleton<FacebookManager>.Instance.SendAppEventReviewPopup("2");
@@ -111,7 +111,7 @@ public class ReviewPopup : PopupSingleton<ReviewPopup>
             Application.OpenURL("https://play.google.com/store/apps/details?id=com.dorteria.toyparty");
         }
 
-        ClosePoup();
+        ClosePopup();
     }
 
 	public void OnCloseClick()
@@ -123,7 +123,7 @@ public class ReviewPopup : PopupSingleton<ReviewPopup>
         OpenSorryPopup();
 	}
 
-    private void ClosePoup()
+    private void ClosePopup()
     {
         if (isTween)
         {
