@@ -208,12 +208,12 @@ public class BlockUFO: SpecialBlock
 		List<TileSlot> AllSlots = MapDataManager.Instance.GetAllSlots();
 
 		// 받기중인 블럭이 존재하는 슬롯 제외.
-		var slotQeury = from t in AllSlots
+		var slotQuery = from t in AllSlots
 					where t.code == _colorCode
 					where !spController.ContainTargetBlock(t) 
 					select t;
 
-		_targetSlots = slotQeury.ToList();
+		_targetSlots = slotQuery.ToList();
 	}
 
 	private void CreateLightEffectOnTargetSlot(TileSlot targetSlot) {
