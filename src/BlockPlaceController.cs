@@ -26,11 +26,11 @@ public class BlockPlaceController : MonoBehaviour, IController
     void Awake()
     {
         // Spawners come first; both loops use MAX_COL, so spawner index equals column.
-        PlaceBlockSpanwer();
+        PlaceBlockSpawner();
         placeTilesSlots();
     }
 
-    private void PlaceBlockSpanwer()
+    private void PlaceBlockSpawner()
     {
         for (int col = 0; col < GameDefine.MAX_COL; col++)
         {
