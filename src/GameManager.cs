@@ -61,7 +61,7 @@ public class GameManager : Singleton<GameManager> {
         setAllControllers();
         setFlowControllers();
         setUpdateControllers();
-        subscripeObservable();
+        subscribeObservable();
         initAllControllers();
         Application.targetFrameRate = 60;
     }
@@ -89,7 +89,7 @@ public class GameManager : Singleton<GameManager> {
 	}
 
 
-	void subscripeObservable()
+	void subscribeObservable()
 	{
 	}
 
