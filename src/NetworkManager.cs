@@ -386,7 +386,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
     /// <summary>
     /// offline 상태에서 쌓이는 trace array 로직 처리
     /// </summary>
-    public void SendLocalDataTreasue()
+    public void SendLocalDataTreasure()
     {
         // "none" and "off" mean there is no account id, so nothing is sent and the offline data is
         // kept.
