@@ -5,12 +5,12 @@ public class UIIngameTopGoal : MonoBehaviour {
 
     [SerializeField]
     public UIIngameTopGoalItem[] viewGoalItems;
-	private IngameDataStorage _ingameDataStroage;
+	private IngameDataStorage _ingameDataStorage;
 
 	private UIIngameTopGoalItem _activeGoalItem;
 
     public void LevelStart(){
-		_ingameDataStroage = Singleton<IngameDataStorage>.Instance;
+		_ingameDataStorage = Singleton<IngameDataStorage>.Instance;
         SetActiveGoalItem();
 
         SignalManager<object>.AddListener ( SignalTypes.UPDATE_GOAL_BLOCK_DISPLAY, UpdateDisplay );	
@@ -18,7 +18,7 @@ public class UIIngameTopGoal : MonoBehaviour {
 
     private void SetActiveGoalItem()
     {
-        var goals = _ingameDataStroage.goalBlocks;
+        var goals = _ingameDataStorage.goalBlocks;
         var goalKeys = goals.Keys;
         // The layout is chosen by goal count: n goals use viewGoalItems[n-1]. Zero goals gives
         // index -1 and throws.
