@@ -282,7 +282,7 @@ public static class GameGlobalData
             public bool showLobbyProfileStepUp = false;
         }
 
-        public bool IsVaildLevel()
+        public bool IsValidLevel()
         {
             UserInfo_Jons user = Singleton<NetworkManager>.Instance.userInfo;
             return !isTreauseLevel && user != null && NowPlayLevel == user.game_level;

@@ -182,7 +182,7 @@ public class LevelFailPopup : PopupSingleton<LevelFailPopup>
        
 		// Medals only show from level 16 or the league start level, whichever is higher, with
 		// league enabled and a valid one-clear level.
-		if (Singleton<NetworkManager>.Instance.userInfo.game_level >= Mathf.Max(16, GameGlobalData.leagueStartLevel) && !Singleton<NetworkManager>.Instance.noLeague && GameGlobalData.oneClearInfo.IsVaildLevel())
+		if (Singleton<NetworkManager>.Instance.userInfo.game_level >= Mathf.Max(16, GameGlobalData.leagueStartLevel) && !Singleton<NetworkManager>.Instance.noLeague && GameGlobalData.oneClearInfo.IsValidLevel())
 		{
 			// clear_type 0 is the entry used for a failed level; without it the no-medal frame is
 			// shown.

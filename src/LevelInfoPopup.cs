@@ -659,7 +659,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     {
       // In the lobby, the one-clear booster display replaces the play button animation while a
       // valid one-clear step is pending.
-      if (GameGlobalData.oneClearInfo.IsVaildLevel() && GameGlobalData.oneClearInfo.IsAvailable && GameGlobalData.oneClearInfo.step.Value > 0)
+      if (GameGlobalData.oneClearInfo.IsValidLevel() && GameGlobalData.oneClearInfo.IsAvailable && GameGlobalData.oneClearInfo.step.Value > 0)
         this.uiLevelInfo.SetOneClearBooster();
       else
         this.uiLevelInfo.PlayPlayButtonAnim();

@@ -178,7 +178,7 @@ public class QuestContinuePopup : PopupSingleton<QuestContinuePopup>
             aryQuestSlot[i].gameObject.SetActive(false);
         }
 
-        if (GameGlobalData.oneClearInfo.IsAvailable && GameGlobalData.oneClearInfo.IsVaildLevel() && !GameGlobalData.isTreauseLevel && GameGlobalData.oneClearInfo.step.Value > 0)
+        if (GameGlobalData.oneClearInfo.IsAvailable && GameGlobalData.oneClearInfo.IsValidLevel() && !GameGlobalData.isTreauseLevel && GameGlobalData.oneClearInfo.step.Value > 0)
         {
            aryHorizontalLayout[2].gameObject.SetActive(true);
 
