@@ -133,7 +133,7 @@ public class InGameStartBoosterAD : MonoBehaviour {
         if (isNetworking)
             return;
 
-        Singleton<SlideManager>.Instance.StopSlideWating();
+        Singleton<SlideManager>.Instance.StopSlideWaiting();
 
         if (Application.internetReachability == NetworkReachability.NotReachable) {
             OnConnectionLost();
@@ -158,7 +158,7 @@ public class InGameStartBoosterAD : MonoBehaviour {
         if (isNetworking)
             return;
 
-        Singleton<SlideManager>.Instance.StopSlideWating();
+        Singleton<SlideManager>.Instance.StopSlideWaiting();
 
         if (Application.internetReachability == NetworkReachability.NotReachable) {
             OnConnectionLost();

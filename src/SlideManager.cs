@@ -146,11 +146,11 @@ public class SlideManager : Singleton<SlideManager> {
     /// </summary>
     public void OnClickSkipBooster()
     {
-        StopSlideWating();
+        StopSlideWaiting();
         ClosingSlider();
     }
 
-    public void StopSlideWating()
+    public void StopSlideWaiting()
     {
         if (CoroutineSlideWaiting != null)
         {
