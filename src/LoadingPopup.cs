@@ -49,7 +49,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 		return dest;
 	}
 
-	void InitPopup(bool isTreasure = false, bool isChamLeague = false) {
+	void InitPopup(bool isTreasure = false, bool isChampLeague = false) {
 		int tmpIndex = 0;
 		
 		if (tipIds == null) {
@@ -80,7 +80,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 
 			// Champion league shows only the crown background and a connection-dependent screen,
 			// with no tip.
-			if(isChamLeague) {
+			if(isChampLeague) {
 				goBGCrown.SetActive(true);
 
 				if (Application.internetReachability == NetworkReachability.NotReachable) {
@@ -163,7 +163,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 		}
 	}
 
-	public void ShowPopup(bool isTreasure = false, bool isTreasureMap = false, bool isChamLeague = false){
+	public void ShowPopup(bool isTreasure = false, bool isTreasureMap = false, bool isChampLeague = false){
 		if(isTween)
 			return;
 
@@ -197,7 +197,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 			GameGlobalData.SetHardLevelLoaderType(HardLevelLoaderType.FAILED);
 
 		} else {
-			InitPopup(isTreasure, isChamLeague);
+			InitPopup(isTreasure, isChampLeague);
 		}
 
 		Switch.SetActive(true);
