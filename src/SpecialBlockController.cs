@@ -17,7 +17,7 @@ public class SpecialBlockController : Singleton<SpecialBlockController>
 
     private Dictionary<string, TileSlot> _dicSpecialTiles = new Dictionary<string, TileSlot>();
 	private Dictionary<string, TileSlot> _dicTargetTiles = new Dictionary<string, TileSlot>();
-    private List<TileSlot> _drawedBoarderSlots = new List<TileSlot>();
+    private List<TileSlot> _drawnBorderSlots = new List<TileSlot>();
     private List<Block> _allBlocks = new List<Block>();
 
     private int _currentCompleteSpecialBlockCount = 0;
@@ -204,9 +204,9 @@ public class SpecialBlockController : Singleton<SpecialBlockController>
 			}		
 		}
 
-        foreach (TileSlot slot in _drawedBoarderSlots)
+        foreach (TileSlot slot in _drawnBorderSlots)
         {
-            slot.HideDamageBoarder();
+            slot.HideDamageBorder();
         }
 
         DispatchEvent(SPECIAL_BLOCK_EFFECT_COMPLETE);
@@ -278,14 +278,14 @@ public class SpecialBlockController : Singleton<SpecialBlockController>
 		_dicSpecialTiles.Clear();
 		_dicTargetTiles.Clear();
         _allBlocks.Clear();
-        _drawedBoarderSlots.Clear();
+        _drawnBorderSlots.Clear();
     }
 
     private void DrawBorderOnTargetSlot(TileSlot slot)
     {
         // AddUnique keeps each slot once, so each border is hidden exactly once.
-        _drawedBoarderSlots.AddUnique<TileSlot>(slot);
-        slot.ShowDamageBoarder();
+        _drawnBorderSlots.AddUnique<TileSlot>(slot);
+        slot.ShowDamageBorder();
     }
 
 	public bool ContainTargetBlock(TileSlot slot)

@@ -315,12 +315,12 @@ public class TileSlot : MonoBehaviour
         }
     }
 
-    public void ShowDamageBoarder()
+    public void ShowDamageBorder()
     {
         damgeBoarder.enabled = true;
     }
 
-    public void HideDamageBoarder()
+    public void HideDamageBorder()
     {
         damgeBoarder.enabled = false;
     }
