@@ -188,8 +188,8 @@ public class HardItemPunchController : HardItemController
         GameObjectUtil.SetParentWithZeroPos(effector.transform, _selectedSlot.transform);
 
         // The hit lands 0.16 seconds into the "PunchGun" animation.
-        float delayForHitiming = 0.16f;
-        Observable.Timer(TimeSpan.FromSeconds(delayForHitiming)).Subscribe(_ => { Run(); }).AddTo(this);
+        float delayForHitTiming = 0.16f;
+        Observable.Timer(TimeSpan.FromSeconds(delayForHitTiming)).Subscribe(_ => { Run(); }).AddTo(this);
 
         effector.AddOnCompleteListener(() =>
         {
