@@ -174,7 +174,7 @@ public class BlockPopCorn : BlockObstacle, IAroundMatchingObstacle
 
 		IList<TileSlot> aroundSlots = Singleton<MapDataManager>.Instance.GetAroundSixSlots(_col, _row);
 
-		const float aroundDectineDelay = 0.05f;
+		const float aroundDamageDelay = 0.05f;
 		foreach (var slot in aroundSlots)
 		{
 			var block = slot.getBlock();
@@ -184,7 +184,7 @@ public class BlockPopCorn : BlockObstacle, IAroundMatchingObstacle
 				// same delay.
 				if(block is BlockObstacle)
 				{
-					Observable.Timer(TimeSpan.FromSeconds(aroundDectineDelay)).
+					Observable.Timer(TimeSpan.FromSeconds(aroundDamageDelay)).
 						Subscribe(_ =>
 						{
 							slot.OnDamageBy(code);
@@ -193,7 +193,7 @@ public class BlockPopCorn : BlockObstacle, IAroundMatchingObstacle
 				
 			}
 		}
-		Observable.Timer(TimeSpan.FromSeconds(aroundDectineDelay)).
+		Observable.Timer(TimeSpan.FromSeconds(aroundDamageDelay)).
 			Subscribe(_ =>
 			{
 				DropController.DecreaseDropLockCount();
