@@ -220,7 +220,7 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
     {
         // Both listeners are registered together and each handler removes both, so whichever popup
         // answers first cancels the other path.
-        PopupSingleton<LevelFailPopup>.Instance.AddEventListener(EventDispatcher.COMPLETE, OnLevelFailclousePopUp);
+        PopupSingleton<LevelFailPopup>.Instance.AddEventListener(EventDispatcher.COMPLETE, OnLevelFailClosePopUp);
 
         PopupSingleton<ContinuePopup>.Instance.AddEventListener(ContinuePopup.BUY_MOVE, OnCloseContinueBuyMove);
 
@@ -229,7 +229,7 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
 
     private void OnCloseContinueBuyMove(string type)
     {
-        PopupSingleton<LevelFailPopup>.Instance.RemoveEventListener(EventDispatcher.COMPLETE, OnLevelFailclousePopUp);
+        PopupSingleton<LevelFailPopup>.Instance.RemoveEventListener(EventDispatcher.COMPLETE, OnLevelFailClosePopUp);
         PopupSingleton<ContinuePopup>.Instance.RemoveEventListener(ContinuePopup.BUY_MOVE, OnCloseContinueBuyMove);
 
         // Buying a continue adds 5 moves, for example 0 becomes 5, and play resumes at the
@@ -238,9 +238,9 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
         NextLogic();
     }
 
-    private void OnLevelFailclousePopUp(string type)
+    private void OnLevelFailClosePopUp(string type)
     {
-        PopupSingleton<LevelFailPopup>.Instance.RemoveEventListener(EventDispatcher.COMPLETE, OnLevelFailclousePopUp);
+        PopupSingleton<LevelFailPopup>.Instance.RemoveEventListener(EventDispatcher.COMPLETE, OnLevelFailClosePopUp);
         PopupSingleton<ContinuePopup>.Instance.RemoveEventListener(ContinuePopup.BUY_MOVE, OnCloseContinueBuyMove);
         Singleton<GameManager>.Instance.levelFinish();
     }
