@@ -109,7 +109,7 @@ public class BlockPlaceController : MonoBehaviour, IController
         _mapDataManager.JackBoxCount = 0;
         int count = 0;
         string blockStream = Singleton<IngameDataStorage>.Instance.loadedLevelData.block_data;
-        string[] seperatedBlockStream = blockStream.Split('/');
+        string[] separatedBlockStream = blockStream.Split('/');
         MapDataManager mapDataManager = Singleton<MapDataManager>.Instance;
         for (int col = 0; col < GameDefine.MAX_COL; col++)
         {
@@ -120,7 +120,7 @@ public class BlockPlaceController : MonoBehaviour, IController
                 if (slot != null)
                 {
                     slot.isBottom = false;
-                    string code = seperatedBlockStream[count];
+                    string code = separatedBlockStream[count];
                     // An empty entry leaves the slot empty but still uses up its place in the
                     // stream.
                     if (!string.IsNullOrEmpty(code))
@@ -192,10 +192,10 @@ public class BlockPlaceController : MonoBehaviour, IController
     void PlaceLoadedBlockCover()
     {
         string blockCoverStream = Singleton<IngameDataStorage>.Instance.loadedLevelData.block_cover_data;
-        string[] seperatedBlockCoverStream = blockCoverStream.Split('/');
+        string[] separatedBlockCoverStream = blockCoverStream.Split('/');
         MapDataManager mapDataManager = Singleton<MapDataManager>.Instance;
 
-        foreach (var s in seperatedBlockCoverStream)
+        foreach (var s in separatedBlockCoverStream)
         {
             var split = s.Split('_');
             if (split.Length > 2)
