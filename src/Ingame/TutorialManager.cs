@@ -103,14 +103,14 @@ namespace  Ingame
 
         private void SendTutorialAppEventForNewUser(int order)
         {
-            var gglevel = NetworkManager.Instance.userInfo.game_level;
+            var gameLevel = NetworkManager.Instance.userInfo.game_level;
             // Ingmae Tutorial FB Event Send
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            sb.Append(gglevel);
+            sb.Append(gameLevel);
             sb.Append(" ");
             sb.Append("Level");
             sb.Append(" ");
-            sb.Append(_appEventValues[gglevel]);
+            sb.Append(_appEventValues[gameLevel]);
             sb.Append(" ");
             sb.Append(order);
             FacebookManager.Instance.INITIAL_LAUNCH_FUNNEL_M(sb.ToString());
