@@ -239,9 +239,9 @@ public partial class NetworkManager : Singleton<NetworkManager>
             GameGlobalData.oneClearInfo.UpdateOnGameResult(levelResultData.isSuccess, levelResultData.level);
         }
 
-        JSONObject commnadObj = new JSONObject();
-        commnadObj.AddField("cmd", "game_end");   //커맨드
-        commnadObj.AddField("id", 0);        
+        JSONObject commandObj = new JSONObject();
+        commandObj.AddField("cmd", "game_end");   //커맨드
+        commandObj.AddField("id", 0);        
         JSONObject paramObj = new JSONObject();
 
         // CAUID values "none" and "off" mean no account id, so the device, version and CAUID
@@ -376,20 +376,20 @@ public partial class NetworkManager : Singleton<NetworkManager>
         // The flag is 1 when the level was played in challenge mode.
         paramObj.AddField("crystal", GameGlobalData.isChallenge ? 1 : 0);
 
-        commnadObj.AddField("params", paramObj); //command에 담을 오브젝트
+        commandObj.AddField("params", paramObj); //command에 담을 오브젝트
 
 
         // quest_process carries no quest data of its own; it is sent right after game_end in the
         // same batch.
-        JSONObject commnadObj1 = new JSONObject();
-        commnadObj1.AddField("cmd", "quest_process");   //커맨드
-        commnadObj1.AddField("id", 1);
+        JSONObject commandObj1 = new JSONObject();
+        commandObj1.AddField("cmd", "quest_process");   //커맨드
+        commandObj1.AddField("id", 1);
         JSONObject paramObj1 = new JSONObject();
         if (LocalDataManager.Instance.GetCAUID() != "none" && LocalDataManager.Instance.GetCAUID() != "off")
         {
             AddDeviceAndVersionAndCAUID(ref paramObj1);
         }
-        commnadObj1.AddField("params", paramObj1);
+        commandObj1.AddField("params", paramObj1);
 
 
         // When offline or without an account id, only the game_end params are queued;
@@ -403,8 +403,8 @@ public partial class NetworkManager : Singleton<NetworkManager>
             // The order matters: the response handler expects game_end at index 0 and
             // quest_process at index 1.
             JSONObject commandAllList = new JSONObject();
-            commandAllList.Add(commnadObj);
-            commandAllList.Add(commnadObj1);
+            commandAllList.Add(commandObj);
+            commandAllList.Add(commandObj1);
             CallforGameResultByBestHTTP(commandAllList.ToString());            
         }
     }
@@ -416,9 +416,9 @@ public partial class NetworkManager : Singleton<NetworkManager>
     /// </summary>
     public void GameResulttBox(bool isSuccess, int score, int level, int moves, int addMove, int item1, int item2, int item3, int item4, int item5, int resultReason, bool isQuit = false)
     {
-        JSONObject commnadObj = new JSONObject();
-        commnadObj.AddField("cmd", "game_end_tbox");   //커맨드
-        commnadObj.AddField("id", 0);
+        JSONObject commandObj = new JSONObject();
+        commandObj.AddField("cmd", "game_end_tbox");   //커맨드
+        commandObj.AddField("id", 0);
         JSONObject paramObj = new JSONObject();
         if (LocalDataManager.Instance.GetCAUID() != "none" && LocalDataManager.Instance.GetCAUID() != "off")
         {
@@ -480,7 +480,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         paramObj.AddField("ingameitem5", item5);
         paramObj.AddField("resultreason", resultReason);
 
-        commnadObj.AddField("params", paramObj); //command에 담을 오브젝트
+        commandObj.AddField("params", paramObj); //command에 담을 오브젝트
 
         if (Application.internetReachability == NetworkReachability.NotReachable || LocalDataManager.Instance.GetCAUID() == "none" || LocalDataManager.Instance.GetCAUID() == "off")
         {
@@ -496,7 +496,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         else
         {
             // Only the game_end_tbox command is sent, with no quest_process.
-            CallforGameResultTboxByBestHTTP(commnadObj.ToString());
+            CallforGameResultTboxByBestHTTP(commandObj.ToString());
         }
     }
 
@@ -505,9 +505,9 @@ public partial class NetworkManager : Singleton<NetworkManager>
     /// </summary>
     public void SendReviewEvent(int rate)
     {
-        JSONObject commnadObj = new JSONObject();
-        commnadObj.AddField("cmd", "action_rate");   //커맨드
-        commnadObj.AddField("id", 0);
+        JSONObject commandObj = new JSONObject();
+        commandObj.AddField("cmd", "action_rate");   //커맨드
+        commandObj.AddField("id", 0);
         JSONObject paramObj = new JSONObject();
 
         if (LocalDataManager.Instance.GetCAUID() != "none" && LocalDataManager.Instance.GetCAUID() != "off")
@@ -517,11 +517,11 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
         paramObj.AddField("rate", rate);
 
-        commnadObj.AddField("params", paramObj); //command에 담을 오브젝트
+        commandObj.AddField("params", paramObj); //command에 담을 오브젝트
         // Wrapped under "commands" as a single command, not a list like the batched calls.
         Dictionary<string, string> sendData = new Dictionary<string, string>();
         
-        sendData.Add("commands", commnadObj.ToString());
+        sendData.Add("commands", commandObj.ToString());
         RequestSend(sendData, null);
     }
 
@@ -1089,31 +1089,31 @@ public partial class NetworkManager : Singleton<NetworkManager>
     {
         // Set before sending so callers can tell a treasure check is in progress.
         isCheckTreasureNetwork = true;
-        JSONObject commnadObj = new JSONObject();
-        commnadObj.AddField("cmd", "get_tbox_info");   //커맨드
-        commnadObj.AddField("id", 0);
+        JSONObject commandObj = new JSONObject();
+        commandObj.AddField("cmd", "get_tbox_info");   //커맨드
+        commandObj.AddField("id", 0);
         JSONObject paramObj = new JSONObject();
         if (LocalDataManager.Instance.GetCAUID() != "none" && LocalDataManager.Instance.GetCAUID() != "off")
         {
             AddDeviceAndVersionAndCAUID(ref paramObj);
         }
-        commnadObj.AddField("params", paramObj); //command에 담을 오브젝트
+        commandObj.AddField("params", paramObj); //command에 담을 오브젝트
 
-        JSONObject commnadObj1 = new JSONObject();
-        commnadObj1.AddField("cmd", "user_info");   //커맨드
-        commnadObj1.AddField("id", 1);
+        JSONObject commandObj1 = new JSONObject();
+        commandObj1.AddField("cmd", "user_info");   //커맨드
+        commandObj1.AddField("id", 1);
         JSONObject paramObj1 = new JSONObject();
         if (LocalDataManager.Instance.GetCAUID() != "none" && LocalDataManager.Instance.GetCAUID() != "off")
         {
             AddDeviceAndVersionAndCAUID(ref paramObj1);
         }
-        commnadObj1.AddField("params", paramObj1);
+        commandObj1.AddField("params", paramObj1);
 
         // Batch order is get_tbox_info at id 0, then user_info at id 1.
-        JSONObject commnadAll = new JSONObject();
-        commnadAll.Add(commnadObj);
-        commnadAll.Add(commnadObj1);
+        JSONObject commandAll = new JSONObject();
+        commandAll.Add(commandObj);
+        commandAll.Add(commandObj1);
 
-        CallforTreasureCheckByBestHTTP(commnadAll.ToString());
+        CallforTreasureCheckByBestHTTP(commandAll.ToString());
     }
 }
