@@ -143,7 +143,7 @@ public class AdRewardPopup : PopupSingleton<AdRewardPopup>
             }
 
             //코인그리기.
-            float effectLength = Singleton<GoodsEarnManager>.Instance.GetTotalEmmisionTime(1);
+            float effectLength = Singleton<GoodsEarnManager>.Instance.GetTotalEmissionTime(1);
             
             if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
             {

@@ -16,7 +16,7 @@ public class GoodsEarnManager : Singleton<GoodsEarnManager>
     /// Total time to release a burst, 0.01s per item clamped to 0.1s..0.3s. For example 5 items
     /// give 0.1s, 20 give 0.2s and 50 give 0.3s.
     /// </summary>
-    public float GetTotalEmmisionTime(int count)
+    public float GetTotalEmissionTime(int count)
     {
         // Zero or negative counts fall below the lower bound and also yield 0.1s.
         float emissionTime = count * 0.01f;
@@ -88,23 +88,23 @@ public class GoodsEarnManager : Singleton<GoodsEarnManager>
 
         // Per-item delay. A count of 0 divides to infinity or NaN, but the loop then spawns
         // nothing. For example 0.2s over 40 items gives 0.005s.
-        var emmisionTime = totalEmissionTime / (float)count;
+        var emissionTime = totalEmissionTime / (float)count;
 
-        coroutineEffect = StartCoroutine(earnEffectPrefab(itemParent, prefabName, count, scale, emmisionTime, from, to, moveAroundSpeed, moveToSpeed));
+        coroutineEffect = StartCoroutine(earnEffectPrefab(itemParent, prefabName, count, scale, emissionTime, from, to, moveAroundSpeed, moveToSpeed));
     }
 
     /// <summary>
     /// When the per-item delay is below 0.01s, several items are spawned per wait so the burst is
     /// not stretched by frame timing. For example a delay of 0.005s gives 2 per loop.
     /// </summary>
-    IEnumerator earnEffectPrefab(Transform itemParent, string prefabName, int count, float scale, float emmisionTime, Vector3 from, Vector3 to, float moveAroundSpeed, float moveToSpeed)
+    IEnumerator earnEffectPrefab(Transform itemParent, string prefabName, int count, float scale, float emissionTime, Vector3 from, Vector3 to, float moveAroundSpeed, float moveToSpeed)
     {
         int spawnPerLoop = 1;
 
-        if (emmisionTime < 0.01f)
+        if (emissionTime < 0.01f)
         {
             // The cast truncates. A delay of 0.004s gives 2.5, which becomes 2.
-            spawnPerLoop = (int)(0.01f / emmisionTime);
+            spawnPerLoop = (int)(0.01f / emissionTime);
 
             // Only negatives are reset here. A zero result cannot occur because the delay is below
             // 0.01s.
@@ -114,7 +114,7 @@ public class GoodsEarnManager : Singleton<GoodsEarnManager>
             }
         }
 
-        var wait = new WaitForSeconds(emmisionTime);
+        var wait = new WaitForSeconds(emissionTime);
 
         // The list is reset each burst, so CancelEarnEffect only reaches goods from the latest
         // burst.
@@ -228,9 +228,9 @@ public class GoodsEarnManager : Singleton<GoodsEarnManager>
         }
 
         // A count of 0 gives an infinite delay, but no item is spawned and no wait is reached.
-        var emmisionTime = totalEmissionTime / (float)count;
+        var emissionTime = totalEmissionTime / (float)count;
 
-        coroutineEffect = StartCoroutine(earnEffect(itemParent, sprite, count, scale, emmisionTime, from, to, moveAroundSpeed, moveToSpeed, OnAquire));
+        coroutineEffect = StartCoroutine(earnEffect(itemParent, sprite, count, scale, emissionTime, from, to, moveAroundSpeed, moveToSpeed, OnAquire));
     }
 
     /// <summary>
@@ -256,10 +256,10 @@ public class GoodsEarnManager : Singleton<GoodsEarnManager>
     /// <summary>
     /// Always one item per wait, with no batching for very small delays, unlike earnEffectPrefab.
     /// </summary>
-    IEnumerator earnEffect(Transform itemParent, Sprite sprite, int count, float scale, float emmisionTime, Vector3 from, Vector3 to, float moveAroundSpeed, float moveToSpeed, System.Action OnAquire)
+    IEnumerator earnEffect(Transform itemParent, Sprite sprite, int count, float scale, float emissionTime, Vector3 from, Vector3 to, float moveAroundSpeed, float moveToSpeed, System.Action OnAquire)
     {
         // One WaitForSeconds instance is reused for every wait in this burst.
-        var wait = new WaitForSeconds(emmisionTime);
+        var wait = new WaitForSeconds(emissionTime);
 
         listSpawnedGoods.Clear();
 

@@ -843,18 +843,18 @@ public class InGameCoinShopPopup : PopupSingleton<InGameCoinShopPopup>
 			else
 				itemCount = info.coin / 15;
 
-			float totalEmmisionTime = Singleton<GoodsEarnManager>.Instance.GetTotalEmmisionTime(itemCount);
+			float totalEmissionTime = Singleton<GoodsEarnManager>.Instance.GetTotalEmissionTime(itemCount);
 
 			if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
 			{
 				Singleton<GoodsEarnManager>.Instance.ShowEarnEffect(Singleton<Lobby>.Instance.CoinPos, Goods.Type.COIN, itemCount, Singleton<LocalDataManager>.Instance.var.EarnCoinScaleLobby, effectStartPos[(coinID - 1)].position,
-				Singleton<Lobby>.Instance.CoinPos.position, totalEmmisionTime,
+				Singleton<Lobby>.Instance.CoinPos.position, totalEmissionTime,
 				Singleton<LocalDataManager>.Instance.var.EarnAroundTime, Singleton<LocalDataManager>.Instance.var.EarnMoveToTime);
 			}
 			else
 			{
 				Singleton<GoodsEarnManager>.Instance.ShowEarnEffect(Singleton<GameManager>.Instance.CoinPos, Goods.Type.COIN, itemCount, Singleton<LocalDataManager>.Instance.var.EarnCoinScaleInGame, effectStartPos[(coinID - 1)].position,
-				Singleton<GameManager>.Instance.CoinPos.position, totalEmmisionTime,
+				Singleton<GameManager>.Instance.CoinPos.position, totalEmissionTime,
 				Singleton<LocalDataManager>.Instance.var.EarnAroundTime, Singleton<LocalDataManager>.Instance.var.EarnMoveToTime);
 
 			}

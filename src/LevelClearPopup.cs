@@ -484,7 +484,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 			{
 				emitCount = 1;
 			}
-			float timeElapsed = Singleton<GoodsEarnManager>.Instance.GetTotalEmmisionTime(emitCount);
+			float timeElapsed = Singleton<GoodsEarnManager>.Instance.GetTotalEmissionTime(emitCount);
 		}
 		yield break;
 	}
@@ -539,7 +539,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 			{
 				emitCount = 1;
 			}
-			float timeElapsed = Singleton<GoodsEarnManager>.Instance.GetTotalEmmisionTime(emitCount);
+			float timeElapsed = Singleton<GoodsEarnManager>.Instance.GetTotalEmissionTime(emitCount);
 		}
 		yield break;
 	}

@@ -287,7 +287,7 @@ public class LevelFailPopup : PopupSingleton<LevelFailPopup>
 						}
 
 						//이펙트 출력시간 계산 출력되는 개수에 따라서
-						float tempTime = Singleton<GoodsEarnManager>.Instance.GetTotalEmmisionTime(burstCount);
+						float tempTime = Singleton<GoodsEarnManager>.Instance.GetTotalEmissionTime(burstCount);
 					}
 
 					medalSumComp = true;

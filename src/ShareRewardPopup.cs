@@ -99,7 +99,7 @@ public class ShareRewardPopup : PopupSingleton<ShareRewardPopup>
 
                 // The emission time is derived from the coin count so the effect length matches
                 // the number of coins.
-                float totalTime = GoodsEarnManager.Instance.GetTotalEmmisionTime(coinAmount);
+                float totalTime = GoodsEarnManager.Instance.GetTotalEmissionTime(coinAmount);
 
                 if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
                 {
