@@ -251,7 +251,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 0)
               {
-                this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterMove3.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt);
                 this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
                 // A selection made earlier (the in-game flags, the UseStartItem flags, or the
@@ -263,7 +263,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
                   // This teal background marks a selected booster throughout the popup. White
                   // marks it as unselected.
                   this.uiLevelInfo.uiBoosterMove3.SetBGColor(new Color(0.0f, 1f, 0.709f));
-                  this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+                  this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
                   this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
                   this.uiLevelInfo.uiBoosterMove3.SetActiveSelectFX(true);
                   GameGlobalData.UseStartItemRocket = true;
@@ -272,7 +272,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               }
               else
               {
-                this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(true);
               }
             }
@@ -280,7 +280,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               this.uiLevelInfo.uiBoosterMove3.SetActiveIcon(false);
               this.uiLevelInfo.uiBoosterMove3.SetActiveLocked(true);
-              this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+              this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
               this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
               this.uiLevelInfo.uiBoosterMove3.SetActiveLockedImage(true);
               this.uiLevelInfo.uiBoosterMove3.SetActiveLevelLockText(true);
@@ -289,7 +289,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               // beyond 3. For example, 5 owned shows 2.
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 3)
               {
-                this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterMove3.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt - 3);
               }
             }
@@ -306,14 +306,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 0)
               {
-                this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterUFO.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt);
                 this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
                 if (GameGlobalData.is_use_ufo_item || GameGlobalData.UseStartItemUFO || this.IsUseStartItem(GameDefine.START_ITEM_UFO_IID))
                 {
                   this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(true);
                   this.uiLevelInfo.uiBoosterUFO.SetBGColor(new Color(0.0f, 1f, 0.709f));
-                  this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+                  this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
                   this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
                   GameGlobalData.UseStartItemUFO = true;
                   this.AddUseStartItemIID(GameDefine.START_ITEM_UFO_IID);
@@ -322,7 +322,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               }
               else
               {
-                this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(true);
               }
               // While the UFO buff is active, the booster is forced on and free, except when this
@@ -331,7 +331,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               {
                 this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(true);
                 this.uiLevelInfo.uiBoosterUFO.SetActiveFree(false);
-                this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
                 this.uiLevelInfo.uiBoosterUFO.SetBGColor(new Color(0.0f, 1f, 0.709f));
                 GameGlobalData.UseStartItemUFO = true;
@@ -343,14 +343,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               this.uiLevelInfo.uiBoosterUFO.SetActiveIcon(false);
               this.uiLevelInfo.uiBoosterUFO.SetActiveLocked(true);
-              this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+              this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
               this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
               this.uiLevelInfo.uiBoosterUFO.SetActiveLockedImage(true);
               this.uiLevelInfo.uiBoosterUFO.SetActiveLevelLockText(true);
               this.uiLevelInfo.uiBoosterUFO.SetLevelUnlockText(Singleton<NetworkManager>.Instance.itemList[index2].unlock_level);
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 3)
               {
-                this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterUFO.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt - 3);
               }
             }
@@ -367,13 +367,13 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 0)
               {
-                this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterTurtle.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt);
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
                 if (GameGlobalData.is_use_turtle_item || GameGlobalData.UseStartItemTNT || this.IsUseStartItem(GameDefine.START_ITEM_TNT_IID))
                 {
                   this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(true);
-                  this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+                  this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
                   this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
                   this.uiLevelInfo.uiBoosterTurtle.SetBGColor(new Color(0.0f, 1f, 0.709f));
                   GameGlobalData.UseStartItemTNT = true;
@@ -383,7 +383,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               }
               else
               {
-                this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(true);
               }
               // The turtle buff is handled like the UFO buff, and it also plays the free-turtle
@@ -392,7 +392,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               {
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(true);
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveFree(false);
-                this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
                 this.uiLevelInfo.uiBoosterTurtle.SetBGColor(new Color(0.0f, 1f, 0.709f));
                 GameGlobalData.UseStartItemTNT = true;
@@ -405,14 +405,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               this.uiLevelInfo.uiBoosterTurtle.SetActiveLocked(true);
               this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(false);
-              this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+              this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
               this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
               this.uiLevelInfo.uiBoosterTurtle.SetActiveLockedImage(true);
               this.uiLevelInfo.uiBoosterTurtle.SetActiveLevelLockText(true);
               this.uiLevelInfo.uiBoosterTurtle.SetLevelUnlockText(Singleton<NetworkManager>.Instance.itemList[index2].unlock_level);
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 3)
               {
-                this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterTurtle.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt - 3);
               }
             }
@@ -432,19 +432,19 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     {
       this.uiLevelInfo.uiBoosterMove3.SetActiveIcon(false);
       this.uiLevelInfo.uiBoosterMove3.SetActiveLocked(true);
-      this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+      this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
       this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
       this.uiLevelInfo.uiBoosterMove3.SetActiveLockedImage(true);
       this.uiLevelInfo.uiBoosterMove3.SetActiveLevelLockText(true);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveLocked(true);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(false);
-      this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+      this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveLockedImage(true);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveLevelLockText(true);
       this.uiLevelInfo.uiBoosterUFO.SetActiveIcon(false);
       this.uiLevelInfo.uiBoosterUFO.SetActiveLocked(true);
-      this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+      this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
       this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
       this.uiLevelInfo.uiBoosterUFO.SetActiveLockedImage(true);
       this.uiLevelInfo.uiBoosterUFO.SetActiveLevelLockText(true);
@@ -790,7 +790,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             this.uiLevelInfo.uiBoosterMove3.SetActiveCheck(true);
             this.uiLevelInfo.uiBoosterMove3.SetBGColor(new Color(0.0f, 1f, 0.709f));
-            this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+            this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
             this.uiLevelInfo.uiBoosterMove3.SetActiveFree(false);
             this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
             if (this.uiLevelInfo.IsActiveTutorial)
@@ -811,7 +811,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             if (this.isTutoMove3)
               return;
-            this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(true);
+            this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(true);
             this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
             this.uiLevelInfo.uiBoosterMove3.SetActiveCheck(false);
             this.uiLevelInfo.uiBoosterMove3.SetBGColor(Color.white);
@@ -855,7 +855,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(true);
             this.uiLevelInfo.uiBoosterUFO.SetBGColor(new Color(0.0f, 1f, 0.709f));
-            this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+            this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
             this.uiLevelInfo.uiBoosterUFO.SetActiveFree(false);
             this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
             GameGlobalData.UseStartItemUFO = true;
@@ -874,7 +874,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             if (this.isTutoUFO)
               return;
-            this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(true);
+            this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(true);
             this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
             this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(false);
             this.uiLevelInfo.uiBoosterUFO.SetBGColor(Color.white);
@@ -922,7 +922,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           if (!this.uiLevelInfo.uiBoosterTurtle.IsChecked)
           {
             this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(true);
-            this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+            this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
             this.uiLevelInfo.uiBoosterTurtle.SetActiveFree(false);
             this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
             this.uiLevelInfo.uiBoosterTurtle.SetBGColor(new Color(0.0f, 1f, 0.709f));
@@ -942,7 +942,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             if (this.isTutoTurtle)
               return;
-            this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(true);
+            this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(true);
             this.uiLevelInfo.uiBoosterTurtle.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index].item_cnt);
             this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
             this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(false);
@@ -1458,7 +1458,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       if (this.currentTuto.item_id == 8)
       {
         this.uiLevelInfo.uiBoosterMove3.SetActiveFree(true);
-        this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+        this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
         this.uiLevelInfo.uiBoosterMove3.Pivot.SetAsLastSibling();
         this.uiLevelInfo.SetArrowAnchor(new Vector2(-170f, 52f));
         this.isTutoMove3 = true;
@@ -1466,7 +1466,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       if (this.currentTuto.item_id == 6)
       {
         this.uiLevelInfo.uiBoosterUFO.SetActiveFree(true);
-        this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+        this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
         this.uiLevelInfo.uiBoosterUFO.Pivot.SetAsLastSibling();
         this.uiLevelInfo.SetArrowAnchor(new Vector2(156f, 52f));
         this.isTutoUFO = true;
@@ -1483,7 +1483,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       if (this.currentTuto.item_id == 7)
       {
         this.uiLevelInfo.uiBoosterTurtle.SetActiveFree(true);
-        this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+        this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
         this.uiLevelInfo.uiBoosterTurtle.Pivot.SetAsLastSibling();
         this.uiLevelInfo.SetArrowAnchor(new Vector2(-7f, 52f));
         this.isTutoTurtle = true;
@@ -1506,7 +1506,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         {
           this.uiLevelInfo.uiBoosterMove3.SetActiveIcon(false);
           this.uiLevelInfo.uiBoosterMove3.SetActiveLocked(true);
-          this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+          this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
           this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
           this.uiLevelInfo.uiBoosterMove3.SetActiveLockedImage(true);
           this.uiLevelInfo.uiBoosterMove3.SetActiveLevelLockText(false);
@@ -1515,7 +1515,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         {
           this.uiLevelInfo.uiBoosterUFO.SetActiveIcon(false);
           this.uiLevelInfo.uiBoosterUFO.SetActiveLocked(true);
-          this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+          this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
           this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
           this.uiLevelInfo.uiBoosterUFO.SetActiveLockedImage(true);
           this.uiLevelInfo.uiBoosterUFO.SetActiveLevelLockText(false);
@@ -1524,7 +1524,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         {
           this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(false);
           this.uiLevelInfo.uiBoosterTurtle.SetActiveLocked(true);
-          this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+          this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
           this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
           this.uiLevelInfo.uiBoosterTurtle.SetActiveLockedImage(true);
           this.uiLevelInfo.uiBoosterTurtle.SetActiveLevelLockText(false);

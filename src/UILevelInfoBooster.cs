@@ -41,7 +41,7 @@ namespace ToyParty.UI
 		}
 
 		public void SetActiveIcon(bool active) { Show(goIcon, active); }
-		public void SetActiveReaminCount(bool active) { Show(goRemainCount, active); }
+		public void SetActiveRemainCount(bool active) { Show(goRemainCount, active); }
 		public void SetActiveAddItem(bool active) { Show(goAddItem, active); }
 		public void SetActiveSelectFX(bool active) { Show(goSelectFX, active); }
 		public void SetActiveFree(bool active) { Show(goFree, active); }
