@@ -136,13 +136,13 @@ public class LevelResultChecker : MonoBehaviour, IController, IFlowController
         });
     }
 
-    private void ShowLevelClearTextEffect(Action OnComplte)
+    private void ShowLevelClearTextEffect(Action OnComplete)
     {
         EventDispatcher.ListenerDelegate callBack = null;
         LevelClearEffect.AddEventListener(EventDispatcher.COMPLETE, callBack = (type) =>
         {
             LevelClearEffect.RemoveEventListener(EventDispatcher.COMPLETE, callBack);
-            OnComplte();
+            OnComplete();
         });
         LevelClearEffect.Play();
     }
