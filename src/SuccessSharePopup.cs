@@ -51,7 +51,7 @@ public class SuccessSharePopup : PopupSingleton<SuccessSharePopup>
     /// Ignored while a show or close tween is running, so a repeat call cannot restart the
     /// animation or replace the close callback.
     /// </summary>
-    public void ShowPopup(ShareType type, int achiveCount, Action OnClosePopupHandler)
+    public void ShowPopup(ShareType type, int achieveCount, Action OnClosePopupHandler)
     {
         if (isTween)
         {
@@ -85,7 +85,7 @@ public class SuccessSharePopup : PopupSingleton<SuccessSharePopup>
 
         GameUtils.ShowPopupBlocker(true);
         POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.STATE.HWSHARE;
-        InitPopup(type, achiveCount);
+        InitPopup(type, achieveCount);
 
         isTween = true;
 
@@ -98,10 +98,10 @@ public class SuccessSharePopup : PopupSingleton<SuccessSharePopup>
         isTween = false;
     }
 
-    private void InitPopup(ShareType type, int achiveCount)
+    private void InitPopup(ShareType type, int achieveCount)
     {
         StartCoroutine(ImageLoad(type));
-        ui.SetDesc(string.Format(Singleton<LocaleManager>.Instance.GetStr(keyValues[(int) type]), achiveCount));
+        ui.SetDesc(string.Format(Singleton<LocaleManager>.Instance.GetStr(keyValues[(int) type]), achieveCount));
 
         // Listeners are cleared before adding, so reopening the popup does not stack duplicate
         // click handlers.
