@@ -17,12 +17,12 @@ public class MiniMapSlot : MonoBehaviour
     [SerializeField]
     private GameObject goCompleteIcon;
 
-    public void Initialize(int _stage, int gold, int cristal, int playerLastStage)
+    public void Initialize(int _stage, int gold, int crystal, int playerLastStage)
     {
         stage = _stage;
         txtStage.text = string.Format("{0}", _stage);
         txtGold.text = string.Format("{0}/15", gold);
-        txtCrystal.text = string.Format("{0}/15", cristal);
+        txtCrystal.text = string.Format("{0}/15", crystal);
 
         // Stages beyond the player's progress are locked; the current stage gets the highlight
         // frame.
@@ -31,7 +31,7 @@ public class MiniMapSlot : MonoBehaviour
         goLockFrame.SetActive(bLocked);
 
         // The complete icon needs all 15 levels of the stage at both gold and crystal.
-        goCompleteIcon.SetActive(gold == 15 && cristal == 15);
+        goCompleteIcon.SetActive(gold == 15 && crystal == 15);
     }
 
     public void UpdateLocked(int playerLastStage)
