@@ -44,7 +44,7 @@ public class FBLoginSuccessPopup : PopupSingleton<FBLoginSuccessPopup>
 
         if (GameGlobalData.CURRENT_SCENE == GameGlobalData.LOBBY_SCENE)
         {
-            Singleton<Lobby>.Instance.DecreseViewCount(GameConstant.POPUP_FB_LOGIN_SUCCESS);
+            Singleton<Lobby>.Instance.DecreaseViewCount(GameConstant.POPUP_FB_LOGIN_SUCCESS);
         }
     }
 

@@ -218,7 +218,7 @@ public class Lobby : Singleton<Lobby>
 			TopUICanvas.sortingOrder = depth;
 	}
 
-	public void DecreseViewCount(int popupName)
+	public void DecreaseViewCount(int popupName)
 	{
 		PopupViewCountList views = JsonUtility.FromJson<PopupViewCountList>(PlayerPrefs.GetString(VIEW_COUNT_KEY, "{\"list\":[]}"));
 		PopupViewCount view = views.list.Find(v => v.name == popupName);
