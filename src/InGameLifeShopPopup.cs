@@ -140,30 +140,30 @@ public class InGameLifeShopPopup : PopupSingleton<InGameLifeShopPopup>
 		RegisterAdEvent();
 		// A player with at least one purchase never gets the ad frames and always falls through to
 		// frame 0.
-		bool flag = Singleton<NetworkManager>.Instance.userInfo.pay_count > 0;
+		bool hasPurchased = Singleton<NetworkManager>.Instance.userInfo.pay_count > 0;
 		int regSinceAgo = Singleton<LocalDataManager>.Instance.GetRegSinceAgo();
 		// These are defaults for when the server ad list has no ad_type 2 entry: the
 		// registration-age split is 28 and the unlock level is 1.
-		int num = 28;
-		int num2 = 1;
+		int regSinceAgo_max = 28;
+		int unlockLevel_min = 1;
 		if (Singleton<NetworkManager>.Instance.adList != null)
 		{
 			ADList_Json aDList_Json = Singleton<NetworkManager>.Instance.adList.Find((ADList_Json Item) => Item.ad_type == 2);
 			if (aDList_Json != null)
 			{
-				num = aDList_Json.reg_since_ago;
-				num2 = aDList_Json.unlock_level;
+				regSinceAgo_max = aDList_Json.reg_since_ago;
+				unlockLevel_min = aDList_Json.unlock_level;
 			}
 		}
 		// Every condition must hold for an ad frame to appear, including having no lives left and
 		// some remaining ad-for-life quota.
-		if (!flag && Singleton<NetworkManager>.Instance.userInfo != null && Singleton<NetworkManager>.Instance.userInfo.game_level >= num2 && Singleton<LifeManager>.Instance.isFreeLife != 1 && Singleton<NetworkManager>.Instance.ad_life_available_cnt > 0 && !Singleton<AdManager>.Instance.IsAdBlocked() && Singleton<LifeManager>.Instance.life <= 0)
+		if (!hasPurchased && Singleton<NetworkManager>.Instance.userInfo != null && Singleton<NetworkManager>.Instance.userInfo.game_level >= unlockLevel_min && Singleton<LifeManager>.Instance.isFreeLife != 1 && Singleton<NetworkManager>.Instance.ad_life_available_cnt > 0 && !Singleton<AdManager>.Instance.IsAdBlocked() && Singleton<LifeManager>.Instance.life <= 0)
 		{
 			if (GameGlobalData.useLifeShopFrame2)
 			{
 				// Newer players (regSinceAgo below the threshold) get frame 1. Older ones get
 				// frame 2, but only when frame 2 is enabled globally.
-				if (regSinceAgo < num)
+				if (regSinceAgo < regSinceAgo_max)
 				{
 					InitShopFrame1();
 				}
