@@ -281,17 +281,17 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
             toggleCheckAll.isOn = false;
             if (isReadyFriendList)
             {
-                bool flag = false;
+                bool anyChecked = false;
                 // Scans every Toggle under the scroll view, including inactive ones, so only built
                 // rows are counted and not the whole map.
                 foreach (var element in dynamicScrollRect.GetComponentsInChildren<Toggle>(true))
                 {
                     if (element.isOn == true)
                     {
-                        flag = true;
+                        anyChecked = true;
                     }
                 }
-                if (flag == false)
+                if (anyChecked == false)
                 {
                     // The invite button is disabled only when none of the built rows is checked.
                     buttonInvite.interactable = false;
@@ -303,15 +303,15 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
             buttonInvite.interactable = true;
             if (isReadyFriendList)
             {
-                bool flag = false;
+                bool anyUnchecked = false;
                 foreach (var element in dynamicScrollRect.GetComponentsInChildren<Toggle>(true))
                 {
                     if (element.isOn == false)
                     {
-                        flag = true;
+                        anyUnchecked = true;
                     }
                 }
-                if (flag == false)
+                if (anyUnchecked == false)
                 {
                     toggleCheckAll.isOn = true;
                 }
