@@ -88,10 +88,10 @@ public class BlockBring: Block
 			_effector.RemoveListener();
 
 			// MoveToTop후 콜랙트 레이어로 바꿔준 경우이기 때문에.
-			PCSortingGroup a = _effector.gameObject.GetComponent<PCSortingGroup>();
-			a.SortingLayer = GameDefine.BLOCK_COLLECT_MOVE_LAYER;
-			a.SortingLayerIndex = 1;
-			a.Apply();
+			PCSortingGroup sortingGroup = _effector.gameObject.GetComponent<PCSortingGroup>();
+			sortingGroup.SortingLayer = GameDefine.BLOCK_COLLECT_MOVE_LAYER;
+			sortingGroup.SortingLayerIndex = 1;
+			sortingGroup.Apply();
 
 			triggerName = "BringDown" + code[2] + "D";
 			_effector.Play(triggerName, true);
