@@ -95,11 +95,11 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     for (int index = 0; index < reactiveCollection.Count; ++index)
     {
       string code = reactiveCollection[index];
-      int num = dictionary[code];
+      int count = dictionary[code];
       UILevelInfoGoal listGoal = this.uiLevelInfo.listGoals[index];
       listGoal.SetActive(true);
       listGoal.SetIcon(code);
-      listGoal.SetCount(num);
+      listGoal.SetCount(count);
     }
   }
 
@@ -112,14 +112,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   {
     Dictionary<string, int> dictionary = new Dictionary<string, int>();
     LevelData levelInfo = Singleton<NetworkManager>.Instance.levelInfoList[level - 1];
-    string[] strArray1 = levelInfo.goal_data.Split('/');
-    for (int index = 0; index < strArray1.Length && strArray1[index].Length != 0; ++index)
+    string[] segments = levelInfo.goal_data.Split('/');
+    for (int index = 0; index < segments.Length && segments[index].Length != 0; ++index)
     {
-      string[] strArray2 = strArray1[index].Split('_');
-      if (strArray2.Length >= 2)
+      string[] pair = segments[index].Split('_');
+      if (pair.Length >= 2)
       {
-        string key = strArray2[0];
-        string str = strArray2[1];
+        string key = pair[0];
+        string count = pair[1];
         // Codes with a variant suffix are folded into one shared key, so all their variants share
         // a single goal icon and count.
         if (this.CheckColorBalloon(key))
@@ -128,7 +128,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           key = "opc";
         else if (this.CheckJack(key))
           key = "ojg";
-        dictionary[key] = int.Parse(str);
+        dictionary[key] = int.Parse(count);
       }
     }
     return dictionary;
@@ -1435,7 +1435,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
 
   private bool CheckTutorial()
   {
-    bool flag = false;
+    bool hasTutorial = false;
     this.isTutoMove3 = false;
     this.isTutoUFO = false;
     this.isTutoTurtle = false;
@@ -1445,13 +1445,13 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       // and becomes currentTuto.
       if (Singleton<NetworkManager>.Instance.tutorialList[index].location == 2 && (Singleton<NetworkManager>.Instance.userInfo.game_level == Singleton<NetworkManager>.Instance.tutorialList[index].gid && Singleton<NetworkManager>.Instance.userInfo.game_level == GameGlobalData.NowPlayLevel))
       {
-        flag = true;
+        hasTutorial = true;
         this.currentTuto = Singleton<NetworkManager>.Instance.tutorialList[index];
       }
     }
     // Only one item tutorial is shown. Its booster is raised above its siblings and marked free,
     // and when the tutorial is for the turtle, every other unlocked booster is shown as locked.
-    if (flag)
+    if (hasTutorial)
     {
       Singleton<Lobby>.Instance.SetTopUIDepth(1);
       this.ActiveTutorialObject(true);
@@ -1539,7 +1539,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         Singleton<FacebookManager>.Instance.SendAppEventInitialLaunchFunnel(Str + ". Tutorial: Level " + this.currentTuto.gid.ToString() + "-1 Start", InitialLaunchFunnelParameter.Null);
       }
     }
-    return flag;
+    return hasTutorial;
   }
 
   public void GameStartButton_Lobby()
