@@ -12,51 +12,51 @@ public partial class NetworkManager : Singleton<NetworkManager>
     {
         new ServerProxy().SendMessage(this.serverURL, message, Singleton<NetworkManager>.Instance.retry, Singleton<NetworkManager>.Instance.connectionTimeout, Singleton<NetworkManager>.Instance.timeout, delegate (HTTPResponse response, string cmd, int retry)
         {
-            JSONObject jsonobject = new JSONObject(response.DataAsText);
-            if (jsonobject == null)
+            JSONObject reply = new JSONObject(response.DataAsText);
+            if (reply == null)
             {
                 this.SendJsonError(cmd, retry);
             }
-            else if (jsonobject.list == null)
+            else if (reply.list == null)
             {
                 this.SendJsonListError(cmd, retry);
             }
-            if (jsonobject != null && jsonobject.list != null)
+            if (reply != null && reply.list != null)
             {
-                for (int i = 0; i < jsonobject.list.Count; i++)
+                for (int i = 0; i < reply.list.Count; i++)
                 {
                     if (i == 0)
                     {
                         // Each field is taken only when the entry's "id" equals its position, here
                         // 0, so a reply out of order is ignored rather than misread.
-                        if (jsonobject.list[i].keys.Contains("gacha_remain_time") && jsonobject.list[i]["id"].i == i)
+                        if (reply.list[i].keys.Contains("gacha_remain_time") && reply.list[i]["id"].i == i)
                         {
                             GameGlobalData.isSuccessGachaNetwork = true;
-                            this.freeGachaRemaintime = int.Parse(jsonobject.list[i]["gacha_remain_time"].ToString());
+                            this.freeGachaRemaintime = int.Parse(reply.list[i]["gacha_remain_time"].ToString());
                         }
-                        if (jsonobject.list[i].keys.Contains("sale_pay_gacha") && jsonobject.list[i]["id"].i == i)
+                        if (reply.list[i].keys.Contains("sale_pay_gacha") && reply.list[i]["id"].i == i)
                         {
-                            this.salePayGacha = int.Parse(jsonobject.list[i]["sale_pay_gacha"].ToString());
+                            this.salePayGacha = int.Parse(reply.list[i]["sale_pay_gacha"].ToString());
                         }
-                        if (jsonobject.list[i].keys.Contains("paid_gacha_count") && jsonobject.list[i]["id"].i == i)
+                        if (reply.list[i].keys.Contains("paid_gacha_count") && reply.list[i]["id"].i == i)
                         {
-                            this.paidGachaCount = int.Parse(jsonobject.list[i]["paid_gacha_count"].ToString());
+                            this.paidGachaCount = int.Parse(reply.list[i]["paid_gacha_count"].ToString());
                         }
-                        if (jsonobject.list[i].keys.Contains("is_tutorial") && jsonobject.list[i]["id"].i == i)
+                        if (reply.list[i].keys.Contains("is_tutorial") && reply.list[i]["id"].i == i)
                         {
-                            this.is_tutorial = int.Parse(jsonobject.list[i]["is_tutorial"].ToString());
+                            this.is_tutorial = int.Parse(reply.list[i]["is_tutorial"].ToString());
                         }
-                        if (jsonobject.list[i].keys.Contains("gacha_free_since_ago") && jsonobject.list[i]["id"].i == i)
+                        if (reply.list[i].keys.Contains("gacha_free_since_ago") && reply.list[i]["id"].i == i)
                         {
                             // This field is read through .str, so the server must send it as a
                             // JSON string; the fields above are parsed from ToString and expect
                             // bare numbers.
-                            this.gacha_free_since_ago = int.Parse(jsonobject.list[i]["gacha_free_since_ago"].str);
+                            this.gacha_free_since_ago = int.Parse(reply.list[i]["gacha_free_since_ago"].str);
                         }
                     }
                     else if (i == 1)
                     {
-                        this.DataParseForUnity_GachaRewardItem(jsonobject.list[i].ToString());
+                        this.DataParseForUnity_GachaRewardItem(reply.list[i].ToString());
                     }
                 }
             }
@@ -83,16 +83,16 @@ public partial class NetworkManager : Singleton<NetworkManager>
     public void SetGachaStatus(GachaType gachaType, int price, Action OnSuccess, Action OnFail)
     {
         this.ShowLoadingAnimation(true, true);
-        JSONObject jsonobject = new JSONObject();
-        jsonobject.AddField("cmd", "set_gacha");
-        jsonobject.AddField("id", 0);
+        JSONObject commandObj = new JSONObject();
+        commandObj.AddField("cmd", "set_gacha");
+        commandObj.AddField("id", 0);
 
-        JSONObject jsonobject2 = new JSONObject();
+        JSONObject paramObj = new JSONObject();
         // Without a usable CAUID ("none" or "off") nothing is sent, and neither OnSuccess nor
         // OnFail is called; only the overlay is hidden.
         if (Singleton<LocalDataManager>.Instance.GetCAUID() != "none" && Singleton<LocalDataManager>.Instance.GetCAUID() != "off")
         {
-            this.AddDeviceAndVersionAndCAUID(ref jsonobject2);
+            this.AddDeviceAndVersionAndCAUID(ref paramObj);
         }
         else
         {
@@ -100,40 +100,40 @@ public partial class NetworkManager : Singleton<NetworkManager>
             return;
         }
         // The flag is the numeric value of the GachaType, sent as a string.
-        jsonobject2.AddField("flag", ((int)gachaType).ToString());
-        jsonobject.AddField("params", jsonobject2);
+        paramObj.AddField("flag", ((int)gachaType).ToString());
+        commandObj.AddField("params", paramObj);
 
 
         // The ids 0, 1 and 2 give each command its slot in the reply array, which the callback
         // reads by index.
-        JSONObject jsonobject3 = new JSONObject();
-        jsonobject3.AddField("cmd", "user_info");
-        jsonobject3.AddField("id", 1);
-        JSONObject jsonobject4 = new JSONObject();
+        JSONObject commandObj1 = new JSONObject();
+        commandObj1.AddField("cmd", "user_info");
+        commandObj1.AddField("id", 1);
+        JSONObject paramObj1 = new JSONObject();
         if (Singleton<LocalDataManager>.Instance.GetCAUID() != "none" &&
             Singleton<LocalDataManager>.Instance.GetCAUID() != "off")
         {
-            this.AddDeviceAndVersionAndCAUID(ref jsonobject4);
+            this.AddDeviceAndVersionAndCAUID(ref paramObj1);
         }
 
-        jsonobject3.AddField("params", jsonobject4);
+        commandObj1.AddField("params", paramObj1);
 
-        JSONObject jsonobject5 = new JSONObject();
-        jsonobject5.AddField("cmd", "user_item");
-        jsonobject5.AddField("id", 2);
-        JSONObject jsonobject6 = new JSONObject();
+        JSONObject commandObj2 = new JSONObject();
+        commandObj2.AddField("cmd", "user_item");
+        commandObj2.AddField("id", 2);
+        JSONObject paramObj2 = new JSONObject();
         if (Singleton<LocalDataManager>.Instance.GetCAUID() != "none" &&
             Singleton<LocalDataManager>.Instance.GetCAUID() != "off")
         {
-            this.AddDeviceAndVersionAndCAUID(ref jsonobject6);
+            this.AddDeviceAndVersionAndCAUID(ref paramObj2);
         }
 
-        jsonobject5.AddField("params", jsonobject6);
+        commandObj2.AddField("params", paramObj2);
 
         var global = new JSONObject();
-        global.Add(jsonobject);
-        global.Add(jsonobject3);
-        global.Add(jsonobject5);
+        global.Add(commandObj);
+        global.Add(commandObj1);
+        global.Add(commandObj2);
 
         Debug.Log(global.ToString());
 
@@ -142,31 +142,31 @@ public partial class NetworkManager : Singleton<NetworkManager>
             Singleton<NetworkManager>.Instance.connectionTimeout, Singleton<NetworkManager>.Instance.timeout,
             delegate (HTTPResponse response, string cmd, int retry)
             {
-                JSONObject jsonobject7 = new JSONObject(response.DataAsText);
+                JSONObject reply = new JSONObject(response.DataAsText);
 
                 // The batch sends three commands but the reply must hold exactly four entries; any
                 // other count, a missing "success" key or any false "success" ends in OnFail with
                 // the loading overlay hidden.
-                if (jsonobject7 == null || jsonobject7.list == null || jsonobject7.list.Count != 4)
+                if (reply == null || reply.list == null || reply.list.Count != 4)
                 {
                     OnFail();
                     ShowLoadingAnimation(false, false);
                     return;
                 }
-                if (!jsonobject7.list[0].keys.Contains("success") ||
-                    !jsonobject7.list[1].keys.Contains("success") ||
-                    !jsonobject7.list[2].keys.Contains("success") ||
-                    !jsonobject7.list[3].keys.Contains("success"))
+                if (!reply.list[0].keys.Contains("success") ||
+                    !reply.list[1].keys.Contains("success") ||
+                    !reply.list[2].keys.Contains("success") ||
+                    !reply.list[3].keys.Contains("success"))
                 {
                     OnFail();
                     ShowLoadingAnimation(false, false);
                     return;
                 }
 
-                bool successSetGacha = jsonobject7.list[0]["success"].b;
-                bool successUserInfo = jsonobject7.list[1]["success"].b;
-                bool successUserItem = jsonobject7.list[2]["success"].b;
-                bool successGachaRewardItem = jsonobject7.list[3]["success"].b;
+                bool successSetGacha = reply.list[0]["success"].b;
+                bool successUserInfo = reply.list[1]["success"].b;
+                bool successUserItem = reply.list[2]["success"].b;
+                bool successGachaRewardItem = reply.list[3]["success"].b;
 
                 if (!successSetGacha ||
                     !successUserInfo ||
@@ -179,33 +179,33 @@ public partial class NetworkManager : Singleton<NetworkManager>
                 }
                 // Entry 0 is parsed whole into myAllRewardList, and only the keys actually present
                 // overwrite the cached draw state.
-                JSONObject jsonobject8 = jsonobject7.list[0];
-                if (jsonobject8 == null)
+                JSONObject gachaEntry = reply.list[0];
+                if (gachaEntry == null)
                 {
                     this.SendJsonError(cmd, retry);
                 }
-                else if (jsonobject8.list == null)
+                else if (gachaEntry.list == null)
                 {
                     this.SendJsonListError(cmd, retry);
                 }
                 else
                 {
-                    string strdata = jsonobject8.ToString();
+                    string strdata = gachaEntry.ToString();
                     // The typed fields are read from myAllRewardList after this parse, so it has
                     // to run first.
                     DataParseForUnity_MyGachaReward(strdata);
 
-                    if (jsonobject7.list[0].keys.Contains("gacha_remain_time"))
+                    if (reply.list[0].keys.Contains("gacha_remain_time"))
                     {
                         freeGachaRemaintime = myAllRewardList.gacha_remain_time;
                     }
-                    if (jsonobject7.list[0].keys.Contains("sale_pay_gacha"))
+                    if (reply.list[0].keys.Contains("sale_pay_gacha"))
                     {
                         Debug.Log(myAllRewardList.sale_pay_gacha);
 
                         salePayGacha = myAllRewardList.sale_pay_gacha;
                     }
-                    if (jsonobject7.list[0].keys.Contains("paid_gacha_count"))
+                    if (reply.list[0].keys.Contains("paid_gacha_count"))
                     {
                         Debug.Log("paid_gacha_count " + myAllRewardList.paid_gacha_count);
 
@@ -217,11 +217,11 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
                 if (successUserInfo)
                 {
-                    SetUserInfo(jsonobject7.list[1]["result"]);
+                    SetUserInfo(reply.list[1]["result"]);
                 }
                 // The item list is replaced before CheckInGameItem so that the check sees the new
                 // counts.
-                var userJson = jsonobject7.list[2]["result"];
+                var userJson = reply.list[2]["result"];
                 UpdateMyItems(userJson);
                 CheckInGameItem(userInfo.myItemList);
                 ShowLoadingAnimation(false, false);
@@ -309,23 +309,23 @@ public partial class NetworkManager : Singleton<NetworkManager>
             GameGlobalData.AddItemUseHistory(ITEM_USE_HISTORY_TYPE.SISSORS);
         }
 
-        JSONObject jsonobject = new JSONObject();
-        jsonobject.AddField("cmd", "item_use");
-        jsonobject.AddField("id", 0);
+        JSONObject commandObj = new JSONObject();
+        commandObj.AddField("cmd", "item_use");
+        commandObj.AddField("id", 0);
 
-        JSONObject jsonobject2 = new JSONObject();
+        JSONObject paramObj = new JSONObject();
 
         if (Singleton<LocalDataManager>.Instance.GetCAUID() != "none" &&
             Singleton<LocalDataManager>.Instance.GetCAUID() != "off")
         {
-            this.AddDeviceAndVersionAndCAUID(ref jsonobject2);
+            this.AddDeviceAndVersionAndCAUID(ref paramObj);
         }
 
-        jsonobject2.AddField("iid", iid);
-        jsonobject2.AddField("gid", GameGlobalData.NowPlayLevel);
-        jsonobject2.AddField("crystal", GameGlobalData.isChallenge == false ? "0" : "1");
+        paramObj.AddField("iid", iid);
+        paramObj.AddField("gid", GameGlobalData.NowPlayLevel);
+        paramObj.AddField("crystal", GameGlobalData.isChallenge == false ? "0" : "1");
 
-        jsonobject.AddField("params", jsonobject2);
+        commandObj.AddField("params", paramObj);
 
         MyItem_Json myItemJson = userInfo.myItemList.Find(delegate (MyItem_Json Item)
         {
@@ -346,11 +346,11 @@ public partial class NetworkManager : Singleton<NetworkManager>
         if ((Application.internetReachability == NetworkReachability.NotReachable) || Singleton<LocalDataManager>.Instance.GetCAUID() == "none" ||
             Singleton<LocalDataManager>.Instance.GetCAUID() == "off")
         {
-            Singleton<OfflineDataManager>.Instance.AddOfflineData(EnumOfflineDataType.item_use, jsonobject2);
+            Singleton<OfflineDataManager>.Instance.AddOfflineData(EnumOfflineDataType.item_use, paramObj);
         }
         else
         {
-            CallforItemUseByBestHTTP(jsonobject.ToString());
+            CallforItemUseByBestHTTP(commandObj.ToString());
         }
     }
 
@@ -391,70 +391,70 @@ public partial class NetworkManager : Singleton<NetworkManager>
         // The coin balance is saved before the purchase, so the analytics spend is the old balance
         // minus the refreshed one. For example, 500 before and 440 after reports 60.
         diffItemCoin = Singleton<NetworkManager>.Instance.userInfo.coin;
-        JSONObject jsonobject = new JSONObject();
-        jsonobject.AddField("cmd", "item_buy");
-        jsonobject.AddField("id", 0);
+        JSONObject commandObj = new JSONObject();
+        commandObj.AddField("cmd", "item_buy");
+        commandObj.AddField("id", 0);
 
-        JSONObject jsonobject2 = new JSONObject();
+        JSONObject paramObj = new JSONObject();
 
         if (Singleton<LocalDataManager>.Instance.GetCAUID() != "none" &&
             Singleton<LocalDataManager>.Instance.GetCAUID() != "off")
         {
-            this.AddDeviceAndVersionAndCAUID(ref jsonobject2);
+            this.AddDeviceAndVersionAndCAUID(ref paramObj);
         }
-        jsonobject2.AddField("iid", iid); jsonobject2.AddField("bundle_id", bundleId);
-        jsonobject2.AddField("buy_type", buyType);
+        paramObj.AddField("iid", iid); paramObj.AddField("bundle_id", bundleId);
+        paramObj.AddField("buy_type", buyType);
 
         // Only the in-game items 2 to 5 carry the challenge flag.
         if(iid == 2 || iid == 3 || iid == 4 || iid == 5)
         {
-            jsonobject2.AddField("crystal", GameGlobalData.isChallenge == false ? "0" : "1");
+            paramObj.AddField("crystal", GameGlobalData.isChallenge == false ? "0" : "1");
         }
             // Each purchase gets a fresh GUID so the server can recognise a repeated request. The
             // callback clears it once the reply or error arrives.
             itemBuyHash = Guid.NewGuid().ToString();
-            jsonobject2.AddField("hash", itemBuyHash);
+            paramObj.AddField("hash", itemBuyHash);
 
         // Outside a level NowPlayLevel is 0, so the player's current game level is sent instead.
         if (GameGlobalData.NowPlayLevel != 0)
         {
-            jsonobject2.AddField("gid", GameGlobalData.NowPlayLevel);
+            paramObj.AddField("gid", GameGlobalData.NowPlayLevel);
         }
         else
         {
-            jsonobject2.AddField("gid", userInfo.game_level);
+            paramObj.AddField("gid", userInfo.game_level);
         }
             
-        jsonobject.AddField("params", jsonobject2);
+        commandObj.AddField("params", paramObj);
 
-        JSONObject jsonobject3 = new JSONObject();
-        jsonobject3.AddField("cmd", "user_info");
-        jsonobject3.AddField("id", 1);
-        JSONObject jsonobject4 = new JSONObject();
+        JSONObject commandObj1 = new JSONObject();
+        commandObj1.AddField("cmd", "user_info");
+        commandObj1.AddField("id", 1);
+        JSONObject paramObj1 = new JSONObject();
         if (Singleton<LocalDataManager>.Instance.GetCAUID() != "none" &&
             Singleton<LocalDataManager>.Instance.GetCAUID() != "off")
         {
-            this.AddDeviceAndVersionAndCAUID(ref jsonobject4);
+            this.AddDeviceAndVersionAndCAUID(ref paramObj1);
         }
 
-        jsonobject3.AddField("params", jsonobject4);
+        commandObj1.AddField("params", paramObj1);
 
-        JSONObject jsonobject5 = new JSONObject();
-        jsonobject5.AddField("cmd", "user_item");
-        jsonobject5.AddField("id", 2);
-        JSONObject jsonobject6 = new JSONObject();
+        JSONObject commandObj2 = new JSONObject();
+        commandObj2.AddField("cmd", "user_item");
+        commandObj2.AddField("id", 2);
+        JSONObject paramObj2 = new JSONObject();
         if (Singleton<LocalDataManager>.Instance.GetCAUID() != "none" &&
             Singleton<LocalDataManager>.Instance.GetCAUID() != "off")
         {
-            this.AddDeviceAndVersionAndCAUID(ref jsonobject6);
+            this.AddDeviceAndVersionAndCAUID(ref paramObj2);
         }
 
-        jsonobject5.AddField("params", jsonobject6);
+        commandObj2.AddField("params", paramObj2);
 
         var global = new JSONObject();
-        global.Add(jsonobject);
-        global.Add(jsonobject3);
-        global.Add(jsonobject5);
+        global.Add(commandObj);
+        global.Add(commandObj1);
+        global.Add(commandObj2);
 
         // Pending offline data is flushed first. The buy request is kept in tempItemBuy, and
         // offLineSendPot = 2 marks which request to send after the flush.
@@ -475,14 +475,14 @@ public partial class NetworkManager : Singleton<NetworkManager>
         new ServerProxy().SendMessage(this.serverURL, message, Singleton<NetworkManager>.Instance.retry, Singleton<NetworkManager>.Instance.connectionTimeout, Singleton<NetworkManager>.Instance.timeout, delegate (HTTPResponse response, string cmd, int retry)
         {
             Debug.Log("CallforItemBuyByBestHTTP : " + response.DataAsText);
-            JSONObject jsonobject = new JSONObject(response.DataAsText);
+            JSONObject reply = new JSONObject(response.DataAsText);
             int resultCode = 1;
-            if (jsonobject == null)
+            if (reply == null)
             {
                 this.SendJsonError(cmd, retry);
                 POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_SYSTEM_ERROR);
             }
-            else if (jsonobject.list == null)
+            else if (reply.list == null)
             {
                 this.SendJsonListError(cmd, retry);
                 POPUP_DEFINE.Add(POPUP_DEFINE.POPUP_SYSTEM_ERROR);
@@ -490,18 +490,18 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
             // Each entry is used only when it has "result" and its "id" matches its position in
             // the array.
-            if (jsonobject != null && jsonobject.list != null)
+            if (reply != null && reply.list != null)
             {
-                for (int i = 0; i < jsonobject.list.Count; i++)
+                for (int i = 0; i < reply.list.Count; i++)
                 {
-                    if (jsonobject.list[i].keys.Contains("result") && jsonobject.list[i]["id"].i == i)
+                    if (reply.list[i].keys.Contains("result") && reply.list[i]["id"].i == i)
                     {
                         if (i == 0)
                         { //구매 관련 Return 값.
                             // result_code arrives as a string. A 0 is kept, and the loop stops,
                             // only when the hash is already empty; otherwise resultCode is set
                             // back to 1.
-                            resultCode = int.Parse(jsonobject.list[i]["result_code"].str);
+                            resultCode = int.Parse(reply.list[i]["result_code"].str);
                             if(resultCode == 0 && string.IsNullOrEmpty(itemBuyHash))
                             {
                                 break;
@@ -512,11 +512,11 @@ public partial class NetworkManager : Singleton<NetworkManager>
                         {
                             // The user info refresh must land before the coin difference below is
                             // computed, or the spend would read as 0.
-                            SetUserInfo(jsonobject.list[i]["result"]);
+                            SetUserInfo(reply.list[i]["result"]);
                         }
                         else if (i == 2)
                         {
-                            JSONObject itemJson = jsonobject.list[i]["result"];
+                            JSONObject itemJson = reply.list[i]["result"];
                             UpdateMyItems(itemJson);
                             CheckInGameItem(userInfo.myItemList);
                         }
@@ -784,38 +784,38 @@ public partial class NetworkManager : Singleton<NetworkManager>
     {
         diffItemCoin = Singleton<NetworkManager>.Instance.userInfo.coin;
         ShowLoadingAnimation(true, true);
-        JSONObject jsonobject = new JSONObject();
-        jsonobject.AddField("cmd", "life_buy");
-        jsonobject.AddField("id", 0);
+        JSONObject commandObj = new JSONObject();
+        commandObj.AddField("cmd", "life_buy");
+        commandObj.AddField("id", 0);
 
-        JSONObject jsonobject2 = new JSONObject();
+        JSONObject paramObj = new JSONObject();
 
         if (Singleton<LocalDataManager>.Instance.GetCAUID() != "none" &&
             Singleton<LocalDataManager>.Instance.GetCAUID() != "off")
         {
-            this.AddDeviceAndVersionAndCAUID(ref jsonobject2);
+            this.AddDeviceAndVersionAndCAUID(ref paramObj);
         }
-        jsonobject2.AddField("iid", 1);
+        paramObj.AddField("iid", 1);
             heartBuyHash = Guid.NewGuid().ToString();
-            jsonobject2.AddField("hash", heartBuyHash);
+            paramObj.AddField("hash", heartBuyHash);
 
-        jsonobject.AddField("params", jsonobject2);
+        commandObj.AddField("params", paramObj);
 
-        JSONObject jsonobject3 = new JSONObject();
-        jsonobject3.AddField("cmd", "user_info");
-        jsonobject3.AddField("id", 1);
-        JSONObject jsonobject4 = new JSONObject();
+        JSONObject commandObj1 = new JSONObject();
+        commandObj1.AddField("cmd", "user_info");
+        commandObj1.AddField("id", 1);
+        JSONObject paramObj1 = new JSONObject();
         if (Singleton<LocalDataManager>.Instance.GetCAUID() != "none" &&
             Singleton<LocalDataManager>.Instance.GetCAUID() != "off")
         {
-            this.AddDeviceAndVersionAndCAUID(ref jsonobject4);
+            this.AddDeviceAndVersionAndCAUID(ref paramObj1);
         }
 
-        jsonobject3.AddField("params", jsonobject4);
+        commandObj1.AddField("params", paramObj1);
 
         var global = new JSONObject();
-        global.Add(jsonobject);
-        global.Add(jsonobject3);
+        global.Add(commandObj);
+        global.Add(commandObj1);
 
         CallforLifeBuyByBestHTTP(global.ToString());
     }
