@@ -85,8 +85,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       this.uiLevelInfo.listGoals[index].SetActive(false);
     this.uiLevelInfo.txtGoalScore.gameObject.SetActive(false);
     // Levels are 1-based here, while levelInfoList is 0-based.
-    LevelData level1 = Singleton<NetworkManager>.Instance.levelInfoList[level - 1];
-    Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData = level1;
+    LevelData levelData = Singleton<NetworkManager>.Instance.levelInfoList[level - 1];
+    Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData = levelData;
     Dictionary<string, int> dictionary = this.ParseGoalDatas(level);
     if (dictionary == null)
       return;
