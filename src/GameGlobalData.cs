@@ -60,7 +60,7 @@ public static class GameGlobalData
     public static DateTime GameStartTime = DateTime.Now;
     public static DateTime AppLaunchTime = DateTime.Now;
     public static HardLevelLoaderType hardLevelLoaderType = HardLevelLoaderType.NONE;
-    public static int sessionCleartCount = 0;
+    public static int sessionClearCount = 0;
     public static int sessionFailCount = 0;
     public static int QuitIdx = 0;
     public static int teddyLeagueClearPoint = 0;
@@ -98,7 +98,7 @@ public static class GameGlobalData
     public static eSpecialPkgWhere specialPkgWhere = eSpecialPkgWhere.NONE;
     public static ShowBeforeCoinshop showBeforeCoinshop = new ShowBeforeCoinshop();
     public static bool isShowAllPackageItem = false;
-    public static bool didCLickMoreButton = false;
+    public static bool didClickMoreButton = false;
     public static bool isShowCoinSaleInfo = false;
     public static bool useLifeShopFrame2 = false;
     public static bool isShowLifeRV = false;
@@ -110,7 +110,7 @@ public static class GameGlobalData
     public static bool isSuccessGachaNetwork = false;
     public static bool isFirstSessionShowGachaPopup = true;
     public static bool isShowCostumeTutorial = false;
-    public static bool isShowMesaage = false;
+    public static bool isShowMessage = false;
     public static bool isRealServerCheat = false;
     public static bool UploadGDPR = false;
     public static Dorteria.GDPR.GDPR_STATUS uploadGDPR_Status;
@@ -282,7 +282,7 @@ public static class GameGlobalData
             public bool showLobbyProfileStepUp = false;
         }
 
-        public bool IsVaildLevel()
+        public bool IsValidLevel()
         {
             UserInfo_Jons user = Singleton<NetworkManager>.Instance.userInfo;
             return !isTreauseLevel && user != null && NowPlayLevel == user.game_level;

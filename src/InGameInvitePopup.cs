@@ -98,7 +98,7 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
             buttonInvite.gameObject.SetActive(true);
             Singleton<FacebookManager>.Instance.CallAPI_invitable_friends((friendsListResult) =>
             {
-                LoadInviteFriensList(friendsListResult);
+                LoadInviteFriendsList(friendsListResult);
             });
         }
         else
@@ -126,7 +126,7 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
                 buttonInvite.gameObject.SetActive(true);
                 Singleton<FacebookManager>.Instance.CallAPI_invitable_friends((friendsListResult) =>
                 {
-                    LoadInviteFriensList(friendsListResult);
+                    LoadInviteFriendsList(friendsListResult);
                 });
             }
         });
@@ -181,7 +181,7 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
     /// Every call first discards the previous list, so an empty or null result leaves the popup
     /// empty with isReadyFriendList still false.
     /// </summary>
-    private void LoadInviteFriensList(FB_Friends friendsList)
+    private void LoadInviteFriendsList(FB_Friends friendsList)
     {
         dynamicScrollRect.RemoveAllListObjects();
         listObj.Clear();
@@ -281,17 +281,17 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
             toggleCheckAll.isOn = false;
             if (isReadyFriendList)
             {
-                bool flag = false;
+                bool anyChecked = false;
                 // Scans every Toggle under the scroll view, including inactive ones, so only built
                 // rows are counted and not the whole map.
                 foreach (var element in dynamicScrollRect.GetComponentsInChildren<Toggle>(true))
                 {
                     if (element.isOn == true)
                     {
-                        flag = true;
+                        anyChecked = true;
                     }
                 }
-                if (flag == false)
+                if (anyChecked == false)
                 {
                     // The invite button is disabled only when none of the built rows is checked.
                     buttonInvite.interactable = false;
@@ -303,15 +303,15 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
             buttonInvite.interactable = true;
             if (isReadyFriendList)
             {
-                bool flag = false;
+                bool anyUnchecked = false;
                 foreach (var element in dynamicScrollRect.GetComponentsInChildren<Toggle>(true))
                 {
                     if (element.isOn == false)
                     {
-                        flag = true;
+                        anyUnchecked = true;
                     }
                 }
-                if (flag == false)
+                if (anyUnchecked == false)
                 {
                     toggleCheckAll.isOn = true;
                 }
@@ -416,7 +416,7 @@ public class InGameInvitePopup : PopupSingleton<InGameInvitePopup>, IEventDynami
                 buttonInvite.gameObject.SetActive(true);
                 Singleton<FacebookManager>.Instance.CallAPI_invitable_friends((friendsListResult) =>
             {
-                LoadInviteFriensList(friendsListResult);
+                LoadInviteFriendsList(friendsListResult);
             });
             }
         });

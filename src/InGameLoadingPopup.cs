@@ -41,7 +41,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 
 	public RectTransform loadingText;
 
-	private List<int> albeList = new List<int>();
+	private List<int> tipIds = new List<int>();
 
 	protected InGameLoadingPopup()
 	{
@@ -51,27 +51,27 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 	/// Parses a comma-separated level list such as "3,7,12" into {3,7,12}, skipping empty parts, so
 	/// an empty string gives no levels. int.Parse throws on non-numeric parts.
 	/// </summary>
-	private int[] ChecktartGetLevel(string tmpS)
+	private int[] ParseLevels(string tmpS)
 	{
-		string[] array = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-		int[] array2 = new int[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		string[] parts = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+		int[] levels = new int[parts.Length];
+		for (int i = 0; i < parts.Length; i++)
 		{
-			array2[i] = int.Parse(array[i]);
+			levels[i] = int.Parse(parts[i]);
 		}
-		return array2;
+		return levels;
 	}
 
 	private void InitPopup(bool isTreasure = false, bool isChampLeague = false)
 	{
-		int num = 0;
-		if (albeList == null)
+		int tipId = 0;
+		if (tipIds == null)
 		{
-			albeList = new List<int>();
+			tipIds = new List<int>();
 		}
 		else
 		{
-			albeList.Clear();
+			tipIds.Clear();
 		}
 		for (int i = 0; i < roading.Length; i++)
 		{
@@ -112,29 +112,29 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			{
 				continue;
 			}
-			int[] array = ChecktartGetLevel(Singleton<NetworkManager>.Instance.toolTipList[k].target_level);
-			foreach (int num2 in array)
+			int[] levels = ParseLevels(Singleton<NetworkManager>.Instance.toolTipList[k].target_level);
+			foreach (int level in levels)
 			{
-				if (num2 == GameGlobalData.NowPlayLevel)
+				if (level == GameGlobalData.NowPlayLevel)
 				{
-					albeList.Add(Singleton<NetworkManager>.Instance.toolTipList[k].tid);
+					tipIds.Add(Singleton<NetworkManager>.Instance.toolTipList[k].tid);
 				}
 			}
 		}
-		if (albeList.Count > 0)
+		if (tipIds.Count > 0)
 		{
-			if (albeList.Count == 1)
+			if (tipIds.Count == 1)
 			{
-				num = albeList[0];
+				tipId = tipIds[0];
 			}
 			else
 			{
-				int index = UnityEngine.Random.Range(0, albeList.Count);
-				num = albeList[index];
+				int index = UnityEngine.Random.Range(0, tipIds.Count);
+				tipId = tipIds[index];
 			}
 			// Tip IDs are 1-based: tid 3 shows roading[2]. IDs above the array length fall back to
 			// a random one of the first 8.
-			if (num > roading.Length)
+			if (tipId > roading.Length)
 			{
 				int max = 8;
 				roading[UnityEngine.Random.Range(0, max)].SetActive(value: true);
@@ -142,7 +142,7 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			else
 			{
 				// A tid of 0 or below would index out of range here.
-				roading[num - 1].SetActive(value: true);
+				roading[tipId - 1].SetActive(value: true);
 			}
 			return;
 		}
@@ -152,29 +152,29 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			// bound of 0 disables the tip.
 			if (Singleton<NetworkManager>.Instance.toolTipList[m].type == 1 && Singleton<NetworkManager>.Instance.toolTipList[m].more_level != 0 && Singleton<NetworkManager>.Instance.toolTipList[m].less_level != 0 && Singleton<NetworkManager>.Instance.toolTipList[m].more_level <= GameGlobalData.NowPlayLevel && Singleton<NetworkManager>.Instance.toolTipList[m].less_level >= GameGlobalData.NowPlayLevel)
 			{
-				albeList.Add(Singleton<NetworkManager>.Instance.toolTipList[m].tid);
+				tipIds.Add(Singleton<NetworkManager>.Instance.toolTipList[m].tid);
 			}
 		}
-		if (albeList.Count > 0)
+		if (tipIds.Count > 0)
 		{
-			if (albeList.Count == 1)
+			if (tipIds.Count == 1)
 			{
-				num = albeList[0];
+				tipId = tipIds[0];
 			}
 			else
 			{
-				int index2 = UnityEngine.Random.Range(0, albeList.Count);
-				num = albeList[index2];
+				int index2 = UnityEngine.Random.Range(0, tipIds.Count);
+				tipId = tipIds[index2];
 			}
 			// The bound here is Length-1, unlike the type 2 branch, so a tid equal to
 			// roading.Length goes to the random fallback.
-			if (num > roading.Length - 1)
+			if (tipId > roading.Length - 1)
 			{
 				roading[UnityEngine.Random.Range(0, roading.Length)].SetActive(value: true);
 			}
 			else
 			{
-				roading[num - 1].SetActive(value: true);
+				roading[tipId - 1].SetActive(value: true);
 			}
 			return;
 		}
@@ -208,10 +208,10 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 		}
 		else
 		{
-			string text = Singleton<LocalDataManager>.Instance.GetCountryCode().ToLower();
-			if (string.IsNullOrEmpty(text) || GameGlobalData.listInterstitialExcludeCountryPlay.Contains(text))
+			string countryCode = Singleton<LocalDataManager>.Instance.GetCountryCode().ToLower();
+			if (string.IsNullOrEmpty(countryCode) || GameGlobalData.listInterstitialExcludeCountryPlay.Contains(countryCode))
 			{
-				Debug.Log($"[TP_AD] Interstitial at play is exclude : {text}");
+				Debug.Log($"[TP_AD] Interstitial at play is exclude : {countryCode}");
 				GameGlobalData.ShowCloseInterstitial = false;
 			}
 			else
@@ -219,8 +219,8 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 				// The play-count threshold depends on registration age. A count of -1 means no
 				// interstitial. Otherwise it shows once the plays reach the threshold, for example
 				// 3 plays against a threshold of 3.
-				int num = ((Singleton<NetworkManager>.Instance.userInfo.reg_since_ago < GameGlobalData.ad_interstitial_play_since) ? GameGlobalData.ad_interstitial_play_count_before : GameGlobalData.ad_interstitial_play_count_after);
-				if (num != -1 && num <= GameGlobalData.currentInterstitialPlayCount)
+				int playCountThreshold = ((Singleton<NetworkManager>.Instance.userInfo.reg_since_ago < GameGlobalData.ad_interstitial_play_since) ? GameGlobalData.ad_interstitial_play_count_before : GameGlobalData.ad_interstitial_play_count_after);
+				if (playCountThreshold != -1 && playCountThreshold <= GameGlobalData.currentInterstitialPlayCount)
 				{
 					GameGlobalData.ShowCloseInterstitial = true;
 				}
@@ -237,9 +237,9 @@ public class InGameLoadingPopup : PopupSingleton<InGameLoadingPopup>
 			Singleton<GameManager>.Instance.popUpBlocker.SetActive(value: true);
 			// The background is chosen before any ad, so it is already set when implShowPopup runs
 			// after the ad closes.
-			bool flag = GameGlobalData.hardLevelLoaderType != HardLevelLoaderType.NONE;
-			goBGNormal.SetActive(!flag);
-			goBGHard.SetActive(flag);
+			bool isHardLevel = GameGlobalData.hardLevelLoaderType != HardLevelLoaderType.NONE;
+			goBGNormal.SetActive(!isHardLevel);
+			goBGHard.SetActive(isHardLevel);
 			CheckInterstitialOnClose();
 			if (Singleton<AdManager>.Instance.IsInterstitialReady() && ((GameGlobalData.ShowCloseInterstitial && Singleton<NetworkManager>.Instance.ad_game_play_available_cnt > 0) || (GameGlobalData.ShowQuitInterstitial && Singleton<NetworkManager>.Instance.ad_game_quit_available_cnt > 0)))
 			{

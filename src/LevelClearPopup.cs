@@ -383,7 +383,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 		int starCount1;
 		int starCount2;
 		int starCount3;
-		GameDataManager.LevelRnakingManager.GetStarCount(out starCount1, out starCount2, out starCount3);
+		GameDataManager.LevelRanking.GetStarCount(out starCount1, out starCount2, out starCount3);
 		string eParam = "Etc";
 		string eParam2 = "Etc";
 		// A positive value gives "Medal+N", zero gives "None", and a negative value keeps "Etc".
@@ -484,7 +484,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 			{
 				emitCount = 1;
 			}
-			float timeElapsed = Singleton<GoodsEarnManager>.Instance.GetTotalEmmisionTime(emitCount);
+			float timeElapsed = Singleton<GoodsEarnManager>.Instance.GetTotalEmissionTime(emitCount);
 		}
 		yield break;
 	}
@@ -539,7 +539,7 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 			{
 				emitCount = 1;
 			}
-			float timeElapsed = Singleton<GoodsEarnManager>.Instance.GetTotalEmmisionTime(emitCount);
+			float timeElapsed = Singleton<GoodsEarnManager>.Instance.GetTotalEmissionTime(emitCount);
 		}
 		yield break;
 	}

@@ -182,7 +182,7 @@ public class LevelFailPopup : PopupSingleton<LevelFailPopup>
        
 		// Medals only show from level 16 or the league start level, whichever is higher, with
 		// league enabled and a valid one-clear level.
-		if (Singleton<NetworkManager>.Instance.userInfo.game_level >= Mathf.Max(16, GameGlobalData.leagueStartLevel) && !Singleton<NetworkManager>.Instance.noLeague && GameGlobalData.oneClearInfo.IsVaildLevel())
+		if (Singleton<NetworkManager>.Instance.userInfo.game_level >= Mathf.Max(16, GameGlobalData.leagueStartLevel) && !Singleton<NetworkManager>.Instance.noLeague && GameGlobalData.oneClearInfo.IsValidLevel())
 		{
 			// clear_type 0 is the entry used for a failed level; without it the no-medal frame is
 			// shown.
@@ -287,7 +287,7 @@ public class LevelFailPopup : PopupSingleton<LevelFailPopup>
 						}
 
 						//이펙트 출력시간 계산 출력되는 개수에 따라서
-						float tempTime = Singleton<GoodsEarnManager>.Instance.GetTotalEmmisionTime(burstCount);
+						float tempTime = Singleton<GoodsEarnManager>.Instance.GetTotalEmissionTime(burstCount);
 					}
 
 					medalSumComp = true;
@@ -346,7 +346,7 @@ public class LevelFailPopup : PopupSingleton<LevelFailPopup>
 		Singleton<LocaleManager>.Instance.UpdateFont(levelText);
 		levelText.text = string.Format(Singleton<LocaleManager>.Instance.GetStr(strID_Level), GameGlobalData.NowPlayLevel.ToString());
 
-		GameRank_Json rankingList = GameDataManager.LevelRnakingManager.GetCurrentLevelRankingList();
+		GameRank_Json rankingList = GameDataManager.LevelRanking.GetCurrentLevelRankingList();
 	}
 
 	#endregion

@@ -85,8 +85,8 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       this.uiLevelInfo.listGoals[index].SetActive(false);
     this.uiLevelInfo.txtGoalScore.gameObject.SetActive(false);
     // Levels are 1-based here, while levelInfoList is 0-based.
-    LevelData level1 = Singleton<NetworkManager>.Instance.levelInfoList[level - 1];
-    Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData = level1;
+    LevelData levelData = Singleton<NetworkManager>.Instance.levelInfoList[level - 1];
+    Singleton<HomeStoryGlobalDataStorage>.Instance.loadLevelData = levelData;
     Dictionary<string, int> dictionary = this.ParseGoalDatas(level);
     if (dictionary == null)
       return;
@@ -95,11 +95,11 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     for (int index = 0; index < reactiveCollection.Count; ++index)
     {
       string code = reactiveCollection[index];
-      int num = dictionary[code];
+      int count = dictionary[code];
       UILevelInfoGoal listGoal = this.uiLevelInfo.listGoals[index];
       listGoal.SetActive(true);
       listGoal.SetIcon(code);
-      listGoal.SetCount(num);
+      listGoal.SetCount(count);
     }
   }
 
@@ -112,14 +112,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
   {
     Dictionary<string, int> dictionary = new Dictionary<string, int>();
     LevelData levelInfo = Singleton<NetworkManager>.Instance.levelInfoList[level - 1];
-    string[] strArray1 = levelInfo.goal_data.Split('/');
-    for (int index = 0; index < strArray1.Length && strArray1[index].Length != 0; ++index)
+    string[] segments = levelInfo.goal_data.Split('/');
+    for (int index = 0; index < segments.Length && segments[index].Length != 0; ++index)
     {
-      string[] strArray2 = strArray1[index].Split('_');
-      if (strArray2.Length >= 2)
+      string[] pair = segments[index].Split('_');
+      if (pair.Length >= 2)
       {
-        string key = strArray2[0];
-        string str = strArray2[1];
+        string key = pair[0];
+        string count = pair[1];
         // Codes with a variant suffix are folded into one shared key, so all their variants share
         // a single goal icon and count.
         if (this.CheckColorBalloon(key))
@@ -128,7 +128,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           key = "opc";
         else if (this.CheckJack(key))
           key = "ojg";
-        dictionary[key] = int.Parse(str);
+        dictionary[key] = int.Parse(count);
       }
     }
     return dictionary;
@@ -250,7 +250,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 0)
               {
-                this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterMove3.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt);
                 this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
                 // A selection made earlier (the in-game flags, the UseStartItem flags, or the
@@ -262,7 +262,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
                   // This teal background marks a selected booster throughout the popup. White
                   // marks it as unselected.
                   this.uiLevelInfo.uiBoosterMove3.SetBGColor(new Color(0.0f, 1f, 0.709f));
-                  this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+                  this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
                   this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
                   this.uiLevelInfo.uiBoosterMove3.SetActiveSelectFX(true);
                   GameGlobalData.UseStartItemRocket = true;
@@ -271,7 +271,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               }
               else
               {
-                this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(true);
               }
             }
@@ -279,7 +279,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               this.uiLevelInfo.uiBoosterMove3.SetActiveIcon(false);
               this.uiLevelInfo.uiBoosterMove3.SetActiveLocked(true);
-              this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+              this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
               this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
               this.uiLevelInfo.uiBoosterMove3.SetActiveLockedImage(true);
               this.uiLevelInfo.uiBoosterMove3.SetActiveLevelLockText(true);
@@ -288,7 +288,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               // beyond 3. For example, 5 owned shows 2.
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 3)
               {
-                this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterMove3.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt - 3);
               }
             }
@@ -305,14 +305,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 0)
               {
-                this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterUFO.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt);
                 this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
                 if (GameGlobalData.is_use_ufo_item || GameGlobalData.UseStartItemUFO || this.IsUseStartItem(GameDefine.START_ITEM_UFO_IID))
                 {
                   this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(true);
                   this.uiLevelInfo.uiBoosterUFO.SetBGColor(new Color(0.0f, 1f, 0.709f));
-                  this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+                  this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
                   this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
                   GameGlobalData.UseStartItemUFO = true;
                   this.AddUseStartItemIID(GameDefine.START_ITEM_UFO_IID);
@@ -321,7 +321,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               }
               else
               {
-                this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(true);
               }
               // While the UFO buff is active, the booster is forced on and free, except when this
@@ -330,7 +330,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               {
                 this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(true);
                 this.uiLevelInfo.uiBoosterUFO.SetActiveFree(false);
-                this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
                 this.uiLevelInfo.uiBoosterUFO.SetBGColor(new Color(0.0f, 1f, 0.709f));
                 GameGlobalData.UseStartItemUFO = true;
@@ -342,14 +342,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               this.uiLevelInfo.uiBoosterUFO.SetActiveIcon(false);
               this.uiLevelInfo.uiBoosterUFO.SetActiveLocked(true);
-              this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+              this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
               this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
               this.uiLevelInfo.uiBoosterUFO.SetActiveLockedImage(true);
               this.uiLevelInfo.uiBoosterUFO.SetActiveLevelLockText(true);
               this.uiLevelInfo.uiBoosterUFO.SetLevelUnlockText(Singleton<NetworkManager>.Instance.itemList[index2].unlock_level);
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 3)
               {
-                this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterUFO.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt - 3);
               }
             }
@@ -366,13 +366,13 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 0)
               {
-                this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterTurtle.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt);
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
                 if (GameGlobalData.is_use_turtle_item || GameGlobalData.UseStartItemTNT || this.IsUseStartItem(GameDefine.START_ITEM_TNT_IID))
                 {
                   this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(true);
-                  this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+                  this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
                   this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
                   this.uiLevelInfo.uiBoosterTurtle.SetBGColor(new Color(0.0f, 1f, 0.709f));
                   GameGlobalData.UseStartItemTNT = true;
@@ -382,7 +382,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               }
               else
               {
-                this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(true);
               }
               // The turtle buff is handled like the UFO buff, and it also plays the free-turtle
@@ -391,7 +391,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
               {
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(true);
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveFree(false);
-                this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+                this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
                 this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
                 this.uiLevelInfo.uiBoosterTurtle.SetBGColor(new Color(0.0f, 1f, 0.709f));
                 GameGlobalData.UseStartItemTNT = true;
@@ -404,14 +404,14 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
             {
               this.uiLevelInfo.uiBoosterTurtle.SetActiveLocked(true);
               this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(false);
-              this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+              this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
               this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
               this.uiLevelInfo.uiBoosterTurtle.SetActiveLockedImage(true);
               this.uiLevelInfo.uiBoosterTurtle.SetActiveLevelLockText(true);
               this.uiLevelInfo.uiBoosterTurtle.SetLevelUnlockText(Singleton<NetworkManager>.Instance.itemList[index2].unlock_level);
               if (Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt > 3)
               {
-                this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(true);
+                this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(true);
                 this.uiLevelInfo.uiBoosterTurtle.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index1].item_cnt - 3);
               }
             }
@@ -431,19 +431,19 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     {
       this.uiLevelInfo.uiBoosterMove3.SetActiveIcon(false);
       this.uiLevelInfo.uiBoosterMove3.SetActiveLocked(true);
-      this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+      this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
       this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
       this.uiLevelInfo.uiBoosterMove3.SetActiveLockedImage(true);
       this.uiLevelInfo.uiBoosterMove3.SetActiveLevelLockText(true);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveLocked(true);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(false);
-      this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+      this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveLockedImage(true);
       this.uiLevelInfo.uiBoosterTurtle.SetActiveLevelLockText(true);
       this.uiLevelInfo.uiBoosterUFO.SetActiveIcon(false);
       this.uiLevelInfo.uiBoosterUFO.SetActiveLocked(true);
-      this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+      this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
       this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
       this.uiLevelInfo.uiBoosterUFO.SetActiveLockedImage(true);
       this.uiLevelInfo.uiBoosterUFO.SetActiveLevelLockText(true);
@@ -658,7 +658,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
     {
       // In the lobby, the one-clear booster display replaces the play button animation while a
       // valid one-clear step is pending.
-      if (GameGlobalData.oneClearInfo.IsVaildLevel() && GameGlobalData.oneClearInfo.IsAvailable && GameGlobalData.oneClearInfo.step.Value > 0)
+      if (GameGlobalData.oneClearInfo.IsValidLevel() && GameGlobalData.oneClearInfo.IsAvailable && GameGlobalData.oneClearInfo.step.Value > 0)
         this.uiLevelInfo.SetOneClearBooster();
       else
         this.uiLevelInfo.PlayPlayButtonAnim();
@@ -789,7 +789,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             this.uiLevelInfo.uiBoosterMove3.SetActiveCheck(true);
             this.uiLevelInfo.uiBoosterMove3.SetBGColor(new Color(0.0f, 1f, 0.709f));
-            this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+            this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
             this.uiLevelInfo.uiBoosterMove3.SetActiveFree(false);
             this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
             if (this.uiLevelInfo.IsActiveTutorial)
@@ -810,7 +810,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             if (this.isTutoMove3)
               return;
-            this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(true);
+            this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(true);
             this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
             this.uiLevelInfo.uiBoosterMove3.SetActiveCheck(false);
             this.uiLevelInfo.uiBoosterMove3.SetBGColor(Color.white);
@@ -854,7 +854,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(true);
             this.uiLevelInfo.uiBoosterUFO.SetBGColor(new Color(0.0f, 1f, 0.709f));
-            this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+            this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
             this.uiLevelInfo.uiBoosterUFO.SetActiveFree(false);
             this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
             GameGlobalData.UseStartItemUFO = true;
@@ -873,7 +873,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             if (this.isTutoUFO)
               return;
-            this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(true);
+            this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(true);
             this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
             this.uiLevelInfo.uiBoosterUFO.SetActiveCheck(false);
             this.uiLevelInfo.uiBoosterUFO.SetBGColor(Color.white);
@@ -921,7 +921,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           if (!this.uiLevelInfo.uiBoosterTurtle.IsChecked)
           {
             this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(true);
-            this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+            this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
             this.uiLevelInfo.uiBoosterTurtle.SetActiveFree(false);
             this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
             this.uiLevelInfo.uiBoosterTurtle.SetBGColor(new Color(0.0f, 1f, 0.709f));
@@ -941,7 +941,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
           {
             if (this.isTutoTurtle)
               return;
-            this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(true);
+            this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(true);
             this.uiLevelInfo.uiBoosterTurtle.SetRemainCount(Singleton<NetworkManager>.Instance.userInfo.myItemList[index].item_cnt);
             this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
             this.uiLevelInfo.uiBoosterTurtle.SetActiveCheck(false);
@@ -1434,7 +1434,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
 
   private bool CheckTutorial()
   {
-    bool flag = false;
+    bool hasTutorial = false;
     this.isTutoMove3 = false;
     this.isTutoUFO = false;
     this.isTutoTurtle = false;
@@ -1444,20 +1444,20 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       // and becomes currentTuto.
       if (Singleton<NetworkManager>.Instance.tutorialList[index].location == 2 && (Singleton<NetworkManager>.Instance.userInfo.game_level == Singleton<NetworkManager>.Instance.tutorialList[index].gid && Singleton<NetworkManager>.Instance.userInfo.game_level == GameGlobalData.NowPlayLevel))
       {
-        flag = true;
+        hasTutorial = true;
         this.currentTuto = Singleton<NetworkManager>.Instance.tutorialList[index];
       }
     }
     // Only one item tutorial is shown. Its booster is raised above its siblings and marked free,
     // and when the tutorial is for the turtle, every other unlocked booster is shown as locked.
-    if (flag)
+    if (hasTutorial)
     {
       Singleton<Lobby>.Instance.SetTopUIDepth(1);
       this.ActiveTutorialObject(true);
       if (this.currentTuto.item_id == GameDefine.START_ITEM_ROCKET_IID)
       {
         this.uiLevelInfo.uiBoosterMove3.SetActiveFree(true);
-        this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+        this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
         this.uiLevelInfo.uiBoosterMove3.Pivot.SetAsLastSibling();
         this.uiLevelInfo.SetArrowAnchor(new Vector2(-170f, 52f));
         this.isTutoMove3 = true;
@@ -1465,7 +1465,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       if (this.currentTuto.item_id == GameDefine.START_ITEM_UFO_IID)
       {
         this.uiLevelInfo.uiBoosterUFO.SetActiveFree(true);
-        this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+        this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
         this.uiLevelInfo.uiBoosterUFO.Pivot.SetAsLastSibling();
         this.uiLevelInfo.SetArrowAnchor(new Vector2(156f, 52f));
         this.isTutoUFO = true;
@@ -1482,7 +1482,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
       if (this.currentTuto.item_id == GameDefine.START_ITEM_TNT_IID)
       {
         this.uiLevelInfo.uiBoosterTurtle.SetActiveFree(true);
-        this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+        this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
         this.uiLevelInfo.uiBoosterTurtle.Pivot.SetAsLastSibling();
         this.uiLevelInfo.SetArrowAnchor(new Vector2(-7f, 52f));
         this.isTutoTurtle = true;
@@ -1505,7 +1505,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         {
           this.uiLevelInfo.uiBoosterMove3.SetActiveIcon(false);
           this.uiLevelInfo.uiBoosterMove3.SetActiveLocked(true);
-          this.uiLevelInfo.uiBoosterMove3.SetActiveReaminCount(false);
+          this.uiLevelInfo.uiBoosterMove3.SetActiveRemainCount(false);
           this.uiLevelInfo.uiBoosterMove3.SetActiveAddItem(false);
           this.uiLevelInfo.uiBoosterMove3.SetActiveLockedImage(true);
           this.uiLevelInfo.uiBoosterMove3.SetActiveLevelLockText(false);
@@ -1514,7 +1514,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         {
           this.uiLevelInfo.uiBoosterUFO.SetActiveIcon(false);
           this.uiLevelInfo.uiBoosterUFO.SetActiveLocked(true);
-          this.uiLevelInfo.uiBoosterUFO.SetActiveReaminCount(false);
+          this.uiLevelInfo.uiBoosterUFO.SetActiveRemainCount(false);
           this.uiLevelInfo.uiBoosterUFO.SetActiveAddItem(false);
           this.uiLevelInfo.uiBoosterUFO.SetActiveLockedImage(true);
           this.uiLevelInfo.uiBoosterUFO.SetActiveLevelLockText(false);
@@ -1523,7 +1523,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         {
           this.uiLevelInfo.uiBoosterTurtle.SetActiveIcon(false);
           this.uiLevelInfo.uiBoosterTurtle.SetActiveLocked(true);
-          this.uiLevelInfo.uiBoosterTurtle.SetActiveReaminCount(false);
+          this.uiLevelInfo.uiBoosterTurtle.SetActiveRemainCount(false);
           this.uiLevelInfo.uiBoosterTurtle.SetActiveAddItem(false);
           this.uiLevelInfo.uiBoosterTurtle.SetActiveLockedImage(true);
           this.uiLevelInfo.uiBoosterTurtle.SetActiveLevelLockText(false);
@@ -1538,7 +1538,7 @@ public class LevelInfoPopup : PopupSingleton<LevelInfoPopup>
         Singleton<FacebookManager>.Instance.SendAppEventInitialLaunchFunnel(Str + ". Tutorial: Level " + this.currentTuto.gid.ToString() + "-1 Start", InitialLaunchFunnelParameter.Null);
       }
     }
-    return flag;
+    return hasTutorial;
   }
 
   public void GameStartButton_Lobby()

@@ -30,7 +30,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 
 	public RectTransform loadingText;
 
-	List<int> albeList = new List<int>();
+	List<int> tipIds = new List<int>();
 
 	protected LoadingPopup () {}
 
@@ -38,7 +38,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 	/// <summary>
 	/// Splits a comma list of levels into ints, skipping empty entries; int.Parse throws on any non-numeric entry.
 	/// </summary>
-	int[] ChecktartGetLevel(string tmpS){	// 스트링으로 받아온걸 리스트로 변환
+	int[] ParseLevels(string tmpS){	// 스트링으로 받아온걸 리스트로 변환
 		string[] tmp = tmpS.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 		int[] dest = new int[tmp.Length];
 
@@ -49,13 +49,13 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 		return dest;
 	}
 
-	void InitPopup(bool isTreasure = false, bool isChamLeague = false) {
+	void InitPopup(bool isTreasure = false, bool isChampLeague = false) {
 		int tmpIndex = 0;
 		
-		if (albeList == null) {
-			albeList = new List<int>();
+		if (tipIds == null) {
+			tipIds = new List<int>();
 		} else {
-			albeList.Clear();
+			tipIds.Clear();
 		}
 
 		
@@ -80,7 +80,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 
 			// Champion league shows only the crown background and a connection-dependent screen,
 			// with no tip.
-			if(isChamLeague) {
+			if(isChampLeague) {
 				goBGCrown.SetActive(true);
 
 				if (Application.internetReachability == NetworkReachability.NotReachable) {
@@ -95,19 +95,19 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 			// First choice: type 1 tips whose target_level list names this exact level.
 			for(int i = 0; i < Singleton<NetworkManager>.Instance.toolTipList.Count; i++) {
 				if(Singleton<NetworkManager>.Instance.toolTipList[i].type == 1) {
-					foreach(int level in ChecktartGetLevel(Singleton<NetworkManager>.Instance.toolTipList[i].target_level)) {
+					foreach(int level in ParseLevels(Singleton<NetworkManager>.Instance.toolTipList[i].target_level)) {
 						if(level == GameGlobalData.NowPlayLevel) {
-							albeList.Add(Singleton<NetworkManager>.Instance.toolTipList[i].tid);
+							tipIds.Add(Singleton<NetworkManager>.Instance.toolTipList[i].tid);
 						}
 					}
 				}
 			}
 
-			if(albeList.Count > 0) {
-				if(albeList.Count == 1) {
-					tmpIndex = albeList[0];
+			if(tipIds.Count > 0) {
+				if(tipIds.Count == 1) {
+					tmpIndex = tipIds[0];
 				} else {
-					tmpIndex = albeList[UnityEngine.Random.Range(0, albeList.Count)];
+					tmpIndex = tipIds[UnityEngine.Random.Range(0, tipIds.Count)];
 				}
 
 				// A tid above the last index picks one of the first eight at random, so roading
@@ -136,15 +136,15 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 				   Singleton<NetworkManager>.Instance.toolTipList[i].more_level <= GameGlobalData.NowPlayLevel &&
 				   Singleton<NetworkManager>.Instance.toolTipList[i].less_level >= GameGlobalData.NowPlayLevel) {
 
-					albeList.Add(Singleton<NetworkManager>.Instance.toolTipList[i].tid);
+					tipIds.Add(Singleton<NetworkManager>.Instance.toolTipList[i].tid);
 				}
 			}
 
-			if(albeList.Count > 0) {
-				if(albeList.Count == 1) {
-					tmpIndex = albeList[0];
+			if(tipIds.Count > 0) {
+				if(tipIds.Count == 1) {
+					tmpIndex = tipIds[0];
 				} else {
-					tmpIndex = albeList[UnityEngine.Random.Range(0, albeList.Count)];
+					tmpIndex = tipIds[UnityEngine.Random.Range(0, tipIds.Count)];
 				}
 				
 				if(tmpIndex > roading.Length - 1) {
@@ -163,7 +163,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 		}
 	}
 
-	public void ShowPopup(bool isTreasure = false, bool isTreasureMap = false, bool isChamLeague = false){
+	public void ShowPopup(bool isTreasure = false, bool isTreasureMap = false, bool isChampLeague = false){
 		if(isTween)
 			return;
 
@@ -197,7 +197,7 @@ public class LoadingPopup : PopupSingleton<LoadingPopup> {
 			GameGlobalData.SetHardLevelLoaderType(HardLevelLoaderType.FAILED);
 
 		} else {
-			InitPopup(isTreasure, isChamLeague);
+			InitPopup(isTreasure, isChampLeague);
 		}
 
 		Switch.SetActive(true);

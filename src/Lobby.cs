@@ -63,7 +63,7 @@ public class Lobby : Singleton<Lobby>
 	/// map (StageManager.Start) is laid out.</summary>
 	private IEnumerator Start()
 	{
-		Singleton<NetworkManager>.Instance.GetGatchStatus();
+		Singleton<NetworkManager>.Instance.GetGachaStatus();
 		yield return null;
 		MiniMap miniMap = FindObjectOfType<MiniMap>(true);
 		if (miniMap != null && Singleton<NetworkManager>.Instance.userInfo != null)
@@ -218,7 +218,7 @@ public class Lobby : Singleton<Lobby>
 			TopUICanvas.sortingOrder = depth;
 	}
 
-	public void DecreseViewCount(int popupName)
+	public void DecreaseViewCount(int popupName)
 	{
 		PopupViewCountList views = JsonUtility.FromJson<PopupViewCountList>(PlayerPrefs.GetString(VIEW_COUNT_KEY, "{\"list\":[]}"));
 		PopupViewCount view = views.list.Find(v => v.name == popupName);

@@ -92,7 +92,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 	/// <summary>
 	/// Calls the retry action one frame later, not in the same frame.
 	/// </summary>
-	public void WaitAndRety(Action retry)
+	public void WaitAndRetry(Action retry)
 	{
 		StartCoroutine(waitAndRetry(retry));
 	}
@@ -660,7 +660,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 	public void RefreshRankData(int level, int score, int starPoint)
 	{
 		// level is 1-based, while the rank table takes a 0-based index.
-		GameRank_Json localGameRank = GameDataManager.LevelRnakingManager.CheckAndAddRankData(level - 1, score, starPoint);
+		GameRank_Json localGameRank = GameDataManager.LevelRanking.CheckAndAddRankData(level - 1, score, starPoint);
 		GameGlobalData.isLastStageLevelClear = false;
 		// Progress, retention events and friend updates run only for a level inside the list that
 		// is not below the saved level, which means a new or current level.
@@ -882,7 +882,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 	/// With no usable CAUID ("none" or "off") no request is sent; the gacha step is marked complete
 	/// at once, so code waiting on isCompleteGachaNetwork still moves on.
 	/// </summary>
-	public void GetGatchStatus()
+	public void GetGachaStatus()
 	{
 		JSONObject cmd1 = new JSONObject();
 		cmd1.AddField("cmd", "get_gacha_info");

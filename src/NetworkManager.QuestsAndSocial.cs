@@ -1240,7 +1240,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 		initFirebaseAction();
 	}
 
-	void implInitFirebaseAndorid()
+	void implInitFirebaseAndroid()
 	{
 
 	}
