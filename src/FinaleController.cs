@@ -29,7 +29,6 @@ public class FinaleController : EventDispatcher
     private System.IDisposable _rocketCreateTimer;
     
     private int _currentCreatedCompleteRocket = 0;
-    private int _createTotalCount = 0;
     private int _rocketTotalCount = 0;
 
     private int _currentRunRocketCompleteCount = 0;
@@ -175,9 +174,6 @@ public class FinaleController : EventDispatcher
     /// </summary>
     private void CreateTheRocket()
     {
-        // The total is counted at creation time.
-        this._createTotalCount ++;
-
         Block rocket = this._blockFactory.GetBlock(GameDefine.ROCKET);
         var targetSlot = this._targetSlots[0];
 
