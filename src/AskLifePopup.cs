@@ -311,8 +311,8 @@ public class AskLifePopup : PopupSingleton<AskLifePopup>, IEventDynamicScrollRec
 
 		isReadyFriendList = false;
 
-		// Each sent id is removed from both the list and the dictionary. i advances only when a
-		// match is found.
+		// Each sent id is removed from both the list and the dictionary. An id no longer in the
+		// list, as after a close cleared it, is passed over.
 		int i = 0;
 		while (invitableFriendsUID.Count > i)
 		{
@@ -322,10 +322,10 @@ public class AskLifePopup : PopupSingleton<AskLifePopup>, IEventDynamicScrollRec
 				{
 					invitableFriends.RemoveAt(j);
 					toggleInvitableFriends.Remove(invitableFriendsUID[i]);
-					i++;
 					break;
 				}
 			}
+			i++;
 		}
 
 		// Once every friend has been asked, the popup closes instead of rebuilding an empty list.
