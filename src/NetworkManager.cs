@@ -468,6 +468,12 @@ public partial class NetworkManager : Singleton<NetworkManager>
             {
                 Singleton<Login>.Instance.StartWithPreviousGameInitData();
             }
+
+            // The game init that waits on this upload reports that no data came.
+            if (onComplete != null)
+            {
+                onComplete(false);
+            }
         }, String.Empty);
     }
 
