@@ -144,7 +144,7 @@ public static class LobbyShops
     }
 
     /// <summary>The sprite lists of ImageManager these popups read (the manager is found, or made here), blank placeholders.</summary>
-    static void Images()
+    public static void Images()
     {
         ImageManager images = Object.FindObjectOfType<ImageManager>(true) ?? Singleton<ImageManager>.Instance;
         images.earnItemImage = Blanks(images.earnItemImage, "earnItem", 16);

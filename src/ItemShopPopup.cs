@@ -295,6 +295,13 @@ public class ItemShopPopup : PopupSingleton<ItemShopPopup> {
         else if(CurrentItem == 15)
         {
             LocaleManager.Instance.SetString(ItemNameText, strID_SCISSORS_Name);
+            // ItemImage holds no scissors sprite, so the bundles show the scissors icon.
+            Item1Image.sprite = ImageManager.Instance.GetIconImage(CurrentItem);
+            Item2Image.sprite = ImageManager.Instance.GetIconImage(CurrentItem);
+            Item3Image.sprite = ImageManager.Instance.GetIconImage(CurrentItem);
+            Item1Image.SetNativeSize();
+            Item2Image.SetNativeSize();
+            Item3Image.SetNativeSize();
             for (int i = 0; i < NetworkManager.Instance.itemList.Count; ++i)
             {
                 if (NetworkManager.Instance.itemList[i].iid == CurrentItem)

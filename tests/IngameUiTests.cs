@@ -113,6 +113,8 @@ public class IngameUiTests
             Assert.Equal(500 - 315, Singleton<NetworkManager>.Instance.userInfo.coin);
             Assert.Equal(3 + 5, play.Server.State.items[4]);
             Assert.Equal(3 + 5, Storage.dicMyItemSpecDatas[4].item_cnt);
+            Singleton<HardItemManager>.Instance.Buy((int)Goods.Type.SCISSORS); // the bundles show scissors, not the net gun
+            Assert.Same(Singleton<ImageManager>.Instance.GetIconImage((int)Goods.Type.SCISSORS), PopupSingleton<ItemShopPopup>.Instance.Item1Image.sprite);
         }
     }
 
