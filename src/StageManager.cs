@@ -40,8 +40,8 @@ public class StageManager : Singleton<StageManager>, IEventDynamicScrollRect
         {
             if (NetworkManager.Instance.userInfo.game_level < GameGlobalData.GameMaxLevel)
             {
+                MoveNextLevel();
             }
-            MoveNextLevel();
         }
 
 		if(!GameGlobalData.isClearLevel)

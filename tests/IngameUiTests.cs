@@ -198,6 +198,22 @@ public class IngameUiTests
     }
 
     [Fact]
+    public void TheLastLevelClearedKeepsThePlayerOnIt()
+    {
+        using (Play play = InLevel(level: 13, playerLevel: 13)) // the stand-in server's last level
+        {
+            Singleton<MetaContentsManager>.Instance.hwShareManager.IsActivated = false; // no share offer
+            EndTurn(play, true);
+            WaitFor(play, () => POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_CLEAR_POPUP);
+            Click(play, "Close");
+            WaitFor(play, () => SceneManager.GetActiveScene().name == "Lobby");
+            play.Run(6f);
+            Assert.Equal(13, Singleton<NetworkManager>.Instance.userInfo.game_level);
+            Assert.Equal(13, play.Server.State.game_level);
+        }
+    }
+
+    [Fact]
     public void ShareOfferAfterAClearSharesTheImage()
     {
         using (Play play = InLevel(playerLevel: 3)) // a replay: the next screen waits for the share offer
