@@ -348,6 +348,8 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 						// level.
 						Singleton<FacebookManager>.Instance.SendMedalPointEarned(earnedHonorPoint + this.tempHonorBuffPoint, (prevStarPoint != 0) ? "Second Level Clear Reward" : "Level Clear Reward");
 					}
+					// The buff points are credited above, so Close1 does not add them again.
+					this.tempHonorBuffPoint = 0;
 				}
 			}
 		}
