@@ -85,11 +85,12 @@ public class SuccessSharePopup : PopupSingleton<SuccessSharePopup>
 
         GameUtils.ShowPopupBlocker(true);
         POPUP_DEFINE.POPUP_STATE = POPUP_DEFINE.STATE.HWSHARE;
+        // Active first, so InitPopup can start the image load.
+        gameObject.SetActive(true);
         InitPopup(type, achieveCount);
 
         isTween = true;
 
-        gameObject.SetActive(true);
         tween.ShowPopup(OnShowPopupTweenCompleted);
     }
 
