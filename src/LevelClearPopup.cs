@@ -812,10 +812,9 @@ public class LevelClearPopup : PopupSingleton<LevelClearPopup>, IEventDynamicScr
 				GameGlobalData.NowPlayLevel++;
 				Singleton<NetworkManager>.Instance.userInfo.game_level++;
 				Singleton<LifeManager>.Instance.RemoveOneLife();
-				// This path calls CheckSuccessShare with isRestart true and then calls
-				// InGameLoadingPopup with the same arguments again; its guard ignores the second call.
+				// CheckSuccessShare opens the loading popup with isRestart true, after the share
+				// offer when there is one.
 				this.CheckSuccessShare(true, false, false);
-				PopupSingleton<InGameLoadingPopup>.Instance.ShowPopup(true, false, false);
 				return;
 			}
 		}

@@ -185,7 +185,7 @@ public class IngameUiTests
             EndTurn(play, true);
             WaitFor(play, () => POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_CLEAR_POPUP);
             Assert.Equal(2, play.Server.State.game_level);
-            Click(play, "NextButton"); // the popup and its CheckSuccessShare both open the loading popup: one level start
+            Click(play, "NextButton");
             WaitFor(play, () => SceneManager.GetActiveScene().name == "Ingame" && GameGlobalData.NowPlayLevel == 2);
             play.Run(8f);
             Assert.Equal(1, play.Server.State.levels[2].play);
@@ -213,19 +213,25 @@ public class IngameUiTests
         }
     }
 
-    [Fact]
-    public void ShareOfferAfterAClearSharesTheImage()
+    [Theory]
+    [InlineData(3, "Lobby", 0)]   // a replay goes back to the lobby
+    [InlineData(1, "Ingame", 1)]  // the frontier level at or below skip_lobby_level goes on to the next level
+    public void ShareOfferAfterAClearSharesTheImage(int playerLevel, string next, int nextLevelStarts)
     {
-        using (Play play = InLevel(playerLevel: 3)) // a replay: the next screen waits for the share offer
+        using (Play play = InLevel(playerLevel: playerLevel))
         {
             EndTurn(play, true);
             WaitFor(play, () => POPUP_DEFINE.POPUP_STATE == POPUP_DEFINE.LEVEL_CLEAR_POPUP);
             Click(play, "NextButton");
             var share = PopupSingleton<SuccessSharePopup>.Instance;
             Assert.True(share.gameObject.activeSelf);
-            Click(play, "ShareButton"); // the share sheet answers Shared: the offer closes and the replay goes back to the lobby
+            Assert.Equal(POPUP_DEFINE.STATE.HWSHARE, POPUP_DEFINE.POPUP_STATE); // the next screen waits for the share offer
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<UIShareSuccessPopup>().imgShare.texture);
+            Click(play, "ShareButton"); // the share sheet answers Shared: the offer closes
             Assert.False(share.gameObject.activeSelf);
-            WaitFor(play, () => SceneManager.GetActiveScene().name == "Lobby");
+            WaitFor(play, () => SceneManager.GetActiveScene().name == next && GameGlobalData.NowPlayLevel == 1 + nextLevelStarts);
+            play.Run(3f);
+            Assert.Equal(nextLevelStarts, play.Server.State.levels.TryGetValue(2, out var level2) ? level2.play : 0);
         }
     }
 
